@@ -1,0 +1,9 @@
+namespace Advanced.Fiscal.Reports
+{
+    public class dsNFe
+    {
+        public dsNFe()
+        {
+        }
+    }
+}

@@ -1,0 +1,632 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using Advanced.Domain.Entities;
+using Advanced.Domain.Entities.Enum;
+using Advanced.Source.AdvancedLibrary.Data;
+using Advanced.Source.AdvancedLibrary.Utils;
+using Advanced.ViewModel;
+using MahApps.Metro.Controls;
+using Microsoft.Win32;
+using Serilog;
+using AdvancedLibrary = Advanced.Source.AdvancedLibrary;
+
+namespace Advanced.View;
+
+public partial class ConfiguracoesWindow : MetroWindow
+{
+    #region Controls
+    internal TabControl tabControl;
+    internal TabItem tiBalancas;
+    internal TabItem tiBancoDados;
+    internal TabItem tiImpressoras;
+    internal TabItem tiFiscal;
+    internal TabItem tiFrenteCaixa;
+    internal TabItem tiVellaVik;
+    internal TabItem tGerarQRCode;
+    internal TabItem tiGeral;
+    internal TabItem tiAlteracoesLogs;
+    internal TabItem tiServidor;
+
+    internal MetroAnimatedSingleRowTabControl tabControlFrenteCaixa;
+    internal MetroAnimatedSingleRowTabControl tabControlHorariosFuncionamento;
+    internal MetroAnimatedSingleRowTabControl tabControlLogs;
+
+    internal Button btnNovaBalanca;
+    internal Button btnAtualizarBancoDados;
+    internal Button btnEditorBancoDados;
+    internal Button btnSelecionarDiretorioBackupBancoDados;
+    internal Button btnImportarBackupBancoDados;
+    internal Button btnExportarBackupBancoDados;
+    internal Button btnNovaImpressora;
+    internal Button btnSelecionarCertificado;
+    internal Button btnSelecionarDiretorioEsquemasValidacao;
+    internal Button btnVisualizarDocumentos;
+    internal Button btnEnviarDocumentos;
+    internal Button btnNovaCredenciadora;
+    internal Button btnNovaComanda;
+    internal Button btnAdicionarCapa;
+    internal Button btnRemoverCapa;
+    internal Button btnDiretorioQRcode;
+    internal Button btnGerarQrCode;
+    internal Button btnSelecionarLogomarca;
+    internal Button btnRemoverLogomarca;
+    internal Button btnPesquisarLogsAlteracoes;
+    internal Button btnExcluirLogErros;
+    internal Button btnExcluirLogErrosServidor;
+    internal Button btnIniciarServidor;
+    internal Button btnPararServidor;
+    internal Button btnAtualizarStatusServidor;
+    internal Button btnCriarServico;
+    internal Button btnExcluirServico;
+    internal Button btnSelecionarDiretorioExecutavelAnyDesk;
+    internal Button btnResetarConfiguracoes;
+    internal Button btnGravar;
+    internal Button btnFechar;
+
+    internal DataGrid dgBalancas;
+    internal DataGrid dgImpressoras;
+    internal DataGrid dgFavoritos;
+    internal DataGrid dgDocumentos;
+    internal DataGrid dgCredenciadoras;
+    internal DataGrid dgComandas;
+    internal DataGrid dgHorariosFuncionamento;
+    internal DataGrid dgHorariosFuncionamentoVellaVik;
+    internal DataGrid dgLogsAlteracoes;
+    internal DataGrid dgLogsErros;
+    internal DataGrid dgLogsErrosServidor;
+
+    internal ComboBox cboBalanca;
+    internal ComboBox cboMercadoriaSelfService;
+    internal ComboBox cboImpressoraConferencia;
+    internal ComboBox cboImpressoraComandas;
+    internal ComboBox cboImpressoraDeliverys;
+    internal ComboBox cboAmbiente;
+    internal ComboBox cboOperacaoPadraoVenda;
+    internal ComboBox cboOperacaoPadraoCompra;
+    internal ComboBox cboCRT;
+    internal ComboBox cboTabelaPrecoPadrao;
+    internal ComboBox cboUf;
+    internal ComboBox cboCidadePadrao;
+    internal ComboBox cboMercadoriaTaxaEntrega;
+    internal ComboBox cboMercadoriaTaxaGarcom;
+    internal ComboBox cboMercadoriaCouvertArtistico;
+    internal ComboBox cboTabelaLogsAlteracoes;
+    internal ComboBox cboUsuarioLogsAlteracoes;
+    internal ComboBox cboAbaPadraoFrenteCaixa;
+
+    internal TextBox txtRegistroBalanca;
+    internal TextBox txtRegistroMercadoriaSelfService;
+    internal TextBox txtDiretorioBackupBancoDados;
+    internal TextBox txtRegistroImpressoraConferencia;
+    internal TextBox txtRegistroImpressoraComandas;
+    internal TextBox txtRegistroImpressoraDeliverys;
+    internal TextBox txtRodapeImpressaoConferencia;
+    internal TextBox txtCSCToken;
+    internal TextBox txtIDToken;
+    internal TextBox txtRegistroOperacaoPadraoVenda;
+    internal TextBox txtRegistroOperacaoPadraoCompra;
+    internal TextBox txtUltimoNumeroNotaFiscal;
+    internal TextBox txtNumeroCertificado;
+    internal TextBox txtNomeCertificado;
+    internal TextBox txtValidadeCertificado;
+    internal TextBox txtDiretorioEsquemasValidacao;
+    internal TextBox txtInscricaoEstadual;
+    internal TextBox txtInscricaoMunicipal;
+    internal TextBox txtCNAE;
+    internal TextBox txtTextoPadraoInutilizar;
+    internal TextBox txtTextoPadraoCancelar;
+    internal TextBox txtIxtaniacaoComplementarPadraoNotaFiscalModel55;
+    internal TextBox txtEmailContador;
+    internal TextBox txtEmailCopiaEnvioDocumentos;
+    internal TextBox txtComandaInicial;
+    internal TextBox txtComandaFinal;
+    internal TextBox txtCouvertArtistico;
+    internal TextBox txtTaxaGarcom;
+    internal TextBox txtTempoSoneca;
+    internal TextBox txtTaxaEntregaDelivery;
+    internal TextBox txtValorMinimoCompraVellaVik;
+    internal TextBox txtPrevisaoEntregaInicialVellaVik;
+    internal TextBox txtPrevisaoEntregaFinalVellaVik;
+    internal TextBox txtNovidadesVellaVik;
+    internal TextBox txtInstagram;
+    internal TextBox txtFacebook;
+    internal TextBox txtQrCodeDir;
+    internal TextBox txtRegistroTabelaPrecoPadrao;
+    internal TextBox txtTempoExclusaoItemMobile;
+    internal TextBox txtMarkupPadrao;
+    internal TextBox txtRegistroCidadePadrao;
+    internal TextBox txtCPFCNPJ;
+    internal TextBox txtNomeCliente;
+    internal TextBox txtRazaoSocial;
+    internal TextBox txtEndereco;
+    internal TextBox txtNumero;
+    internal TextBox txtBairro;
+    internal TextBox txtCEP;
+    internal TextBox txtComplemento;
+    internal TextBox txtTelefone;
+    internal TextBox txtNomeLicenciado;
+    internal TextBox txtRegistroMercadoriaTaxaEntrega;
+    internal TextBox txtRegistroMercadoriaTaxaGarcom;
+    internal TextBox txtRegistroMercadoriaCouvertArtistico;
+    internal TextBox txtRegistroUsuarioLogsAlteracoes;
+    internal TextBox txtDiretorioExecutavelAnyDesk;
+
+    internal CheckBox chkExibirMensagemTemporariaComanda;
+    internal CheckBox chkSolicitarComandaBalanca;
+    internal CheckBox chkRealizarBackupDiario;
+    internal CheckBox chkExibirOpcaoConferenciaFinalizacao;
+    internal CheckBox chkImprimirDescricaoAcrescimoConferencia;
+    internal CheckBox chkNaoImprimirValorTotalAcrescimoConferencia;
+    internal CheckBox chkNaoImprimirNenhumaViaEstabelecimento;
+    internal CheckBox chkExibirPerguntaImpressaoDANFCe;
+    internal CheckBox chkBloquearComandaImpressaoConferencia;
+    internal CheckBox chkImprimirDanfceMinimo;
+    internal CheckBox chkImprimirConferenciaDeliveryAutomaticamente;
+    internal CheckBox chkMarcarTaxaOpcioal;
+    internal CheckBox chkAgruparImpressao;
+    internal CheckBox chkIsUtilizarNFCe;
+    internal CheckBox chkModoOffile;
+    internal CheckBox chkExportarNFCe;
+    internal CheckBox chkExportarXMLModelo55;
+    internal CheckBox chkExportarNotasCanceladas;
+    internal CheckBox chkUsaEnvioAutomaticoContador;
+    internal CheckBox chkNt2015_2;
+    internal CheckBox chkCopiarInfoItem;
+    internal CheckBox chkExibirOpcaoComandas;
+    internal CheckBox chkProcurarComandaLivre;
+    internal CheckBox chkSolicitarNomeClienteComanda;
+    internal CheckBox chkUtilizarNomeMesa;
+    internal CheckBox chkExibirInicialClienteBalcao;
+    internal CheckBox chkExibirSubTotalPedido;
+    internal CheckBox chkUtilizarDelivery;
+    internal CheckBox chkUtilizarAbatimentoDelivery;
+    internal CheckBox chkUtilizarPDV;
+    internal CheckBox chkUtilizarTickets;
+    internal CheckBox chkUtilizarVellaVik;
+    internal CheckBox chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik;
+    internal CheckBox chkSocial;
+    internal CheckBox chkUtilizarCodigoPesquisa;
+    internal CheckBox chkUtilizarBalcao;
+    internal CheckBox chkExibirHistoricoCaixaFrenteCaixa;
+    internal CheckBox chkExibirColunaComplementosObservacoesItensFrenteCaixa;
+    internal CheckBox chkDesconsiderarPrecoCusto;
+    internal CheckBox chkConsiderarGrupoCategoria;
+    internal CheckBox chkUtilizarCrendenciadora;
+    internal CheckBox chkIniciarSistemaWindows;
+    internal CheckBox chkAbrirFrenteCaixaModoJanela;
+
+    internal Canvas spCheckboxes;
+
+    internal DatePicker dtpPeriodoInicial;
+    internal DatePicker dtpPeriodoFinal;
+    internal DatePicker dtpDataInicialLogsAlteracoes;
+    internal DatePicker dtpDataFinalLogsAlteracoes;
+
+    internal Image imgCapa;
+    internal Image iconIg;
+    internal Image iconFb;
+    internal Image imgLogomarca;
+
+    internal Label lbIg;
+    internal Label lbFb;
+    internal Label lblStatusServidor;
+    internal Label lblIPLocal;
+
+    internal NumericUpDown numComandas;
+    #endregion Controls
+
+    #region Layout
+    private void InitializeComponent()
+    {
+        KeyDown += MetroWindow_KeyDown;
+        Loaded += MetroWindow_Loaded;
+
+        tabControl = new TabControl();
+
+        // Balanças
+        tiBalancas = new TabItem();
+        btnNovaBalanca = new Button();
+        btnNovaBalanca.Click += btnNovaBalanca_Click;
+        dgBalancas = new DataGrid();
+        dgBalancas.MouseDoubleClick += dgBalancas_MouseDoubleClick;
+        cboBalanca = new ComboBox();
+        cboBalanca.SelectionChanged += cboBalanca_SelectionChanged;
+        cboBalanca.LostFocus += cboBalanca_LostFocus;
+        txtRegistroBalanca = new TextBox();
+        chkExibirMensagemTemporariaComanda = new CheckBox();
+        cboMercadoriaSelfService = new ComboBox();
+        cboMercadoriaSelfService.SelectionChanged += cboMercadoriaSelfService_SelectionChanged;
+        cboMercadoriaSelfService.LostFocus += cboMercadoriaSelfService_LostFocus;
+        txtRegistroMercadoriaSelfService = new TextBox();
+        chkSolicitarComandaBalanca = new CheckBox();
+        tiBalancas.Content = Painel(btnNovaBalanca, dgBalancas, cboBalanca, txtRegistroBalanca,
+            chkExibirMensagemTemporariaComanda, cboMercadoriaSelfService, txtRegistroMercadoriaSelfService,
+            chkSolicitarComandaBalanca);
+        tabControl.Items.Add(tiBalancas);
+
+        // Banco de dados
+        tiBancoDados = new TabItem();
+        btnAtualizarBancoDados = new Button();
+        btnAtualizarBancoDados.Click += btnAtualizarBancoDados_Click;
+        btnEditorBancoDados = new Button();
+        btnEditorBancoDados.Click += btnEditorBancoDados_Click;
+        txtDiretorioBackupBancoDados = new TextBox();
+        btnSelecionarDiretorioBackupBancoDados = new Button();
+        btnSelecionarDiretorioBackupBancoDados.Click += btnSelecionarDiretorioBackupBancoDados_Click;
+        chkRealizarBackupDiario = new CheckBox();
+        btnImportarBackupBancoDados = new Button();
+        btnImportarBackupBancoDados.Click += btnImportarBackupBancoDados_Click;
+        btnExportarBackupBancoDados = new Button();
+        btnExportarBackupBancoDados.Click += btnExportarBackupBancoDados_Click;
+        tiBancoDados.Content = Painel(btnAtualizarBancoDados, btnEditorBancoDados, txtDiretorioBackupBancoDados,
+            btnSelecionarDiretorioBackupBancoDados, chkRealizarBackupDiario, btnImportarBackupBancoDados,
+            btnExportarBackupBancoDados);
+        tabControl.Items.Add(tiBancoDados);
+
+        // Impressoras
+        tiImpressoras = new TabItem();
+        btnNovaImpressora = new Button();
+        btnNovaImpressora.Click += btnNovaImpressora_Click;
+        dgImpressoras = new DataGrid();
+        dgImpressoras.MouseDoubleClick += dgImpressoras_MouseDoubleClick;
+        cboImpressoraConferencia = new ComboBox();
+        cboImpressoraConferencia.SelectionChanged += cboImpressoraConferencia_SelectionChanged;
+        cboImpressoraConferencia.LostFocus += cboImpressoraConferencia_LostFocus;
+        txtRegistroImpressoraConferencia = new TextBox();
+        cboImpressoraComandas = new ComboBox();
+        cboImpressoraComandas.SelectionChanged += cboImpressoraComandas_SelectionChanged;
+        cboImpressoraComandas.LostFocus += cboImpressoraComandas_LostFocus;
+        txtRegistroImpressoraComandas = new TextBox();
+        cboImpressoraDeliverys = new ComboBox();
+        cboImpressoraDeliverys.SelectionChanged += cboImpressoraDeliverys_SelectionChanged;
+        cboImpressoraDeliverys.LostFocus += cboImpressoraDeliverys_LostFocus;
+        txtRegistroImpressoraDeliverys = new TextBox();
+        spCheckboxes = new Canvas { Visibility = Visibility.Collapsed };
+        chkExibirOpcaoConferenciaFinalizacao = new CheckBox();
+        chkImprimirDescricaoAcrescimoConferencia = new CheckBox();
+        chkNaoImprimirValorTotalAcrescimoConferencia = new CheckBox();
+        chkNaoImprimirNenhumaViaEstabelecimento = new CheckBox();
+        chkExibirPerguntaImpressaoDANFCe = new CheckBox();
+        chkBloquearComandaImpressaoConferencia = new CheckBox();
+        chkImprimirDanfceMinimo = new CheckBox();
+        chkImprimirConferenciaDeliveryAutomaticamente = new CheckBox();
+        chkMarcarTaxaOpcioal = new CheckBox();
+        chkAgruparImpressao = new CheckBox();
+        txtRodapeImpressaoConferencia = new TextBox { AcceptsReturn = true };
+        dgFavoritos = new DataGrid();
+        dgFavoritos.MouseUp += dgFavoritos_MouseUp;
+        tiImpressoras.Content = Painel(btnNovaImpressora, dgImpressoras, cboImpressoraConferencia,
+            txtRegistroImpressoraConferencia, cboImpressoraComandas, txtRegistroImpressoraComandas,
+            cboImpressoraDeliverys, txtRegistroImpressoraDeliverys, spCheckboxes,
+            chkExibirOpcaoConferenciaFinalizacao, chkImprimirDescricaoAcrescimoConferencia,
+            chkNaoImprimirValorTotalAcrescimoConferencia, chkNaoImprimirNenhumaViaEstabelecimento,
+            chkExibirPerguntaImpressaoDANFCe, chkBloquearComandaImpressaoConferencia, chkImprimirDanfceMinimo,
+            chkImprimirConferenciaDeliveryAutomaticamente, chkMarcarTaxaOpcioal, chkAgruparImpressao,
+            txtRodapeImpressaoConferencia, dgFavoritos);
+        tabControl.Items.Add(tiImpressoras);
+
+        // Fiscal
+        tiFiscal = new TabItem();
+        chkIsUtilizarNFCe = new CheckBox();
+        chkModoOffile = new CheckBox();
+        cboAmbiente = new ComboBox();
+        txtCSCToken = new TextBox();
+        txtIDToken = new TextBox();
+        cboOperacaoPadraoVenda = new ComboBox();
+        cboOperacaoPadraoVenda.SelectionChanged += cboOperacaoPadraoVenda_SelectionChanged;
+        cboOperacaoPadraoVenda.LostFocus += cboOperacaoPadraoVenda_LostFocus;
+        txtRegistroOperacaoPadraoVenda = new TextBox();
+        cboOperacaoPadraoCompra = new ComboBox();
+        cboOperacaoPadraoCompra.SelectionChanged += cboOperacaoPadraoCompra_SelectionChanged;
+        cboOperacaoPadraoCompra.LostFocus += cboOperacaoPadraoCompra_LostFocus;
+        txtRegistroOperacaoPadraoCompra = new TextBox();
+        txtUltimoNumeroNotaFiscal = new TextBox();
+        txtNumeroCertificado = new TextBox();
+        btnSelecionarCertificado = new Button();
+        btnSelecionarCertificado.Click += btnSelecionarCertificado_Click;
+        txtNomeCertificado = new TextBox();
+        txtValidadeCertificado = new TextBox();
+        txtDiretorioEsquemasValidacao = new TextBox();
+        btnSelecionarDiretorioEsquemasValidacao = new Button();
+        btnSelecionarDiretorioEsquemasValidacao.Click += btnSelecionarDiretorioEsquemasValidacao_Click;
+        cboCRT = new ComboBox();
+        txtInscricaoEstadual = new TextBox();
+        txtInscricaoMunicipal = new TextBox();
+        txtCNAE = new TextBox();
+        txtTextoPadraoInutilizar = new TextBox();
+        txtTextoPadraoCancelar = new TextBox();
+        txtIxtaniacaoComplementarPadraoNotaFiscalModel55 = new TextBox { AcceptsReturn = true };
+        dgDocumentos = new DataGrid();
+        dgDocumentos.MouseUp += dgDocumentos_MouseUp;
+        txtEmailContador = new TextBox();
+        txtEmailCopiaEnvioDocumentos = new TextBox();
+        dtpPeriodoInicial = new DatePicker();
+        dtpPeriodoFinal = new DatePicker();
+        chkExportarNFCe = new CheckBox();
+        btnVisualizarDocumentos = new Button();
+        btnVisualizarDocumentos.Click += btnVisualizarDocumentos_Click;
+        btnEnviarDocumentos = new Button();
+        btnEnviarDocumentos.Click += btnEnviarDocumentos_Click;
+        chkExportarXMLModelo55 = new CheckBox();
+        chkExportarNotasCanceladas = new CheckBox();
+        chkUsaEnvioAutomaticoContador = new CheckBox();
+        btnNovaCredenciadora = new Button();
+        btnNovaCredenciadora.Click += btnNovaCredenciadora_Click;
+        dgCredenciadoras = new DataGrid();
+        dgCredenciadoras.MouseDoubleClick += dgCredenciadoras_MouseDoubleClick;
+        chkNt2015_2 = new CheckBox();
+        tiFiscal.Content = Painel(chkIsUtilizarNFCe, chkModoOffile, cboAmbiente, txtCSCToken, txtIDToken,
+            cboOperacaoPadraoVenda, txtRegistroOperacaoPadraoVenda, cboOperacaoPadraoCompra,
+            txtRegistroOperacaoPadraoCompra, txtUltimoNumeroNotaFiscal, txtNumeroCertificado,
+            btnSelecionarCertificado, txtNomeCertificado, txtValidadeCertificado, txtDiretorioEsquemasValidacao,
+            btnSelecionarDiretorioEsquemasValidacao, cboCRT, txtInscricaoEstadual, txtInscricaoMunicipal, txtCNAE,
+            txtTextoPadraoInutilizar, txtTextoPadraoCancelar, txtIxtaniacaoComplementarPadraoNotaFiscalModel55,
+            dgDocumentos, txtEmailContador, txtEmailCopiaEnvioDocumentos, dtpPeriodoInicial, dtpPeriodoFinal,
+            chkExportarNFCe, btnVisualizarDocumentos, btnEnviarDocumentos, chkExportarXMLModelo55,
+            chkExportarNotasCanceladas, chkUsaEnvioAutomaticoContador, btnNovaCredenciadora, dgCredenciadoras,
+            chkNt2015_2);
+        tabControl.Items.Add(tiFiscal);
+
+        // Frente de caixa
+        tiFrenteCaixa = new TabItem();
+        tabControlFrenteCaixa = new MetroAnimatedSingleRowTabControl();
+        btnNovaComanda = new Button();
+        btnNovaComanda.Click += btnNovaComanda_Click;
+        dgComandas = new DataGrid();
+        dgComandas.MouseDoubleClick += dgComandas_MouseDoubleClick;
+        txtComandaInicial = new TextBox();
+        txtComandaFinal = new TextBox();
+        txtCouvertArtistico = new TextBox();
+        txtCouvertArtistico.LostFocus += txtCouvertArtistico_LostFocus;
+        txtTaxaGarcom = new TextBox();
+        txtTaxaGarcom.LostFocus += txtTaxaGarcom_LostFocus;
+        txtTempoSoneca = new TextBox();
+        chkCopiarInfoItem = new CheckBox();
+        chkExibirOpcaoComandas = new CheckBox();
+        chkProcurarComandaLivre = new CheckBox();
+        chkSolicitarNomeClienteComanda = new CheckBox();
+        chkUtilizarNomeMesa = new CheckBox();
+        chkExibirInicialClienteBalcao = new CheckBox();
+        chkExibirSubTotalPedido = new CheckBox();
+        chkUtilizarDelivery = new CheckBox();
+        chkUtilizarAbatimentoDelivery = new CheckBox();
+        txtTaxaEntregaDelivery = new TextBox();
+        txtTaxaEntregaDelivery.LostFocus += txtTaxaEntregaDelivery_LostFocus;
+        chkUtilizarPDV = new CheckBox();
+        chkUtilizarTickets = new CheckBox();
+        tabControlFrenteCaixa.Items.Add(new TabItem
+        {
+            Content = Painel(btnNovaComanda, dgComandas, txtComandaInicial, txtComandaFinal, txtCouvertArtistico,
+                txtTaxaGarcom, txtTempoSoneca, chkCopiarInfoItem, chkExibirOpcaoComandas, chkProcurarComandaLivre,
+                chkSolicitarNomeClienteComanda, chkUtilizarNomeMesa, chkExibirInicialClienteBalcao,
+                chkExibirSubTotalPedido)
+        });
+        tabControlFrenteCaixa.Items.Add(new TabItem
+        {
+            Content = Painel(chkUtilizarDelivery, chkUtilizarAbatimentoDelivery, txtTaxaEntregaDelivery)
+        });
+        tabControlFrenteCaixa.Items.Add(new TabItem
+        {
+            Content = Painel(chkUtilizarPDV, chkUtilizarTickets)
+        });
+        tiFrenteCaixa.Content = tabControlFrenteCaixa;
+        tabControl.Items.Add(tiFrenteCaixa);
+
+        // VellaVik
+        tiVellaVik = new TabItem();
+        chkUtilizarVellaVik = new CheckBox();
+        txtValorMinimoCompraVellaVik = new TextBox();
+        chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik = new CheckBox();
+        txtPrevisaoEntregaInicialVellaVik = new TextBox();
+        txtPrevisaoEntregaFinalVellaVik = new TextBox();
+        txtNovidadesVellaVik = new TextBox { AcceptsReturn = true };
+        btnAdicionarCapa = new Button();
+        btnAdicionarCapa.Click += btnAdicionarCapa_Click;
+        btnRemoverCapa = new Button();
+        btnRemoverCapa.Click += btnRemoverCapa_Click;
+        imgCapa = new Image();
+        tiVellaVik.Content = Painel(chkUtilizarVellaVik, txtValorMinimoCompraVellaVik,
+            chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik, txtPrevisaoEntregaInicialVellaVik,
+            txtPrevisaoEntregaFinalVellaVik, txtNovidadesVellaVik, btnAdicionarCapa, btnRemoverCapa, imgCapa);
+        tabControl.Items.Add(tiVellaVik);
+
+        // QR Code
+        tGerarQRCode = new TabItem();
+        chkSocial = new CheckBox();
+        chkSocial.Unchecked += chkSocial_Unchecked;
+        chkSocial.Checked += chkSocial_Checked;
+        iconIg = new Image();
+        lbIg = new Label();
+        txtInstagram = new TextBox();
+        iconFb = new Image();
+        lbFb = new Label();
+        txtFacebook = new TextBox();
+        txtFacebook.TextChanged += txtFacebook_TextChanged;
+        txtQrCodeDir = new TextBox();
+        btnDiretorioQRcode = new Button();
+        btnDiretorioQRcode.Click += btnDiretorioQRcode_Click;
+        numComandas = new NumericUpDown();
+        btnGerarQrCode = new Button();
+        btnGerarQrCode.Click += btnGerarQrCode_Click;
+        tGerarQRCode.Content = Painel(chkSocial, iconIg, lbIg, txtInstagram, iconFb, lbFb, txtFacebook,
+            txtQrCodeDir, btnDiretorioQRcode, numComandas, btnGerarQrCode);
+        tabControl.Items.Add(tGerarQRCode);
+
+        // Geral
+        tiGeral = new TabItem();
+        cboTabelaPrecoPadrao = new ComboBox();
+        cboTabelaPrecoPadrao.SelectionChanged += cboTabelaPrecoPadrao_SelectionChanged;
+        cboTabelaPrecoPadrao.LostFocus += cboTabelaPrecoPadrao_LostFocus;
+        txtRegistroTabelaPrecoPadrao = new TextBox();
+        txtTempoExclusaoItemMobile = new TextBox();
+        txtMarkupPadrao = new TextBox();
+        txtMarkupPadrao.LostFocus += txtMarkupPadrao_LostFocus;
+        cboUf = new ComboBox();
+        cboUf.SelectionChanged += cboUf_SelectionChanged;
+        cboCidadePadrao = new ComboBox();
+        cboCidadePadrao.SelectionChanged += cboCidadePadrao_SelectionChanged;
+        cboCidadePadrao.LostFocus += cboCidadePadrao_LostFocus;
+        txtRegistroCidadePadrao = new TextBox();
+        txtCPFCNPJ = new TextBox();
+        txtNomeCliente = new TextBox();
+        txtRazaoSocial = new TextBox();
+        txtEndereco = new TextBox();
+        txtNumero = new TextBox();
+        txtBairro = new TextBox();
+        txtCEP = new TextBox();
+        txtComplemento = new TextBox();
+        txtTelefone = new TextBox();
+        txtNomeLicenciado = new TextBox();
+        imgLogomarca = new Image();
+        btnSelecionarLogomarca = new Button();
+        btnSelecionarLogomarca.Click += btnSelecionarLogomarca_Click;
+        btnRemoverLogomarca = new Button();
+        btnRemoverLogomarca.Click += btnRemoverLogomarca_Click;
+        chkUtilizarCodigoPesquisa = new CheckBox();
+        chkUtilizarBalcao = new CheckBox();
+        chkExibirHistoricoCaixaFrenteCaixa = new CheckBox();
+        chkExibirColunaComplementosObservacoesItensFrenteCaixa = new CheckBox();
+        chkDesconsiderarPrecoCusto = new CheckBox();
+        chkConsiderarGrupoCategoria = new CheckBox();
+        chkUtilizarCrendenciadora = new CheckBox();
+        cboMercadoriaTaxaEntrega = new ComboBox();
+        cboMercadoriaTaxaEntrega.SelectionChanged += cboMercadoriaTaxaEntrega_SelectionChanged;
+        cboMercadoriaTaxaEntrega.LostFocus += cboMercadoriaTaxaEntrega_LostFocus;
+        txtRegistroMercadoriaTaxaEntrega = new TextBox();
+        cboMercadoriaTaxaGarcom = new ComboBox();
+        cboMercadoriaTaxaGarcom.SelectionChanged += cboMercadoriaTaxaGarcom_SelectionChanged;
+        cboMercadoriaTaxaGarcom.LostFocus += cboMercadoriaTaxaGarcom_LostFocus;
+        txtRegistroMercadoriaTaxaGarcom = new TextBox();
+        cboMercadoriaCouvertArtistico = new ComboBox();
+        cboMercadoriaCouvertArtistico.SelectionChanged += cboMercadoriaCouvertArtistico_SelectionChanged;
+        cboMercadoriaCouvertArtistico.LostFocus += cboMercadoriaCouvertArtistico_LostFocus;
+        txtRegistroMercadoriaCouvertArtistico = new TextBox();
+        tabControlHorariosFuncionamento = new MetroAnimatedSingleRowTabControl();
+        dgHorariosFuncionamento = new DataGrid();
+        dgHorariosFuncionamentoVellaVik = new DataGrid();
+        tabControlHorariosFuncionamento.Items.Add(new TabItem { Content = dgHorariosFuncionamento });
+        tabControlHorariosFuncionamento.Items.Add(new TabItem { Content = dgHorariosFuncionamentoVellaVik });
+        tiGeral.Content = Painel(cboTabelaPrecoPadrao, txtRegistroTabelaPrecoPadrao, txtTempoExclusaoItemMobile,
+            txtMarkupPadrao, cboUf, cboCidadePadrao, txtRegistroCidadePadrao, txtCPFCNPJ, txtNomeCliente,
+            txtRazaoSocial, txtEndereco, txtNumero, txtBairro, txtCEP, txtComplemento, txtTelefone,
+            txtNomeLicenciado, imgLogomarca, btnSelecionarLogomarca, btnRemoverLogomarca, chkUtilizarCodigoPesquisa,
+            chkUtilizarBalcao, chkExibirHistoricoCaixaFrenteCaixa,
+            chkExibirColunaComplementosObservacoesItensFrenteCaixa, chkDesconsiderarPrecoCusto,
+            chkConsiderarGrupoCategoria, chkUtilizarCrendenciadora, cboMercadoriaTaxaEntrega,
+            txtRegistroMercadoriaTaxaEntrega, cboMercadoriaTaxaGarcom, txtRegistroMercadoriaTaxaGarcom,
+            cboMercadoriaCouvertArtistico, txtRegistroMercadoriaCouvertArtistico, tabControlHorariosFuncionamento);
+        tabControl.Items.Add(tiGeral);
+
+        // Logs
+        tabControlLogs = new MetroAnimatedSingleRowTabControl();
+        tiAlteracoesLogs = new TabItem();
+        dtpDataInicialLogsAlteracoes = new DatePicker();
+        dtpDataFinalLogsAlteracoes = new DatePicker();
+        cboTabelaLogsAlteracoes = new ComboBox();
+        cboUsuarioLogsAlteracoes = new ComboBox();
+        cboUsuarioLogsAlteracoes.SelectionChanged += cboUsuarioLogsAlteracoes_SelectionChanged;
+        cboUsuarioLogsAlteracoes.LostFocus += cboUsuarioLogsAlteracoes_LostFocus;
+        txtRegistroUsuarioLogsAlteracoes = new TextBox();
+        btnPesquisarLogsAlteracoes = new Button();
+        btnPesquisarLogsAlteracoes.Click += btnPesquisarLogsAlteracoes_Click;
+        dgLogsAlteracoes = new DataGrid();
+        dgLogsAlteracoes.MouseDoubleClick += dgLogsAlteracoes_MouseDoubleClick;
+        tiAlteracoesLogs.Content = Painel(dtpDataInicialLogsAlteracoes, dtpDataFinalLogsAlteracoes,
+            cboTabelaLogsAlteracoes, cboUsuarioLogsAlteracoes, txtRegistroUsuarioLogsAlteracoes,
+            btnPesquisarLogsAlteracoes, dgLogsAlteracoes);
+        tabControlLogs.Items.Add(tiAlteracoesLogs);
+        btnExcluirLogErros = new Button();
+        btnExcluirLogErros.Click += btnExcluirLogErros_Click;
+        dgLogsErros = new DataGrid();
+        dgLogsErros.MouseDoubleClick += dgLogsErros_MouseDoubleClick;
+        tabControlLogs.Items.Add(new TabItem { Content = Painel(btnExcluirLogErros, dgLogsErros) });
+        btnExcluirLogErrosServidor = new Button();
+        btnExcluirLogErrosServidor.Click += btnExcluirLogErrosServidor_Click;
+        dgLogsErrosServidor = new DataGrid();
+        dgLogsErrosServidor.MouseDoubleClick += dgLogsErrosServidor_MouseDoubleClick;
+        tabControlLogs.Items.Add(new TabItem { Content = Painel(btnExcluirLogErrosServidor, dgLogsErrosServidor) });
+        tabControl.Items.Add(new TabItem { Content = tabControlLogs });
+
+        // Servidor
+        tiServidor = new TabItem();
+        lblStatusServidor = new Label();
+        btnIniciarServidor = new Button();
+        btnIniciarServidor.Click += btnIniciarServidor_Click;
+        btnPararServidor = new Button();
+        btnPararServidor.Click += btnPararServidor_Click;
+        btnAtualizarStatusServidor = new Button();
+        btnAtualizarStatusServidor.Click += btnAtualizarStatusServidor_Click;
+        btnCriarServico = new Button();
+        btnCriarServico.Click += btnCriarServico_Click;
+        btnExcluirServico = new Button();
+        btnExcluirServico.Click += btnExcluirServico_Click;
+        lblIPLocal = new Label();
+        tiServidor.Content = Painel(lblStatusServidor, btnIniciarServidor, btnPararServidor,
+            btnAtualizarStatusServidor, btnCriarServico, btnExcluirServico, lblIPLocal);
+        tabControl.Items.Add(tiServidor);
+
+        // Sistema
+        chkIniciarSistemaWindows = new CheckBox();
+        cboAbaPadraoFrenteCaixa = new ComboBox();
+        chkAbrirFrenteCaixaModoJanela = new CheckBox();
+        txtDiretorioExecutavelAnyDesk = new TextBox();
+        btnSelecionarDiretorioExecutavelAnyDesk = new Button();
+        btnSelecionarDiretorioExecutavelAnyDesk.Click += btnSelecionarDiretorioExecutavelAnyDesk_Click;
+        tabControl.Items.Add(new TabItem
+        {
+            Content = Painel(chkIniciarSistemaWindows, cboAbaPadraoFrenteCaixa, chkAbrirFrenteCaixaModoJanela,
+                txtDiretorioExecutavelAnyDesk, btnSelecionarDiretorioExecutavelAnyDesk)
+        });
+
+        // Rodapé
+        btnResetarConfiguracoes = new Button();
+        btnResetarConfiguracoes.Click += btnResetarConfiguracoes_Click;
+        btnGravar = new Button();
+        btnGravar.Click += btnGravar_Click;
+        btnFechar = new Button();
+        btnFechar.Click += btnFechar_Click;
+
+        var rodape = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+        rodape.Children.Add(btnResetarConfiguracoes);
+        rodape.Children.Add(btnGravar);
+        rodape.Children.Add(btnFechar);
+
+        var raiz = new DockPanel();
+        DockPanel.SetDock(rodape, Dock.Bottom);
+        raiz.Children.Add(rodape);
+        raiz.Children.Add(tabControl);
+        Content = raiz;
+    }
+
+    private static ScrollViewer Painel(params UIElement[] elementos)
+    {
+        var painel = new StackPanel();
+        foreach (var elemento in elementos)
+            painel.Children.Add(elemento);
+
+        return new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = painel };
+    }
+    #endregion Layout
+
+    #region Events
+    private void MetroWindow_KeyDown(object sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape)
+        {
+            DialogResult = true;
+            Close();
+        }
+    }
+
+    private async void MetroWindow_Loaded(object sender, RoutedEventArgs e)
+    {
+        await DefinirPermissoesTela();
+
+        if (await ConfiguracaoUsuarioViewModel.RetornaConfiguracoesTipoConsumidorIniciadoComEstabelecimentoSocial())
+            spCheckboxes.Visibility = Visibility.Visible;
+    }
+    #endregion Events
+}

@@ -1,0 +1,27 @@
+using Advanced.Domain.Interfaces.Vendas;
+using Advanced.Functions;
+using Advanced.Repository.Contexts;
+using Advanced.Repository.Repositories.Vendas;
+using Advanced.View;
+using Advanced.View.Cadastros;
+using Advanced.View.VellaVikOnline;
+using Advanced.View.Vendas;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Advanced.DepencyInjection
+{
+    public static class WindowInjection
+    {
+        public static void AddWindows(this IServiceCollection services)
+        {
+            services.AddSingleton<MainWindow>();
+            services.AddTransient<LoginWindow>();
+            services.AddTransient<AutenticacaoLicencaWindow>();
+            services.AddScoped<LicencaEmergenciaWindow>();
+            services.AddTransient<AvaliacoesWindow>();
+            services.AddTransient<BairrosWindow>();
+            services.AddTransient<PedidoFinalizacaoWindow>();
+            services.AddSingleton<FrenteCaixaWindow>();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Advanced.View.Vendas
+{
+    public partial class FrenteCaixaWindow
+    {
+        public System.Windows.Controls.ItemsControl dgVellaVik;
+        public System.Windows.Controls.ListView lvwMercadoriasTicket;
+    }
+}

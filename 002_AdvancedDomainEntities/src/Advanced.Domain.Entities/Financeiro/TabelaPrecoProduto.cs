@@ -1,0 +1,16 @@
+using Advanced.Domain.Entities.Cadastros;
+using Atributos;
+using System;
+
+namespace Advanced.Domain.Entities.Financeiro
+{
+    public partial class TabelaPreco : TabelaPrecoMin
+    {
+        public bool IsExcluido { get; set; }
+        [CampoBD("DataHoraExclusao", TipoCampo.DateTime, "", false, false, true)]
+        public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
+
+        [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int, "", false, false)]
+        public UsuarioMin UsuarioExclusao { get; set; } = new UsuarioMin();
+    }
+}

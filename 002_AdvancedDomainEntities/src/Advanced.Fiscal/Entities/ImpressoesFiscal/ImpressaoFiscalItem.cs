@@ -1,0 +1,7 @@
+using Advanced.Domain.Atributos;
+using Advanced.Domain.CustomAttribute;
+using Advanced.Domain.Entities.Utils;
+
+namespace Advanced.Domain.Entities.Impressoes.Fiscal;
+
+internal class ImpressaoFiscalItem { }

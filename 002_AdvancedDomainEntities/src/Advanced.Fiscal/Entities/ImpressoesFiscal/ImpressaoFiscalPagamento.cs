@@ -1,0 +1,6 @@
+using Advanced.Domain.Atributos;
+using Advanced.Domain.Entities.Utils;
+
+namespace Advanced.Domain.Entities.Impressoes.Fiscal;
+
+internal class ImpressaoFiscalPagamento { }

@@ -1,0 +1,5 @@
+namespace Advanced.Domain.Entities.Impressoes.Itens;
+
+internal class ItemInsumo
+{
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Advanced.Domain.Entities
+{
+    public class HorarioFuncionamento
+    {
+        [Atributos.CampoBD("DiaSemana", TipoCampo.Int, chavePrimaria: true)]
+        public DiaSemana DiaSemana { get; set; } = new DiaSemana();
+        [Atributos.CampoBD("HoraInicio", TipoCampo.String, tamanhoMaximo: "5")]
+        public string HoraInicio { get; set; } = String.Empty;
+        [Atributos.CampoBD("HoraTermino", TipoCampo.String, tamanhoMaximo: "5")]
+        public string HoraTermino { get; set; } = String.Empty;
+    }
+}

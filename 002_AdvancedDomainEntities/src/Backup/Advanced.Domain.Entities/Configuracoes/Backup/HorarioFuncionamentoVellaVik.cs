@@ -1,0 +1,16 @@
+namespace Advanced.Domain.Entities
+{
+    public class HorarioFuncionamentoVellaVik
+    {
+        [Atributos.CampoBD("DiaSemana", TipoCampo.Int, chavePrimaria: true)]
+        public DiaSemana DiaSemana { get; set; } = new DiaSemana();
+        [Atributos.CampoBD("RegistroItem", TipoCampo.Int, chavePrimaria: true)]
+        public int RegistroItem { get; set; } = 1;
+        [Atributos.CampoBD("HoraInicio", TipoCampo.String, tamanhoMaximo: "5")]
+        public string HoraInicio { get; set; } = string.Empty;
+        [Atributos.CampoBD("HoraTermino", TipoCampo.String, tamanhoMaximo: "5")]
+        public string HoraTermino { get; set; } = string.Empty;
+        public string HoraInicio2 { get; set; } = string.Empty;
+        public string HoraTermino2 { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,10 @@
+using Advanced.Functions.Extensions;
+using AlveTra.API.Domain.Produto.Complemento;
+using MySqlConnector;
+
+namespace AlveTra.API.Infra.Repository.Produto.Complementos;
+
+public interface ITipoComplementoRepository
+{
+    Task<IEnumerable<TipoComplemento>> ListarAsync();
+}

@@ -1,0 +1,17 @@
+using Advanced.Functions.Extensions;
+using AlveTra.API.Domain.Configuracoes;
+using AlveTra.API.Domain.Util;
+using MySqlConnector;
+
+namespace AlveTra.API.Infra.Repository.Sistema;
+
+public interface IConfiguracaoRepository
+{
+    Configuracao Listar();
+
+    Task<IEnumerable<HorarioFuncionamento>> ListarHorariosFuncionamentoAsync();
+
+    Task LimparTabelaRegistroSincronizacaoAsync(int usuario, string tabela);
+
+    Task LimparRegistrosSincronizacaoAsync(int usuario);
+}

@@ -1,0 +1,10 @@
+using Advanced.Functions.Extensions;
+using AlveTra.API.Domain;
+using MySqlConnector;
+
+namespace AlveTra.API.Infra.Repository.Venda;
+
+public interface IPedidoRepository
+{
+    PedidoInfo ObterValoresPedido(int registroPedido, bool isDelivery);
+}

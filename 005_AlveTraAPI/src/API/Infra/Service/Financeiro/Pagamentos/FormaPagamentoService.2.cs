@@ -1,0 +1,13 @@
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.Domain.Financeiro.Pagamento;
+using AlveTra.API.RequestModel;
+
+namespace AlveTra.API.Infra.Service.Financeiro.Pagamentos;
+
+public interface IFormaPagamentoService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarOperadorasAsync(SincronizacaoBaseRequest request);
+}

@@ -1,0 +1,11 @@
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.Domain.Financeiro.Operadora;
+using AlveTra.API.RequestModel;
+
+namespace AlveTra.API.Infra.Service.Financeiro.Pagamentos;
+
+public interface IOperadoraService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+}

@@ -1,0 +1,15 @@
+using Advanced.Functions.Enums;
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.Domain.Financeiro.TabelaPreco;
+using AlveTra.API.RequestModel;
+using MySqlConnector;
+
+namespace AlveTra.API.Infra.Service.Financeiro.TabelasPreco;
+
+public interface ITabelaPrecoService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarMercadoriasAsync(SincronizacaoBaseRequest request);
+}

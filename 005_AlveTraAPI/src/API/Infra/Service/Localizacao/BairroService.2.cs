@@ -1,0 +1,10 @@
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.RequestModel;
+
+namespace AlveTra.API.Infra.Service.Localizacao;
+
+public interface IBairroService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+}

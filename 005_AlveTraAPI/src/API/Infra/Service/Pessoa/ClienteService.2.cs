@@ -1,0 +1,14 @@
+using Advanced.Functions.Enums;
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.RequestModel;
+using MySqlConnector;
+
+namespace AlveTra.API.Infra.Service.Pessoa;
+
+public interface IClienteService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+
+    Task<object> GravarAsync(GravarClienteRequest request);
+}

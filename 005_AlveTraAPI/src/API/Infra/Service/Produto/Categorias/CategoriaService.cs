@@ -1,0 +1,16 @@
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.RequestModel;
+
+namespace AlveTra.API.Infra.Service.Produto.Categorias;
+
+public interface ICategoriaService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarComplementosAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarObservacoesAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarTamanhosAsync(SincronizacaoBaseRequest request);
+}

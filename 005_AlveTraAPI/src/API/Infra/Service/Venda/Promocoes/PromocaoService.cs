@@ -1,0 +1,14 @@
+using Advanced.Functions.Extensions;
+using Advanced.Functions.Responses;
+using AlveTra.API.RequestModel;
+
+namespace AlveTra.API.Infra.Service.Venda.Promocoes;
+
+public interface IPromocaoService
+{
+    Task<object> ListarAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarDiasAsync(SincronizacaoBaseRequest request);
+
+    Task<object> ListarMercadoriasAsync(SincronizacaoBaseRequest request);
+}
