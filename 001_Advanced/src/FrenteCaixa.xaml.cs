@@ -6,7 +6,7 @@ using Advanced.Domain.Entities.Financeiro.Auxiliar;
 using Advanced.Domain.Entities.Impostos;
 using Advanced.Domain.Entities.Report;
 using Advanced.Domain.Entities.Vendas;
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
 using Advanced.Functions.Financeiro;

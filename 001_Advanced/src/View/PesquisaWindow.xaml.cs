@@ -1,8 +1,8 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.Parametros;
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
 using MahApps.Metro.Controls;
 using System;

@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Estoque;
@@ -162,9 +162,9 @@ public static partial class Connection
         string nomeTabela = "TabelasPrecoMercadorias";
 		List<CampoBD> camposBanco =
 		[
-			new CampoBD("RegistroTabelaPreco", TipoCampo.Inteiro, chavePrimaria: true),
-			new CampoBD("RegistroMercadoria", TipoCampo.Inteiro, chavePrimaria: true),
-			new CampoBD("RegistroTamanho", TipoCampo.Caractere, "10", true),
+			new CampoBD("RegistroTabelaPreco", TipoCampo.Int, isPrimaryKey: true),
+			new CampoBD("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+			new CampoBD("RegistroTamanho", TipoCampo.String, "10", true),
 			new CampoBD("Preco", TipoCampo.Decimal),
 			new CampoBD("PrecoCusto", TipoCampo.Decimal),
 			new CampoBD("Markup", TipoCampo.Decimal),
@@ -177,19 +177,19 @@ public static partial class Connection
         string nomeTabela = PedidosDAO.NomeTabelaComandas;
         List<CampoBD> camposBanco =
 		[
-            new CampoBD("CodigoComanda", TipoCampo.Inteiro, chavePrimaria: true),
-            new CampoBD("DataHoraComanda", TipoCampo.DataHora),
-            new CampoBD("RegistroUsuario", TipoCampo.Inteiro),
-            new CampoBD("NomeCliente", TipoCampo.Caractere, "100"),
-			new CampoBD("RegistroSaida", TipoCampo.Inteiro),
-			new CampoBD("DataHoraImpressaoConferencia", TipoCampo.DataHora, permitirNulo: true),
-            new CampoBD("RegistroUsuarioImpressaoConferencia", TipoCampo.Inteiro),
+            new CampoBD("CodigoComanda", TipoCampo.Int, isPrimaryKey: true),
+            new CampoBD("DataHoraComanda", TipoCampo.DateTime),
+            new CampoBD("RegistroUsuario", TipoCampo.Int),
+            new CampoBD("NomeCliente", TipoCampo.String, "100"),
+			new CampoBD("RegistroSaida", TipoCampo.Int),
+			new CampoBD("DataHoraImpressaoConferencia", TipoCampo.DateTime, isNulo: true),
+            new CampoBD("RegistroUsuarioImpressaoConferencia", TipoCampo.Int),
             new CampoBD("TaxaGarcom", TipoCampo.Decimal),
 			new CampoBD("ValorTroco", TipoCampo.Decimal),
 			new CampoBD("ValorCouvertArtistico", TipoCampo.Decimal),
-			new CampoBD("QuantidadePessoasMesa", TipoCampo.Inteiro),
-			new CampoBD("Bandeira", TipoCampo.Caractere, "2"),
-			new CampoBD("CnpjCredenciadora", TipoCampo.Caractere, "14"),
+			new CampoBD("QuantidadePessoasMesa", TipoCampo.Int),
+			new CampoBD("Bandeira", TipoCampo.String, "2"),
+			new CampoBD("CnpjCredenciadora", TipoCampo.String, "14"),
 		];
         AtualizarTabela(nomeTabela, camposBanco);
 	}
@@ -199,27 +199,27 @@ public static partial class Connection
         string nomeTabela = "ComandasItens";
 		List<CampoBD> camposBanco =
 		[
-			new CampoBD("RegistroComanda", TipoCampo.Inteiro),
-			new CampoBD("CodigoItem", TipoCampo.Inteiro, chavePrimaria: true, autoIncremento: true),
-			new CampoBD("RegistroMercadoria", TipoCampo.Inteiro),
-			new CampoBD("RegistroTamanho", TipoCampo.Caractere, "10"),
+			new CampoBD("RegistroComanda", TipoCampo.Int),
+			new CampoBD("CodigoItem", TipoCampo.Int, isPrimaryKey: true, isAutoIncrement: true),
+			new CampoBD("RegistroMercadoria", TipoCampo.Int),
+			new CampoBD("RegistroTamanho", TipoCampo.String, "10"),
 			new CampoBD("Quantidade", TipoCampo.Decimal, "15,5"),
 			new CampoBD("Preco", TipoCampo.Decimal, "15,3"),
-			new CampoBD("DataHoraItem", TipoCampo.DataHora),
-			new CampoBD("RegistroUsuario", TipoCampo.Inteiro),
-			new CampoBD("NomeCliente", TipoCampo.Caractere, "25"),
-			new CampoBD("Observacao", TipoCampo.Caractere, "250"),
-			new CampoBD("RegistroComandaTransferencia", TipoCampo.Inteiro),
-			new CampoBD("RegistroUsuarioTransferencia", TipoCampo.Inteiro),
-			new CampoBD("DataHoraTransferencia", TipoCampo.DataHora, permitirNulo: true),
+			new CampoBD("DataHoraItem", TipoCampo.DateTime),
+			new CampoBD("RegistroUsuario", TipoCampo.Int),
+			new CampoBD("NomeCliente", TipoCampo.String, "25"),
+			new CampoBD("Observacao", TipoCampo.String, "250"),
+			new CampoBD("RegistroComandaTransferencia", TipoCampo.Int),
+			new CampoBD("RegistroUsuarioTransferencia", TipoCampo.Int),
+			new CampoBD("DataHoraTransferencia", TipoCampo.DateTime, isNulo: true),
 			new CampoBD("Acrescimo", TipoCampo.Decimal),
-			new CampoBD("DataHoraImpressao", TipoCampo.DataHora, permitirNulo: true),
-			new CampoBD("DataHoraExclusao", TipoCampo.DataHora, permitirNulo: true),
-			new CampoBD("RegistroUsuarioExclusao", TipoCampo.Inteiro),
-			new CampoBD("DataHoraImpressaoExclusao", TipoCampo.DataHora, permitirNulo: true),
-			new CampoBD("Online", TipoCampo.Logico),
-			new CampoBD("IdComandaGarcom", TipoCampo.Caractere, "56", permitirNulo: true),
-			new CampoBD("IsMaisUm", TipoCampo.Bit, permitirNulo: true)
+			new CampoBD("DataHoraImpressao", TipoCampo.DateTime, isNulo: true),
+			new CampoBD("DataHoraExclusao", TipoCampo.DateTime, isNulo: true),
+			new CampoBD("RegistroUsuarioExclusao", TipoCampo.Int),
+			new CampoBD("DataHoraImpressaoExclusao", TipoCampo.DateTime, isNulo: true),
+			new CampoBD("Online", TipoCampo.Boolean),
+			new CampoBD("IdComandaGarcom", TipoCampo.String, "56", isNulo: true),
+			new CampoBD("IsMaisUm", TipoCampo.Boolean, isNulo: true)
 		];
         AtualizarTabela(nomeTabela, camposBanco);
 	}
@@ -229,7 +229,7 @@ public static partial class Connection
         string nomeTabela = "ComandasCadastradas";
 		List<CampoBD> camposBanco =
 		[
-			new CampoBD("CodigoComanda", TipoCampo.Inteiro, chavePrimaria: true),
+			new CampoBD("CodigoComanda", TipoCampo.Int, isPrimaryKey: true),
 		];
         AtualizarTabela(nomeTabela, camposBanco);
 	}
@@ -239,8 +239,8 @@ public static partial class Connection
         string nomeTabela = "CategoriasTiposComplementos";
 		List<CampoBD> camposBanco =
 		[
-			new CampoBD("RegistroCategoria", TipoCampo.Inteiro, chavePrimaria: true),
-			new CampoBD("RegistroTipoComplemento", TipoCampo.Inteiro, chavePrimaria: true),
+			new CampoBD("RegistroCategoria", TipoCampo.Int, isPrimaryKey: true),
+			new CampoBD("RegistroTipoComplemento", TipoCampo.Int, isPrimaryKey: true),
 		];
         AtualizarTabela(nomeTabela, camposBanco);
 	}
@@ -250,8 +250,8 @@ public static partial class Connection
         string nomeTabela = "CategoriasObservacoes";
 		List<CampoBD> camposBanco =
 		[
-			new CampoBD("RegistroCategoria", TipoCampo.Inteiro, chavePrimaria: true),
-			new CampoBD("RegistroObservacao", TipoCampo.Inteiro, chavePrimaria: true),
+			new CampoBD("RegistroCategoria", TipoCampo.Int, isPrimaryKey: true),
+			new CampoBD("RegistroObservacao", TipoCampo.Int, isPrimaryKey: true),
 		];
         AtualizarTabela(nomeTabela, camposBanco);
 	}
@@ -261,9 +261,9 @@ public static partial class Connection
         string nomeTabela = "MercadoriasTiposComplementos";
 		List<CampoBD> camposBanco =
 		[
-			new CampoBD("RegistroMercadoria", TipoCampo.Inteiro, chavePrimaria: true),
-			new CampoBD("RegistroMercadoriaTamanho", TipoCampo.Caractere, "10", chavePrimaria: true),
-			new CampoBD("RegistroTipoComplemento", TipoCampo.Inteiro, chavePrimaria: true),
+			new CampoBD("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+			new CampoBD("RegistroMercadoriaTamanho", TipoCampo.String, "10", isPrimaryKey: true),
+			new CampoBD("RegistroTipoComplemento", TipoCampo.Int, isPrimaryKey: true),
 		];
         AtualizarTabela(nomeTabela, camposBanco);
 	}

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Advanced.Functions;
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using MySqlConnector;
 
 
@@ -14,9 +14,9 @@ namespace Advanced.Repository
             string nomeTabela = "MercadoriasObservacoes";
 
             List<CampoBD> listaCampos = [
-                new ("RegistroMercadoria", TipoCampo.Texto, isChave: true),
-                new ("RegistroMercadoriaTamanho", TipoCampo.Inteiro, tamanho: "10", isChave: true),
-                new ("RegistroObservacao", TipoCampo.Texto, isChave: true)];
+                new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroMercadoriaTamanho", TipoCampo.String, tamanhoCampo: "10", isPrimaryKey: true),
+                new ("RegistroObservacao", TipoCampo.Int, isPrimaryKey: true)];
 
             AtualizarTabela(nomeTabela, listaCampos);
         }
@@ -26,9 +26,9 @@ namespace Advanced.Repository
             string nomeTabela = "MercadoriasAdicionais";
 
             List<CampoBD> listaCampos = [
-                new ("RegistroMercadoria", TipoCampo.Texto, isChave: true),
-                new ("RegistroMercadoriaTamanho", TipoCampo.Inteiro, tamanho: "10", isChave: true),
-                new ("RegistroMercadoriaAdicional", TipoCampo.Texto, isChave: true)];
+                new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroMercadoriaTamanho", TipoCampo.String, tamanhoCampo: "10", isPrimaryKey: true),
+                new ("RegistroMercadoriaAdicional", TipoCampo.Int, isPrimaryKey: true)];
 
             AtualizarTabela(nomeTabela, listaCampos);
         }
@@ -38,9 +38,9 @@ namespace Advanced.Repository
             string nomeTabela = "ComandasItensMercadorias";
 
             List<CampoBD> listaCampos = [
-                new ("RegistroComanda", TipoCampo.Texto, isChave: true),
-                new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                new ("RegistroMercadoria", TipoCampo.Texto, isChave: true)];
+                new ("RegistroComanda", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true)];
 
             AtualizarTabela(nomeTabela, listaCampos);
         }
@@ -50,12 +50,12 @@ namespace Advanced.Repository
             string nomeTabela = "ComandasItensComplementos";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroComanda", TipoCampo.Texto, isChave: true),
-                    new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroComplemento", TipoCampo.Texto, isChave: true),
-                    new ("isCobrado", TipoCampo.Texto),
-                    new ("Quantidade", TipoCampo.Texto, valorPadrao: "1"),
-                    new ("ValorComplemento", TipoCampo.Quantidade)
+                    new ("RegistroComanda", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroComplemento", TipoCampo.Int, isPrimaryKey: true),
+                    new ("isCobrado", TipoCampo.Int),
+                    new ("Quantidade", TipoCampo.Int, valorPadrao: "1"),
+                    new ("ValorComplemento", TipoCampo.Decimal)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -66,9 +66,9 @@ namespace Advanced.Repository
             string nomeTabela = "ComandasItensObservacoes";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroComanda", TipoCampo.Texto, isChave: true),
-                    new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroObservacao", TipoCampo.Texto, isChave: true)
+                    new ("RegistroComanda", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroObservacao", TipoCampo.Int, isPrimaryKey: true)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -79,9 +79,9 @@ namespace Advanced.Repository
             string nomeTabela = "DeliverysItensMercadorias";
 
             List<CampoBD> listaCampos = [
-                new ("RegistroDelivery", TipoCampo.Texto, isChave: true),
-                new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                new ("RegistroMercadoria", TipoCampo.Texto, isChave: true)];
+                new ("RegistroDelivery", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true)];
 
             AtualizarTabela(nomeTabela, listaCampos);
         }
@@ -91,12 +91,12 @@ namespace Advanced.Repository
             string nomeTabela = "DeliverysItensComplementos";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroDelivery", TipoCampo.Texto, isChave: true),
-                    new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroComplemento", TipoCampo.Texto, isChave: true),
-                    new ("isCobrado", TipoCampo.Texto),
-                    new ("Quantidade", TipoCampo.Texto, valorPadrao: "1"),
-                    new ("ValorComplemento", TipoCampo.Quantidade)
+                    new ("RegistroDelivery", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroComplemento", TipoCampo.Int, isPrimaryKey: true),
+                    new ("isCobrado", TipoCampo.Int),
+                    new ("Quantidade", TipoCampo.Int, valorPadrao: "1"),
+                    new ("ValorComplemento", TipoCampo.Decimal)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -107,9 +107,9 @@ namespace Advanced.Repository
             string nomeTabela = "DeliverysItensObservacoes";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroDelivery", TipoCampo.Texto, isChave: true),
-                    new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroObservacao", TipoCampo.Texto, isChave: true)
+                    new ("RegistroDelivery", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroObservacao", TipoCampo.Int, isPrimaryKey: true)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -122,35 +122,35 @@ namespace Advanced.Repository
             if (!VerificarExistenciaTabela(Vendas.PedidosDAO.NomeTabelaDeliverys))
             {
                 ExecutarComando("CREATE TABLE Deliverys (CodigoDelivery int AUTO_INCREMENT, PRIMARY KEY (CodigoDelivery)) ENGINE = MyISAM", TipoComando.ExecuteNonQuery);
-                ListaCamposExistentes.Add(new("codigodelivery", TipoCampo.Texto) { NomeTabela = "deliverys" });
+                ListaCamposExistentes.Add(new("codigodelivery", TipoCampo.Int) { NomeTabela = "deliverys" });
             }
             #endregion
 
-            List<CampoBD> listaCampos = [new ("CodigoDelivery", TipoCampo.Texto, isChave: true, isAutoIncremento: true),
-                new ("DataHoraDelivery", TipoCampo.DataHora),
-                new ("RegistroUsuario", TipoCampo.Texto),
-                new ("RegistroEntidade", TipoCampo.Texto),
-                new ("isOnline", TipoCampo.Texto),
-                new ("RegistroFormaPagamento", TipoCampo.Texto),
-                new ("Bandeira", TipoCampo.Inteiro, tamanho: "2"),
-                new ("CnpjCredenciadora", TipoCampo.Inteiro, tamanho: "14"),
-                new ("Troco", TipoCampo.Quantidade),
-                new ("ValorTroco", TipoCampo.Quantidade),
-                new ("DataHoraEntrega", TipoCampo.DataHora, isNulo: true),
-                new ("HoraEntrega", TipoCampo.Inteiro, tamanho: "5"),
-                new ("RegistroOperadora", TipoCampo.Texto),
-                new ("RegistroPedidoZTR", TipoCampo.Texto),
-                new ("NomeEndereco", TipoCampo.Inteiro, tamanho: "250"),
-                new ("Bairro", TipoCampo.Inteiro, tamanho: "100"),
-                new ("Complemento", TipoCampo.Inteiro, tamanho: "1000"),
-				new ("CEP", TipoCampo.Inteiro, tamanho: "10"),
-				new ("Numero", TipoCampo.Inteiro, tamanho: "10"),
-				new ("RegistroCidade", TipoCampo.Texto),
-				new ("TaxaEntrega", TipoCampo.Quantidade),
-				new ("isRetiradaEstabelecimento", TipoCampo.Texto),
-				new ("RegistroEntregador", TipoCampo.Texto),
-				new ("CPFCNPJCliente", TipoCampo.Inteiro, tamanho: "14"),
-				new ("RegistroNotaFiscal", TipoCampo.Texto)
+            List<CampoBD> listaCampos = [new ("CodigoDelivery", TipoCampo.Int, isPrimaryKey: true, isAutoIncrement: true),
+                new ("DataHoraDelivery", TipoCampo.DateTime),
+                new ("RegistroUsuario", TipoCampo.Int),
+                new ("RegistroEntidade", TipoCampo.Int),
+                new ("isOnline", TipoCampo.Int),
+                new ("RegistroFormaPagamento", TipoCampo.Int),
+                new ("Bandeira", TipoCampo.String, tamanhoCampo: "2"),
+                new ("CnpjCredenciadora", TipoCampo.String, tamanhoCampo: "14"),
+                new ("Troco", TipoCampo.Decimal),
+                new ("ValorTroco", TipoCampo.Decimal),
+                new ("DataHoraEntrega", TipoCampo.DateTime, isNulo: true),
+                new ("HoraEntrega", TipoCampo.String, tamanhoCampo: "5"),
+                new ("RegistroOperadora", TipoCampo.Int),
+                new ("RegistroPedidoZTR", TipoCampo.Int),
+                new ("NomeEndereco", TipoCampo.String, tamanhoCampo: "250"),
+                new ("Bairro", TipoCampo.String, tamanhoCampo: "100"),
+                new ("Complemento", TipoCampo.String, tamanhoCampo: "1000"),
+				new ("CEP", TipoCampo.String, tamanhoCampo: "10"),
+				new ("Numero", TipoCampo.String, tamanhoCampo: "10"),
+				new ("RegistroCidade", TipoCampo.Int),
+				new ("TaxaEntrega", TipoCampo.Decimal),
+				new ("isRetiradaEstabelecimento", TipoCampo.Int),
+				new ("RegistroEntregador", TipoCampo.Int),
+				new ("CPFCNPJCliente", TipoCampo.String, tamanhoCampo: "14"),
+				new ("RegistroNotaFiscal", TipoCampo.Int)
 			];
 
             AtualizarTabela(Vendas.PedidosDAO.NomeTabelaDeliverys, listaCampos);
@@ -161,21 +161,21 @@ namespace Advanced.Repository
             string nomeTabela = "DeliverysItens";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroDelivery", TipoCampo.Texto, isChave: true),
-                    new ("CodigoItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroMercadoria", TipoCampo.Texto),
-                    new ("RegistroTamanho", TipoCampo.Inteiro, tamanho: "10"),
-                    new ("Quantidade", TipoCampo.Quantidade, tamanho: "15,3"),
-                    new ("Preco", TipoCampo.Quantidade, tamanho: "15,3"),
-                    new ("DataHoraItem", TipoCampo.DataHora),
-                    new ("RegistroUsuario", TipoCampo.Texto),
-                    new ("Observacao", TipoCampo.Inteiro, tamanho: "250"),
-                    new ("NomeCliente", TipoCampo.Inteiro, tamanho: "100"),
-                    new ("DataHoraExclusao", TipoCampo.DataHora, isNulo: true),
-                    new ("RegistroUsuarioExclusao", TipoCampo.Texto),
-					new ("Acrescimo", TipoCampo.Quantidade),
-					new ("DataHoraImpressao", TipoCampo.DataHora, isNulo: true),
-					new ("DataHoraImpressaoExclusao", TipoCampo.DataHora, isNulo: true)
+                    new ("RegistroDelivery", TipoCampo.Int, isPrimaryKey: true),
+                    new ("CodigoItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroMercadoria", TipoCampo.Int),
+                    new ("RegistroTamanho", TipoCampo.String, tamanhoCampo: "10"),
+                    new ("Quantidade", TipoCampo.Decimal, tamanhoCampo: "15,3"),
+                    new ("Preco", TipoCampo.Decimal, tamanhoCampo: "15,3"),
+                    new ("DataHoraItem", TipoCampo.DateTime),
+                    new ("RegistroUsuario", TipoCampo.Int),
+                    new ("Observacao", TipoCampo.String, tamanhoCampo: "250"),
+                    new ("NomeCliente", TipoCampo.String, tamanhoCampo: "100"),
+                    new ("DataHoraExclusao", TipoCampo.DateTime, isNulo: true),
+                    new ("RegistroUsuarioExclusao", TipoCampo.Int),
+					new ("Acrescimo", TipoCampo.Decimal),
+					new ("DataHoraImpressao", TipoCampo.DateTime, isNulo: true),
+					new ("DataHoraImpressaoExclusao", TipoCampo.DateTime, isNulo: true)
 				];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -186,10 +186,10 @@ namespace Advanced.Repository
             string nomeTabela = "SaidasItensMercadorias";
 
             List<CampoBD> listaCampos = [
-                new ("RegistroSaida", TipoCampo.Texto, isChave: true),
-                new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                new ("RegistroMercadoria", TipoCampo.Texto, isChave: true),
-                new ("Observacao", TipoCampo.Inteiro, tamanho: "250")];
+                new ("RegistroSaida", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+                new ("Observacao", TipoCampo.String, tamanhoCampo: "250")];
 
             AtualizarTabela(nomeTabela, listaCampos);
         }
@@ -199,13 +199,13 @@ namespace Advanced.Repository
             string nomeTabela = "SaidasItensComplementos";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroSaida", TipoCampo.Texto, isChave: true),
-                    new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroMercadoria", TipoCampo.Texto, isChave: true),
-                    new ("RegistroComplemento", TipoCampo.Texto, isChave: true),
-                    new ("isCobrado", TipoCampo.Texto),
-                    new ("Quantidade", TipoCampo.Texto, valorPadrao: "1"),
-                    new ("ValorComplemento", TipoCampo.Quantidade)
+                    new ("RegistroSaida", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroComplemento", TipoCampo.Int, isPrimaryKey: true),
+                    new ("isCobrado", TipoCampo.Int),
+                    new ("Quantidade", TipoCampo.Int, valorPadrao: "1"),
+                    new ("ValorComplemento", TipoCampo.Decimal)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -216,10 +216,10 @@ namespace Advanced.Repository
             string nomeTabela = "SaidasItensObservacoes";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroSaida", TipoCampo.Texto, isChave: true),
-                    new ("RegistroItem", TipoCampo.Texto, isChave: true),
-                    new ("RegistroMercadoria", TipoCampo.Texto, isChave: true),
-                    new ("RegistroObservacao", TipoCampo.Texto, isChave: true)
+                    new ("RegistroSaida", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroItem", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroMercadoria", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroObservacao", TipoCampo.Int, isPrimaryKey: true)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -230,9 +230,9 @@ namespace Advanced.Repository
             string nomeTabela = "RegistrosSincronizacao";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroUsuario", TipoCampo.Texto, isChave: true),
-                    new ("NomeTabela", TipoCampo.Inteiro, tamanho: "50", isChave: true),
-                    new ("Registros", TipoCampo.TextoLongo)
+                    new ("RegistroUsuario", TipoCampo.Int, isPrimaryKey: true),
+                    new ("NomeTabela", TipoCampo.String, tamanhoCampo: "50", isPrimaryKey: true),
+                    new ("Registros", TipoCampo.LongText)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -243,12 +243,12 @@ namespace Advanced.Repository
             string nomeTabela = "PromocoesDias";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroPromocao", TipoCampo.Texto, isChave: true),
-                    new ("DiaSemana", TipoCampo.Texto, isChave: true),
-                    new ("HoraInicioPeriodo1", TipoCampo.Inteiro, tamanho: "5"),
-                    new ("HoraFimPeriodo1", TipoCampo.Inteiro, tamanho: "5"),
-                    new ("HoraInicioPeriodo2", TipoCampo.Inteiro, tamanho: "5"),
-                    new ("HoraFimPeriodo2", TipoCampo.Inteiro, tamanho: "5")
+                    new ("RegistroPromocao", TipoCampo.Int, isPrimaryKey: true),
+                    new ("DiaSemana", TipoCampo.Int, isPrimaryKey: true),
+                    new ("HoraInicioPeriodo1", TipoCampo.String, tamanhoCampo: "5"),
+                    new ("HoraFimPeriodo1", TipoCampo.String, tamanhoCampo: "5"),
+                    new ("HoraInicioPeriodo2", TipoCampo.String, tamanhoCampo: "5"),
+                    new ("HoraFimPeriodo2", TipoCampo.String, tamanhoCampo: "5")
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);
@@ -259,8 +259,8 @@ namespace Advanced.Repository
             string nomeTabela = "FormasPagamentoOperadoras";
 
             List<CampoBD> listaCampos = [
-                    new ("RegistroFormaPagamento", TipoCampo.Texto, isChave: true),
-                    new ("RegistroOperadora", TipoCampo.Texto, isChave: true)
+                    new ("RegistroFormaPagamento", TipoCampo.Int, isPrimaryKey: true),
+                    new ("RegistroOperadora", TipoCampo.Int, isPrimaryKey: true)
                 ];
 
             AtualizarTabela(nomeTabela, listaCampos);

@@ -3,25 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Configuracoes;
-using Advanced.Domain.Entities.Configuracoes.TaxaEntrega;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.Produtos;
-using Advanced.Domain.Entities.Produtos.Bebida;
-using Advanced.Domain.Entities.Reservas;
-using Advanced.Domain.Entities.ServiceApp;
 using Advanced.Domain.Entities.Servidor;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
-using Advanced.Repository.Configuracoes.TaxaEntrega;
 using Advanced.Repository.Fiscal;
-using Advanced.Repository.MesasEntrega;
-using Advanced.Repository.PDV.Administrativo;
-using Advanced.Repository.Produtos.Bebida;
-using Advanced.Repository.Reservas;
-using NFe.Servicos;
-using NFe.Utils;
 
 namespace Advanced.Repository
 {
@@ -200,7 +187,7 @@ namespace Advanced.Repository
 
                 Auxiliar.AtualizarLoading("Importando CSTs...");
 
-                List<CST> listaCSTs = Auxiliar.Deserializar<List<CST>>(File.ReadAllText(path: PathImportacao + "\\csts.json", System.Text.Encoding.GetEncoding(name: "iso-8859-1")));
+                List<CST> listaCSTs = Auxiliar.Deserializar<List<CST>>(File.ReadAllText(path: Path.Combine(PathImportacao, "csts.json"), System.Text.Encoding.GetEncoding(name: "iso-8859-1")));
                 foreach (CST cst in listaCSTs)
                 {
                     Auxiliar.AtualizarLoading($"Importando CSTs ({listaCSTs.IndexOf(cst) + 1}/{listaCSTs.Count})...");
@@ -208,8 +195,8 @@ namespace Advanced.Repository
                 }
 
                 //deleta o backup do servidor como os dados são importados do proprio
-                if (File.Exists(PathImportacao + "\\csts.json") && !Parametros.IsDebug)
-                    File.Delete(PathImportacao + "\\csts.json");
+                if (File.Exists(Path.Combine(PathImportacao, "csts.json")) && !Parametros.IsDebug)
+                    File.Delete(Path.Combine(PathImportacao, "csts.json"));
             }
             catch (Exception ex)
             {
@@ -226,7 +213,7 @@ namespace Advanced.Repository
 
                 Auxiliar.AtualizarLoading("Importando CFOPs...");
 
-                List<CFOP> listaCFOPs = Auxiliar.Deserializar<List<CFOP>>(File.ReadAllText(path: PathImportacao + "\\cfops.json", System.Text.Encoding.GetEncoding(name: "iso-8859-1")));
+                List<CFOP> listaCFOPs = Auxiliar.Deserializar<List<CFOP>>(File.ReadAllText(path: Path.Combine(PathImportacao, "cfops.json"), System.Text.Encoding.GetEncoding(name: "iso-8859-1")));
                 foreach (CFOP cfop in listaCFOPs)
                 {
                     Auxiliar.AtualizarLoading($"Importando CFOPs ({listaCFOPs.IndexOf(cfop) + 1}/{listaCFOPs.Count})...");
@@ -234,8 +221,8 @@ namespace Advanced.Repository
                 }
 
                 //deleta o backup do servidor como os dados são importados do proprio
-                if (File.Exists(PathImportacao + "\\cfops.json") && !Parametros.IsDebug)
-                    File.Delete(PathImportacao + "\\cfops.json");
+                if (File.Exists(Path.Combine(PathImportacao, "cfops.json")) && !Parametros.IsDebug)
+                    File.Delete(Path.Combine(PathImportacao, "cfops.json"));
             }
             catch (Exception ex)
             {
@@ -252,7 +239,7 @@ namespace Advanced.Repository
 
                 Auxiliar.AtualizarLoading("Importando Impostos...");
 
-                List<NCMCESTUnidade> listaNCMsCESTsUnidades = Auxiliar.Deserializar<List<NCMCESTUnidade>>(File.ReadAllText(path: PathImportacao + "\\ncmscestsunidades.json", System.Text.Encoding.GetEncoding(name: "iso-8859-1")));
+                List<NCMCESTUnidade> listaNCMsCESTsUnidades = Auxiliar.Deserializar<List<NCMCESTUnidade>>(File.ReadAllText(path: Path.Combine(PathImportacao, "ncmscestsunidades.json"), System.Text.Encoding.GetEncoding(name: "iso-8859-1")));
 
                 _ = ExecutarComando("TRUNCATE TABLE " + NCMsCESTsUnidadesDAO.NomeTabela);
 
@@ -264,8 +251,8 @@ namespace Advanced.Repository
                 }
 
                 //deleta o backup do servidor como os dados são importados do proprio
-                if (File.Exists(PathImportacao + "\\ncmscestsunidades.json") && !Parametros.IsDebug)
-                    File.Delete(PathImportacao + "\\ncmscestsunidades.json");
+                if (File.Exists(Path.Combine(PathImportacao, "ncmscestsunidades.json")) && !Parametros.IsDebug)
+                    File.Delete(Path.Combine(PathImportacao, "ncmscestsunidades.json"));
             }
             catch (Exception ex)
             {

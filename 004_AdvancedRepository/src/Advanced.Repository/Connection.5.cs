@@ -52,31 +52,31 @@ namespace Advanced.Repository
                                                     {
                                                         NomeOperacao = "Venda",
                                                         CFOP = new CFOP { CodigoCFOP = 5102 },
-                                                        FinalidadeNF = Operacao.Finalidade.NFNormal,
-                                                        TipoOperacao = Operacao.Tipo.SaidaVenda
+                                                        FinalidadeNF = Operacao.Finalidade.Normal,
+                                                        TipoOperacao = Operacao.Tipo.Saida
                                                     };
 
                     Operacao operCompra = new Operacao
                                                      {
                                                          NomeOperacao = "Compra",
                                                          CFOP = new CFOP { CodigoCFOP = 1102 },
-                                                         FinalidadeNF = Operacao.Finalidade.NFNormal,
-                                                         TipoOperacao = Operacao.Tipo.EntradaCompra
+                                                         FinalidadeNF = Operacao.Finalidade.Normal,
+                                                         TipoOperacao = Operacao.Tipo.Entrada
                                                      };
 
                     Operacao operUsoConsumo = new Operacao
                                                          {
                                                              NomeOperacao = "Compra pra uso e consumo",
                                                              CFOP = new CFOP { CodigoCFOP = 1556 },
-                                                             FinalidadeNF = Operacao.Finalidade.NFNormal,
-                                                             TipoOperacao = Operacao.Tipo.EntradaCompra
+                                                             FinalidadeNF = Operacao.Finalidade.Normal,
+                                                             TipoOperacao = Operacao.Tipo.Entrada
                                                          };
                     Operacao operDevolCompra = new Operacao
                                                           {
                                                               NomeOperacao = "Devolução de Compra",
                                                               CFOP = new CFOP { CodigoCFOP = 5202 },
-                                                              FinalidadeNF = Operacao.Finalidade.NFDevolucao,
-                                                              TipoOperacao = Operacao.Tipo.SaidaVenda
+                                                              FinalidadeNF = Operacao.Finalidade.Devolucao,
+                                                              TipoOperacao = Operacao.Tipo.Saida
                                                           };
                     if (Fiscal.OperacoesDAO.ListarMin().Count == 0)
                     {
@@ -113,7 +113,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1101 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1556 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "102" };
@@ -123,10 +123,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "00" };
@@ -136,10 +136,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "00" };
@@ -149,7 +149,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
                     }
                     #endregion
@@ -163,7 +163,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1102 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1556 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "102" };
@@ -173,10 +173,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "00" };
@@ -186,10 +186,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "00" };
@@ -199,7 +199,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
                     }
 
@@ -214,7 +214,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1401 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1556 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "500" };
@@ -224,10 +224,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "60" };
@@ -237,10 +237,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "00" };
@@ -250,7 +250,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
 
@@ -267,7 +267,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1403 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1556 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "500" };
@@ -277,10 +277,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "60" };
@@ -290,10 +290,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "00" };
@@ -303,7 +303,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
 
@@ -320,7 +320,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1101 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1556 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "300" };
@@ -330,10 +330,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "40" };
@@ -343,10 +343,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "40" };
@@ -356,7 +356,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
                     }
@@ -372,7 +372,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1102 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1556 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "300" };
@@ -382,10 +382,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "40" };
@@ -395,10 +395,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "40" };
@@ -408,7 +408,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
                     }
@@ -424,7 +424,7 @@ namespace Advanced.Repository
                         operCompra.CFOP = new CFOP { CodigoCFOP = 1403 };
                         operUsoConsumo.CFOP = new CFOP { CodigoCFOP = 1407 };
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operVenda;
                         imposto.CFOP = operVenda.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "500" };
@@ -434,10 +434,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operCompra;
                         imposto.CFOP = operCompra.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "60" };
@@ -447,10 +447,10 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaFisica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Fisica;
                         imposto.Operacao = operUsoConsumo;
                         imposto.CFOP = operUsoConsumo.CFOP;
                         imposto.ICMSCST = new CST { CodigoCST = "90" };
@@ -460,7 +460,7 @@ namespace Advanced.Repository
 
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
 
-                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.PessoaJuridica;
+                        imposto.PessoaFisicaJuridica = Imposto.Pessoa.Juridica;
                         Fiscal.ImpostosDAO.Gravar(imposto, true);
                     }
                     #endregion

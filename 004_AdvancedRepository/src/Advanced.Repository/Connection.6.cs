@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using MySqlConnector;
 using System.Collections.Generic;
 

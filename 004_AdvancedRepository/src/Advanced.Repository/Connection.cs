@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
@@ -28,7 +28,7 @@ namespace Advanced.Repository
             bool retorno = false;
             try
             {
-                diretorio = $"{diretorio}\\{Conexao.GetInstance().BancoDados}_{DateTime.Now:yyyy-MM-dd}.sql";
+                diretorio = Path.Combine(diretorio, $"{Conexao.GetInstance().BancoDados}_{DateTime.Now:yyyy-MM-dd}.sql");
                 if (File.Exists(diretorio))
                 {
                     File.Delete(diretorio);
@@ -102,7 +102,7 @@ namespace Advanced.Repository
         /// <para>>>ExecuteScalar: Execução uma única coluna de retortno. Ex.: SELECT COUNT(nome) FROM Cidades</para>
         /// <para>>>ExecuteDataTable: Execução de de comandos que retornem várias colunas e vários registros.</para>
         /// </summary>
-        public static object ExecutarComando(string strComando, TipoComando tipoComando, bool isNoDB = false)
+        public static object ExecutarComando(string strComando, TipoComando tipoComando = TipoComando.ExecuteDataTable, bool isNoDB = false)
         {
             object objRetorno = null;
             MySqlConnection cnn = new MySqlConnection(Conexao.GetStringConnection(!isNoDB) + "Allow User Variables=True");

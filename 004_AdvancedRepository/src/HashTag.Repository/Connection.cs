@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Functions;
 using MySqlBackupNetProj;
 using System;
@@ -20,8 +20,8 @@ namespace Advanced.Repository
 
             List<CampoBD> oCamposBD =
             [
-                new CampoBD("RegistroImposto", TipoCampo.String, "", true, false, false),
-                new CampoBD("RegistroGrupoFiscal", TipoCampo.String, "", true, false, false),
+                new CampoBD("RegistroImposto", TipoCampo.Int, "", true, false, false),
+                new CampoBD("RegistroGrupoFiscal", TipoCampo.Int, "", true, false, false),
             ];
 
             AtualizarTabela(nomeTabela, oCamposBD);
@@ -35,10 +35,10 @@ namespace Advanced.Repository
 
             List<CampoBD> oCamposBD =
             [
-                new CampoBD("RegistroMercadoria", TipoCampo.String, "", true, false, false),
-                new CampoBD("RegistroTamanho", TipoCampo.Int, "10", true, false, false),
-                new CampoBD("RegistroMercadoriaInsumo", TipoCampo.String, "", true, false, false),
-                new CampoBD("RegistroTamanhoInsumo", TipoCampo.Int, "10", true, false, false),
+                new CampoBD("RegistroMercadoria", TipoCampo.Int, "", true, false, false),
+                new CampoBD("RegistroTamanho", TipoCampo.String, "10", true, false, false),
+                new CampoBD("RegistroMercadoriaInsumo", TipoCampo.Int, "", true, false, false),
+                new CampoBD("RegistroTamanhoInsumo", TipoCampo.String, "10", true, false, false),
                 new CampoBD("Quantidade", TipoCampo.Decimal, "15,3", false, false, false),
             ];
 
@@ -53,21 +53,21 @@ namespace Advanced.Repository
 
             List<CampoBD> oCamposBD =
             [
-                new CampoBD("CodigoAbatimento", TipoCampo.String, "", true, true, false),
-                new CampoBD("RegistroFinalizacao", TipoCampo.String, "", false, false, false),
+                new CampoBD("CodigoAbatimento", TipoCampo.Int, "", true, true, false),
+                new CampoBD("RegistroFinalizacao", TipoCampo.Int, "", false, false, false),
                 new CampoBD("DataHoraAbatimento", TipoCampo.DateTime, "", false, false, false),
                 new CampoBD("DataHoraFinalizacao", TipoCampo.DateTime, "", false, false, true),
                 new CampoBD("DataHoraExclusao", TipoCampo.DateTime, "", false, false, true),
-                new CampoBD("RegistroUsuarioExclusao", TipoCampo.String, "", false, false, true),
-                new CampoBD("NomeCliente", TipoCampo.Int, "100", false, false, false),
-                new CampoBD("RegistroFormaPagamento", TipoCampo.String, "", false, false, false),
+                new CampoBD("RegistroUsuarioExclusao", TipoCampo.Int, "", false, false, true),
+                new CampoBD("NomeCliente", TipoCampo.String, "100", false, false, false),
+                new CampoBD("RegistroFormaPagamento", TipoCampo.Int, "", false, false, false),
                 new CampoBD("ValorAbatido", TipoCampo.Decimal, "", false, false, false),
                 new CampoBD("ValorTotalPedido", TipoCampo.Decimal, "", false, false, false),
-                new CampoBD("RegistroUsuario", TipoCampo.String, "", false, false, false),
-                new CampoBD("RegistroSaida", TipoCampo.String, "", false, false, false),
-                new CampoBD("TipoFinalizacao", TipoCampo.String, "", false, false, false),
-                new CampoBD("isConcluido", TipoCampo.String, "", false, false, false),
-                new CampoBD("isRetirarNoLocal", TipoCampo.String, "", false, false, false),
+                new CampoBD("RegistroUsuario", TipoCampo.Int, "", false, false, false),
+                new CampoBD("RegistroSaida", TipoCampo.Int, "", false, false, false),
+                new CampoBD("TipoFinalizacao", TipoCampo.Int, "", false, false, false),
+                new CampoBD("isConcluido", TipoCampo.Int, "", false, false, false),
+                new CampoBD("isRetirarNoLocal", TipoCampo.Int, "", false, false, false),
             ];
 
             AtualizarTabela(nomeTabela, oCamposBD);
@@ -83,11 +83,11 @@ namespace Advanced.Repository
 
             List<CampoBD> oCamposBD =
             [
-                new CampoBD("CodigoAbatimentoFinalizado", TipoCampo.String, "", true, true, false),
-                new CampoBD("RegistroAbatimento", TipoCampo.String, "", false, false, false),
-                new CampoBD("RegistroSaida", TipoCampo.String, "", false, false, false),
+                new CampoBD("CodigoAbatimentoFinalizado", TipoCampo.Int, "", true, true, false),
+                new CampoBD("RegistroAbatimento", TipoCampo.Int, "", false, false, false),
+                new CampoBD("RegistroSaida", TipoCampo.Int, "", false, false, false),
                 new CampoBD("ValorPago", TipoCampo.Decimal, "", false, false, false),
-                new CampoBD("isConcluido", TipoCampo.String, "", false, false, false),
+                new CampoBD("isConcluido", TipoCampo.Int, "", false, false, false),
             ];
 
             AtualizarTabela(nomeTabela, oCamposBD);

@@ -4,7 +4,7 @@ using System.Data;
 using System.IO;
 using System.IO.Compression;
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Estoque;
@@ -24,21 +24,21 @@ namespace Advanced.Repository
             string cTabela = "EnvioDocumentosFiscais";
             List<CampoBD> campos = new List<CampoBD>
             {
-                new CampoBD("CodigoEnvioFiscal", TipoCampo.INTEIRO, "", true, true),
-                new CampoBD("EnviadoEm", TipoCampo.DATAHORA, "", false, false, true),
-                new CampoBD("GeradoEm", TipoCampo.DATAHORA, "", false, false, true),
-                new CampoBD("MesReferencia", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesNFeAutorizadas", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesNFCeAutorizadas", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesNFeCanceladas", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesNFCeCanceladas", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesNFeInutilizadas", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesNFCeInutilizadas", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesXmlsNFe", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesXmlsNFCe", TipoCampo.INTEIRO, ""),
-                new CampoBD("QuantidadesXmlsFornecedor", TipoCampo.INTEIRO, ""),
-                new CampoBD("TotalNFe", TipoCampo.DECIMAL, ""),
-                new CampoBD("TotalNFCe", TipoCampo.DECIMAL, "")
+                new CampoBD("CodigoEnvioFiscal", TipoCampo.Int, "", true, true),
+                new CampoBD("EnviadoEm", TipoCampo.DateTime, "", false, false, true),
+                new CampoBD("GeradoEm", TipoCampo.DateTime, "", false, false, true),
+                new CampoBD("MesReferencia", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesNFeAutorizadas", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesNFCeAutorizadas", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesNFeCanceladas", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesNFCeCanceladas", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesNFeInutilizadas", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesNFCeInutilizadas", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesXmlsNFe", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesXmlsNFCe", TipoCampo.Int, ""),
+                new CampoBD("QuantidadesXmlsFornecedor", TipoCampo.Int, ""),
+                new CampoBD("TotalNFe", TipoCampo.Decimal, ""),
+                new CampoBD("TotalNFCe", TipoCampo.Decimal, "")
             };
             AtualizarTabela(cTabela, campos);
         }
@@ -48,9 +48,9 @@ namespace Advanced.Repository
             string cTabela = "ManifestosDestinatario";
             List<CampoBD> campos = new List<CampoBD>
             {
-                new CampoBD("CodigoManifestacao", TipoCampo.INTEIRO, "", true, false),
-                new CampoBD("Retorno", TipoCampo.VARCHAR, "", false, false),
-                new CampoBD("DataHoraConsulta", TipoCampo.DATAHORA, "", false, false)
+                new CampoBD("CodigoManifestacao", TipoCampo.Int, "", true, true),
+                new CampoBD("Retorno", TipoCampo.Text, "", false, false),
+                new CampoBD("DataHoraConsulta", TipoCampo.DateTime, "", false, false)
             };
             AtualizarTabela(cTabela, campos);
         }
@@ -330,7 +330,7 @@ namespace Advanced.Repository
         {
             try
             {
-                PathImportacao = AppDomain.CurrentDomain.BaseDirectory + "\\Downloads";
+                PathImportacao = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloads");
 
                 if (Directory.GetFiles(PathImportacao).Length == 0)
                     throw new InvalidOperationException("Arquivos de importação não Encontrados");

@@ -2,7 +2,7 @@ using Advanced.Core.Vendas;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;

@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
 using MahApps.Metro.Controls;
 using System;

@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Enums.Financeiro;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +8,7 @@ namespace Advanced.Domain.Entities.Estoque
 {
     public class Saida
     {
-        [CampoBD("CodigoSaida", TipoCampo.Int, ChavePrimaria: true, isIdentidade: true)]
+        [CampoBD("CodigoSaida", TipoCampo.Int, isPrimaryKey: true, isAutoIncrement: true)]
         public int CodigoSaida { get; set; }
 
         [CampoBD("TipoSaida", TipoCampo.Int)]
@@ -23,7 +23,7 @@ namespace Advanced.Domain.Entities.Estoque
         [CampoBD("DataHoraSaida", TipoCampo.DateTime)]
         public DateTime DataHoraSaida { get; set; } = DateTime.MinValue;
 
-        [CampoBD("Observacao", TipoCampo.String, Tamanho: "250")]
+        [CampoBD("Observacao", TipoCampo.String, tamanhoCampo: "250")]
         public string Observacao { get; set; } = string.Empty;
 
         public decimal QuantidadeItens { get; set; }
@@ -37,7 +37,7 @@ namespace Advanced.Domain.Entities.Estoque
         [CampoBD("isAlimentare", TipoCampo.Int)]
         public bool isAlimentare { get; set; }
 
-        [CampoBD("DataHoraExclusao", TipoCampo.DateTime, PodeSerNulo: true)]
+        [CampoBD("DataHoraExclusao", TipoCampo.DateTime, isNulo: true)]
         public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
 
         [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int)]
@@ -59,7 +59,7 @@ namespace Advanced.Domain.Entities.Estoque
         [CampoBD("RegistroEntregador", TipoCampo.Int)]
         public EntidadeMin Entregador { get; set; } = new EntidadeMin();
 
-        [CampoBD("DataHoraEntrega", TipoCampo.DateTime, PodeSerNulo: true)]
+        [CampoBD("DataHoraEntrega", TipoCampo.DateTime, isNulo: true)]
         public DateTime DataHoraEntrega { get; set; } = DateTime.MinValue;
 
         [CampoBD("RegistroPedidoZTR", TipoCampo.Int)]
@@ -81,7 +81,7 @@ namespace Advanced.Domain.Entities.Estoque
 
         public class Item
         {
-            [CampoBD("CodigoItem", TipoCampo.Int, ChavePrimaria: true)]
+            [CampoBD("CodigoItem", TipoCampo.Int, isPrimaryKey: true)]
             public int CodigoItem { get; set; }
 
             [CampoBD("Quantidade", TipoCampo.Decimal)]
@@ -116,19 +116,19 @@ namespace Advanced.Domain.Entities.Estoque
 
             public bool IsExcluido { get; set; }
 
-            [CampoBD("Online", TipoCampo.Bit)]
+            [CampoBD("Online", TipoCampo.Boolean)]
             public bool Online { get; set; }
 
-            [CampoBD("RegistroSaida", TipoCampo.Int, ChavePrimaria: true)]
+            [CampoBD("RegistroSaida", TipoCampo.Int, isPrimaryKey: true)]
             public Saida Saida { get; set; } = new Saida();
 
             [CampoBD("RegistroMercadoria", TipoCampo.Int)]
             public Mercadoria Mercadoria { get; set; } = new Mercadoria();
 
-            [CampoBD("RegistroTamanho", TipoCampo.String, Tamanho: "10")]
+            [CampoBD("RegistroTamanho", TipoCampo.String, tamanhoCampo: "10")]
             public string RegistroTamanho { get; set; } = string.Empty;
 
-            [CampoBD("Observacao", TipoCampo.String, Tamanho: "250")]
+            [CampoBD("Observacao", TipoCampo.String, tamanhoCampo: "250")]
             public string Observacao { get; set; } = string.Empty;
 
             [CampoBD("RegistroUsuario", TipoCampo.Int)]
@@ -140,10 +140,10 @@ namespace Advanced.Domain.Entities.Estoque
 
             public List<Observacao> Observacoes { get; set; } = new List<Observacao>();
             
-            [CampoBD("DataHoraImpressao", TipoCampo.DateTime, PodeSerNulo: true)]
+            [CampoBD("DataHoraImpressao", TipoCampo.DateTime, isNulo: true)]
             public DateTime DataHoraImpressao { get; set; } = DateTime.MinValue;
 
-            [CampoBD("DataHoraExclusao", TipoCampo.DateTime, PodeSerNulo: true)]
+            [CampoBD("DataHoraExclusao", TipoCampo.DateTime, isNulo: true)]
             public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
 
             [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int)]

@@ -1,4 +1,4 @@
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System;
 
 namespace Advanced.Domain.Entities.Financeiro

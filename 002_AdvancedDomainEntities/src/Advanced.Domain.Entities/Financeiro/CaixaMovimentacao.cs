@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Estoque;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System;
 
 namespace Advanced.Domain.Entities.Financeiro

@@ -1,5 +1,5 @@
 using System;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 namespace Advanced.Domain.Entities.Financeiro
 {
     public partial class ContaMin

@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities.Cadastros;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System;
 
 namespace Advanced.Domain.Entities.Financeiro

@@ -1,5 +1,5 @@
 using System;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Domain.Entities.Cadastros;
 namespace Advanced.Domain.Entities.Fiscal
 {

@@ -152,19 +152,19 @@ namespace Advanced.Domain.Entities
         [CampoBD(nameof(IsEnvioNotaOffline), TipoCampo.Int)]
         public bool IsEnvioNotaOffline { get; set; }
 
-        [CampoBD(nameof(IsImprimirDanfceMinimo), TipoCampo.Bit)]
+        [CampoBD(nameof(IsImprimirDanfceMinimo), TipoCampo.Boolean)]
         public bool IsImprimirDanfceMinimo { get; set; }
 
         [CampoBD(nameof(CouvertArtistico), TipoCampo.Decimal)]
         public decimal CouvertArtistico { get; set; }
 
-        [CampoBD(nameof(ImprimirConferenciaDeliveryAutomaticamente), TipoCampo.Bit, "", false, false, false, "1")]
+        [CampoBD(nameof(ImprimirConferenciaDeliveryAutomaticamente), TipoCampo.Boolean, "", false, false, false, "1")]
         public bool ImprimirConferenciaDeliveryAutomaticamente { get; set; }
 
-        [CampoBD(nameof(ExportarNotasCanceladas), TipoCampo.Bit)]
+        [CampoBD(nameof(ExportarNotasCanceladas), TipoCampo.Boolean)]
         public bool ExportarNotasCanceladas { get; set; }
 
-        [CampoBD(nameof(PossuiIntegracoes), TipoCampo.Bit)]
+        [CampoBD(nameof(PossuiIntegracoes), TipoCampo.Boolean)]
         public bool PossuiIntegracoes { get; set; }
 
         [CampoBD(nameof(useNT2015_2), TipoCampo.Int)]
@@ -208,10 +208,10 @@ namespace Advanced.Domain.Entities
         [CampoBD(nameof(DataHoraUltimoAcesso), TipoCampo.String, "50")]
         public string DataHoraUltimoAcesso { get; set; } = string.Empty;
 
-        [CampoBD(nameof(Logomarca), TipoCampo.LongBlob)]
+        [CampoBD(nameof(Logomarca), TipoCampo.Longblob)]
         public string Logomarca { get; set; } = string.Empty;
 
-        [CampoBD(nameof(Capa), TipoCampo.LongBlob)]
+        [CampoBD(nameof(Capa), TipoCampo.Longblob)]
         public string Capa { get; set; } = string.Empty;
 
         [CampoBD("RegistroTabelaPrecoPadrao", TipoCampo.Int, "", false, false, false, "1")]

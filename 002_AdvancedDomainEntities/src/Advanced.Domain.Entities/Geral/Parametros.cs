@@ -1,5 +1,4 @@
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Transmissao;
 
 namespace Advanced.Domain.Entities
 {

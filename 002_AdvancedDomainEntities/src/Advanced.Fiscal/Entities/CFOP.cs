@@ -1,4 +1,4 @@
-using Advanced.Domain.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 
 namespace Advanced.Domain.Entities.Fiscal
 {

@@ -1,4 +1,4 @@
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Domain.Entities.Fiscal;
 
 namespace Advanced.Domain.Entities.Cadastros
@@ -56,7 +56,7 @@ namespace Advanced.Domain.Entities.Cadastros
         public int QuantidadeMaximaMercadoriasAdicionais { get; set; } = 1;
 
         [CampoBD("TipoCobrancaMercadoriasAdicionais", TipoCampo.Int, "", false, false, false, "1")]
-        public TipoCobrancaMercadoriasAdicionais TipoCobrancaMercadoriasAdicionais { get; set; } = TipoCobrancaMercadoriasAdicionais.CobrarMaiorValor;
+        public TipoCobrancaMercadoriasAdicionais TipoCobrancaMercadoriasAdicionais { get; set; } = TipoCobrancaMercadoriasAdicionais.Maior;
 
         [CampoBD("NCM", TipoCampo.String, "8", false, false, false, "")]
         public string NCM { get; set; } = string.Empty;

@@ -1,4 +1,4 @@
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 
 namespace Advanced.Domain.Entities.Cadastros
 {

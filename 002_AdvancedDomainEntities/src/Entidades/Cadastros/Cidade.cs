@@ -1,4 +1,4 @@
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 
 namespace Advanced.Domain.Entities.Cadastros
 {
@@ -17,5 +17,10 @@ namespace Advanced.Domain.Entities.Cadastros
         public string Estado { get; set; } = string.Empty;
 
 
+        public static class Prop
+        {
+            public const string CodigoCidade = "CodigoCidade";
+            public const string CodigoIBGE = "CodigoIBGE";
+        }
     }
 }

@@ -1,4 +1,4 @@
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 
 namespace Advanced.Domain.Entities.Cadastros
 {
@@ -23,5 +23,17 @@ namespace Advanced.Domain.Entities.Cadastros
         public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
         [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int, "", false, false, false, "")]
         public UsuarioMin UsuarioExclusao { get; set; } = new();
+        public static class Prop
+        {
+            public const string Registro = "Registro";
+            public const string CodigoComplemento = "CodigoComplemento";
+            public const string NomeComplemento = "NomeComplemento";
+            public const string ValorComplemento = "ValorComplemento";
+            public const string TipoComplemento = "TipoComplemento";
+            public const string isAlterarQuantidade = "isAlterarQuantidade";
+            public const string DataHoraExclusao = "DataHoraExclusao";
+            public const string UsuarioExclusao = "UsuarioExclusao";
+            public const string NomeUsuarioExclusao = "NomeUsuarioExclusao";
+        }
     }
 }

@@ -1,6 +1,7 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Vendas;
+using Advanced.Domain.Entities.Enums.Vendas;
 
 namespace Advanced.Domain.Entities.Constants
 {

@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System.ComponentModel.DataAnnotations;
 using static Advanced.Domain.Entities.Fiscal.NotaFiscal;
 
@@ -254,10 +254,10 @@ namespace Advanced.Domain.Entities.Fiscal
         {
             #region Propriedades
 
-            [CampoBD("RegistroNotaFiscal", TipoCampo.Int, pIsKey: true)]
+            [CampoBD("RegistroNotaFiscal", TipoCampo.Int, isPrimaryKey: true)]
             public int RegistroNotaFiscal { get; set; }
 
-            [CampoBD("CodigoItem", TipoCampo.Int, pIsKey: true)]
+            [CampoBD("CodigoItem", TipoCampo.Int, isPrimaryKey: true)]
             public int CodigoItem { get; set; }
 
             [CampoBD("RegistroMercadoria", TipoCampo.Int)]
@@ -392,6 +392,21 @@ namespace Advanced.Domain.Entities.Fiscal
             [CampoBD("COFINSValor", TipoCampo.Decimal)]
             public bool COFINSValor { get; set; }
 
+            [CampoBD("ICMSBaseValor", TipoCampo.Decimal)]
+            public bool ICMSBaseValor { get; set; }
+
+            [CampoBD("ICMSSTBaseValor", TipoCampo.Decimal)]
+            public bool ICMSSTBaseValor { get; set; }
+
+            [CampoBD("IPIBaseValor", TipoCampo.Decimal)]
+            public bool IPIBaseValor { get; set; }
+
+            [CampoBD("PISBaseValor", TipoCampo.Decimal)]
+            public bool PISBaseValor { get; set; }
+
+            [CampoBD("COFINSBaseValor", TipoCampo.Decimal)]
+            public bool COFINSBaseValor { get; set; }
+
             [CampoBD("DataHoraExclusao", TipoCampo.DateTime, "", false, false, true)]
             public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
             [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int)]
@@ -410,7 +425,7 @@ namespace Advanced.Domain.Entities.Fiscal
         {
             #region Propriedades
 
-            [CampoBD("CodigoPagamento", TipoCampo.Int, pIsKey: true)]
+            [CampoBD("CodigoPagamento", TipoCampo.Int, isPrimaryKey: true)]
             public int CodigoPagamento { get; set; }
 
             [CampoBD("RegistroNotaFiscal", TipoCampo.Int)]

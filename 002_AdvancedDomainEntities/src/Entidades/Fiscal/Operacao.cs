@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities.Cadastros;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System.ComponentModel.DataAnnotations;
 
 namespace Advanced.Domain.Entities.Fiscal
@@ -8,7 +8,7 @@ namespace Advanced.Domain.Entities.Fiscal
     {
         #region Propriedades
 
-        [CampoBD("CodigoOperacao", TipoCampo.Int, pIsKey: true, pAutoIncremento: true)]
+        [CampoBD("CodigoOperacao", TipoCampo.Int, isPrimaryKey: true, isAutoIncrement: true)]
         public int CodigoOperacao { get; set; }
 
         [CampoBD("NomeOperacao", TipoCampo.String, "60")]

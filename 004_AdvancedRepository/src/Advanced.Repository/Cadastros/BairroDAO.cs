@@ -1,6 +1,6 @@
 using System.Data;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
 using Advanced.Repository.Contracts.Cadastros;

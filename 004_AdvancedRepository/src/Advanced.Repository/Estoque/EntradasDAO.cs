@@ -4,7 +4,7 @@ using Advanced.Domain.Entities.Estoque;
 using Advanced.Domain.Entities.Faturamento;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Functions.Enumerador;
 using Advanced.Repository.Cadastros;

@@ -22,13 +22,13 @@ namespace Advanced.Repository.Fiscal
             LEFT JOIN {OperacoesDAO.NomeTabela} 
                     ON {OperacoesDAO.NomeTabela}.CodigoOperacao = {NomeTabela}.RegistroOperacao
             LEFT JOIN {CSTsDAO.NomeTabela} ICMSCST
-                    ON ICMSCST.TipoCST = {(int)Imposto.TipoTributo.ICMS} AND ICMSCST.CodigoCST = {NomeTabela}.RegistroICMSCST
+                    ON ICMSCST.TipoCST = {(int)CST.Tipo.ICMS} AND ICMSCST.CodigoCST = {NomeTabela}.RegistroICMSCST
             LEFT JOIN {CSTsDAO.NomeTabela} IPICST
-                    ON IPICST.TipoCST = {(int)Imposto.TipoTributo.IPI} AND IPICST.CodigoCST = {NomeTabela}.RegistroIPICST
+                    ON IPICST.TipoCST = {(int)CST.Tipo.IPI} AND IPICST.CodigoCST = {NomeTabela}.RegistroIPICST
             LEFT JOIN {CSTsDAO.NomeTabela} PISCST
-                    ON PISCST.TipoCST = {(int)Imposto.TipoTributo.PIS} AND PISCST.CodigoCST = {NomeTabela}.RegistroPISCST
+                    ON PISCST.TipoCST = {(int)CST.Tipo.PIS} AND PISCST.CodigoCST = {NomeTabela}.RegistroPISCST
             LEFT JOIN {CSTsDAO.NomeTabela} COFINSCST
-                    ON COFINSCST.TipoCST = {(int)Imposto.TipoTributo.COFINS} AND COFINSCST.CodigoCST = {NomeTabela}.RegistroCOFINSCST";
+                    ON COFINSCST.TipoCST = {(int)CST.Tipo.COFINS} AND COFINSCST.CodigoCST = {NomeTabela}.RegistroCOFINSCST";
 
         private static Imposto Definir(DataRow dr)
         {
@@ -157,11 +157,11 @@ namespace Advanced.Repository.Fiscal
             }
             return model;
         }
-        public static Imposto RecuperarPorParametros(int codigoGrupoFiscal, int pessoa, string estado, int codigoOperacao)
+        public static Imposto RecuperarPorParametros(int codigoMercadoria, int indicadorNaturezaOperacao, string estado, int codigoOperacao)
         {
             Imposto model = new();
-            string sql = $@"SELECT {Campos} WHERE {NomeTabela}.Registro{nameof(model.GrupoFiscal)}={codigoGrupoFiscal}
-                AND {NomeTabela}.{nameof(model.PessoaFisicaJuridica)}={pessoa}
+            string sql = $@"SELECT {Campos} WHERE {NomeTabela}.Registro{nameof(model.GrupoFiscal)}={codigoMercadoria}
+                AND {NomeTabela}.{nameof(model.PessoaFisicaJuridica)}={indicadorNaturezaOperacao}
                 AND {NomeTabela}.{nameof(model.Estado)}={Connection.At(estado)}
                 AND {NomeTabela}.Registro{nameof(model.Operacao)}={codigoOperacao}";
             try

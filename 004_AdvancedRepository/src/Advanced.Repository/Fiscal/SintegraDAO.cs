@@ -2,7 +2,7 @@ using Advanced.Domain.Entities.Estoque;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal.Sintegra;
 using Advanced.Domain.Entities.NotaFiscal;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Parametros.Configuracao;
 using Advanced.Functions;
 using Advanced.Repository.Estoque;

@@ -3,7 +3,7 @@ using Advanced.Domain.Entities.Fiscal;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Domain.Entities.Utils.Extensions;
 using Advanced.Domain.Entities.Vendas;
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
 using Advanced.Repository.Cadastros;

@@ -3,7 +3,7 @@ using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Constants;
 using Advanced.Domain.Entities.Fiscal;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Functions.Emails;

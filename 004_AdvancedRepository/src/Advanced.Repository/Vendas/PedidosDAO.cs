@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils.Extensions;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;

@@ -1,7 +1,7 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Logs;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;

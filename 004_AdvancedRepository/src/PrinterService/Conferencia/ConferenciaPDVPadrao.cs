@@ -1,7 +1,7 @@
 using Advanced.Domain.Entities.Impressoes.Conferencia;
 using System.Drawing;
 using System;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.Repository.PrinterService.Conferencia
 {

@@ -2,7 +2,7 @@ using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Estoque;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Financeiro.Caixa;
+using static Advanced.Domain.Entities.Financeiro.Caixa;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Domain.Entities.Utils.Extensions;
 using Advanced.Repository.Cadastros;

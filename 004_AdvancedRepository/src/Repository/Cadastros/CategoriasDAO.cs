@@ -664,7 +664,7 @@ namespace Advanced.Repository.Cadastros
             //Resgatando os dados de exclusão para atualizar o model que vai para linha do registro para exibição imediata no grid.
             tamanho.UsuarioExclusao!.CodigoUsuario = ((UsuarioMin)Parametros.Usuario!).CodigoUsuario;
 
-            return Connection.ExcluirRegistro("CategoriasTamanhos", modelKey, isLiberacao: false);
+            return Connection.ExcluirRegistro("CategoriasTamanhos", modelKey, isExclusaoReal: false);
         }
 
         public static bool LiberarCategoriaTamanho(Categoria categoria, Tamanho tamanho)

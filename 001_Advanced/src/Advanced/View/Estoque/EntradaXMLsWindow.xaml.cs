@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Advanced.Functions;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Estoque;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Estoque;

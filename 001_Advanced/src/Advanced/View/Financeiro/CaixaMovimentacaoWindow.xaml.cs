@@ -1,7 +1,7 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Financeiro.Caixa;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Financeiro.Caixa;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Repository.Financeiro;
 using System;

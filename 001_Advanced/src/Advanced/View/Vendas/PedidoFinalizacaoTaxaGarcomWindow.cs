@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using MahApps.Metro.Controls;
 

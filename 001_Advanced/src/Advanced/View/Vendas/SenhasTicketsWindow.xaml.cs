@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository;

@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;

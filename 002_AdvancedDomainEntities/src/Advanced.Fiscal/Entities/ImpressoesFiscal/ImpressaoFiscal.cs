@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
-using Advanced.Domain.Atributos;
-using Advanced.Domain.CustomAttribute;
+using static Advanced.Domain.Entities.Atributos;
 
 namespace Advanced.Domain.Entities.Impressoes.Fiscal;
 

@@ -1,5 +1,4 @@
-using Advanced.Domain.Atributos;
-using Advanced.Domain.CustomAttribute;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Domain.Entities.Utils;
 
 namespace Advanced.Domain.Entities.Impressoes.Fiscal;

@@ -1,7 +1,6 @@
-using Advanced.Domain.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Domain.Entities.Impressoes.Itens;
 using Advanced.Domain.Entities.Utils;
-using Advanced.Domain.Enums;
 
 namespace Advanced.Domain.Entities.Impressoes.Conferencia;
 

@@ -1,8 +1,7 @@
 using System.Collections.ObjectModel;
-using Advanced.Domain.Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using Advanced.Domain.Entities.Impressoes.Itens;
 using Advanced.Domain.Entities.Utils;
-using Advanced.Domain.Enums;
 
 namespace Advanced.Domain.Entities.Impressoes.Conferencia;
 

@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using Atributos;
+using static Advanced.Domain.Entities.Atributos;
 using System;
 using System.Collections.Generic;
 
@@ -8,13 +8,13 @@ namespace Advanced.Domain.Entities.Estoque
 {
     public class Entrada
     {
-        [CampoBD("CodigoEntrada", TipoCampo.Int, ChavePrimaria: true, isIdentidade: true)]
+        [CampoBD("CodigoEntrada", TipoCampo.Int, isPrimaryKey: true, isAutoIncrement: true)]
         public int CodigoEntrada { get; set; }
 
-        [CampoBD("Chave", TipoCampo.String, Tamanho: "44")]
+        [CampoBD("Chave", TipoCampo.String, tamanhoCampo: "44")]
         public bool z1 { get; set; }
 
-        [CampoBD("DataHoraEmissao", TipoCampo.Date, PodeSerNulo: true)]
+        [CampoBD("DataHoraEmissao", TipoCampo.Date, isNulo: true)]
         public bool z2 { get; set; }
 
         [CampoBD("Modelo", TipoCampo.Int)]
@@ -23,7 +23,7 @@ namespace Advanced.Domain.Entities.Estoque
         [CampoBD("Numero", TipoCampo.Int)]
         public bool z4 { get; set; }
 
-        [CampoBD("Serie", TipoCampo.String, Tamanho: "5")]
+        [CampoBD("Serie", TipoCampo.String, tamanhoCampo: "5")]
         public bool z5 { get; set; }
 
         [CampoBD("ValorMercadorias", TipoCampo.Decimal)]
@@ -67,10 +67,10 @@ namespace Advanced.Domain.Entities.Estoque
 
         public string CnpjDestinatario { get; set; }
 
-        [CampoBD("Observacao", TipoCampo.String, Tamanho: "250")]
+        [CampoBD("Observacao", TipoCampo.String, tamanhoCampo: "250")]
         public string Observacao { get; set; } = string.Empty;
 
-        [CampoBD("DataHoraExclusao", TipoCampo.DateTime, PodeSerNulo: true)]
+        [CampoBD("DataHoraExclusao", TipoCampo.DateTime, isNulo: true)]
         public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
 
         [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int)]
@@ -90,7 +90,7 @@ namespace Advanced.Domain.Entities.Estoque
 
         public class Item
         {
-            [CampoBD("CodigoItem", TipoCampo.Int, ChavePrimaria: true)]
+            [CampoBD("CodigoItem", TipoCampo.Int, isPrimaryKey: true)]
             public int CodigoItem { get; set; }
 
             [CampoBD("Quantidade", TipoCampo.Decimal)]
@@ -116,7 +116,7 @@ namespace Advanced.Domain.Entities.Estoque
 
             public bool IsExcluido { get; set; }
 
-            [CampoBD("RegistroICMSCST", TipoCampo.String, Tamanho: "4")]
+            [CampoBD("RegistroICMSCST", TipoCampo.String, tamanhoCampo: "4")]
             public bool z1 { get; set; }
 
             [CampoBD("ICMSModalidade", TipoCampo.Int)]
@@ -179,7 +179,7 @@ namespace Advanced.Domain.Entities.Estoque
             [CampoBD("ICMSSTValorRetido", TipoCampo.Decimal)]
             public bool z19 { get; set; }
 
-            [CampoBD("RegistroIPICST", TipoCampo.String, Tamanho: "2")]
+            [CampoBD("RegistroIPICST", TipoCampo.String, tamanhoCampo: "2")]
             public bool z20 { get; set; }
 
             [CampoBD("IPIAliquota", TipoCampo.Decimal)]
@@ -194,7 +194,7 @@ namespace Advanced.Domain.Entities.Estoque
             [CampoBD("IPIValor", TipoCampo.Decimal)]
             public bool z23 { get; set; }
 
-            [CampoBD("RegistroPISCST", TipoCampo.String, Tamanho: "2")]
+            [CampoBD("RegistroPISCST", TipoCampo.String, tamanhoCampo: "2")]
             public bool z24 { get; set; }
 
             [CampoBD("PISAliquota", TipoCampo.Decimal)]
@@ -209,7 +209,7 @@ namespace Advanced.Domain.Entities.Estoque
             [CampoBD("PISValor", TipoCampo.Decimal)]
             public bool z27 { get; set; }
 
-            [CampoBD("RegistroCOFINSCST", TipoCampo.String, Tamanho: "2")]
+            [CampoBD("RegistroCOFINSCST", TipoCampo.String, tamanhoCampo: "2")]
             public bool z28 { get; set; }
 
             [CampoBD("COFINSAliquota", TipoCampo.Decimal)]
@@ -224,13 +224,13 @@ namespace Advanced.Domain.Entities.Estoque
             [CampoBD("COFINSValor", TipoCampo.Decimal)]
             public bool z31 { get; set; }
 
-            [CampoBD("RegistroEntrada", TipoCampo.Int, ChavePrimaria: true)]
+            [CampoBD("RegistroEntrada", TipoCampo.Int, isPrimaryKey: true)]
             public Entrada Entrada { get; set; } = new Entrada();
 
             [CampoBD("RegistroMercadoria", TipoCampo.Int)]
             public Mercadoria Mercadoria { get; set; } = new Mercadoria();
 
-            [CampoBD("RegistroTamanho", TipoCampo.String, Tamanho:"10")]
+            [CampoBD("RegistroTamanho", TipoCampo.String, tamanhoCampo: "10")]
             public string RegistroTamanho { get; set; } = string.Empty;
 
             [CampoBD("RegistroCFOP", TipoCampo.Int)]
@@ -240,7 +240,7 @@ namespace Advanced.Domain.Entities.Estoque
 
             public string NomeMercadoriaAgrupamento { get; set; } = string.Empty;
 
-            [CampoBD("DataHoraExclusao", TipoCampo.DateTime, PodeSerNulo: true)]
+            [CampoBD("DataHoraExclusao", TipoCampo.DateTime, isNulo: true)]
             public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
 
             [CampoBD("RegistroUsuarioExclusao", TipoCampo.Int)]

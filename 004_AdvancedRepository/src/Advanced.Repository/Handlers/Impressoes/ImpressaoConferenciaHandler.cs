@@ -3,7 +3,7 @@ using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Impressoes;
 using Advanced.Domain.Entities.Impressoes.Conferencia;
 using Advanced.Domain.Entities.Impressoes.Itens;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Domain.Entities.Vendas.Itens_Pacote;
 using Advanced.Domain.Interface.Handlers;

@@ -1,8 +1,8 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Estoque;
-using Advanced.Domain.Entities.Estoque.Entrada;
+using static Advanced.Domain.Entities.Estoque.Entrada;
 using Advanced.Domain.Entities.Financeiro.Faturamento;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Repository.Financeiro;
 using System;

@@ -1,7 +1,7 @@
 using Advanced.Domain.Entities.Impressoes;
 using System.Drawing;
 using System.Drawing.Text;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.Repository.PrinterService.Pedido;
 

@@ -2,7 +2,7 @@ using System.Drawing;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Impressoes;
 using Advanced.Domain.Entities.Impressoes.Itens;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.PrinterService.Pedido;
 

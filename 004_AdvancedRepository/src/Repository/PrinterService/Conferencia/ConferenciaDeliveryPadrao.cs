@@ -3,7 +3,7 @@ using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Impressoes.Conferencia;
 using System.Drawing;
 using System.Linq;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.Repository.PrinterService.Conferencia;
 

@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
 using AlveTra.API.Domain;

@@ -2,7 +2,7 @@ using System.Linq;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Constants;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
 using Advanced.Repository.Vendas;

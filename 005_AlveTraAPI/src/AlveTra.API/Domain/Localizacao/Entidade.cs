@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using AlveTra.API.Domain.Pessoa;
 
 namespace AlveTra.API.Domain.Localizacao

@@ -1,7 +1,7 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Enums;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.View.Vendas;

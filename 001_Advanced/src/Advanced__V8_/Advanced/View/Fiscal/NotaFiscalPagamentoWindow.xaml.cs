@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using MahApps.Metro.Controls;
 using System;

@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Functions;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Xml;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository;

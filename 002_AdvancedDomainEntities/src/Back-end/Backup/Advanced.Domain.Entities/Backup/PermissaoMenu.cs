@@ -6,7 +6,7 @@ namespace Advanced.Domain.Entities
     {
         [Atributos.CampoBD("RegistroUsuario", TipoCampo.Int, "", true, false, false)]
         public int RegistroUsuario { get; set; }
-        [Atributos.CampoBD("NomeModulo", TipoCampo.String, tamanhoMaximo: "25", chavePrimaria: true)]
+        [Atributos.CampoBD("NomeModulo", TipoCampo.String, tamanhoCampo: "25", isPrimaryKey: true)]
         public enumModulo NomeModulo { get; set; }
         [Atributos.CampoBD("isVisualizar", TipoCampo.Int)]
         public bool isVisualizar { get; set; }

@@ -1,7 +1,7 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Configuracao;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Functions;
 using System;
@@ -537,7 +537,7 @@ public static class ServicoNFe
             int idOperacao = EnvioFiscal.NotaFiscal.Operacao.CodigoOperacao;
 
             //IMPOSTO DEVOLUCAO     
-            if (Repository.Fiscal.OperacoesDAO.Recuperar(idOperacao.ToString()).FinalidadeNF == Domain.Entities.Fiscal.Operacao.Finalidade.NFeDevolucao)
+            if (Repository.Fiscal.OperacoesDAO.Recuperar(idOperacao.ToString()).FinalidadeNF == Domain.Entities.Fiscal.Operacao.Finalidade.Devolucao)
             {
                 stb.Append("<impostoDevol>");
                 stb.Append($"<pDevol>{Auxiliar.FormatarValorNF(item.Imp.IPIDevolucaoPercentual, 2)}</pDevol>");
@@ -1206,7 +1206,7 @@ public static class ServicoNFe
             int idOperacao = nf.Operacao.CodigoOperacao;
 
             //IMPOSTO DEVOLUCAO     
-            if (Repository.Fiscal.OperacoesDAO.Recuperar(idOperacao.ToString()).FinalidadeNF == Domain.Entities.Fiscal.Operacao.Finalidade.NFeDevolucao)
+            if (Repository.Fiscal.OperacoesDAO.Recuperar(idOperacao.ToString()).FinalidadeNF == Domain.Entities.Fiscal.Operacao.Finalidade.Devolucao)
             {
                 stb.Append("<impostoDevol>");
                 stb.Append($"<pDevol>{Auxiliar.FormatarValorNF(item.Imp.IPIDevolucaoPercentual, 2)}</pDevol>");

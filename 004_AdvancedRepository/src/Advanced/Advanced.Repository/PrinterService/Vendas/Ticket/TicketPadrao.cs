@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Vendas.Pedido;
+using static Advanced.Domain.Entities.Vendas.Pedido;
 
 namespace Advanced.Repository.PrinterService.Ticket
 {

@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities.Parametros;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils;
 using AlveTra.API.Domain.Venda.Comandas;
 using AlveTra.API.Domain.Venda.Deliveries;

@@ -1,0 +1,4 @@
+namespace Advanced.Domain.Entities.Estoque
+{
+    public enum TipoNF { NFe, CTe }
+}

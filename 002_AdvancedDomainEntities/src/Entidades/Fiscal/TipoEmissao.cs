@@ -1,0 +1,4 @@
+namespace Advanced.Domain.Entities.Fiscal
+{
+    public enum TipoEmissao { teNormal = 1, ContigenciaDuasPortas = 2, OffLine = 9 }
+}
