@@ -1,31 +1,15 @@
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Auxiliar;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Financeiro.Auxiliar;
-using Advanced.Domain.Entities.Impostos;
-using Advanced.Domain.Entities.Report;
 using Advanced.Domain.Entities.Vendas;
 using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
-using Advanced.Functions.Financeiro;
 using Advanced.Functions.Impressao;
 using Advanced.Repository;
-using Advanced.Repository.Auxiliar;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
-using Advanced.Repository.Impostos;
-using Advanced.Repository.Report;
-using Advanced.Repository.Utilidades;
 using Advanced.Repository.Vendas;
-using Advanced.View.Vendas.Gerenciamento;
-using Advanced.ViewModel;
-using Advanced.ViewModel.Auxiliar;
-using Advanced.ViewModel.Financeiro;
-using Advanced.ViewModel.Impostos;
-using Advanced.ViewModel.Utilidades;
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
 using System;
 using System.Collections.Generic;
@@ -48,15 +32,15 @@ namespace Advanced.View.Vendas
         private async Task VisualizarConferenciaComandaAsync() {
             try {
                 if (Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora == 0) {
-                    Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.Padrao, MessageBoxImagem.Atencao, true);
+                    Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, true);
                     return;
                 }
                 if (Comanda.CodigoPedido == 0) {
-                    Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.Padrao, MessageBoxImagem.Atencao, true);
+                    Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, true);
                     return;
                 }
                 if (Comanda.isBloqueado) {
-                    if (!Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} está bloqueada. Deseja realmente desbloqueá-la?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta)) {
+                    if (!Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} está bloqueada. Deseja realmente desbloqueá-la?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao)) {
                         return;
                     }
                     PedidosDAO.DesconfirmarImpressaoConferenciaComanda(Comanda.CodigoPedido);
@@ -66,18 +50,18 @@ namespace Advanced.View.Vendas
                 Boolean isVazia = false;
                 if (dgItens.Items.Count == 0) {
                     isVazia = true;
-                    if (!Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens. Deseja realmente imprimir?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta)) {
+                    if (!Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens. Deseja realmente imprimir?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao)) {
                         return;
                     }
                 }
                 else if (dgItens.Items.Cast<Item>().Where(i => i.IsExcluido == false).ToList().Count == 0) {
                     isVazia = true;
-                    if (!Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens. Deseja realmente imprimir?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta)) {
+                    if (!Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens. Deseja realmente imprimir?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao)) {
                         return;
                     }
                 }
                 if (Parametros.Configuracao.TaxaGarcom > 0 && !isVazia) {
-                    if (!Auxiliar.ExibirMensagem($"Deseja considerar a taxa do garçom para a conferência?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta, true)) {
+                    if (!Auxiliar.ExibirMensagem($"Deseja considerar a taxa do garçom para a conferência?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true)) {
                         Comanda.TaxaGarcom = 0;
                     }
                     else {
@@ -119,9 +103,9 @@ namespace Advanced.View.Vendas
                 };
                 Boolean isTentar = true;
                 while (!String.IsNullOrWhiteSpace(retorno) && isTentar) {
-                    Impressao.GerarImpressaoConferencia(parametrosImpressao, ref retorno);
+                    Impressao.GerarImpressaoConferencia(parametrosImpressao, out retorno);
                     if (!String.IsNullOrWhiteSpace(retorno)) {
-                        isTentar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta, true);
+                        isTentar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true);
                     }
                 }
                 if (String.IsNullOrWhiteSpace(retorno) && Parametros.Configuracao.isBloquearComandaImpressaoConferencia && dgItens.Items.Cast<Item>().ToList().Count > 0) {
@@ -136,21 +120,21 @@ namespace Advanced.View.Vendas
 
         private async Task VisualizarConferenciaDeliveryVellaVikAsync() {
             if (Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora == 0) {
-                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.Padrao, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             if (DeliveryVellaVik.CodigoPedido == 0) {
-                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.Padrao, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
-            if (DeliveryVellaVik.StatusOnline <= EnumVellaVik.StatusPedido.Aceito) {
-                Auxiliar.ExibirMensagem("O delivery VellaVik precisa ser aceito para imprimir a conferência.", Title, MessageBoxTipo.Padrao, MessageBoxImagem.Atencao);
+            if (DeliveryVellaVik.StatusOnline <= StatusPedido.Aceito) {
+                Auxiliar.ExibirMensagem("O delivery VellaVik precisa ser aceito para imprimir a conferência.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             if (dgItens.Items.Cast<Item>().ToList().Count == 0) {
                 DeliveryVellaVik = new Pedido();
                 LimparCampos();
-                Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.Padrao, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             ParametrosImpressaoConferencia parametrosImpressao = new ParametrosImpressaoConferencia {
@@ -162,9 +146,9 @@ namespace Advanced.View.Vendas
             String retorno = ".";
             Boolean isOk = true;
             while (!String.IsNullOrWhiteSpace(retorno) && isOk) {
-                Impressao.GerarImpressaoConferencia(parametrosImpressao, ref retorno);
+                Impressao.GerarImpressaoConferencia(parametrosImpressao, out retorno);
                 if (!String.IsNullOrWhiteSpace(retorno)) {
-                    isOk = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta, true);
+                    isOk = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true);
                 }
             }
             await FinalizarDeliveryVellaVikLocalAsync(DeliveryVellaVik);
@@ -179,11 +163,11 @@ namespace Advanced.View.Vendas
                     if (linha.CurrentColumn != null) {
                         if ((e.Source as DataGrid)?.CurrentColumn.Header?.ToString() == "E") {
                             if (pedido.Entregador.CodigoEntidade != 0) {
-                                if (!Auxiliar.ExibirMensagem($"O entregador do delivery {pedido.CodigoPedido} já foi definido, deseja alterar?", $"Delivery {pedido.CodigoPedido}", MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta, true)) {
+                                if (!Auxiliar.ExibirMensagem($"O entregador do delivery {pedido.CodigoPedido} já foi definido, deseja alterar?", $"Delivery {pedido.CodigoPedido}", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true)) {
                                     return;
                                 }
                             }
-                            List<Entidade> lEntregador = EntidadesDAO.Listar(5).Where(x => x.isTemporario == false && x.isBloqueado == false).OrderBy(x => x.NomeEntidade).ToList();
+                            List<Entidade> lEntregador = EntidadesDAO.Listar(5).Where(x => x.IsExcluido == false).OrderBy(x => x.NomeEntidade).ToList();
                             if (lEntregador.Count > 0) {
                                 Dictionary<Int32, String> dic = new Dictionary<Int32, String>();
                                 foreach (Entidade i in lEntregador) {

@@ -61,7 +61,7 @@ namespace Advanced.Repository
                 ExtensaoCapa = Parametros.Configuracao.Capa
             };
 
-            var url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Empresa", "Cadastrar");
+            var url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Empresa", "Cadastrar");
 
             var resultado = await _client.PostAsync<int>(url, empresa);
 
@@ -84,11 +84,11 @@ namespace Advanced.Repository
 
             Auxiliar.AtualizarLoading("Sincronizando Observações...", TipoLoading.Normal);
 
-            var observacoes = ObservacoesDAO.ListarAlimentare();
+            var observacoes = ObservacoesDAO.ListarZensano();
 
             if (observacoes.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Observacao", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Observacao", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, observacoes);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -107,7 +107,7 @@ namespace Advanced.Repository
 
             if (operadoras.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Operadora", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Operadora", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, operadoras);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -128,7 +128,7 @@ namespace Advanced.Repository
 
             if (complementos.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "TipoComplemento", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "TipoComplemento", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, complementos);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -145,7 +145,7 @@ namespace Advanced.Repository
 
             if (categorias.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Categoria", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Categoria", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, categorias, false, 10);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -165,7 +165,7 @@ namespace Advanced.Repository
 
             if (formasPagamento.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "FormaPagamento", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "FormaPagamento", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, formasPagamento);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -184,7 +184,7 @@ namespace Advanced.Repository
 
             if (mercadorias.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Mercadoria", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Mercadoria", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, mercadorias, false, 30);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -203,7 +203,7 @@ namespace Advanced.Repository
 
             if (mercadoriasComplementos.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "MercadoriaTipoComplemento", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "MercadoriaTipoComplemento", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, mercadoriasComplementos, false, 30);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -222,7 +222,7 @@ namespace Advanced.Repository
 
             if (mercadoriasObservacoes.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "MercadoriaObservacao", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "MercadoriaObservacao", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, mercadoriasObservacoes, false, 15);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -241,7 +241,7 @@ namespace Advanced.Repository
 
             if (promocoes.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Promocao", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Promocao", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, promocoes, false, 20);
 
                 if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))
@@ -259,7 +259,7 @@ namespace Advanced.Repository
 
             if (Parametros.Configuracao.HorariosFuncionamentoVellaVik.Count > 0)
             {
-                url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "EmpresaHorarioFuncionamento", "Cadastrar");
+                url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "EmpresaHorarioFuncionamento", "Cadastrar");
                 var resultadoString = await _client.PostAsync<string>(url, Parametros.Configuracao.HorariosFuncionamentoVellaVik.Select(x => new EmpresaHorarioFuncionamentoVellaVik()
                 {
                     RegistroEmpresa = Parametros.Configuracao.CodigoEmpresaAlimentare,
@@ -295,7 +295,7 @@ namespace Advanced.Repository
 
                         if (imagensLista.Count > 0)
                         {
-                            url = string.Format("https://www.delivery-platform.example/api/VellaVik/{0}/{1}/{2}", "v1", "Mercadoria", "CadastrarImagens");
+                            url = string.Format(Parametros.URL_API_VELLAVIK + "/api/VellaVik/{0}/{1}/{2}", "v1", "Mercadoria", "CadastrarImagens");
                             var resultadoString = await _client.PostAsync<string>(url, imagensLista, false, 80);
 
                             if (!string.IsNullOrWhiteSpace(resultadoString.Mensagem))

@@ -318,7 +318,7 @@ namespace Advanced.Repository
             }
             catch (WebException ex)
             {
-                Auxiliar.ExibirMensagem("Erro ao enviar arquivo!", retorno: MessageBoxTipo.Ok, imagem: MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Erro ao enviar arquivo!", retorno: MessageBoxTipo.OK, imagem: MessageBoxImagem.Atencao);
                 Auxiliar.RecuperarErro(ex);
             }
         }
@@ -462,7 +462,7 @@ namespace Advanced.Repository
                     {
                         NomeTabela = nomeTabela,
                         PrimaryKey = primaryKey,
-                        TipoEventoLog = LogSQL.TipoEvento.Delete,
+                        TipoEventoLog = LogSQL.TipoEvento.Exclusão,
                         Usuario = new UsuarioMin()
                         {
                             CodigoUsuario = codigoUsuario
@@ -522,7 +522,7 @@ namespace Advanced.Repository
                 {
                     NomeTabela = nomeTabela,
                     PrimaryKey = primaryKey,
-                    TipoEventoLog = LogSQL.TipoEvento.Liberar,
+                    TipoEventoLog = LogSQL.TipoEvento.Liberação,
                     Usuario = new UsuarioMin()
                     {
                         CodigoUsuario = Parametros.Usuario.CodigoUsuario
@@ -676,7 +676,7 @@ namespace Advanced.Repository
                             {
                                 NomeTabela = nomeTabela,
                                 PrimaryKey = primaryKey,
-                                TipoEventoLog = LogSQL.TipoEvento.Atualizar,
+                                TipoEventoLog = LogSQL.TipoEvento.Alteração,
                                 Usuario = new UsuarioMin()
                                 {
                                     CodigoUsuario = Parametros.Usuario.CodigoUsuario

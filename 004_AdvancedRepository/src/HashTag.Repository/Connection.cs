@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities;
 using static Advanced.Domain.Entities.Atributos;
 using Advanced.Functions;
-using MySqlBackupNetProj;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -4,7 +4,6 @@ using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Enums;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils;
-using Advanced.Domain.Extensions;
 using Advanced.Functions;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
@@ -19,8 +18,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Advanced.Domain.Entities.Gerenciador;
-using Advanced.Domain.Entities.Gerenciador.Payloads;
 using System.ComponentModel.Design;
 using System.Diagnostics;
 

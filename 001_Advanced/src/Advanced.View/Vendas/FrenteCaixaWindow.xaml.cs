@@ -151,7 +151,7 @@ namespace Advanced.View.Vendas
                     NomeTabela = PedidosDAO.NomeTabelaComandas,
                     Pedido = Comanda,
                     Itens = pedidosProdutos,
-                    TipoPedido = TipoPedido.Comanda
+                    TipoPedido = TipoPedido.Comandas
                 }, IsEnvioOffline, false);
 
                 ExibirItensComanda();
@@ -236,7 +236,7 @@ namespace Advanced.View.Vendas
 
                     if (!string.IsNullOrWhiteSpace(retorno))
                     {
-                        tentarNovamente = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: " + retorno, Title, MessageBoxTipo.Quastion, MessageBoxImagem.Warning);
+                        tentarNovamente = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: " + retorno, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao);
                     }
                 }
 
@@ -284,7 +284,7 @@ namespace Advanced.View.Vendas
 
                     if (!string.IsNullOrWhiteSpace(retorno))
                     {
-                        tentarNovamente = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: " + retorno, Title, MessageBoxTipo.Quastion, MessageBoxImagem.Warning);
+                        tentarNovamente = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: " + retorno, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao);
                     }
                 }
 

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Constants;
-using Advanced.Domain.Entities.Enums.Cadastros;
 using Advanced.Domain.Entities.Enums.Vendas;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Domain.Entities.Vendas;
@@ -116,7 +115,7 @@ public partial class FrenteCaixaWindow
                 txtComplementoVellaVik.Text = DeliveryVellaVik.Endereco.Complemento;
             }
 
-            txtCelularDeliveryVellaVik.Text = DeliveryVellaVik.Entidade.Celular.IsCelular()
+            txtCelularDeliveryVellaVik.Text = Auxiliar.IsValidoCelular(DeliveryVellaVik.Entidade.Celular)
                 ? Formatacao.FormatarCelular(DeliveryVellaVik.Entidade.Celular)
                 : "NÃO INFORMADO";
 
@@ -208,7 +207,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
@@ -216,7 +215,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
             return;
         }
         // Impede que o evento seja utilizado caso já exista um delivery que foi confirmado por outro período.
@@ -226,7 +225,7 @@ public partial class FrenteCaixaWindow
             await Functions.Functions.ObterWindow<MainWindow>().IniciarBackgroundWorkerVellaVikAsync();
             return;
         }
-        if (Auxiliar.ExibirMensagem($"Confirma aceitar o delivery {DeliveryVellaVik.RegistroPedidoZTR}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, retirarAcentuacao: false) == false)
+        if (Auxiliar.ExibirMensagem($"Confirma aceitar o delivery {DeliveryVellaVik.RegistroPedidoZTR}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, retirarAcentuacao: false) == false)
         {
             return;
         }
@@ -255,13 +254,13 @@ public partial class FrenteCaixaWindow
         // Client-side validation
         if (DeliveryVellaVik.CodigoPedido == 0)
         {
-            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
         if (dgItens.Items.Cast<Pedido.Item>().ToList().Count == 0)
         {
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
             return;
         }
 
@@ -279,7 +278,7 @@ public partial class FrenteCaixaWindow
 
         if (string.IsNullOrWhiteSpace(input.Item2))
         {
-            Auxiliar.ExibirMensagem("O motivo da rejeição não foi informado corretamente.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O motivo da rejeição não foi informado corretamente.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
             return;
         }
 
@@ -308,7 +307,7 @@ public partial class FrenteCaixaWindow
         // Client-side validation
         if (DeliveryVellaVik.CodigoPedido == 0)
         {
-            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
@@ -316,7 +315,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
             return;
         }
 
@@ -324,7 +323,7 @@ public partial class FrenteCaixaWindow
         {
             var entregador = new Entidade();
 
-            var listaEntregadores = EntidadesDAO.Listar((int) TipoCadastro.Funcionario)
+            var listaEntregadores = EntidadesDAO.Listar((int) Entidade.Tipo.Entregador)
                                                 .Where(e => e.IsExcluido == false)
                                                 .OrderBy(e => e.NomeEntidade)
                                                 .ToList();
@@ -350,7 +349,7 @@ public partial class FrenteCaixaWindow
             }
             else
             {
-                if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} saiu para entrega?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, retirarAcentuacao: false) == false)
+                if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} saiu para entrega?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, retirarAcentuacao: false) == false)
                 {
                     return;
                 }
@@ -360,7 +359,7 @@ public partial class FrenteCaixaWindow
         }
         else
         {
-            if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} está pronto para retirada?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, retirarAcentuacao: false) == false)
+            if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} está pronto para retirada?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, retirarAcentuacao: false) == false)
             {
                 return;
             }
@@ -441,7 +440,7 @@ public partial class FrenteCaixaWindow
         // Client-side validation
         if (DeliveryVellaVik.CodigoPedido == 0)
         {
-            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+            Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
@@ -450,7 +449,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
             return;
         }
 
@@ -462,7 +461,7 @@ public partial class FrenteCaixaWindow
             Functions.Functions.ObterWindow<PedidoFinalizacaoWindow>().Close();
         }
 
-        var window = new PedidoFinalizacaoWindow(_client, DeliveryVellaVik, lstItens);
+        var window = new PedidoFinalizacaoWindow(_client, DeliveryVellaVik, lstItens, TipoFinalizacao.Delivery);
         window.ShowDialog();
     }
 
@@ -479,7 +478,7 @@ public partial class FrenteCaixaWindow
                 return;
             }
 
-            Auxiliar.ExibirMensagem($"O delivery {codigoDelivery} não existe.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+            Auxiliar.ExibirMensagem($"O delivery {codigoDelivery} não existe.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
         }
     }
 }

@@ -46,8 +46,8 @@ public partial class AutenticacaoLicencaWindow : Window
         if (GetInstance() == null)
             return;
 
-        txtCPFCNPJ.Text = Configuracao.CpfCnpjCliente;
-        txtNomeLicenciado.Text = Configuracao.NomeLicenciado;
+        txtCPFCNPJ.Text = Parametros.Configuracao.CpfCnpjCliente;
+        txtNomeLicenciado.Text = Parametros.Configuracao.NomeLicenciado;
         txtServidor.Text = GetInstance().Servidor;
         txtBancoDados.Text = GetInstance().BancoDados;
         txtUsuario.Text = GetInstance().Usuario;
@@ -63,42 +63,42 @@ public partial class AutenticacaoLicencaWindow : Window
         if (string.IsNullOrWhiteSpace(txtCPFCNPJ.Text))
         {
             txtCPFCNPJ.Focus();
-            ExibirMensagem("CPF/CNPJ não informado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("CPF/CNPJ não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
         if (string.IsNullOrWhiteSpace(txtNomeLicenciado.Text))
         {
             txtNomeLicenciado.Focus();
-            ExibirMensagem("Nome não informado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("Nome não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
         if (string.IsNullOrWhiteSpace(txtServidor.Text))
         {
             txtServidor.Focus();
-            ExibirMensagem("Servidor não informado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("Servidor não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
         if (string.IsNullOrWhiteSpace(txtBancoDados.Text))
         {
             txtBancoDados.Focus();
-            ExibirMensagem("Banco de Dados não informado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("Banco de Dados não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
         if (string.IsNullOrWhiteSpace(txtUsuario.Text))
         {
             txtUsuario.Focus();
-            ExibirMensagem("Usuário não informado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("Usuário não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
         if (string.IsNullOrWhiteSpace(pwdSenha.Password))
         {
             pwdSenha.Focus();
-            ExibirMensagem("Senha não informada.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("Senha não informada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
 
-        Configuracao.CpfCnpjCliente = txtCPFCNPJ.Text;
-        Configuracao.NomeLicenciado = txtNomeLicenciado.Text;
+        Parametros.Configuracao.CpfCnpjCliente = txtCPFCNPJ.Text;
+        Parametros.Configuracao.NomeLicenciado = txtNomeLicenciado.Text;
         GetInstance(txtServidor.Text, txtBancoDados.Text, txtUsuario.Text, pwdSenha.Password);
 
         IniciarLoading("Autenticando Licença...");
@@ -153,7 +153,7 @@ public partial class AutenticacaoLicencaWindow : Window
         {
             if (!PossuiConexao)
             {
-                ExibirMensagem("Não foi possível estabelecer conexão com o banco de dados.", NOME_SISTEMA, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+                ExibirMensagem("Não foi possível estabelecer conexão com o banco de dados.", NOME_SISTEMA, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
 
@@ -162,7 +162,7 @@ public partial class AutenticacaoLicencaWindow : Window
         }
         else
         {
-            ExibirMensagem("Licença indisponível.", "Verificação da Licença", MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            ExibirMensagem("Licença indisponível.", "Verificação da Licença", MessageBoxTipo.OK, MessageBoxImagem.Erro);
         }
     }
 
@@ -262,11 +262,11 @@ public partial class AutenticacaoLicencaWindow : Window
         {
             if (Usuario.CodigoUsuario != 1 && ExibirPermissaoLogin("Você não possui permissão para limpar as configurações.", UsuariosDAO.ListarUsuarioAdmin()) == 0)
             {
-                ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+                ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
 
-            if (!ExibirMensagem("Confirma resetar as configurações?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta))
+            if (!ExibirMensagem("Confirma resetar as configurações?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 return;
 
             LimparConfiguracoesRegistro();

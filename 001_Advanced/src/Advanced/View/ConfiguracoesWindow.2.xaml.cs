@@ -19,7 +19,6 @@ using Advanced.Functions;
 using Advanced.Functions.ObrigacaoFiscal;
 using Advanced.Domain.Entities;
 using Advanced.Repository;
-using Misc = Advanced.Functions.Misc;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Domain.Entities.Cadastros;
 using System.Text.Json;
@@ -37,10 +36,7 @@ using Brushes = System.Drawing.Brushes;
 using Application = System.Windows.Application;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Fiscal;
-using Advanced.Repository.ObrigacaoFiscal;
 using Microsoft.Win32;
-using Advanced.Domain.Entities.Configuracoes;
-using Advanced.Repository.Configuracoes;
 
 namespace Advanced.View;
 

@@ -1,6 +1,5 @@
 using Advanced.Domain.Entities;
 using Advanced.Functions;
-using Advanced.Functions.Recursos;
 using Advanced.Repository.Services;
 using System;
 using System.Security.Cryptography;
@@ -51,11 +50,11 @@ public partial class LicencaEmergenciaWindow : Window
 
         if (Parametros.QuantidadeDiasLicenca <= 0)
         {
-            Auxiliar.ExibirMensagem("Não foi possível autenticar a licença através do modo online. Por favor, tente pelo modo offline.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Aviso, IsCancela: true);
+            Auxiliar.ExibirMensagem("Não foi possível autenticar a licença através do modo online. Por favor, tente pelo modo offline.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
         }
         else
         {
-            Auxiliar.ExibirMensagem($"A licença foi autenticada com sucesso. Dias licenciados: {Parametros.QuantidadeDiasLicenca}", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Informacao, IsCancela: true);
+            Auxiliar.ExibirMensagem($"A licença foi autenticada com sucesso. Dias licenciados: {Parametros.QuantidadeDiasLicenca}", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             this.Close();
         }
     }
@@ -69,7 +68,7 @@ public partial class LicencaEmergenciaWindow : Window
             if (qtdDiasLicenca <= 0 || qtdDiasLicenca > 30)
             {
                 this.txtQuantidadeDias.Focus();
-                Auxiliar.ExibirMensagem("A quantidade de dias deve ser entre 1 e 30.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Aviso, IsCancela: true);
+                Auxiliar.ExibirMensagem("A quantidade de dias deve ser entre 1 e 30.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -79,7 +78,7 @@ public partial class LicencaEmergenciaWindow : Window
             if (numeroAutenticacao == 0 || numeroAutenticacao.ToString().Length != 8)
             {
                 this.txtNumeroAutenticacao.Focus();
-                Auxiliar.ExibirMensagem("O número de autenticação está em formato inválido.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Aviso, IsCancela: true);
+                Auxiliar.ExibirMensagem("O número de autenticação está em formato inválido.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -103,7 +102,7 @@ public partial class LicencaEmergenciaWindow : Window
             if (resultado.ToString()[^8..].ToString() != numeroAutenticacao.ToString())
             {
                 this.txtNumeroAutenticacao.Focus();
-                Auxiliar.ExibirMensagem("O número de autenticação é inválido.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Aviso, IsCancela: true);
+                Auxiliar.ExibirMensagem("O número de autenticação é inválido.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 

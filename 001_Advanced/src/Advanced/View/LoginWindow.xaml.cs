@@ -192,7 +192,7 @@ namespace Advanced.View
         private void ExibirMensagemFaturaAberta()
         {
             if (Parametros.QuantidadeDiasLicenca <= 3)
-                if (Auxiliar.ExibirMensagem("Fatura disponível. Deseja pagar agora?", "Cobrança Disponível", MessageBoxTipo.Botoes, MessageBoxImagem.Question))
+                if (Auxiliar.ExibirMensagem("Fatura disponível. Deseja pagar agora?", "Cobrança Disponível", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                     Auxiliar.StartProcess($"https://portal.example/Login?cnpj={Parametros.Configuracao.CpfCnpjCliente}&pass={Parametros.Configuracao.CpfCnpjCliente.Substring(0, 4)}");
         }
 
@@ -204,7 +204,7 @@ namespace Advanced.View
                 await EnviarQtdContingenciaAsync(qtdNF);
                 if (qtdNF > 0)
                 {
-                    if (!Auxiliar.ExibirMensagem($"{qtdNF} {Auxiliar.StrSingularPlural(qtdNF, "nota está", "notas estão")} em contingência. Deseja tentar enviar agora?", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Question))
+                    if (!Auxiliar.ExibirMensagem($"{qtdNF} {Auxiliar.StrSingularPlural(qtdNF, "nota está", "notas estão")} em contingência. Deseja tentar enviar agora?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                         return;
 
                     Auxiliar.IniciarLoading(string.Empty, true, true);
@@ -239,7 +239,7 @@ namespace Advanced.View
                 if (Avaliacoes.Count > 1)
                     avaliacao = $"{Avaliacoes.Count} avaliações não respondidas";
 
-                if (Auxiliar.ExibirMensagem($"O seu estabelecimento possui {avaliacao} de clientes do VellaVik. Deseja visualizar?", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Question))
+                if (Auxiliar.ExibirMensagem($"O seu estabelecimento possui {avaliacao} de clientes do VellaVik. Deseja visualizar?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 {
                     if (Auxiliar.IsAbertoWindow<AvaliacoesWindow>())
                         Functions.Functions.ObterWindow<AvaliacoesWindow>().Close();
@@ -256,7 +256,7 @@ namespace Advanced.View
                 List<NotaFiscal> listaNF = NotasFiscaisDAO.ListarEmContingencia();
                 foreach (var nota in listaNF)
                 {
-                    nota.TipoEmissao = TipoEmissao.Normal;
+                    nota.TipoEmissao = TipoEmissao.teNormal;
                     var retorno = await EnvioFiscal.EnviarAsync(new ParametrosEnvioNotaFiscal
                     {
                         NotaFiscal = nota,

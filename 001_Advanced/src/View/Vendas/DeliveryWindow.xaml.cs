@@ -1,8 +1,6 @@
-using Advanced.Core.Vendas;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
@@ -25,6 +23,7 @@ using System.Threading.Tasks;
 
 namespace Advanced.View.Vendas
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public partial class DeliveryWindow : MahApps.Metro.Controls.MetroWindow
     {
         public static readonly DependencyProperty IsAtivadoProperty = DependencyProperty.Register("IsAtivado", typeof(string), typeof(TextBox));
@@ -276,7 +275,7 @@ namespace Advanced.View.Vendas
         {
             if (IsClicado)
             {
-                Tuple<bool, string> resultado = Functions.Functions.ExibirInput("Digite o valor que foi informado pelo cliente para o valor do troco ser calculado:", "Valor do Troco", false, "");
+                var resultado = Functions.Functions.ExibirInput("Digite o valor que foi informado pelo cliente para o valor do troco ser calculado:", "Valor do Troco", false, "");
 
                 if (!resultado.Item1) return;
 
@@ -294,7 +293,7 @@ namespace Advanced.View.Vendas
 
         public decimal CalcularTroco(decimal valorPago, string mensagem)
         {
-            Tuple<bool, string> resultado = Functions.Functions.ExibirInput(mensagem, "Valor do Troco", false, "");
+            var resultado = Functions.Functions.ExibirInput(mensagem, "Valor do Troco", false, "");
 
             if (!resultado.Item1) return 0;
 
@@ -369,8 +368,8 @@ namespace Advanced.View.Vendas
                 Cliente.Telefone = "";
                 Cliente.Celular = txtCelular.Text;
 
-                if (this.Cliente.TipoEntidade == Entidade.Tipo.AMBOS)
-                    this.Cliente.TipoEntidade = Entidade.Tipo.CLIENTE;
+                if (this.Cliente.TipoEntidade == Entidade.Tipo.Ambos)
+                    this.Cliente.TipoEntidade = Entidade.Tipo.Cliente;
 
                 Delivery = new Pedido()
                 {
@@ -532,7 +531,7 @@ namespace Advanced.View.Vendas
 
                 if (string.IsNullOrEmpty(bairro.NomeBairro))
                 {
-                    if (!Auxiliar.ExibirMensagem("Bairro do endereço selecionado não consta na Lista de bairros, deseja manter?", "Bairro Inválido", MessageBoxTipo.YesNo, MessageBoxImagem.Warning))
+                    if (!Auxiliar.ExibirMensagem("Bairro do endereço selecionado não consta na Lista de bairros, deseja manter?", "Bairro Inválido", MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
                         return;
                 }
 

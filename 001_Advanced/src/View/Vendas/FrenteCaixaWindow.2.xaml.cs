@@ -12,31 +12,21 @@ using Advanced.Functions;
 using System;
 using static Advanced.Domain.Entities.Financeiro.Caixa;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Financeiro.Documentos;
-using Advanced.Model;
-using Advanced.Domain.Entities.Empresa;
+using Advanced.Domain.Entities;
 using Advanced.Repository.Cadastros;
-using Advanced.Repository.Parametros;
 using System.Collections;
 using System.Windows.Input;
 using System.Windows.Controls;
 using Key = System.Windows.Input.Key;
 using Advanced.Repository;
 using static Advanced.Domain.Entities.Vendas.Pedido;
-using Parameters = Advanced.Repository.Parametros.Parameters;
-using static Advanced.Domain.Entities.Reports.Vendas.RelatorioEntregador;
-using Advanced.Model.Relatorios;
+using Parameters = Advanced.Domain.Entities.Parametros;
 using System.Windows.Threading;
 using Microsoft.Web.WebView2.Core;
-using ManagedWifi;
 using System.Threading.Tasks;
 using System.Runtime.Versioning;
-using Microsoft.Reporting.WinForms;
-using Advanced.Domain.Entities.Relatorios;
 using Advanced.Repository.Financeiro;
 using Microsoft.Extensions.DependencyInjection;
-using Advanced.Services.Errors;
-using LiveCharts.Definitions.Charts;
 
 namespace Advanced.View.Vendas
 {
@@ -67,7 +57,7 @@ namespace Advanced.View.Vendas
     public partial class FrenteCaixaWindow : Window
     {
 
-        private async void lvwMercadoriasTicket_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async Task ExibirProdutoPesquisadoTicketAsync()
         {
             try
             {
@@ -112,7 +102,7 @@ namespace Advanced.View.Vendas
                         if (estoquePrevisao <= 0)
                         {
                             lvwMercadoriasTicket.SelectedIndex = -1;
-                            Auxiliar.ExibirMensagem($"Esta mercadoria não possui estoque suficiente! Estoque atual: {estoquePrevisao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, 0, false, MessageBoxTamanho.Small, false, true);
+                            Auxiliar.ExibirMensagem($"Esta mercadoria não possui estoque suficiente! Estoque atual: {estoquePrevisao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Pequeno, false, true);
 
                             return;
                         }
@@ -134,7 +124,7 @@ namespace Advanced.View.Vendas
                         if (estoquePrevisao <= 0 || estoquePrevisao < soma)
                         {
                             lvwMercadoriasTicket.SelectedIndex = -1;
-                            Auxiliar.ExibirMensagem($"Esta mercadoria não possui estoque suficiente! Estoque atual: {estoquePrevisao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning, 0, false, MessageBoxTamanho.Small, false, true);
+                            Auxiliar.ExibirMensagem($"Esta mercadoria não possui estoque suficiente! Estoque atual: {estoquePrevisao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Pequeno, false, true);
                             return;
                         }
 

@@ -1,33 +1,21 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Uploads;
-using Advanced.Domain.Entities.User;
-using Advanced.Domain.Entities.Validations;
 using Serilog;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
 using Advanced.Repository;
-using ManagedWifi;
 using Advanced.Repository.Cadastros;
-using Advanced.Repository.Cadastros.Entidades;
-using Advanced.Repository.Parametros;
-using Advanced.Repository.Placa;
-using Advanced.Repository.Integracoes;
-using Advanced.Repository.Json;
 using Advanced.Repository.Vendas;
 using Advanced.View.Vendas;
 using LiveCharts;
 using LiveCharts.Wpf;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
-using MahApps.Metro.SimpleChildWindow;
 using MessagingToolkit.QRCode.Codec;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Microsoft.Reporting.WinForms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using System;
@@ -60,7 +48,7 @@ namespace Advanced.View.Vendas
             {
                 ItensVellaVik = new List<Pedido.Item>();
 
-                string UrlPedidoItemListarPorPedido = $"https://www.vellavik.com.br/api/VellaVik/v1/PedidoItem/ListarPorPedido?pedido={DeliveryVellaVik.RegistroPedidoZTR}";
+                string UrlPedidoItemListarPorPedido = $"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoItem/ListarPorPedido?pedido={DeliveryVellaVik.RegistroPedidoZTR}";
 
                 var retorno = await _client.GetAsync<List<PedidoItemVellaVik>>(UrlPedidoItemListarPorPedido);
                 if (!string.IsNullOrWhiteSpace(retorno.Mensagem))
@@ -325,7 +313,7 @@ namespace Advanced.View.Vendas
             bool enviarImagens = true;
             if (Parametros.IsDebug)
             {
-                enviarImagens = Auxiliar.ExibirMensagem("Deseja enviar as imagens das mercadorias?", "Envio de Imagens", MessageBoxTipo.Question, MessageBoxImagem.Question, 0, true);
+                enviarImagens = Auxiliar.ExibirMensagem("Deseja enviar as imagens das mercadorias?", "Envio de Imagens", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true);
             }
 
             await _sincronizacao.SincronizarRegistrosVellaVik(enviarImagens);
@@ -396,9 +384,9 @@ namespace Advanced.View.Vendas
             {
                 if (TabItemFoco == tabVellaVik &&
                     Delivery.CodigoPedido != 0 && //Mais de uma conta está sendo aberta, desconsiderei e validei se não há nenhum pedido vellaVik sendo exibido
-                    Delivery.StatusOnline <= Pedido.TipoStatusOnlineVellaVik.Estabelecimento)
+                    Delivery.StatusOnline <= StatusPedido.Confirmado)
                 {
-                    Auxiliar.ExibirMensagem("O delivery VellaVik precisa ser aceito para visualizar as informações do item.", this.Title, MessageBoxTipo.Information, MessageBoxImagem.Information, 0, false);
+                    Auxiliar.ExibirMensagem("O delivery VellaVik precisa ser aceito para visualizar as informações do item.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, 0, false);
                     return;
                 }
 
@@ -410,18 +398,18 @@ namespace Advanced.View.Vendas
 
                 if (TabItemFoco == tabComandas)
                 {
-                    new PedidoItemWindow(selectedItem, Comanda, selectedItem.Mercadoria, tipoTela: 1).ShowDialog();
+                    new PedidoItemWindow(selectedItem, Comanda, selectedItem.Mercadoria, true, 1, false).ShowDialog();
 
                     //Atualiza a comanda na aba "Comandas"
                     ExibirItensComanda();
                 }
                 else if (TabItemFoco == tabDeliverys)
                 {
-                    new PedidoItemWindow(selectedItem, Delivery, selectedItem.Mercadoria, tipoTela: 2).ShowDialog();
+                    new PedidoItemWindow(selectedItem, Delivery, selectedItem.Mercadoria, true, 2, false).ShowDialog();
                 }
                 else if (TabItemFoco == tabVellaVik)
                 {
-                    new PedidoItemWindow(selectedItem, DeliveryVellaVik, selectedItem.Mercadoria, tipoTela: 2).ShowDialog();
+                    new PedidoItemWindow(selectedItem, DeliveryVellaVik, selectedItem.Mercadoria, true, 2, false).ShowDialog();
                 }
             }
             catch (Exception ex)
@@ -558,12 +546,12 @@ namespace Advanced.View.Vendas
             {
                 if (delivery.Entregador.CodigoEntidade != 0)
                 {
-                    var retorno = Auxiliar.ExibirMensagem($"O entregador do delivery {delivery.CodigoPedido} já foi definido, deseja alterar?", $"Delivery {delivery.CodigoPedido}", MessageBoxTipo.Question, MessageBoxImagem.Question, 0, true);
+                    var retorno = Auxiliar.ExibirMensagem($"O entregador do delivery {delivery.CodigoPedido} já foi definido, deseja alterar?", $"Delivery {delivery.CodigoPedido}", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true);
                     if (retorno == false)
                         return;
                 }
 
-                List<Entidade> listaEntregadores = EntidadesDAO.Listar(5).Where(e => e.isAtivo == true).OrderBy(e => e.NomeEntidade).ToList();
+                List<Entidade> listaEntregadores = EntidadesDAO.Listar(5).Where(e => e.IsExcluido == false).OrderBy(e => e.NomeEntidade).ToList();
                 if (listaEntregadores.Count > 0)
                 {
                     var retornoEntregador = listaEntregadores.Select((entregador, index) => new { Index = index, Entregador = entregador.NomeEntidade })
@@ -576,7 +564,7 @@ namespace Advanced.View.Vendas
                     Delivery.Entregador.CodigoEntidade = listaEntregadores[retorno.Item2].CodigoEntidade;
                     Delivery.Entregador.NomeEntidade = listaEntregadores[retorno.Item2].NomeEntidade;
 
-                    PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, Delivery, isClone: true);
+                    PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, Delivery, isUpdate: true);
                     dgDeliverys.Items.Refresh();
                 }
             }

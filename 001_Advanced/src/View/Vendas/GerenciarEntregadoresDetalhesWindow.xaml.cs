@@ -5,22 +5,17 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities;
+using Advanced.Domain.Entities.Vendas;
 using static Advanced.Domain.Entities.Financeiro.Caixa;
 using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
-using Advanced.Model.Impressoes;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
-using Advanced.Repository.Parametros;
 using Advanced.Repository.Vendas;
 using Advanced.Repository;
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
-using FormasPagamento = Advanced.Domain.Entities.Cadastros.FormasPagamento;
-using Parameters = Advanced.Repository.Parametros.Parameters;
-using WebviewFunctions = Advanced.Functions.WebviewFunctions;
-using static Advanced.Domain.Entities.Empresa.MensagensWhatsapp;
-using static Advanced.Model.Enums;
+using Parameters = Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.View.Vendas
 {
@@ -62,7 +57,7 @@ namespace Advanced.View.Vendas
             {
                 decimal valor = Auxiliar.IsDecimal(entrada.Item2);
 
-                if (valor.Equals(0) && !Auxiliar.ExibirMensagem("Confirma definir o entregador sem o valor inicial?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, 0, true, MessageBoxTamanho.Small, true, false))
+                if (valor.Equals(0) && !Auxiliar.ExibirMensagem("Confirma definir o entregador sem o valor inicial?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true, MessageBoxTamanho.Pequeno, true, false))
                 {
                     return;
                 }
@@ -74,7 +69,7 @@ namespace Advanced.View.Vendas
                 {
                     NomeTabela = "Entregadores",
                     PrimaryKey = this.Entregador.CodigoEntidade.ToString(),
-                    TipoEventoLog = Domain.Entities.LogSQL.TipoEvento.Update,
+                    TipoEventoLog = Domain.Entities.LogSQL.TipoEvento.Alteração,
                     Usuario = new()
                     {
                         CodigoUsuario = Parameters.Usuario.CodigoUsuario

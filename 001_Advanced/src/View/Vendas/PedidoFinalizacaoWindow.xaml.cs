@@ -4,7 +4,6 @@ using Advanced.Domain.Entities.Constants;
 using Advanced.Domain.Entities.Enums.Vendas;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
@@ -28,6 +27,7 @@ using System.Windows.Media;
 
 namespace Advanced.View.Vendas
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public partial class PedidoFinalizacaoWindow : MetroWindow
     {
         private readonly Functions.HttpClientService _client;
@@ -75,7 +75,7 @@ namespace Advanced.View.Vendas
 
         private async Task FinalizarPedidoAsync()
         {
-            if (_TipoFinalizacao == TipoFinalizacao.Comandas)
+            if (_TipoFinalizacao == TipoFinalizacao.Comanda)
             {
                 ParametrosFinalizacao = new FinalizacaoPedido
                 {
@@ -89,7 +89,7 @@ namespace Advanced.View.Vendas
                     IsEmitirNFCe = IsEmitirNFCe,
                     EntidadeNFCe = EntidadeSelecionada,
                     IsImprimirDanfeNFCe = IsImprimirDanfeNFCe,
-                    TipoPedido = TipoPedido.Finalizacao 
+                    TipoPedido = TipoPedido.Comandas 
                 };
 
                 // FinalizarPedido
@@ -110,7 +110,7 @@ namespace Advanced.View.Vendas
 
                 PedidosDAO.ExcluirItensCouvertArtistico(ItensCouvert);
             }
-            else if (_TipoFinalizacao == TipoFinalizacao.Deliveries)
+            else if (_TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 ParametrosFinalizacao = new FinalizacaoPedido
                 {
@@ -124,7 +124,7 @@ namespace Advanced.View.Vendas
                     IsEmitirNFCe = IsEmitirNFCe,
                     EntidadeNFCe = EntidadeSelecionada,
                     IsImprimirDanfeNFCe = IsImprimirDanfeNFCe,
-                    TipoPedido = TipoPedido.Delivery
+                    TipoPedido = TipoPedido.Deliverys
                 };
 
                 if (!Pedido.IsVellaVik)
@@ -147,7 +147,7 @@ namespace Advanced.View.Vendas
                     RegistroEntidadeConvenioPDV = RegistroEntidadeConvenioPDV,
                     EntidadeNFCe = EntidadeSelecionada,
                     IsImprimirDanfeNFCe = IsImprimirDanfeNFCe,
-                    TipoPedido = TipoPedido.FrenteCaixa
+                    TipoPedido = TipoPedido.PDV
                 };
 
                 // FinalizarPedido
@@ -172,7 +172,7 @@ namespace Advanced.View.Vendas
                     IsEmitirNFCe = IsEmitirNFCe,
                     EntidadeNFCe = EntidadeSelecionada,
                     IsImprimirDanfeNFCe = IsImprimirDanfeNFCe,
-                    TipoPedido = TipoPedido.Ticket
+                    TipoPedido = TipoPedido.PDV
                 };
 
                 // FinalizarPedido
@@ -184,7 +184,7 @@ namespace Advanced.View.Vendas
             if (IsEnvioOffline)
                 FinalizarImpressaoNfceOffline();
 
-            if (_TipoFinalizacao == TipoFinalizacao.Deliveries)
+            if (_TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 if (Pedido.IsVellaVik)
                 {
@@ -203,7 +203,7 @@ namespace Advanced.View.Vendas
                     error = Impressao.ImprimirTickets(Itens);
 
                     if (!string.IsNullOrWhiteSpace(error))
-                        Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.Simple, MessageBoxImagem.Warning);
+                        Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 }
                 else
                 {
@@ -216,13 +216,13 @@ namespace Advanced.View.Vendas
                         error = Impressao.ImprimirTickets(Itens);
 
                         if (!string.IsNullOrWhiteSpace(error))
-                            hasSucceeded = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir os tickets novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.SimpleYesNo);
+                            hasSucceeded = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir os tickets novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.YesNo);
                     }
                 }
             }
         }
 
-        public PedidoFinalizacaoWindow(Functions.HttpClientService httpClientService, Pedido pedido, List<Pedido.Item> itens, TipoFinalizacao tipoFinalizacao, bool parcial) {
+        public PedidoFinalizacaoWindow(Functions.HttpClientService httpClientService, Pedido pedido, List<Pedido.Item> itens, TipoFinalizacao tipoFinalizacao, bool parcial = false) {
             _client = httpClientService;
             _errorHandler = new( httpClientService );
             Bandeira = string.Empty;
@@ -241,7 +241,7 @@ namespace Advanced.View.Vendas
                 Pedido.ValorTotal = itens.Sum(i => (i.Quantidade * i.Preco) + i.Acrescimo) + Pedido.TaxaEntrega;
             }
 
-            if (pedido.IsVellaVik && _TipoFinalizacao == TipoFinalizacao.Deliveries)
+            if (pedido.IsVellaVik && _TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 Pedido.ValorTotal = itens.Sum(i => (i.Quantidade * i.Preco) + i.Acrescimo) + Pedido.TaxaEntrega;
                 Pedido.Troco = Pedido.ValorTroco;
@@ -251,7 +251,7 @@ namespace Advanced.View.Vendas
 
             switch (_TipoFinalizacao)
             {
-                case TipoFinalizacao.Comandas:
+                case TipoFinalizacao.Comanda:
                     TaxaGarcom = Configuracao.TaxaGarcom;
                     ValorCouvertArtistico = itens.Where(x => Auxiliar.IsItemCouvert(x) && !x.IsExcluido).Sum(x => x.Subtotal);
 
@@ -263,7 +263,7 @@ namespace Advanced.View.Vendas
 
             DefinirDescontoPromocional();
 
-            if (_TipoFinalizacao == TipoFinalizacao.Comandas)
+            if (_TipoFinalizacao == TipoFinalizacao.Comanda)
             {
                 borderComandas.Visibility = Visibility.Visible;
             }
@@ -287,7 +287,7 @@ namespace Advanced.View.Vendas
                 spTotalAbatido.Visibility = Visibility.Collapsed;
             }
 
-            if (_TipoFinalizacao == TipoFinalizacao.Comandas) {
+            if (_TipoFinalizacao == TipoFinalizacao.Comanda) {
                 if (cvPessoas == null || cvPessoas.Visibility != Visibility.Visible) {
                     cvPessoas.Visibility = Visibility.Visible;
                 }
@@ -365,11 +365,11 @@ namespace Advanced.View.Vendas
 
                 if (formaPagamento.Abatimento.RegistroFinalizacao != 0)
                 {
-                    if (!Auxiliar.ExibirMensagem($"Confirma remover o pagamento {formaPagamento.Abatimento.FormaPagamento.NomeFormaPagamento} de {formaPagamento.Valor:C}?", Title, MessageBoxTipo.SimpleYesNo))
+                    if (!Auxiliar.ExibirMensagem($"Confirma remover o pagamento {formaPagamento.Abatimento.FormaPagamento.NomeFormaPagamento} de {formaPagamento.Valor:C}?", Title, MessageBoxTipo.YesNo))
                         return;
                     string planoConta = string.Empty;
 
-                    if (_TipoFinalizacao == TipoFinalizacao.Comandas) {
+                    if (_TipoFinalizacao == TipoFinalizacao.Comanda) {
                         planoConta = formaPagamento.NomeFormaPagamento.Contains("(") ? formaPagamento.NomeFormaPagamento.Split('(')[1].Replace(")","") : string.Empty;
                     }
                     AbatimentosDAO.Excluir(formaPagamento, planoConta);
@@ -424,7 +424,7 @@ namespace Advanced.View.Vendas
             if (lvwComandasFinalizacao.SelectedItem is not Pedido pedido)
                 return;
 
-            if (!Auxiliar.ExibirMensagem($"Confirma retirar a comanda {pedido.CodigoPedido} da finalização?", Title, MessageBoxTipo.SimpleYesNo))
+            if (!Auxiliar.ExibirMensagem($"Confirma retirar a comanda {pedido.CodigoPedido} da finalização?", Title, MessageBoxTipo.YesNo))
                 return;
 
             ComandasFinalizacao.Remove(pedido);
@@ -453,7 +453,7 @@ namespace Advanced.View.Vendas
 
                 if (Auxiliar.IsAbertoWindow<PedidoItemWindow>())
                     Functions.Functions.ObterWindow<PedidoItemWindow>().Close();
-                new PedidoItemWindow(item, Pedido, new(), false, _TipoFinalizacao == TipoFinalizacao.Comandas ? 1 : 2, true).ShowDialog();
+                new PedidoItemWindow(item, Pedido, new(), false, _TipoFinalizacao == TipoFinalizacao.Comanda ? 1 : 2, true).ShowDialog();
             }
             catch (Exception ex)
             {
@@ -495,7 +495,7 @@ namespace Advanced.View.Vendas
 
                 if (!FormasPagamentoFinalizacao.Count.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("Não é possível diminuir a quantidade quando já existe algum pagamento.", "Diminuir Quantidade", icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("Não é possível diminuir a quantidade quando já existe algum pagamento.", "Diminuir Quantidade", icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -528,7 +528,7 @@ namespace Advanced.View.Vendas
 
                 if (!FormasPagamentoFinalizacao.Count.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("Não é possível aumentar a quantidade quando já existe algum pagamento.", "Aumentar Quantidade", icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("Não é possível aumentar a quantidade quando já existe algum pagamento.", "Aumentar Quantidade", icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -559,7 +559,7 @@ namespace Advanced.View.Vendas
                 if (dgItens.SelectedItem is not Pedido.Item item)
                     return;
 
-                if (!Auxiliar.ExibirMensagem($"Confirmar descartar o item '{item.NomeMercadoriaAgrupamento}' da finalização?", Title, MessageBoxTipo.SimpleYesNo))
+                if (!Auxiliar.ExibirMensagem($"Confirmar descartar o item '{item.NomeMercadoriaAgrupamento}' da finalização?", Title, MessageBoxTipo.YesNo))
                     return;
 
                 Itens = Itens.Where(f => !f.CodigoItem.Equals(item.CodigoItem)).ToList();
@@ -593,7 +593,7 @@ namespace Advanced.View.Vendas
 
             CredenciadoraPagamentoWindow credenciadoraWindow = new(formaPagamento);
 
-            bool isCredito = _TipoFinalizacao == TipoFinalizacao.Deliveries;
+            bool isCredito = _TipoFinalizacao == TipoFinalizacao.Delivery;
 
             if (credenciadoraWindow.ShowDialog() == true)
             {
@@ -612,7 +612,7 @@ namespace Advanced.View.Vendas
                 FormasPagamentoFinalizacao.Add(pagamentoAdd);
                 // Atualiza os valores
                 AtualizarValores();
-                Auxiliar.ExibirMensagem("Registro Salvo", "Editar Condicao Pagamento", MessageBoxTipo.Simple, MessageBoxImagem.Information, 4);
+                Auxiliar.ExibirMensagem("Registro Salvo", "Editar Condicao Pagamento", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 4);
             }
         }
 
@@ -637,9 +637,9 @@ namespace Advanced.View.Vendas
                 dgItens.ItemsSource = Itens.Where(i => !i.IsExcluido);
 
                 if (Itens.Count == 0 && !Configuracao.isUtilizarNovasComandas && !Configuracao.isUtilizarBalcao ||
-                    !(_TipoFinalizacao == TipoFinalizacao.Comandas || _TipoFinalizacao == TipoFinalizacao.Deliveries  ||  _TipoFinalizacao == TipoFinalizacao.Ticket ||  _TipoFinalizacao == TipoFinalizacao.PDV))
+                    !(_TipoFinalizacao == TipoFinalizacao.Comanda || _TipoFinalizacao == TipoFinalizacao.Delivery  ||  _TipoFinalizacao == TipoFinalizacao.Ticket ||  _TipoFinalizacao == TipoFinalizacao.PDV))
                 {
-                    Auxiliar.ExibirMensagem("Alguma coisa aconteceu. Não detectamos nenhum item para finalização. Por favor, tente novamente.", Title, MessageBoxTipo.Simple, icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("Alguma coisa aconteceu. Não detectamos nenhum item para finalização. Por favor, tente novamente.", Title, MessageBoxTipo.OK, icon: MessageBoxImagem.Atencao);
                     Close();
 
                     return;
@@ -654,7 +654,7 @@ namespace Advanced.View.Vendas
                     if (formaPagamento != null)
                         AdicionarFormaPagamento(formaPagamento, false);
                 }
-                else if (_TipoFinalizacao == TipoFinalizacao.Comandas) // Se houver mais de 1 comanda da finalizado mais de uma vez na FC
+                else if (_TipoFinalizacao == TipoFinalizacao.Comanda) // Se houver mais de 1 comanda da finalizado mais de uma vez na FC
                 {
                     foreach (var abat in AbatimentosDAO.ListaAbatimentos(CodigoPedido, _TipoFinalizacao).Where(x => !x.isConcluido).ToList())
                     {
@@ -707,11 +707,11 @@ namespace Advanced.View.Vendas
                 {
                     Pedido.ValorTroco = ValorTroco;
 
-                    if (_TipoFinalizacao == TipoFinalizacao.Deliveries)
+                    if (_TipoFinalizacao == TipoFinalizacao.Delivery)
                     {
                         PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, Pedido, true, true);
                     }
-                    else if (_TipoFinalizacao == TipoFinalizacao.Comandas)
+                    else if (_TipoFinalizacao == TipoFinalizacao.Comanda)
                     {
                         PedidosDAO.Gravar(PedidosDAO.NomeTabelaComandas, Pedido, true, true);
                     }
@@ -727,7 +727,7 @@ namespace Advanced.View.Vendas
 
         private void CarregarAbatimentosComanda()
         {
-            if (_TipoFinalizacao == TipoFinalizacao.Comandas)
+            if (_TipoFinalizacao == TipoFinalizacao.Comanda)
             {
                 var abatimentos = AbatimentosDAO.ListaAbatimentos(Pedido.CodigoPedido, _TipoFinalizacao);
 
@@ -746,7 +746,7 @@ namespace Advanced.View.Vendas
 
         private void CarregarPagamentosDelivery()
         {
-            if (_TipoFinalizacao == TipoFinalizacao.Deliveries)
+            if (_TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 if (Pedido.FormaPagamento.CodigoFormaPagamento != 0)
                 {
@@ -867,7 +867,7 @@ namespace Advanced.View.Vendas
 
         private void DefinirCouvertArtistico()
         {
-            if (_TipoFinalizacao != TipoFinalizacao.Comandas)
+            if (_TipoFinalizacao != TipoFinalizacao.Comanda)
                 return;
 
             Pedido.ValorCouvertArtistico = ValorCouvertArtistico = Itens.Where(i => !i.IsExcluido && Auxiliar.IsItemCouvert(i)).Sum(x => x.Preco * x.Quantidade); // atualiza aqui o valor do couvert do pedido se preciso.
@@ -908,13 +908,13 @@ namespace Advanced.View.Vendas
                 // Finalizar a venda
                 if (ValorPago.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("Nenhum pagamento adicionado. Favor inserir valor e forma de pagamento.", Title, icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("Nenhum pagamento adicionado. Favor inserir valor e forma de pagamento.", Title, icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
-                if (ValorPago < ValorTotalAPagar && ValorTotalAPagar > 0 && _TipoFinalizacao != TipoFinalizacao.Deliveries)
+                if (ValorPago < ValorTotalAPagar && ValorTotalAPagar > 0 && _TipoFinalizacao != TipoFinalizacao.Delivery)
                 {
-                    Auxiliar.ExibirMensagem("O valor total não foi atingido.", Title, icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("O valor total não foi atingido.", Title, icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -928,11 +928,11 @@ namespace Advanced.View.Vendas
 
                     if (listaItensNFCe.Count <= 0)
                     {
-                        Auxiliar.ExibirMensagem("A venda não possui nenhum item que emite NFC-e. Verifique as configurações da mercadoria e tente novamente.", Title, icon: MessageBoxImagem.Warning);
+                        Auxiliar.ExibirMensagem("A venda não possui nenhum item que emite NFC-e. Verifique as configurações da mercadoria e tente novamente.", Title, icon: MessageBoxImagem.Atencao);
                         return;
                     }
 
-                    if (Configuracao.isExibirPerguntaImpressaoDANFCe && Auxiliar.ExibirMensagem("Deseja realizar a impressão do DANFCe?", "Imprimir DANFCe", MessageBoxTipo.SimpleYesNo))
+                    if (Configuracao.isExibirPerguntaImpressaoDANFCe && Auxiliar.ExibirMensagem("Deseja realizar a impressão do DANFCe?", "Imprimir DANFCe", MessageBoxTipo.YesNo))
                     {
                         IsImprimirDanfeNFCe = true;
                     }
@@ -955,7 +955,7 @@ namespace Advanced.View.Vendas
                     );
                 }
 
-                if (_TipoFinalizacao == TipoFinalizacao.Comandas)
+                if (_TipoFinalizacao == TipoFinalizacao.Comanda)
                 {
                     if (IsPossuiConvenio && Pedido.Entidade.CodigoEntidade == 0)
                     {
@@ -987,7 +987,7 @@ namespace Advanced.View.Vendas
 
                         if (!string.IsNullOrWhiteSpace(message.Mensagem))
                         {
-                            Auxiliar.ExibirMensagem($"Para finalizar essa comanda é necessário possuir conexão com a internet! {Environment.NewLine}{message.Mensagem}", Title, MessageBoxTipo.Simple, MessageBoxImagem.Warning, 0, true, MessageBoxTamanho.Grande);
+                            Auxiliar.ExibirMensagem($"Para finalizar essa comanda é necessário possuir conexão com a internet! {Environment.NewLine}{message.Mensagem}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true, MessageBoxTamanho.Grande);
                             return;
                         }
                     }
@@ -995,7 +995,7 @@ namespace Advanced.View.Vendas
                     int ItensLista = Itens.Where(i => !i.IsExcluido && !Auxiliar.IsItemCouvert(i)).Count();
                     if (Configuracao.ImpressoraConferencia.CodigoImpressora != 0 && ItensLista != 0 && Configuracao.isExibirOpcaoConferenciaFinalizacao && ComandasFinalizacao.Count == 0)
                     {
-                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência dos itens selecionados da comanda {Pedido.CodigoPedido}?", Title, icon: MessageBoxImagem.Question, tipo: MessageBoxTipo.SimpleYesNo))
+                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência dos itens selecionados da comanda {Pedido.CodigoPedido}?", Title, icon: MessageBoxImagem.Interrogacao, tipo: MessageBoxTipo.YesNo))
                         {
                             isFinalizacao = true;
                             await ImprimirConferenciaComandaAsync();
@@ -1020,13 +1020,13 @@ namespace Advanced.View.Vendas
                         TextoFinalizacao += ")";
                     }
                 }
-                else if (_TipoFinalizacao == TipoFinalizacao.Deliveries)
+                else if (_TipoFinalizacao == TipoFinalizacao.Delivery)
                 {
                     int ItensLista = Itens.Where(i => !i.IsExcluido).Count();
 
                     if (Configuracao.ImpressoraConferencia.CodigoImpressora != 0 && ItensLista != 0 && Configuracao.isExibirOpcaoConferenciaFinalizacao && !Pedido.IsVellaVik)
                     {
-                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência do delivery {Pedido.CodigoPedido}?", Title, icon: MessageBoxImagem.Question, tipo: MessageBoxTipo.SimpleYesNo))
+                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência do delivery {Pedido.CodigoPedido}?", Title, icon: MessageBoxImagem.Interrogacao, tipo: MessageBoxTipo.YesNo))
                         {
                             await ImprimirConferenciaDeliveryAsync();
                         }
@@ -1060,7 +1060,7 @@ namespace Advanced.View.Vendas
 
                     if (Configuracao.ImpressoraConferencia.CodigoImpressora != 0)
                     {
-                        if (Configuracao.isExibirOpcaoConferenciaFinalizacao && Auxiliar.ExibirMensagem("Deseja realizar impressão de conferência?", Title, icon: MessageBoxImagem.Question, tipo: MessageBoxTipo.SimpleYesNo))
+                        if (Configuracao.isExibirOpcaoConferenciaFinalizacao && Auxiliar.ExibirMensagem("Deseja realizar impressão de conferência?", Title, icon: MessageBoxImagem.Interrogacao, tipo: MessageBoxTipo.YesNo))
                         {
                             ImprimirConferenciaPDV();
                         }
@@ -1116,7 +1116,7 @@ namespace Advanced.View.Vendas
             try {
                 Abatimento abatimentoAprovacao = new();
                 // Lista abatimentos para aprovacao.
-                List<Abatimento> abatimentosDelivery = AbatimentosDAO.ListaAbatimentos(Pedido.CodigoPedido, TipoFinalizacao.Deliveries);
+                List<Abatimento> abatimentosDelivery = AbatimentosDAO.ListaAbatimentos(Pedido.CodigoPedido, TipoFinalizacao.Delivery);
 
                 string planoConta = formaPagamento.NomeFormaPagamento.Replace("R$", "|").Split('|')[0].Trim().Split('(')[0].Trim();
                 if (isPedirValor && (( formaPagamento.TipoFormaPagamentoNF == "03" || formaPagamento.TipoFormaPagamentoNF == "04" ) && ( Configuracao.useNT2015_2 || Configuracao.isUtitlizarCredenciadora ))) {
@@ -1143,10 +1143,10 @@ namespace Advanced.View.Vendas
 
                     // Abatimento de delivery nao finaliza venda
                     var aparelhadoMaiorQueValorTotal = (IsAbatimentoDelivery
-                        && _TipoFinalizacao == TipoFinalizacao.Deliveries
+                        && _TipoFinalizacao == TipoFinalizacao.Delivery
                         && (valor < ValorTotalAPagar || ValorTotal == (valor + valorAparelhado)));
 
-                    if (_TipoFinalizacao == TipoFinalizacao.Comandas && valor < ValorTotalAPagar) {
+                    if (_TipoFinalizacao == TipoFinalizacao.Comanda && valor < ValorTotalAPagar) {
                         if (abatimentoAprovacao == null || abatimentoAprovacao.CodigoAbatimento == 0) {
                             abatimentoAprovacao = new() {
                                 RegistroFinalizacao = CodigoPedido,
@@ -1209,9 +1209,9 @@ namespace Advanced.View.Vendas
                     FormasPagamentoFinalizacao.Add( pag );
                     Pedido.ValorTroco = ValorTroco;
 
-                    if ( _TipoFinalizacao == TipoFinalizacao.Comandas  ) {
+                    if ( _TipoFinalizacao == TipoFinalizacao.Comanda  ) {
                         PedidosDAO.AtualizaTroco( PedidosDAO.NomeTabelaComandas, Pedido );
-                    } else if ( _TipoFinalizacao == TipoFinalizacao.Deliveries ) {
+                    } else if ( _TipoFinalizacao == TipoFinalizacao.Delivery ) {
                         PedidosDAO.AtualizaTroco( PedidosDAO.NomeTabelaDeliverys, Pedido );
                     }
                 }
@@ -1268,7 +1268,7 @@ namespace Advanced.View.Vendas
                 dgFormasPagamento.ItemsSource = null;
                 dgFormasPagamento.ItemsSource = FormasPagamentoFinalizacao.OrderByDescending(x => x.Registro).ToList();
 
-                var valorAparelhado = AbatimentosDAO.ListaAbatimentos(CodigoPedido, TipoFinalizacao.Deliveries).Sum(a => a.ValorAbatido); // lista abatimentos delivery aparelhados
+                var valorAparelhado = AbatimentosDAO.ListaAbatimentos(CodigoPedido, TipoFinalizacao.Delivery).Sum(a => a.ValorAbatido); // lista abatimentos delivery aparelhados
                 if (ValorRestante < 0 && Math.Abs(ValorRestante) == valorAparelhado) // Venda zerada pelo cliente
                 {
                     ValorTroco = 0;
@@ -1446,7 +1446,7 @@ namespace Advanced.View.Vendas
 
                 if (codigo == 0)
                 {
-                    Auxiliar.ExibirMensagem("A comanda não foi informada corretamente.", Title, icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("A comanda não foi informada corretamente.", Title, icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1457,10 +1457,10 @@ namespace Advanced.View.Vendas
 
                 if (ComandasFinalizacao.FirstOrDefault(c => c.CodigoPedido == codigo) != null || Pedido.CodigoPedido == codigo)
                 {
-                    Auxiliar.ExibirMensagem("A comanda já foi adicionada à finalização.", Title, icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("A comanda já foi adicionada à finalização.", Title, icon: MessageBoxImagem.Atencao);
                     return;
                 }else if ( Auxiliar.IsAbertoWindow<FrenteCaixaWindow>() && Functions.Functions.ObterWindow<FrenteCaixaWindow>().lvwComandas.Items.Cast<Pedido>().ToList().Where(c => c.CodigoPedido == codigo).Count() == 0) {
-                    Auxiliar.ExibirMensagem( $"A comanda {codigo} não existe.", Title, icon: MessageBoxImagem.Warning );
+                    Auxiliar.ExibirMensagem( $"A comanda {codigo} não existe.", Title, icon: MessageBoxImagem.Atencao );
                     return;
                 }
 
@@ -1513,13 +1513,13 @@ namespace Advanced.View.Vendas
 
                 if (window.ValorDesconto < 0)
                 {
-                    Auxiliar.ExibirMensagem("O desconto não pode ser negativo.", "Informar Desconto", icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("O desconto não pode ser negativo.", "Informar Desconto", icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
                 if (window.ValorDesconto > (ValorRestante + ValorDesconto))
                 {
-                    Auxiliar.ExibirMensagem("O desconto não pode ser maior que o valor restante.", "Informar Desconto", icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("O desconto não pode ser maior que o valor restante.", "Informar Desconto", icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1547,7 +1547,7 @@ namespace Advanced.View.Vendas
                 EntidadeSelecionada = window.Entidade;
                 RegistroEntidadeConvenioPDV = window.Entidade.CodigoEntidade;
 
-                if (_TipoFinalizacao != TipoFinalizacao.Deliveries)
+                if (_TipoFinalizacao != TipoFinalizacao.Delivery)
                     Pedido.Entidade = window.Entidade;
 
                 VerificarEntidadeSelecionada();
@@ -1613,7 +1613,7 @@ namespace Advanced.View.Vendas
 
                 if (window.TaxaGarcom < 0)
                 {
-                    Auxiliar.ExibirMensagem("A taxa do garçom não pode ser negativa.", "Taxa do Garçom", icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("A taxa do garçom não pode ser negativa.", "Taxa do Garçom", icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1628,7 +1628,7 @@ namespace Advanced.View.Vendas
                     ValorTaxaGarcomEntrega = Pedido.ValorTaxaGarcom = valorTaxaGarcomEntregaAntigo;
                     Pedido.TaxaGarcom = taxaGarcomAntigo;
 
-                    Auxiliar.ExibirMensagem("A taxa do garçom não pode fazer que o valor restante fique negativo.", "Taxa do Garçom", icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("A taxa do garçom não pode fazer que o valor restante fique negativo.", "Taxa do Garçom", icon: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1650,13 +1650,13 @@ namespace Advanced.View.Vendas
 
             if (Configuracao.ImpressoraConferencia.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, icon: MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, icon: MessageBoxImagem.Atencao);
                 return;
             }
 
-            if (_TipoFinalizacao == TipoFinalizacao.Deliveries && Configuracao.ImpressoraDeliverysVellaVik.CodigoImpressora == 0)
+            if (_TipoFinalizacao == TipoFinalizacao.Delivery && Configuracao.ImpressoraDeliverysVellaVik.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem("A impressora de delivery não foi configurada.", Title, icon: MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("A impressora de delivery não foi configurada.", Title, icon: MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -1668,16 +1668,16 @@ namespace Advanced.View.Vendas
 
                 if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para imprimir conferência.", usuarios) == 0)
                 {
-                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, icon: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, icon: MessageBoxImagem.Atencao);
                     return;
                 }
             }
 
-            if (_TipoFinalizacao == TipoFinalizacao.Comandas && ComandasFinalizacao.Count == 0)
+            if (_TipoFinalizacao == TipoFinalizacao.Comanda && ComandasFinalizacao.Count == 0)
             {
                 await ImprimirConferenciaComandaAsync();
             }
-            else if (_TipoFinalizacao == TipoFinalizacao.Deliveries)
+            else if (_TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 await ImprimirConferenciaDeliveryAsync();
             }
@@ -1689,7 +1689,7 @@ namespace Advanced.View.Vendas
 
         private async Task ImprimirConferenciaComandaAsync()
         {
-            if (Pedido.isBloqueado && Auxiliar.ExibirMensagem($"A comanda {Pedido.CodigoPedido} está bloqueada. Deseja realmente desbloqueá-la?", Title, tipo: MessageBoxTipo.SimpleYesNo))
+            if (Pedido.isBloqueado && Auxiliar.ExibirMensagem($"A comanda {Pedido.CodigoPedido} está bloqueada. Deseja realmente desbloqueá-la?", Title, tipo: MessageBoxTipo.YesNo))
             {
                 if (PedidosDAO.DesconfirmarImpressaoConferenciaComanda(Pedido.CodigoPedido))
                 {
@@ -1743,10 +1743,10 @@ namespace Advanced.View.Vendas
 
                 while (!string.IsNullOrWhiteSpace(error) && boolError)
                 {
-                    Impressao.GerarImpressaoConferencia(parametros, ref error);
+                    Impressao.GerarImpressaoConferencia(parametros, out error);
 
                     if (!string.IsNullOrWhiteSpace(error))
-                        boolError = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.SimpleYesNo);
+                        boolError = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.YesNo);
                 }
 
                 if (string.IsNullOrWhiteSpace(error) && Configuracao.isBloquearComandaImpressaoConferencia && 
@@ -1778,10 +1778,10 @@ namespace Advanced.View.Vendas
 
             while (!string.IsNullOrWhiteSpace(error) && boolError)
             {
-                Impressao.GerarImpressaoConferencia(parametros, ref error);
+                Impressao.GerarImpressaoConferencia(parametros, out error);
 
                 if (!string.IsNullOrWhiteSpace(error))
-                    boolError = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.SimpleYesNo);
+                    boolError = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {error}", Title, MessageBoxTipo.YesNo);
             }
 
             if (Auxiliar.IsAbertoWindow<FrenteCaixaWindow>())
@@ -1805,10 +1805,10 @@ namespace Advanced.View.Vendas
 
             while (!string.IsNullOrWhiteSpace(mensagem) && deveTentar)
             {
-                Impressao.GerarImpressaoConferencia(parametros, ref mensagem);
+                Impressao.GerarImpressaoConferencia(parametros, out mensagem);
 
                 if (!string.IsNullOrWhiteSpace(mensagem))
-                    deveTentar = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {mensagem}", Title, MessageBoxTipo.SimpleYesNo);
+                    deveTentar = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {mensagem}", Title, MessageBoxTipo.YesNo);
             }
         }
 
@@ -1886,7 +1886,7 @@ namespace Advanced.View.Vendas
 
         private void FinalizarImpressaoNfceOffline() {
             if ( IsEmitirNFCe && Configuracao.isExibirPerguntaImpressaoDANFCe ) {
-                if ( Auxiliar.ExibirMensagem( "Pedido finalizado. Deseja realizar a impressão do DANFCe?", "Imprimir DANFCe", MessageBoxTipo.SimpleYesNo ) ) {
+                if ( Auxiliar.ExibirMensagem( "Pedido finalizado. Deseja realizar a impressão do DANFCe?", "Imprimir DANFCe", MessageBoxTipo.YesNo ) ) {
                     IsImprimirDanfeNFCe = true;
 
                     int numeracaoUltimokNT2015 = NotasFiscaisDAO.ObterUltimaNumeracao( );
@@ -1915,7 +1915,7 @@ namespace Advanced.View.Vendas
 
                     Impressao.ImprimirDanfeNFCe( notaFiscalNT2015, itensNFCeNT2015, pagamentosNFCeNT2015, qrCode, true, Configuracao.ImpressoraConferencia.CodigoImpressora );
 
-                    Auxiliar.ExibirMensagem( "Pedido finalizado. Para emissão de NFCe, consulte o menu NotasFiscais.", "Pedido Salvo", MessageBoxTipo.Simple, MessageBoxImagem.Information, 3 );
+                    Auxiliar.ExibirMensagem( "Pedido finalizado. Para emissão de NFCe, consulte o menu NotasFiscais.", "Pedido Salvo", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 3 );
                 }
             }
 
@@ -1928,7 +1928,7 @@ namespace Advanced.View.Vendas
 
         private void ExibirLabels()
         {
-            if (IsAbatimentoDelivery && _TipoFinalizacao == TipoFinalizacao.Deliveries)
+            if (IsAbatimentoDelivery && _TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 spCouvertArtistico.Visibility = Visibility.Collapsed;
                 spTotalPago.Visibility = Visibility.Collapsed;
@@ -1987,7 +1987,7 @@ namespace Advanced.View.Vendas
 
         private void ToogleCouvertMesa()
         {
-            if (_TipoFinalizacao == TipoFinalizacao.Comandas)
+            if (_TipoFinalizacao == TipoFinalizacao.Comanda)
             {
                 if (Configuracao.CouvertArtistico > 0 || Configuracao.MercadoriaCouvertArtistico.CodigoMercadoria > 0)
                 {
@@ -2043,7 +2043,7 @@ namespace Advanced.View.Vendas
                 SelecionarCredenciadora( formaPagamento.TipoFormaPagamentoNF );
 
                 if ( Credenciadora is null || Credenciadora.CodigoCredenciadora.Equals( 0 ) ) {
-                    Auxiliar.ExibirMensagem( "Nenhuma Máquina de cartão cadastrada.", Title, tipo: MessageBoxTipo.Simple, icon: MessageBoxImagem.Warning );
+                    Auxiliar.ExibirMensagem( "Nenhuma Máquina de cartão cadastrada.", Title, tipo: MessageBoxTipo.OK, icon: MessageBoxImagem.Atencao );
                     return false;
                 }
 
@@ -2055,7 +2055,7 @@ namespace Advanced.View.Vendas
         }
 
         private void ListarAbatimentosEncomentdas() {
-            if (IsAbatimentoDelivery && _TipoFinalizacao == TipoFinalizacao.Deliveries )
+            if (IsAbatimentoDelivery && _TipoFinalizacao == TipoFinalizacao.Delivery )
             {
                 // Lista de abatimentos de um pedido
                 var listaAbatimentos = AbatimentosDAO.ListaAbatimentos(Pedido.CodigoPedido, _TipoFinalizacao);
@@ -2073,10 +2073,10 @@ namespace Advanced.View.Vendas
 
             switch (_TipoFinalizacao)
             {
-                case TipoFinalizacao.Comandas:
+                case TipoFinalizacao.Comanda:
                     ListarLabelsComanda(itensListados > 0);
                     break;
-                case TipoFinalizacao.Deliveries:
+                case TipoFinalizacao.Delivery:
                     ListarLabelsDelivery(itensListados > 0);
                     break;
             }
@@ -2139,7 +2139,7 @@ namespace Advanced.View.Vendas
 
             AtualizarValores();
 
-            if (Parcial && IsAbatimentoDelivery && _TipoFinalizacao == TipoFinalizacao.Deliveries)
+            if (Parcial && IsAbatimentoDelivery && _TipoFinalizacao == TipoFinalizacao.Delivery)
             {
                 btnIdentificarCliente.IsEnabled = false;
 
@@ -2158,7 +2158,7 @@ namespace Advanced.View.Vendas
                     spValores.Children.Remove(spTaxaEntregaGarcom);
             }
 
-            if (_TipoFinalizacao != TipoFinalizacao.Comandas)
+            if (_TipoFinalizacao != TipoFinalizacao.Comanda)
             {
                 btnAlterarTaxaGarcom.IsEnabled = false;
 
@@ -2201,7 +2201,7 @@ namespace Advanced.View.Vendas
 
             if ( diasVencimento <= 0 ) {
 
-                if ( Auxiliar.ExibirMensagem( $"Seu Certificado Digital está Vencido, Renove-o para continuar emitindo Notas Fiscais. Deseja Notificar o seu contador ?", "Certificado Vencido!", MessageBoxTipo.SimpleYesNo, MessageBoxImagem.Warning ) ) {
+                if ( Auxiliar.ExibirMensagem( $"Seu Certificado Digital está Vencido, Renove-o para continuar emitindo Notas Fiscais. Deseja Notificar o seu contador ?", "Certificado Vencido!", MessageBoxTipo.YesNo, MessageBoxImagem.Atencao ) ) {
                     Functions.Functions.EnviarEmail( Parametros.Configuracao.EmailContador, assunto, mensagem );
                 }
 
@@ -2209,7 +2209,7 @@ namespace Advanced.View.Vendas
                 bool liberaPorMenosUma = Repository.ConfiguracoesDAO.ValidarVencimentoCertificadoDigital();
 
                 if ( liberaPorMenosUma ) {
-                    if ( Auxiliar.ExibirMensagem( $"Seu Certificado Digital Vencerá em {diasVencimento} {Auxiliar.StrSingularPlural( diasVencimento, "dia", "dias" )}, Deseja notificar o seu contador ? ", "Seu Certificado Irá Vencer!!", MessageBoxTipo.SimpleYesNo, MessageBoxImagem.Warning ) ) {
+                    if ( Auxiliar.ExibirMensagem( $"Seu Certificado Digital Vencerá em {diasVencimento} {Auxiliar.StrSingularPlural( diasVencimento, "dia", "dias" )}, Deseja notificar o seu contador ? ", "Seu Certificado Irá Vencer!!", MessageBoxTipo.YesNo, MessageBoxImagem.Atencao ) ) {
                         Functions.Functions.EnviarEmail( Parametros.Configuracao.EmailContador, assunto, mensagem );
                     }
                 }

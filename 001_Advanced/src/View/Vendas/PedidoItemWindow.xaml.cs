@@ -1,6 +1,5 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
@@ -18,6 +17,7 @@ using MahApps.Metro.Controls;
 
 namespace Advanced.View.Vendas
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     /// <summary>
     /// Lógica interna para PedidoItemWindow.xaml
     /// </summary>
@@ -112,7 +112,7 @@ namespace Advanced.View.Vendas
         {
             if (IsBloquearEdicao)
             {
-                Auxiliar.ExibirMensagem("Não é possível alterar o complemento pois o item já foi inserido.", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("Não é possível alterar o complemento pois o item já foi inserido.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -153,7 +153,7 @@ namespace Advanced.View.Vendas
         {
             if (IsBloquearEdicao)
             {
-                Auxiliar.ExibirMensagem("Não é possível excluir a observação pois o item já foi inserido.", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("Não é possível excluir a observação pois o item já foi inserido.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -188,7 +188,7 @@ namespace Advanced.View.Vendas
             {
                 if (IsBloquearEdicao)
                 {
-                    Auxiliar.ExibirMensagem("Não é possível excluir a mercadoria pois o item já foi inserido.", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("Não é possível excluir a mercadoria pois o item já foi inserido.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -246,7 +246,7 @@ namespace Advanced.View.Vendas
                 decimal estoquePrevisao = MercadoriasDAO.RecuperarEstoquePrevisaoPorMercadoria(Mercadoria.CodigoMercadoria, Mercadoria.TamanhoPadrao.CodigoTamanho);
                 if (estoquePrevisao < qtd)
                 {
-                    Auxiliar.ExibirMensagem($"Esta mercadoria não possui estoque suficiente! Estoque atual: {estoquePrevisao}", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, false, true);
+                    Auxiliar.ExibirMensagem($"Esta mercadoria não possui estoque suficiente! Estoque atual: {estoquePrevisao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, false, true);
                     return;
                 }
             }
@@ -288,7 +288,7 @@ namespace Advanced.View.Vendas
             {
                 txtQuantidade.Focus();
                 txtQuantidade.SelectAll();
-                Auxiliar.ExibirMensagem("Quantidade não informada.", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, true, false);
+                Auxiliar.ExibirMensagem("Quantidade não informada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, true, false);
                 return;
             }
 
@@ -296,7 +296,7 @@ namespace Advanced.View.Vendas
             {
                 txtPreco.Focus();
                 txtPreco.SelectAll();
-                Auxiliar.ExibirMensagem("Preço não informado.", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, true, false);
+                Auxiliar.ExibirMensagem("Preço não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, true, false);
                 return;
             }
 
@@ -467,7 +467,7 @@ namespace Advanced.View.Vendas
                 retorno = Impressao.RealizarImpressoesPedidos(TipoPedido, 0, Item.CodigoItem, isExclusao);
                 if (!string.IsNullOrWhiteSpace(retorno))
                 {
-                    isTentarNovamente = Auxiliar.ExibirMensagem("Aparentemente um erro aconteceu, deseja tentar imprimir o item novamente?\nDescrição do Erro: " + retorno, Title, MessageBoxTipo.Question, MessageBoxImagem.Questao);
+                    isTentarNovamente = Auxiliar.ExibirMensagem("Aparentemente um erro aconteceu, deseja tentar imprimir o item novamente?\nDescrição do Erro: " + retorno, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao);
                 }
             }
             if (string.IsNullOrWhiteSpace(retorno))
@@ -649,7 +649,7 @@ namespace Advanced.View.Vendas
             List<Mercadoria> lstMercadorias = dgMercadoriasAdicionais.Items.Cast<Mercadoria>().ToList();
             if (lstMercadorias.Count == Categoria.QuantidadeMaximaMercadoriasAdicionais)
             {
-                Auxiliar.ExibirMensagem($"A quantidade máxima de mercadorias adicionais da categoria foi atingida. ({Categoria.QuantidadeMaximaMercadoriasAdicionais})", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem($"A quantidade máxima de mercadorias adicionais da categoria foi atingida. ({Categoria.QuantidadeMaximaMercadoriasAdicionais})", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             List<Mercadoria> lstMercadoriasAdicionaisTemp = MercadoriasAdicionais;
@@ -670,7 +670,7 @@ namespace Advanced.View.Vendas
             {
                 if (lstMercadorias.Count + pesquisa.RegistrosSelecionados.Count > Categoria.QuantidadeMaximaMercadoriasAdicionais)
                 {
-                    Auxiliar.ExibirMensagem($"A quantidade máxima de mercadorias adicionais da categoria foi atingida. ({Categoria.QuantidadeMaximaMercadoriasAdicionais})", Title, MessageBoxTipo.Error, MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem($"A quantidade máxima de mercadorias adicionais da categoria foi atingida. ({Categoria.QuantidadeMaximaMercadoriasAdicionais})", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
                 foreach (string item in pesquisa.RegistrosSelecionados)

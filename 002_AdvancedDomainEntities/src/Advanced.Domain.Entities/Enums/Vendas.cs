@@ -1,6 +1,6 @@
 namespace Advanced.Domain.Entities.Enums.Vendas
 {
-    public enum TipoFinalizacao { Comanda, Delivery, Balcao, FinalizarConta, FinalizarPedido }
+    public enum TipoFinalizacao { Comanda, Delivery, Balcao, FinalizarConta, FinalizarPedido, PDV, Ticket }
 
     public enum TipoPedido { Comandas, Deliverys, PDV }
 }

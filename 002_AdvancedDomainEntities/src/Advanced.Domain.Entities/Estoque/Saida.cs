@@ -8,6 +8,8 @@ namespace Advanced.Domain.Entities.Estoque
 {
     public class Saida
     {
+        public const string _CodigoSaida = "CodigoSaida", _TipoSaida = "TipoSaida", _Observacao = "Observacao", _TaxaEntrega = "TaxaEntrega", _RegistroEntregador = "RegistroEntregador", _DataHoraExclusao = "DataHoraExclusao";
+
         [CampoBD("CodigoSaida", TipoCampo.Int, isPrimaryKey: true, isAutoIncrement: true)]
         public int CodigoSaida { get; set; }
 

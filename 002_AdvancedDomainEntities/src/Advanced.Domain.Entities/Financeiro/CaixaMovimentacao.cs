@@ -9,6 +9,10 @@ namespace Advanced.Domain.Entities.Financeiro
     {
         public partial class Movimentacao
         {
+            public enum Tipo { Receita = 1, Despesa = 2 }
+            public const string _CodigoCaixaMovimentacao = "CodigoCaixaMovimentacao", _RegistroCaixaHistorico = "RegistroCaixaHistorico", _RegistroFormaPagamento = "RegistroFormaPagamento", _Valor = "Valor", _LucroLiquido = "LucroLiquido";
+            public const string _Observacao = "Observacao", _TipoMovimentacao = "TipoMovimentacao", _DataHoraMovimentacao = "DataHoraMovimentacao", _RegistroSaida = "RegistroSaida", _DataHoraExclusao = "DataHoraExclusao", _RegistroUsuarioExclusao = "RegistroUsuarioExclusao", _MotivoExclusao = "MotivoExclusao";
+
             [CampoBD("CodigoCaixaMovimentacao", TipoCampo.Int, "", true, true, false)]
             public int CodigoCaixaMovimentacao { get; set; }
 

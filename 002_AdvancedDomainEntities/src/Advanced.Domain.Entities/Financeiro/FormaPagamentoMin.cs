@@ -4,6 +4,8 @@ namespace Advanced.Domain.Entities.Financeiro
 {
     public partial class FormaPagamentoMin
     {
+        public const string _CodigoFormaPagamento = "CodigoFormaPagamento", _NomeFormaPagamento = "NomeFormaPagamento";
+
         [CampoBD("CodigoFormaPagamento", TipoCampo.Int, "", true, true, false)]
         public int CodigoFormaPagamento { get; set; }
 

@@ -40,6 +40,13 @@ namespace Advanced.Domain.Entities
 
         public static string URL_API_GERENCIADOR { get; set; } = "https://api.loja.example/v1";
 
+        public static string URL_API_VELLAVIK { get; set; } = "https://www.delivery-platform.example";
+
+        public static string URL_PORTAL_PEDIDOS { get; set; } = "https://www.portal-pedidos.example";
+
+        /// <summary>Servidor de e-mail (smtp://servidor:porta) por onde o programa envia e-mails (Functions.EnviarEmail).</summary>
+        public static string URL_SMTP { get; set; } = "smtp://127.0.0.1:25";
+
         public static string EMPRESA_IMPRESSAO { get; } = "Loja Exemplo";
 
         public static string CONTATO_IMPRESSAO { get; } = "www.loja.example";

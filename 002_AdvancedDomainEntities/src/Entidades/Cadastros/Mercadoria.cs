@@ -10,7 +10,7 @@ namespace Advanced.Domain.Entities.Cadastros
 
         [CampoBD("CodigoPesquisa", TipoCampo.String, "20", false, false, false, "")]
         public string CodigoPesquisa { get; set; } = string.Empty;
-        public int CodigoPesquisaInt => CodigoPesquisa.All(char.IsDigit) && CodigoPesquisa.Length is > 0 and < 10 ? int.Parse(CodigoPesquisa) : 0;
+        public int CodigoPesquisaInt { get; set; }
 
         [CampoBD("DescricaoMercadoria", TipoCampo.String, "500", false, false, false, "")]
         public string DescricaoMercadoria { get; set; } = string.Empty;
@@ -18,11 +18,13 @@ namespace Advanced.Domain.Entities.Cadastros
         [CampoBD("TamanhoPadrao", TipoCampo.String, Parametros.QTD_CARACTERES_TAMANHO_MERCADORIA, false, false, false, "")]
         public Tamanho TamanhoPadrao { get; set; } = new();
 
-        [CampoBD("RegistroUnidade", TipoCampo.Int, "", false, false, false, "")]
+        [CampoBD("RegistroUnidade", TipoCampo.String, "6", false, false, false, "")]
         public Unidade Unidade { get; set; } = new();
 
         [CampoBD("Preco", TipoCampo.Decimal, "", false, false, false, "")]
         public decimal Preco { get; set; }
+
+        public decimal PrecoOriginal { get; set; }
 
         [CampoBD("PrecoCusto", TipoCampo.Decimal, "", false, false, false, "")]
         public decimal PrecoCusto { get; set; }
@@ -95,6 +97,9 @@ namespace Advanced.Domain.Entities.Cadastros
         public decimal Estoque { get; set; }
         public string RegistroTamanhoInsumo { get; set; } = string.Empty;
         public bool IsMarcado { get; set; }
+        public Financeiro.TabelaPrecoMin TabelaPreco { get; set; } = new();
+
+        [CampoBD("IsExcluido", TipoCampo.Boolean, "", false, false, false, "")]
         public bool IsExcluido { get; set; }
 
         [CampoBD("DataHoraExclusao", TipoCampo.DateTime, "", false, false, true, "")]
@@ -125,6 +130,12 @@ namespace Advanced.Domain.Entities.Cadastros
 
             [CampoBD("isComercializavelCliente", TipoCampo.Boolean, "", false, false, false, "1")]
             public bool isComercializavelCliente { get; set; } = true;
+
+            [CampoBD("ExibirCardapio", TipoCampo.Boolean, "", false, false, false, "1")]
+            public bool ExibirCardapio { get; set; } = true;
+
+            [CampoBD("ComercializavelDelivery", TipoCampo.Boolean, "", false, false, false, "1")]
+            public bool ComercializavelDelivery { get; set; } = true;
 
             public bool IsExcluido { get; set; }
 

@@ -12,5 +12,8 @@ namespace Advanced.Domain.Entities.Cadastros
 
         [CampoBD("Estoque", TipoCampo.Decimal, "", false, false, false, "")]
         public decimal Estoque { get; set; }
+
+        public int Tipo { get; set; }
+        public int CFOP { get; set; }
     }
 }

@@ -1,14 +1,10 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Estoque;
-using Advanced.Domain.Entities.Faturamento;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
-using Advanced.Functions.Enumerador;
 using Advanced.Repository.Cadastros;
-using Advanced.Repository.Faturamento;
 using Advanced.Repository.Financeiro;
 using Advanced.Repository.Fiscal;
 using System;
@@ -17,11 +13,13 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using static Functions.Auxiliar.Enumerador;
+using static Advanced.Domain.Entities.Fiscal.CST;
+using static Advanced.Functions.Auxiliar.Enumerador;
 using DocNFe = NFe.Classes.NFe;
 
 namespace Advanced.Repository.Estoque
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public static class EntradasDAO
     {
         //Tabelas

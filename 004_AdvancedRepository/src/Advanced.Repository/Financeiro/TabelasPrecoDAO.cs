@@ -286,7 +286,7 @@ public static class TabelasPrecoDAO
                         CodigoTamanho = row["RegistroTamanho"].ToString(),
                         Indice = row["Indice"].ToString().IsInt()
                     },
-                    Categoria = new CategoriaMin
+                    Categoria = new Categoria
                     {
                         CodigoCategoria = row[Mercadoria.Fields.RegistroCategoria].ToString().IsInt(),
                         NomeCategoria = row["NomeCategoria"].ToString()

@@ -1,9 +1,7 @@
 using Advanced.Domain.Entities.Estoque;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal.Sintegra;
-using Advanced.Domain.Entities.NotaFiscal;
 using static Advanced.Domain.Entities.Parametros;
-using Advanced.Domain.Entities.Parametros.Configuracao;
 using Advanced.Functions;
 using Advanced.Repository.Estoque;
 using Advanced.Repository.Financeiro;
@@ -607,7 +605,7 @@ namespace Advanced.Repository.Fiscal
                     item.DataInventario = dataInventario.ToShortDateString();
                     var quantidadeMercadoria = listaEntrada.Where(e => e.CodigoMercadoria.Equals(item.CodigoProduto.IsInt())).Sum(m => m.Quantidade) - listaSaida.Where(e => e.CodigoMercadoria.Equals(item.CodigoProduto.IsInt())).Sum(m => m.Quantidade);
                     item.Quantidade = $"{quantidadeMercadoria:N3}";
-                    var produto = TabelasPrecoDAO.RecuperarMercadoria(Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, item.CodigoProduto.IsInt());
+                    var produto = TabelasPrecoDAO.RecuperarMercadoria(Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, item.CodigoProduto.IsInt(), string.Empty);
                     decimal precoCustoPadrao = produto.PrecoCusto;
                     decimal totalMercadoria = quantidadeMercadoria * precoCustoPadrao;
                     item.ValorProduto = $"{totalMercadoria:N2}";

@@ -361,7 +361,7 @@ namespace Advanced.Repository.Vendas
                     {
                         CodigoTamanho = dr["RegistroTamanho"].ToString()
                     },
-                    Categoria = new CategoriaMin()
+                    Categoria = new Categoria()
                     {
                         CodigoCategoria = Auxiliar.IsInt(dr["RegistroCategoria"].ToString())
                     }

@@ -1,8 +1,6 @@
-using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Constants;
 using Advanced.Domain.Entities.Enums;
-using Advanced.Domain.Entities.Enums.Estoque;
 using Advanced.Domain.Entities.Enums.Financeiro;
 using Advanced.Domain.Entities.Estoque;
 using Advanced.Domain.Entities.Financeiro;
@@ -11,7 +9,6 @@ using Advanced.Domain.Entities.Impressoes.Itens;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using static Advanced.Domain.Entities.Vendas.Pedido;
-using Advanced.Domain.Entities.Vendas.ZaiTreco;
 using Advanced.Functions;
 using System;
 using System.Collections.Generic;
@@ -497,7 +494,7 @@ namespace Advanced.Repository.Vendas
             int idLog = RecuperarAutoIncrement();
             if (idLog > 0)
             {
-                LogSQL log = LogSQLDAO.Recuperar(idLog);
+                Domain.Entities.LogSQL log = LogSQLDAO.Recuperar(idLog);
                 log.Observacao = $"Quantidade: {model.Quantidade} | Preço: {model.Preco} | Subtotal: {model.Subtotal} | Atendente que pediu: {model.Usuario.NomeUsuario}";
                 LogSQLDAO.Gravar(log);
             }
@@ -505,6 +502,7 @@ namespace Advanced.Repository.Vendas
             return retorno;
         }
 
+#if FINALIZACAO_OUTRO_PROGRAMA
         public static async Task<Tuple<int, string, int>> FinalizarPedidoAsync(FinalizacaoPedido param, bool isEnvioOffline, bool isEncomenda = false)
         {
 
@@ -1056,6 +1054,7 @@ namespace Advanced.Repository.Vendas
 
             return Tuple.Create(codigoCategoriaImpressao, nomeTabelaImpressao, codigoPedidoImpressao);
         }
+#endif
 
         public static void ExcluirCouvertArtistico(int comanda)
         {
@@ -1087,6 +1086,7 @@ namespace Advanced.Repository.Vendas
             }
         }
 
+#if FINALIZACAO_OUTRO_PROGRAMA
         private static void DefinirSaidaFinalizacao(FinalizacaoPedido param, Saida saida)
         {
             //Definir TipoSaida PDV
@@ -1139,5 +1139,6 @@ namespace Advanced.Repository.Vendas
                 movimentacao.Valor = valorTrocoDescontar;
             }
         }
+#endif
     }
 }

@@ -6,10 +6,7 @@ using Advanced.Domain.Entities.Financeiro;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
-using Advanced.Functions.Emails;
-using Advanced.Functions.Fiscal;
 using Advanced.Functions.Impressao;
-using Advanced.Functions.Relatorio;
 using Advanced.Repository.Cadastros;
 using MySqlConnector;
 using System.Data;
@@ -18,8 +15,6 @@ using System.Linq;
 using static Advanced.Domain.Entities.Vendas.Pedido;
 using System.Collections.Generic;
 using System;
-using Advanced.Domain.Entities.Fiscal.NFCeDev;
-using Advanced.Functions.Fiscal.ViewNFE;
 
 namespace Advanced.Repository.Vendas
 {
@@ -188,7 +183,7 @@ namespace Advanced.Repository.Vendas
                 if (isChamouDoMobile || Domain.Entities.Parametros.Configuracao.ImprimirConferenciaDeliveryAutomaticamente)
                 {
                     // Delivery veio do mobile ou está configurado para imprimir automaticamente
-                    Impressao.RealizarImpressoesPedidos((int)Settings.TipoImpressaoPedido.Delivery, delivery.CodigoPedido);
+                    Impressao.RealizarImpressoesPedidos(2, delivery.CodigoPedido);
 
                     if (!Domain.Entities.Parametros.Configuracao.ImpressoraDeliverysVellaVik.Equals(0))
                     {

@@ -1,4 +1,3 @@
-using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Constants;
 using Advanced.Domain.Entities.Enums.Financeiro;
@@ -24,7 +23,7 @@ namespace Advanced.Repository.Vendas
         /// <summary>
         /// Método para finalizar comandas.
         /// </summary>
-        public static async Task<Tuple<int, string, int>> FinalizarAsync(FinalizacaoPedido param)
+        public static async Task<Tuple<int, string, int>> FinalizarPedidoAsync(FinalizacaoPedido param, bool isEnvioOffline, bool isEncomenda = false)
         {
             #region Variáveis
             Tuple<int, string, int> retorno = new(0, string.Empty, 0);
@@ -369,10 +368,10 @@ namespace Advanced.Repository.Vendas
                 if (isEnvioOffline)
                 {
                     notaFiscal.MotivoContingencia = "Sem Conexao com a Internet";
-                    notaFiscal.TipoEmissao = TipoEmissao.Offline;
+                    notaFiscal.TipoEmissao = TipoEmissao.OffLine;
                 }
 
-                Tuple<int, string> tuple = await EnvioFiscal.EnviarAsync(new ParametrosEnvioNotaFiscal
+                Tuple<int, string> tuple = await EnvioFiscal.EnviarAsync(new Domain.Entities.ParametrosEnvioNotaFiscal
                 {
                     NotaFiscal = notaFiscal,
                     Itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(notaFiscal.CodigoNotaFiscal),
@@ -422,13 +421,13 @@ namespace Advanced.Repository.Vendas
 
                         if (param.NomeTabela == NomeTabelaComandas)
                         {
-                            saida.TipoSaida = TipoSaida.Comandas;
+                            saida.TipoSaida = TipoSaida.Comanda;
                             saida.ValorTaxaGarcom = param.Pedido.ValorTaxaGarcom;
                             saida.CouvertArtistico = param.Pedido.ValorCouvertArtistico;
                         }
                         else if (param.NomeTabela == NomeTabelaDeliverys)
                         {
-                            saida.TipoSaida = TipoSaida.Deliverys;
+                            saida.TipoSaida = TipoSaida.Delivery;
                             saida.TaxaEntrega = param.Pedido.TaxaEntrega;
                         }
                     }
@@ -479,7 +478,7 @@ namespace Advanced.Repository.Vendas
                     }
 
                     if (param.Texto.ToLower().Contains("comanda") && AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.FinalizarConta).Count > 0)
-                        AbatimentosDAO.Excluir(param.Pedido.CodigoPedido);
+                        AbatimentosDAO.ExcluirPorPedido(param.Pedido.CodigoPedido);
                 }
                 #endregion
             }
@@ -628,7 +627,7 @@ namespace Advanced.Repository.Vendas
                     if (formaPagamento.isConvenio)
                     {
                         if (param.RegistroCaixaHistoricoPadrao.Equals(0))
-                            param.RegistroCaixaHistoricoPadrao = CaixasDAO.RecuperarHistoricoCaixaAberto(Usuario.CaixaPadrao.CodigoCaixa).CodigoCaixaHistorico;
+                            param.RegistroCaixaHistoricoPadrao = CaixasDAO.RecuperarHistoricoCaixaAberto(Domain.Entities.Parametros.Usuario.CaixaPadrao.CodigoCaixa).CodigoCaixaHistorico;
 
                         Conta contaConvenio = new()
                         {
@@ -658,7 +657,7 @@ namespace Advanced.Repository.Vendas
                     }
 
                     if (param.RegistroCaixaHistoricoPadrao.Equals(0))
-                        param.RegistroCaixaHistoricoPadrao = Usuario.CaixaHistoricoPadrao.CodigoCaixaHistorico;
+                        param.RegistroCaixaHistoricoPadrao = Domain.Entities.Parametros.Usuario.CaixaHistoricoPadrao.CodigoCaixaHistorico;
 
                     #region Gravar Lucro
                     decimal lucroLiquido = decimal.Zero;
@@ -685,7 +684,7 @@ namespace Advanced.Repository.Vendas
                     {
                         FormaPagamento = new() { CodigoFormaPagamento = formaPagamento.CodigoFormaPagamento },
                         CaixaHistorico = new() { CodigoCaixaHistorico = param.RegistroCaixaHistoricoPadrao },
-                        TipoMovimentacao = Movimentacao.Tipo.Receita,
+                        TipoMovimentacao = (int)Movimentacao.Tipo.Receita,
                         Observacao = param.Texto,
                         Valor = formaPagamento.Valor,
                         LucroLiquido = lucroLiquido,
@@ -703,7 +702,7 @@ namespace Advanced.Repository.Vendas
             #endregion
             //Excluir venda convenio do abatimento depois de finalizado
             if ((ultimoAbatimento?.CodigoAbatimento > 0 && param.Texto.ToLower().Contains("comanda")) || abatimentos.Any(x => x.isConcluido))
-                AbatimentosDAO.Excluir(param.Pedido.CodigoPedido);
+                AbatimentosDAO.ExcluirPorPedido(param.Pedido.CodigoPedido);
             #endregion
             return retorno;
         }

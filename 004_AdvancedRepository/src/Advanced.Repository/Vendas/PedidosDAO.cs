@@ -544,7 +544,7 @@ namespace Advanced.Repository.Vendas
                 {
                     lista.Add(DefinirItem(NomeTabelaDeliverys, dr));
                 }
-                resultado = PromocoesDAO.ObterValoresItens(lista).valorTotal;
+                resultado = PromocoesDAO.ObterValoresItens(lista).Item3;
             }
             catch (Exception ex)
             {
@@ -562,7 +562,7 @@ namespace Advanced.Repository.Vendas
 
             var registrosValores = new Dictionary<string, object>{
                 { "DataHoraImpressaoConferencia", DateTime.Now},
-                { "RegistroUsuarioImpressaoConferencia", Usuario.CodigoUsuario}
+                { "RegistroUsuarioImpressaoConferencia", Domain.Entities.Parametros.Usuario.CodigoUsuario}
             };
 
             return GravarRegistro(NomeTabelaComandas, registroChave, registrosValores, false, false);

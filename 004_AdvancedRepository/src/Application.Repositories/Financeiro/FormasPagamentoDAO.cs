@@ -110,7 +110,7 @@ FROM {NomeTabela}
             };
 
             model.DataHoraExclusao = DateTime.Now;
-            model.UsuarioExclusao.NomeUsuario = Usuario.NomeUsuario;
+            model.UsuarioExclusao.NomeUsuario = Domain.Entities.Parametros.Usuario.NomeUsuario;
             model.IsExcluido = true;
 
             return Connection.ExcluirRegistro(NomeTabela, parametroesWhere);

@@ -1,6 +1,5 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Logs;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
@@ -83,7 +82,7 @@ FROM {NomeTabela}
             };
 
             model.DataHoraExclusao = DateTime.Now;
-            model.UsuarioExclusao.NomeUsuario = Usuario.NomeUsuario;
+            model.UsuarioExclusao.NomeUsuario = Domain.Entities.Parametros.Usuario.NomeUsuario;
             model.IsExcluido = true;
 
             return Connection.ExcluirRegistro(NomeTabela, parametroesWhere);

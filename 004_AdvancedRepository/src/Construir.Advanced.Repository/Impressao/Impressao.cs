@@ -967,7 +967,7 @@ namespace Advanced.Functions.Impressao
             {
                 if (Parametros.Configuracao.IsImprimirDanfceMinimo) // Imprimir o modelo mínimo
                 {
-                    Repository.Advanced.Fiscal.EnvioFiscal.Imprimir(notaFiscal, false, string.Empty, codigoImpressora: codigoImpressora, qrCode: qrCode);
+                    Repository.Advanced.Fiscal.EnvioFiscal.Imprimir(notaFiscal, false, string.Empty, codigoImpressoraConferencia: codigoImpressora, qrCode: qrCode);
                     return;
                 }
 
@@ -1986,14 +1986,14 @@ namespace Advanced.Functions.Impressao
             if (isExpandido)
             {
                 // Para impressoras MK, Epson, Bematech e ESC/POS
-                if (imp.ModeloImpressora == Parametros.IListaImpressoras.MK || imp.ModeloImpressora == Parametros.IListaImpressoras.Epson
-                    || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech || imp.ModeloImpressora == Parametros.IListaImpressoras.ESCPOS)
+                if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.MK || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Epson
+                    || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.ESCPOS)
                 {
                     stringBuilder.Append(char.ConvertFromUtf32(27) + char.ConvertFromUtf32(86));
                 }
 
                 // Para Rongta
-                else if (imp.ModeloImpressora == Parametros.IListaImpressoras.Rongta || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech_Serial)
+                else if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Rongta || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech_Serial)
                 {
                     stringBuilder.Append("<e>");
                     quantidadeColunas = quantidadeColunas / 2;
@@ -2004,15 +2004,15 @@ namespace Advanced.Functions.Impressao
             if (isNegrito)
             {
                 // Para impressoras MK, Epson, Bematech e ESC/POS
-                if (imp.ModeloImpressora == Parametros.IListaImpressoras.MK || imp.ModeloImpressora == Parametros.IListaImpressoras.Epson
-                    || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech || imp.ModeloImpressora == Parametros.IListaImpressoras.ESCPOS)
+                if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.MK || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Epson
+                    || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.ESCPOS)
                 {
                     imp.TamanhoFonte = 12;
                     stringBuilder.Append(char.ConvertFromUtf32(27) + $"{char.ConvertFromUtf32(69)}");
                 }
 
                 // Para Rongta
-                else if (imp.ModeloImpressora == Parametros.IListaImpressoras.Rongta || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech_Serial)
+                else if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Rongta || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech_Serial)
                 {
                     stringBuilder.Append("<b>");
                 }
@@ -2024,14 +2024,14 @@ namespace Advanced.Functions.Impressao
             if (isNegrito)
             {
                 // Para impressoras MK, Epson, Bematech e ESC/POS
-                if (imp.ModeloImpressora == Parametros.IListaImpressoras.MK || imp.ModeloImpressora == Parametros.IListaImpressoras.Epson
-                    || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech || imp.ModeloImpressora == Parametros.IListaImpressoras.ESCPOS)
+                if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.MK || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Epson
+                    || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.ESCPOS)
                 {
                     stringBuilder.Append(char.ConvertFromUtf32(27) + $"{char.ConvertFromUtf32(70)}");
                 }
 
                 // Para Rongta
-                else if (imp.ModeloImpressora == Parametros.IListaImpressoras.Rongta || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech_Serial)
+                else if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Rongta || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech_Serial)
                 {
                     stringBuilder.Append("</b>");
                 }
@@ -2041,7 +2041,7 @@ namespace Advanced.Functions.Impressao
             if (isExpandido)
             {
                 // Para Rongta
-                if (imp.ModeloImpressora == Parametros.IListaImpressoras.Rongta || imp.ModeloImpressora == Parametros.IListaImpressoras.Bematech_Serial)
+                if (imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Rongta || imp.ModeloImpressora == Domain.Entities.Cadastros.Impressora.Modelo.Bematech_Serial)
                 {
                     stringBuilder.Append("</e>");
                 }

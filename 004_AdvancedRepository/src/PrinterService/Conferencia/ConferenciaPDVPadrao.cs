@@ -2,6 +2,7 @@ using Advanced.Domain.Entities.Impressoes.Conferencia;
 using System.Drawing;
 using System;
 using static Advanced.Domain.Entities.Parametros;
+using Parametros = Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.Repository.PrinterService.Conferencia
 {

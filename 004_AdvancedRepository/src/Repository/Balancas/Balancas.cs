@@ -76,7 +76,7 @@ namespace Advanced.Repository
                 if (preco <= 0)
                     return new Tuple<string, int>("O preço da mercadoria self-service não foi configurado corretamente.", 0);
 
-                if (balanca.ModeloBalanca == Balanca.Modelo.Desconhecido)
+                if (balanca.ModeloBalanca == Balanca.Modelo.Nenhum)
                     return new Tuple<string, int>("O modelo da balança não foi configurado corretamente.", 0);
 
                 if (balanca.isStopBit)

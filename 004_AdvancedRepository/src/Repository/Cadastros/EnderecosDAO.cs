@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace Advanced.Repository.Cadastros
 {
+    using Advanced = global::Advanced;
     public class EnderecosDAO
     {
         public static string NomeTabela { get; } = "Enderecos";

@@ -5,6 +5,7 @@ using System.Data;
 
 namespace Advanced.Repository.Cadastros
 {
+    using Advanced = global::Advanced;
     public class EntidadesDAO
     {
 
@@ -83,7 +84,7 @@ namespace Advanced.Repository.Cadastros
                     "O código da entidade é: " +
                     codigoEntidade.ToString() + ". " +
                     "Deseja prosseguir?",
-                    NomeTabela, Advanced.Domain.Entities.MessageBoxTipo.YesNo, Advanced.Domain.Entities.MessageBoxImagem.Question))
+                    NomeTabela, Advanced.Domain.Entities.MessageBoxTipo.YesNo, Advanced.Domain.Entities.MessageBoxImagem.Interrogacao))
                 {
                     return false;
                 }

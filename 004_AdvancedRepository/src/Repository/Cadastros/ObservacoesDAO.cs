@@ -1,6 +1,4 @@
-using Advanced.Domain.DataBase.Repository;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.OData;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.VellaVik;
 using Advanced.Functions;
@@ -62,7 +60,7 @@ namespace Advanced.Repository.Cadastros
             };
 
             model.DataHoraExclusao = DateTime.Now;
-            model.UsuarioExclusao.NomeUsuario = Usuario.NomeUsuario;
+            model.UsuarioExclusao.NomeUsuario = Domain.Entities.Parametros.Usuario.NomeUsuario;
             model.IsExcluido = true;
 
             return Connection.ExcluirRegistro(ObservacoesDAO.NomeTabela, chave, false, 0);
@@ -174,7 +172,7 @@ namespace Advanced.Repository.Cadastros
                 foreach ( DataRow item in dt.Rows )
                     lista.Add( new ObservacaoVellaVik
                     {
-                        RegistroEmpresa = Configuracao.CodigoEmpresaZensano,
+                        RegistroEmpresa = Configuracao.CodigoEmpresaAlimentare,
                         CodigoObservacao = item[nameof(Observacao.CodigoObservacao)].ToString().IsInt(),
                         NomeObservacao = item[nameof(Observacao.NomeObservacao)].ToString(),
                         ComercializavelDelivery = item[nameof(Observacao.isComercializavelCliente)].ToString().IsBool()

@@ -513,7 +513,7 @@ WHERE m.{Movimentacao._CodigoCaixaMovimentacao} = {movimentacao.CodigoCaixaMovim
             Tuple<decimal, decimal, decimal, decimal> valores = new Tuple<decimal, decimal, decimal, decimal>(0.0M, 0.0M, 0.0M, 0.0M);
             string sql = $@"SELECT s.{Saida._TipoSaida}, sum(cm.{Movimentacao._Valor}) as {Movimentacao._Valor} FROM Saidas as s
                             LEFT JOIN CaixasMovimentacoes as cm on s.{Saida._CodigoSaida} = cm.{Movimentacao._RegistroSaida}
-                            WHERE s.{Saida._DataHoraExclusao} is null and cm.{Movimentacao._DataHoraExclusao} is null AND cm.{Movimentacao._RegistroCaixaHistorico} = {codigoCaixaHistorico} AND cm.{Movimentacao._TipoMovimentacao} = {(int)TipoMovimentacao.Saida}
+                            WHERE s.{Saida._DataHoraExclusao} is null and cm.{Movimentacao._DataHoraExclusao} is null AND cm.{Movimentacao._RegistroCaixaHistorico} = {codigoCaixaHistorico} AND cm.{Movimentacao._TipoMovimentacao} = {(int)Movimentacao.Tipo.Receita}
                             GROUP BY s.{Saida._TipoSaida};";
             try
             {

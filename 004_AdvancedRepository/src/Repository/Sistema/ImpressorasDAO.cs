@@ -11,6 +11,7 @@ namespace Advanced.Repository;
 public class ImpressorasDAO
 {
     public static string NomeTabela { get; } = "Impressoras";
+    public const string _CodigoImpressora = "CodigoImpressora";
 
     private static string Campos { get; } = $@"{NomeTabela}.*, UsuarioExclusao.NomeUsuario NomeUsuarioExclusao FROM {NomeTabela}
         LEFT JOIN {UsuariosDAO.NomeTabela} UsuarioExclusao ON UsuarioExclusao.CodigoUsuario = {NomeTabela}.RegistroUsuarioExclusao";

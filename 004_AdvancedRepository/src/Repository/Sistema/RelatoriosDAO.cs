@@ -1,5 +1,4 @@
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Controle;
 using Advanced.Functions;
 using MySqlConnector;
 using System;

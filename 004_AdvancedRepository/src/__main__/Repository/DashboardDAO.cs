@@ -1,4 +1,4 @@
-using Advanced.Domain.Entities;
+using DashModel = Advanced.Domain.Entities.DashModel;
 using Advanced.Domain.Entities.Cadastros;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;

@@ -9,13 +9,13 @@ namespace AlveTra.API.Domain
 
         public RegistroSincronizacao(string registros)
         {
-
+            registros = registros.Replace(".", string.Empty);
             if (registros.Contains('|'))
             {
                 Registros = registros.Split(",").ToList();
             }
             Registro = registros;
-
+            Registros ??= registros.Split(',', StringSplitOptions.TrimEntries);
         }
 
         public IEnumerable<string> Registros { get; set; }

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Diagnostics;
+using System.IO;
 using Microsoft.Reporting.NETCore;
 using Advanced.Domain.Entities;
 using Advanced.Functions;
@@ -211,7 +212,7 @@ public class ReportManager
         }
         catch (Exception ex)
         {
-            Auxiliar.ExibirMensagem("Não foi possivel gerar relatório", "Relatorio", MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            Auxiliar.ExibirMensagem("Não foi possivel gerar relatório", "Relatorio", MessageBoxTipo.OK, MessageBoxImagem.Erro);
             Auxiliar.RecuperarErro(ex);
         }
     }

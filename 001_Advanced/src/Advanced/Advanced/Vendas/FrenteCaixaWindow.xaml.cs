@@ -153,7 +153,7 @@ namespace Advanced.View.Vendas
                                     tentarNovamente = true;
                                     while (!string.IsNullOrWhiteSpace(erro) && tentarNovamente)
                                     {
-                                        Functions.Impressao.Impressao.GerarImpressaoConferencia(parametrosConferencia, ref erro);
+                                        Functions.Impressao.Impressao.GerarImpressaoConferencia(parametrosConferencia, out erro);
                                         if (!string.IsNullOrWhiteSpace(erro))
                                         {
                                             tentarNovamente = Functions.Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: " + erro, "Impressão de Conferência", MessageBoxTipo.YesNo, MessageBoxImagem.Erro);
@@ -183,7 +183,7 @@ namespace Advanced.View.Vendas
 
                 if (!string.IsNullOrWhiteSpace(AcaoVellaVik.Retorno))
                 {
-                    Functions.Auxiliar.ExibirMensagem(AcaoVellaVik.Retorno, Title, MessageBoxTipo.Message, MessageBoxImagem.Exclamacao);
+                    Functions.Auxiliar.ExibirMensagem(AcaoVellaVik.Retorno, Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao);
                 }
 
                 FinalizacaoVellaVik = new FinalizacaoPedido();

@@ -10,7 +10,6 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using static Advanced.Domain.Entities.Parametros;
-using Advanced.Sellection;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using MahApps.Metro.Controls;

@@ -1,23 +1,16 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Contador;
 using Advanced.Domain.Entities.Financeiro;
 using static Advanced.Domain.Entities.Financeiro.Caixa;
 using Advanced.Domain.Entities.Vendas;
 using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
-using Advanced.Functions.API.MercadaoAPI;
-using Advanced.Functions.API.MercadaoAPI.Models;
-using Advanced.Functions.NotasWindow;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
 using Advanced.Repository.Vendas;
-using Advanced.Repository.Vendas.VellaVikPedido;
 using Advanced.View.Financeiro;
-using Advanced.View.Windows;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using System;
 using System.Data;
@@ -26,7 +19,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using static Advanced.Domain.Entities.ContadorCapturaTela;
 using static System.Net.WebRequestMethods;
 
 namespace Advanced.View.Vendas

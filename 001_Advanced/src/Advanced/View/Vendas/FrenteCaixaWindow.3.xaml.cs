@@ -17,7 +17,7 @@ namespace Advanced.View.Vendas
     /// </summary>
     public partial class FrenteCaixaWindow : Window
     {
-        private readonly HttpClientService _client = new();
+        private readonly HttpClientService _client;
         private async Task ExibirItensDeliveryInfosVellaVikAsync()
         {
             await Application.Current.Dispatcher.InvokeAsync(() =>
@@ -36,7 +36,7 @@ namespace Advanced.View.Vendas
             if (delivery.RegistroNotaFiscal == 0 && !string.IsNullOrWhiteSpace(delivery.CPFCNPJCliente) && !delivery.isRetiradaEstabelecimento && delivery.IsVellaVik)
             {
                 string tipoDocumento = delivery.CPFCNPJCliente.Length == 11 ? "CPF" : "CNPJ";
-                if (!Auxiliar.ExibirMensagem($"O cliente do delivery VellaVik {delivery.RegistroPedidoZTR} solicitou a emissão da nota fiscal para o {tipoDocumento} {Auxiliar.FormatarCpfCnpj(delivery.CPFCNPJCliente)}. Deseja emitir agora?", Title, Domain.Entities.MessageBoxTipo.YesNo, Domain.Entities.MessageBoxImagem.Question)) return;
+                if (!Auxiliar.ExibirMensagem($"O cliente do delivery VellaVik {delivery.RegistroPedidoZTR} solicitou a emissão da nota fiscal para o {tipoDocumento} {Auxiliar.FormatarCpfCnpj(delivery.CPFCNPJCliente)}. Deseja emitir agora?", Title, Domain.Entities.MessageBoxTipo.YesNo, Domain.Entities.MessageBoxImagem.Interrogacao)) return;
 
                 List<Domain.Entities.Financeiro.FormaPagamento> formasPagamentos = [new ()
                 {
@@ -64,7 +64,7 @@ namespace Advanced.View.Vendas
                     IsEmitirNFCe = true,
                     IsImprimirDanfeNFCe = true,
                     IsExcluirItensPedido = false,
-                    TipoPedido = Domain.Entities.TipoPedido.Delivery
+                    TipoPedido = Domain.Entities.Enums.Vendas.TipoPedido.Deliverys
                 };
 
                 if (delivery.CPFCNPJCliente.Length == 14)
@@ -84,7 +84,7 @@ namespace Advanced.View.Vendas
                     }
                     if (!isSelecionado)
                     {
-                        Auxiliar.ExibirMensagem("A nota fiscal não foi emitida pois o cliente não foi informado corretamente. Para retornar imprima a conferência novamente.", Title, Domain.Entities.MessageBoxTipo.Ok, Domain.Entities.MessageBoxImagem.Error);
+                        Auxiliar.ExibirMensagem("A nota fiscal não foi emitida pois o cliente não foi informado corretamente. Para retornar imprima a conferência novamente.", Title, Domain.Entities.MessageBoxTipo.OK, Domain.Entities.MessageBoxImagem.Erro);
                     }
                 }
                 else
@@ -107,7 +107,7 @@ namespace Advanced.View.Vendas
 
             if (ret.Item2 == 2)
             {
-                string url = $"https://www.vellavik.com.br/api/VellaVik/{"v1"}/{"Empresa"}/{"AbrirEstabelecimento?cnpj=" + Domain.Entities.Parametros.Configuracao.CpfCnpjCliente}";
+                string url = $"{Domain.Entities.Parametros.URL_API_VELLAVIK}/api/VellaVik/{"v1"}/{"Empresa"}/{"AbrirEstabelecimento?cnpj=" + Domain.Entities.Parametros.Configuracao.CpfCnpjCliente}";
                 await _client.GetAsync<Int32>(url);
             }
             Domain.Entities.Parametros.Configuracao.TipoStatusPedidosOnline = ret.Item2 - 1;
@@ -188,7 +188,7 @@ namespace Advanced.View.Vendas
 
             if (string.IsNullOrWhiteSpace(telefone))
             {
-                Auxiliar.ExibirMensagem("Telefone inexistente", "Telefone inválido", Domain.Entities.MessageBoxTipo.YesNo, Domain.Entities.MessageBoxImagem.Error);
+                Auxiliar.ExibirMensagem("Telefone inexistente", "Telefone inválido", Domain.Entities.MessageBoxTipo.YesNo, Domain.Entities.MessageBoxImagem.Erro);
             }
             string urlWhatsapp = "https://api.whatsapp.com/send?phone=" + telef;
             if (!string.IsNullOrEmpty(textoEnviar))

@@ -1,17 +1,12 @@
-using Advanced.CrossCutting.Exceptions;
 using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Model;
-using Advanced.Model.DTO;
-using Advanced.Model.EfetuarVenda;
-using Advanced.Model.License;
-using Advanced.Model.VellaVik;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using TipoPagamento = Advanced.Domain.Entities.FrenteCaixa.TipoPagamento;
 
 namespace Advanced.View.Vendas
 {
@@ -206,11 +201,11 @@ namespace Advanced.View.Vendas
         {
             try
             {
-                var selectedItem = dgVellaVik.SelectedItem as VellaVikPedido;
+                var selectedItem = dgVellaVik.SelectedItem as Pedido;
                 if (selectedItem is null)
                     return;
-                var viewModePedido = await Vendas.BuscarPedidoItemPorIdAsync2(selectedItem.ID);
-                VellaVikPedido pedido = viewModePedido.Response as VellaVikPedido;
+                var viewModePedido = selectedItem;
+                Pedido pedido = viewModePedido;
                 MostrarPedidoVellaVik(pedido);
             }
             catch (Exception ex)

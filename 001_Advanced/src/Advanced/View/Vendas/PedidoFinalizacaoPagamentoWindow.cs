@@ -33,7 +33,7 @@ public partial class PedidoFinalizacaoPagamentoWindow : MetroWindow
 
         txtValorPagamento.Focus();
         txtValorPagamento.SelectAll();
-        if (tipoFinalizacao != TipoFinalizacao.Entrega && tipoFinalizacao != TipoFinalizacao.BalcaoDelivery || (tipoFinalizacao == TipoFinalizacao.BalcaoDelivery && !Configuracao.isUtilizarAbatimentoDelivery))
+        if (tipoFinalizacao != TipoFinalizacao.Delivery && tipoFinalizacao != TipoFinalizacao.Balcao || (tipoFinalizacao == TipoFinalizacao.Balcao && !Configuracao.isUtilizarAbatimentoDelivery))
         {
             txtValorPagamento.HorizontalAlignment = (lblValorPagamento.HorizontalAlignment = HorizontalAlignment.Center);
             dpLabel.Children.Remove(lblNomeCliente);

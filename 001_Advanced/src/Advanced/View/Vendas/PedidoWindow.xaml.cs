@@ -15,10 +15,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.View.Vendas
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     /// <summary>
     /// Lógica interna para PedidoWindow.xaml
     /// </summary>
@@ -187,7 +187,7 @@ namespace Advanced.View.Vendas
                     var quantidadeDisponivelMercadoria = MercadoriasDAO.RecuperarEstoquePrevisaoPorMercadoria(mercadoria.CodigoMercadoria, mercadoria.TamanhoPadrao.CodigoTamanho);
                     if (quantidadeDisponivelMercadoria <= 0)
                     {
-                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeDisponivelMercadoria}", Title, MessageBoxTipo.Simples, MessageBoxImagem.Alerta, 0, false, default, false, true);
+                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeDisponivelMercadoria}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, default, false, true);
                         return;
                     }
                 }
@@ -216,7 +216,7 @@ namespace Advanced.View.Vendas
                     var quantidadeDisponivelMercadoria = MercadoriasDAO.RecuperarEstoquePrevisaoPorMercadoria(mercadoria.CodigoMercadoria, mercadoria.TamanhoPadrao.CodigoTamanho);
                     if (quantidadeDisponivelMercadoria <= 0)
                     {
-                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeDisponivelMercadoria}", Title, MessageBoxTipo.Simples, MessageBoxImagem.Alerta, 0, false, default, false, true);
+                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeDisponivelMercadoria}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, default, false, true);
                         return;
                     }
                 }
@@ -301,8 +301,8 @@ namespace Advanced.View.Vendas
                 !IsGravarPedido &&
                 !Auxiliar.ExibirMensagem("Há itens não enviados para o pedido. Confirma fechar a tela?",
                 Title,
-                MessageBoxTipo.Confirmacao,
-                MessageBoxImagem.Confirmacao))
+                MessageBoxTipo.YesNo,
+                MessageBoxImagem.Interrogacao))
             {
                 e.Cancel = true;
             }
@@ -400,7 +400,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens para serem marcados.", Title,
-                                        MessageBoxTipo.Simples, MessageBoxImagem.Alerta, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
                 return;
             }
 
@@ -418,7 +418,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens para serem desmarcados.", Title,
-                                        MessageBoxTipo.Simples, MessageBoxImagem.Alerta, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
                 return;
             }
 
@@ -434,7 +434,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count.Equals(0))
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens para serem excluídos.", Title,
-                                        MessageBoxTipo.Simples, MessageBoxImagem.Alerta, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
                 return;
             }
 
@@ -442,12 +442,12 @@ namespace Advanced.View.Vendas
             if (itensMarcados.Count.Equals(0))
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens marcados para serem excluídos.", Title,
-                                        MessageBoxTipo.Simples, MessageBoxImagem.Alerta, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
                 return;
             }
 
             if (!Auxiliar.ExibirMensagem("Confirma excluir os itens marcados do pedido?", Title,
-                                         MessageBoxTipo.Confirmacao, MessageBoxImagem.Confirmacao, isFonteAutomatica: true))
+                                         MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, isFonteAutomatica: true))
             {
                 return;
             }
@@ -474,7 +474,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("Nenhuma mercadoria foi adicionada para inserção na comanda.",
-                                        Title, MessageBoxTipo.Simples, MessageBoxImagem.Alerta, isFonteAutomatica: true);
+                                        Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, isFonteAutomatica: true);
                 return;
             }
 
@@ -538,7 +538,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("Nenhuma mercadoria foi adicionada para inserção no delivery.",
-                                        Title, MessageBoxTipo.Simples, MessageBoxImagem.Alerta, isFonteAutomatica: true);
+                                        Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, isFonteAutomatica: true);
                 return;
             }
 
@@ -636,12 +636,12 @@ namespace Advanced.View.Vendas
 
                 while (!string.IsNullOrWhiteSpace(operacao) & exibirMsgErro)
                 {
-                    Impressao.GerarImpressaoConferencia(paramImp, ref operacao);
+                    Impressao.GerarImpressaoConferencia(paramImp, out operacao);
 
                     if (!string.IsNullOrWhiteSpace(operacao))
                         exibirMsgErro = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?" +
-                                                                $"\nDescrição do Erro: {operacao}", "Impressão de Conferência", MessageBoxTipo.Confirmacao,
-                                                                MessageBoxImagem.Confirmacao, isFonteAutomatica: true);
+                                                                $"\nDescrição do Erro: {operacao}", "Impressão de Conferência", MessageBoxTipo.YesNo,
+                                                                MessageBoxImagem.Interrogacao, isFonteAutomatica: true);
                 }
 
                 Impressao.RealizarImpressoesPedidos(2, Delivery.CodigoPedido);
@@ -675,7 +675,7 @@ namespace Advanced.View.Vendas
                     var quantidadeMercadoria = MercadoriasDAO.RecuperarEstoquePrevisaoPorMercadoria(item.Mercadoria.CodigoMercadoria, item.Mercadoria.TamanhoPadrao.CodigoTamanho);
                     if (quantidadeMercadoria <= 0)
                     {
-                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeMercadoria}", Title, MessageBoxTipo.Simples, MessageBoxImagem.Alerta, 0, false, default, false, true);
+                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeMercadoria}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, default, false, true);
                         return;
                     }
                 }
@@ -689,7 +689,7 @@ namespace Advanced.View.Vendas
                     var quantidadeMercadoria = MercadoriasDAO.RecuperarEstoquePrevisaoPorMercadoria(item.Mercadoria.CodigoMercadoria, item.Mercadoria.TamanhoPadrao.CodigoTamanho);
                     if (quantidadeMercadoria <= 0 || quantidadeMercadoria < quantidade)
                     {
-                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeMercadoria}", Title, MessageBoxTipo.Simples, MessageBoxImagem.Alerta, 0, false, default, false, true);
+                        Auxiliar.ExibirMensagem(@$"Esta mercadoria não possui estoque suficiente! Estoque atual: {quantidadeMercadoria}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, default, false, true);
                         return;
                     }
                 }

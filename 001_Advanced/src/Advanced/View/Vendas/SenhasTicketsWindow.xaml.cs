@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Advanced.Domain.Entities;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository;
@@ -13,6 +12,7 @@ using static Advanced.Functions.Auxiliar;
 using static Advanced.Functions.Functions;
 
 namespace Advanced.View.Vendas;
+using static global::Advanced.Domain.Entities.Parametros;
 
 public partial class SenhasTicketsWindow : MetroWindow
 {
@@ -66,7 +66,7 @@ public partial class SenhasTicketsWindow : MetroWindow
   {
     if (IsDate(dtpData.SelectedDate.ToString()).Equals(DateTime.MinValue))
     {
-      ExibirMensagem("A data não foi informada.", Title, MessageBoxTipo.Atencao, MessageBoxImagem.Alerta, 0, true);
+      ExibirMensagem("A data não foi informada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
       return;
     }
 

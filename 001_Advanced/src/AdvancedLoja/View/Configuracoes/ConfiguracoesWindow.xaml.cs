@@ -6,7 +6,6 @@ using Advanced.Functions;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Fiscal;
-using Advanced.Repository.MarketPlaces;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
-using Advanced.Domain.Entities.MarketPlaces;
 using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.View

@@ -16,12 +16,12 @@ using Advanced.Functions;
 using Advanced.Functions.Impressao;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Vendas;
-using static Advanced.Domain.Entities.Parametros;
 using static Advanced.Functions.Auxiliar;
 using static Advanced.Functions.Functions;
 
 namespace Advanced.View.Vendas
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public partial class FrenteCaixaWindow
     {
         #region Delivery
@@ -110,7 +110,7 @@ namespace Advanced.View.Vendas
             }
 
             if (!string.IsNullOrWhiteSpace(Delivery.Entidade.Celular)) { txtCelularDelivery.Text = Delivery.Entidade.Celular; }
-            txtCelularDelivery.Text = Delivery.Entidade.Celular.IsCelular() ?
+            txtCelularDelivery.Text = Auxiliar.IsValidoCelular(Delivery.Entidade.Celular) ?
                                         Formatacao.FormatarCelular(Delivery.Entidade.Celular) : 
                                         "NÃO INFORMADO";
 
@@ -232,14 +232,14 @@ namespace Advanced.View.Vendas
             //Caso delivery estiver igual a 0, aborta a finalização.
             if (Delivery.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, true);
+                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
             var itens = dgItens.Items.Cast<Pedido.Item>().ToList();
             if (itens.Count == 0)
             {
-                if (Auxiliar.ExibirMensagem($"Confirma finalizar o delivery {Delivery.CodigoPedido} sem itens?", this.Title, MessageBoxTipo.SimNao, MessageBoxImagem.Interrogacao, 0, false))
+                if (Auxiliar.ExibirMensagem($"Confirma finalizar o delivery {Delivery.CodigoPedido} sem itens?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, false))
                 {
                     if (PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, Delivery.CodigoPedido, Parametros.Usuario.CodigoUsuario))
                     {
@@ -260,7 +260,7 @@ namespace Advanced.View.Vendas
                     NomeTabela = PedidosDAO.NomeTabelaDeliverys,
                     Pedido = Delivery,
                     Itens = itens,
-                    TipoPedido = TipoPedido.Delivery
+                    TipoPedido = TipoPedido.Deliverys
                 }, IsEnvioOffline);
 
                 if (PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, Delivery.CodigoPedido, Parametros.Usuario.CodigoUsuario))
@@ -277,7 +277,7 @@ namespace Advanced.View.Vendas
                 ObterWindow<PedidoFinalizacaoWindow>().Close();
             }
 
-            Window finalizacao = new PedidoFinalizacaoWindow(_client, Delivery, itens, TipoFinalizacao.Itens);
+            Window finalizacao = new PedidoFinalizacaoWindow(_client, Delivery, itens, TipoFinalizacao.Delivery);
             finalizacao.ShowDialog();
 
             if (IsBool(finalizacao.DialogResult.ToString()))
@@ -292,25 +292,25 @@ namespace Advanced.View.Vendas
         {
             if (Delivery.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, true);
+                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
             //Validar itens do grid.
             if (dgItens.Items.Count == 0)
             {
-                Auxiliar.ExibirMensagem($"O delivery {Delivery.CodigoPedido} não possui itens para serem cancelados.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, true);
+                Auxiliar.ExibirMensagem($"O delivery {Delivery.CodigoPedido} não possui itens para serem cancelados.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
             //Validar itens selecionados.
             if (dgItens.Items.Cast<Pedido.Item>().ToList().Where(i => i.IsMarcado).ToList().Count == 0)
             {
-                Auxiliar.ExibirMensagem($"O delivery {Delivery.CodigoPedido} não possui itens marcados para serem cancelados.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, true);
+                Auxiliar.ExibirMensagem($"O delivery {Delivery.CodigoPedido} não possui itens marcados para serem cancelados.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
-            if (!Auxiliar.ExibirMensagem($"Confirma cancelar os itens marcados do delivery {Delivery.CodigoPedido}?", this.Title, MessageBoxTipo.SimNao, MessageBoxImagem.Interrogacao, 0, false))
+            if (!Auxiliar.ExibirMensagem($"Confirma cancelar os itens marcados do delivery {Delivery.CodigoPedido}?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, false))
             {
                 return;
             }
@@ -337,7 +337,7 @@ namespace Advanced.View.Vendas
                 ret = Impressao.RealizarImpressoesPedidos(2, Delivery.CodigoPedido, 0, true);
                 if (!String.IsNullOrWhiteSpace(ret))
                 {
-                    continuar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir o cancelamento dos itens novamente?\nDescrição: {ret}", this.Title, MessageBoxTipo.SimNao, MessageBoxImagem.Interrogacao, 0, true);
+                    continuar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir o cancelamento dos itens novamente?\nDescrição: {ret}", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true);
                 }
             }
 
@@ -352,14 +352,14 @@ namespace Advanced.View.Vendas
             //Caso a impressora não esteja atribuida, aborta a impressão.
             if (Configuracao.ImpressoraDeliverysVellaVik.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, false);
+                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false);
                 return;
             }
 
             //Caso delivery estiver igual a 0, aborta a impressão.
             if (Delivery.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, false);
+                Auxiliar.ExibirMensagem("Nenhum delivery foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false);
                 return;
             }
 
@@ -386,10 +386,10 @@ namespace Advanced.View.Vendas
             var continuar = true;
             while (!string.IsNullOrWhiteSpace(ret) && continuar)
             {
-                Impressao.GerarImpressaoConferencia(p, ref ret);
+                Impressao.GerarImpressaoConferencia(p, out ret);
                 if (!string.IsNullOrWhiteSpace(ret))
                 {
-                    continuar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {ret}", this.Title, MessageBoxTipo.SimNao, MessageBoxImagem.Interrogacao, 0, true);
+                    continuar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {ret}", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true);
                 }
             }
         }
@@ -425,13 +425,13 @@ namespace Advanced.View.Vendas
 
             if (Parametros.Usuario.ImpressoraTicket.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem($"A impressora de tickets não foi configurada para o usuário atual.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, true);
+                Auxiliar.ExibirMensagem($"A impressora de tickets não foi configurada para o usuário atual.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
             if (dgItens.Items.Count == 0)
             {
-                Auxiliar.ExibirMensagem("Não existem tickets para impressão.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Advertencia, 0, true);
+                Auxiliar.ExibirMensagem("Não existem tickets para impressão.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
@@ -442,7 +442,7 @@ namespace Advanced.View.Vendas
                 ObterWindow<PedidoFinalizacaoWindow>().Close();
             }
 
-            Window finalizacao = new PedidoFinalizacaoWindow(_client, new Pedido(), dgItens.Items.Cast<Pedido.Item>().ToList(), TipoFinalizacao.Tickets);
+            Window finalizacao = new PedidoFinalizacaoWindow(_client, new Pedido(), dgItens.Items.Cast<Pedido.Item>().ToList(), TipoFinalizacao.Ticket);
             finalizacao.ShowDialog();
 
             if (IsBool(finalizacao.DialogResult.ToString()))
@@ -453,7 +453,7 @@ namespace Advanced.View.Vendas
 
         private void LimparTickets()
         {
-            if (!Auxiliar.ExibirMensagem($"Confirma limpar todos os tickets?", this.Title, MessageBoxTipo.SimNao, MessageBoxImagem.Interrogacao, 0, true))
+            if (!Auxiliar.ExibirMensagem($"Confirma limpar todos os tickets?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true))
             {
                 return;
             }

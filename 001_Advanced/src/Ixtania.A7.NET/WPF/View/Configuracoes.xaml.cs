@@ -4,14 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Enum;
-using Advanced.Source.AdvancedLibrary.Data;
-using Advanced.Source.AdvancedLibrary.Utils;
-using Advanced.ViewModel;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using Serilog;
-using AdvancedLibrary = Advanced.Source.AdvancedLibrary;
 
 namespace Advanced.View;
 
@@ -118,7 +113,7 @@ public partial class ConfiguracoesWindow : MetroWindow
     internal TextBox txtCNAE;
     internal TextBox txtTextoPadraoInutilizar;
     internal TextBox txtTextoPadraoCancelar;
-    internal TextBox txtIxtaniacaoComplementarPadraoNotaFiscalModel55;
+    internal TextBox txtInformacaoComplementarPadraoNotaFiscalModel55;
     internal TextBox txtEmailContador;
     internal TextBox txtEmailCopiaEnvioDocumentos;
     internal TextBox txtComandaInicial;
@@ -338,7 +333,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtCNAE = new TextBox();
         txtTextoPadraoInutilizar = new TextBox();
         txtTextoPadraoCancelar = new TextBox();
-        txtIxtaniacaoComplementarPadraoNotaFiscalModel55 = new TextBox { AcceptsReturn = true };
+        txtInformacaoComplementarPadraoNotaFiscalModel55 = new TextBox { AcceptsReturn = true };
         dgDocumentos = new DataGrid();
         dgDocumentos.MouseUp += dgDocumentos_MouseUp;
         txtEmailContador = new TextBox();
@@ -363,7 +358,7 @@ public partial class ConfiguracoesWindow : MetroWindow
             txtRegistroOperacaoPadraoCompra, txtUltimoNumeroNotaFiscal, txtNumeroCertificado,
             btnSelecionarCertificado, txtNomeCertificado, txtValidadeCertificado, txtDiretorioEsquemasValidacao,
             btnSelecionarDiretorioEsquemasValidacao, cboCRT, txtInscricaoEstadual, txtInscricaoMunicipal, txtCNAE,
-            txtTextoPadraoInutilizar, txtTextoPadraoCancelar, txtIxtaniacaoComplementarPadraoNotaFiscalModel55,
+            txtTextoPadraoInutilizar, txtTextoPadraoCancelar, txtInformacaoComplementarPadraoNotaFiscalModel55,
             dgDocumentos, txtEmailContador, txtEmailCopiaEnvioDocumentos, dtpPeriodoInicial, dtpPeriodoFinal,
             chkExportarNFCe, btnVisualizarDocumentos, btnEnviarDocumentos, chkExportarXMLModelo55,
             chkExportarNotasCanceladas, chkUsaEnvioAutomaticoContador, btnNovaCredenciadora, dgCredenciadoras,
@@ -612,6 +607,7 @@ public partial class ConfiguracoesWindow : MetroWindow
     #endregion Layout
 
     #region Events
+#if false // MetroWindow_KeyDown e MetroWindow_Loaded repetem os de 2212MainWindow/View/ConfiguracoesWindow.xaml.cs (a cópia construída)
     private void MetroWindow_KeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape)
@@ -628,5 +624,6 @@ public partial class ConfiguracoesWindow : MetroWindow
         if (await ConfiguracaoUsuarioViewModel.RetornaConfiguracoesTipoConsumidorIniciadoComEstabelecimentoSocial())
             spCheckboxes.Visibility = Visibility.Visible;
     }
+#endif
     #endregion Events
 }

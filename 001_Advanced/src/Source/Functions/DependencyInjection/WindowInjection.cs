@@ -1,7 +1,4 @@
-using Advanced.Domain.Interfaces.Vendas;
 using Advanced.Functions;
-using Advanced.Repository.Contexts;
-using Advanced.Repository.Repositories.Vendas;
 using Advanced.View;
 using Advanced.View.Cadastros;
 using Advanced.View.VellaVikOnline;

@@ -71,14 +71,14 @@ namespace Advanced.View
 
             try
             {
-                tipoComando = Connection.TipoComando.Non_Query;
+                tipoComando = Connection.TipoComando.ExecuteNonQuery;
 
                 if (sql.Split(' ').First().Equals("select") || sql.Split(' ').First().Equals("desc")) 
-					tipoComando = Connection.TipoComando.Query;
+					tipoComando = Connection.TipoComando.ExecuteDataTable;
 
 				object retorno = Connection.ExecutarComando(txtSQL.Text, tipoComando, false);
 
-                if (tipoComando.Equals(Connection.TipoComando.Query))
+                if (tipoComando.Equals(Connection.TipoComando.ExecuteDataTable))
                 {
 					DataTable? dt = retorno as DataTable;
 					dgSQL.ItemsSource = dt.AsDataView();
@@ -87,10 +87,10 @@ namespace Advanced.View
                 lblStatus.Foreground = Functions.Functions.DefinirHexColor("#FF17FF00");
                 lblStatus.Content = "SQL executado com sucesso.";
 
-                if (tipoComando.Equals(Connection.TipoComando.Non_Query))
+                if (tipoComando.Equals(Connection.TipoComando.ExecuteNonQuery))
                     lblStatus.Content += $" Registros afetados: {retorno}";
 
-                LogSQLDAO.Gravar(new LogSQL { NomeTabela = "Querys", PrimaryKey = string.Empty, TipoEventoLog = LogSQL.TipoEvento.CHANGE, Usuario = new UsuarioMin { CodigoUsuario = 1 }, Observacao = sql, Observacao2 = lblStatus.Content.ToString() });
+                LogSQLDAO.Gravar(new LogSQL { NomeTabela = "Querys", PrimaryKey = string.Empty, TipoEventoLog = LogSQL.TipoEvento.Alteração, Usuario = new UsuarioMin { CodigoUsuario = 1 }, Observacao = sql, Observacao2 = lblStatus.Content.ToString() });
             }
             catch (Exception x)
             {

@@ -96,7 +96,7 @@ public static class EnvioFiscal
         {
             tpAmb = Parametros.Configuracao.AmbienteNF == Configuracao.Ambiente.Homologacao ? TipoAmbiente.Homologacao : TipoAmbiente.Producao, //Tipo de ambiente que ira enviar a NF-e
             RemoverAcentos = true, //Remover os acentos do XML
-            tpEmis = NotaFiscal.TipoEmissao,//Forma de emissão da NF-e
+            tpEmis = (NFe.Classes.Informacoes.Identificacao.Tipos.TipoEmissao)NotaFiscal.TipoEmissao,//Forma de emissão da NF-e
             ProtocoloDeSeguranca = ServicePointManager.SecurityProtocol, //Versão do TLS utilizado
 
             #region Certificado
@@ -474,7 +474,7 @@ public static class EnvioFiscal
         if (!param.IsChamouDoMobile)
             Auxiliar.ExibirMensagem("ATENÇÃO!!! Foi detectado problema técnico ao emitir a NFC-e. Devido a isso, a NFC-e foi emitida" +
                                     " em contingência, verifique as notas fiscais em contingência e tente reenviá-las novamente."
-                , "NFC-e em Contingência", MessageBoxTipo.OK, MessageBoxImagem.Aviso, 0, true, MessageBoxTamanho.Normal, true, false);
+                , "NFC-e em Contingência", MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true, MessageBoxTamanho.Normal, true, false);
     }
 
     #endregion

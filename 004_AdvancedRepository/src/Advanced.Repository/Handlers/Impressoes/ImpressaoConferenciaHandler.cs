@@ -1,16 +1,13 @@
-using Advanced.Domain.Entities;
+using ParametrosImpressaoConferencia = Advanced.Domain.Entities.ParametrosImpressaoConferencia;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Impressoes;
 using Advanced.Domain.Entities.Impressoes.Conferencia;
 using Advanced.Domain.Entities.Impressoes.Itens;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
-using Advanced.Domain.Entities.Vendas.Itens_Pacote;
-using Advanced.Domain.Interface.Handlers;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Vendas;
-using Advanced.Repository.Vendas.Itens_Pacote;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

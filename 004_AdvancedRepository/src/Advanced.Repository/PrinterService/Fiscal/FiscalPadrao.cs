@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities;
-using Advanced.Domain.Entities.Configuracao;
+using static Advanced.Domain.Entities.Configuracao;
 using Advanced.Domain.Entities.Fiscal;
 using Advanced.Domain.Entities.Utils;
 using System.Collections.Generic;
@@ -154,7 +154,7 @@ namespace Advanced.Repository.PrinterService.Fiscal
 
             graphics.DrawString(line, regular, Brushes.Black, 0, AddOffsetY(10));
 
-            if (notaFiscal.Ambiente == Ambiente.HOMOLOGACAO)
+            if (notaFiscal.Ambiente == Ambiente.Homologacao)
             {
                 AddOffsetY(15);
                 graphics.DrawString("EMITIDA EM AMBIENTE DE HOMOLOGAÇÃO - SEM VALOR FISCAL", bold, Brushes.Black, new RectangleF(0, AddOffsetY(15), pageWidth, 250), formartCenter);

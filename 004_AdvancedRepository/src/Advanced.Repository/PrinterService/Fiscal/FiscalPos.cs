@@ -1,6 +1,6 @@
 #pragma warning disable CA1416
 
-using Advanced.Domain.Entities;
+using ConfiguracaoMin = Advanced.Domain.Entities.ConfiguracaoMin;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
 using Advanced.Domain.Entities.Utils;

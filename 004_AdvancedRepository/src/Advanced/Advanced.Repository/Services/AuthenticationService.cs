@@ -19,7 +19,7 @@ namespace Advanced.Repository.Services
 		{
 			int qtdDiasLicenca = Parametros.QuantidadeDiasLicenca;
 
-			var retConfigVendas = await _client.GetAsync<Domain.Entities.VellaVik.ConfiguracaoVellaVik>($"https://www.portal-pedidos.example/api/Portal/v1/Configuracao/?cnpj={Parametros.Configuracao.CpfCnpjCliente}");
+			var retConfigVendas = await _client.GetAsync<Domain.Entities.VellaVik.ConfiguracaoVellaVik>($"{Parametros.URL_PORTAL_PEDIDOS}/api/Portal/v1/Configuracao/?cnpj={Parametros.Configuracao.CpfCnpjCliente}");
 			if (string.IsNullOrWhiteSpace(retConfigVendas.Mensagem))
 			{
 				Parametros.Configuracao.Permissoes = retConfigVendas.Retorno.Permissoes;
@@ -44,7 +44,7 @@ namespace Advanced.Repository.Services
 				{
 					if (isExibirMensagem)
 					{
-						Auxiliar.ExibirMensagem(retLicenca.Mensagem, "Verificação da Licença", MessageBoxTipo.Cancel_Ok, MessageBoxImagem.Alerta);
+						Auxiliar.ExibirMensagem(retLicenca.Mensagem, "Verificação da Licença", MessageBoxTipo.Cancel_Ok, MessageBoxImagem.Atencao);
 					}
 					return -1;
 				}
@@ -55,7 +55,7 @@ namespace Advanced.Repository.Services
 				{
 					if (isExibirMensagem)
 					{
-						Auxiliar.ExibirMensagem("Licença indisponível.", "Verificação da Licença", MessageBoxTipo.Cancel_Ok, MessageBoxImagem.Alerta);
+						Auxiliar.ExibirMensagem("Licença indisponível.", "Verificação da Licença", MessageBoxTipo.Cancel_Ok, MessageBoxImagem.Atencao);
 					}
 				}
 				else

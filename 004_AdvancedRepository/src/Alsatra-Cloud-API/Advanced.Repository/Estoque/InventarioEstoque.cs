@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Estoque;
 using static Advanced.Domain.Entities.Estoque.Entrada;
-using Advanced.Domain.Entities.Financeiro.Faturamento;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Repository.Financeiro;

@@ -6,11 +6,11 @@ using Advanced.Repository.Cadastros;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using static Advanced.Domain.Entities.Parametros;
 
 
 namespace Advanced.Repository.Fiscal
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public class UnidadesDAO
     {
         public static string NomeTabela { get; } = "Unidades";

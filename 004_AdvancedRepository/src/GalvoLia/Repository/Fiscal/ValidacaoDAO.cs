@@ -4,10 +4,10 @@ using Advanced.Functions;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.Repository.Fiscal
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public class ValidacoesFiscaisDAO
     {
         public static List<ValidacaoFiscal> Listar()

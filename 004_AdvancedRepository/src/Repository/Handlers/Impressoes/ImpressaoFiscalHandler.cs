@@ -1,5 +1,4 @@
 using Advanced.Functions;
-using Microsoft.ReportingServices.ReportProcessing.ReportObjectModel;
 using System.Collections.Generic;
 using Advanced.Domain.Entities.Fiscal;
 

@@ -3,6 +3,7 @@ using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Impressoes;
 using Advanced.Domain.Entities.Impressoes.Itens;
 using static Advanced.Domain.Entities.Parametros;
+using Parametros = Advanced.Domain.Entities.Parametros;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.PrinterService.Pedido;
 

@@ -19,7 +19,7 @@ namespace AlveTra.API.Infra.Repository
 
         public async Task<RegistroSincronizacao> ListarRegistrosAsync(int usuario, string tabela, string filtros = "")
         {
-            var sql = "SELECT * FROM RegistrosSincronizacao WHERE RegistroUsuario = @usuario AND NomeTabela= @tabela";
+            var sql = "SELECT Registros FROM RegistrosSincronizacao WHERE RegistroUsuario = @usuario AND NomeTabela= @tabela";
 
             if (!string.IsNullOrWhiteSpace(filtros))
             {

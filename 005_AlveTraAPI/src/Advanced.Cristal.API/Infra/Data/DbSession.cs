@@ -13,7 +13,7 @@ namespace AlveTra.API.Infra.Data
         public DbSession()
         {
             Auxiliar.CarregarConfiguracoesRegistro();
-            var connectionString = $"Server=localhost;" +
+            var connectionString = $"Server={Conexao.GetInstance().Servidor};" +
                                    $"Uid={Conexao.GetInstance().Usuario};" +
                                    $"Pwd={Conexao.GetInstance().Senha};" +
                                    $"Database={Conexao.GetInstance().BancoDados};" +

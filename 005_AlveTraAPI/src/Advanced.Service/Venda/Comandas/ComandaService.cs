@@ -45,7 +45,7 @@ public class ComandaService : IComandaService
         try
         {
             await _repo.GravarAsync(cmd);
-            await _repoItem.GravarAsync(itens);
+            await _repoItem.GravarAsync(itens); retorno.lista.AddRange(itens);
             Impressao.RealizarImpressoesPedidos(1, cmd.CodigoComanda, 0, false);
         }
         catch (Exception ex) { Auxiliar.RecuperarErroServidor(ex); retorno.erro = ex.Message; }

@@ -32,7 +32,7 @@ public class PromocaoService : IPromocaoService
             {
                 var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, NomeTabela, "");
                 if (string.IsNullOrEmpty(registros?.Registro)) return new { ListarPromocoesResult = retorno };
-                promocoes = promocoes.Where(p => p.CodigoPromocao == Conversores.ToInteger(registros.Registro));
+                promocoes = promocoes.Where(p => registros.Registros.Contains(p.CodigoPromocao.ToString()));
                 retorno.lista.AddRange(promocoes);
                 return new { ListarPromocoesResult = retorno };
             }
@@ -83,7 +83,7 @@ public class PromocaoService : IPromocaoService
                 {
                     RegistroPromocao = Conversores.ToInteger(c.Split('|')[0].Trim()),
                     RegistroMercadoria = Conversores.ToInteger(c.Split('|')[1].Trim()),
-                    RegistroTamanho = c.Split('|')[1].Trim(),
+                    RegistroTamanho = c.Split('|')[2].Trim(),
                     isExcluido = 1
                 }));
                 return new { ListarPromocoesMercadoriasResult = retorno };

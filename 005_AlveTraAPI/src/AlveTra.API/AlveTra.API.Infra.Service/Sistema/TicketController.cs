@@ -8,7 +8,6 @@ using Advanced.Functions.Impressao;
 using Advanced.Repository.Vendas;
 using AlveTra.API.Core.Controllers;
 using AlveTra.API.Domain;
-using AlveTra.API.Handler;
 using AlveTra.API.Infra.Repository.Venda;
 using AlveTra.API.RequestModel;
 using Microsoft.AspNetCore.Mvc;

@@ -2,7 +2,6 @@ using AlveTra.API.Core.Controllers;
 using AlveTra.API.Domain;
 using AlveTra.API.Infra.Service.Venda;
 using AlveTra.API.Infra.Service.Venda.Comandas;
-using AlveTra.API.Infra.Service.Venda.Comandas.Object;
 using AlveTra.API.RequestModel;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using Advanced.Domain.Entities.ImpressoraFiscal;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
@@ -9,13 +8,9 @@ using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
 using Advanced.Repository.Fiscal;
-using Advanced.Repository.Urls;
 using Advanced.Repository.Vendas;
 using Advanced.View.Cadastros;
 using Advanced.View.Fiscal;
-using Advanced.View.ImpressoraFiscal;
-using Advanced.View.Monitor;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using System;
@@ -28,8 +23,6 @@ using System.Windows.Controls;
 using System.Xml;
 using static Advanced.Functions.Auxiliar;
 using TabControl = System.Windows.Controls.TabControl;
-using Advanced.Domain.Entities.Cadastros.Delivery;
-using Advanced.Domain.Entities.Financeiro.Parametros;
 
 namespace Advanced.View.Vendas
 {
@@ -85,7 +78,7 @@ namespace Advanced.View.Vendas
                         }
                         else
                         {
-                            Auxiliar.ExibirMensagem("Última nota está Cancelada ou Inutilizada.", "Nota Não Autorizada", MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                            Auxiliar.ExibirMensagem("Última nota está Cancelada ou Inutilizada.", "Nota Não Autorizada", MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                             return;
                         }
                         XmlDocument xmlDocument = new XmlDocument();
@@ -119,7 +112,7 @@ namespace Advanced.View.Vendas
                         List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Notas Fiscais' AND NomeModulo='Fiscal' AND isVisualizar = 1").ToList();
                         if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para visualizar as notas fiscais.", lstUsuario) == 0)
                         {
-                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                             return;
                         }
                     }
@@ -138,7 +131,7 @@ namespace Advanced.View.Vendas
                         List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Histórico de Vendas' AND NomeModulo='Vendas' AND isVisualizar = 1").ToList();
                         if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para acessar o histórico de vendas.", lstUsuario) == 0)
                         {
-                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                             return;
                         }
                     }
@@ -157,7 +150,7 @@ namespace Advanced.View.Vendas
                         List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Acerto de Contas' AND NomeModulo='Financeiro' AND isVisualizar = 1").ToList();
                         if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para acessar o acerto de contas.", lstUsuario) == 0)
                         {
-                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                             return;
                         }
                     }
@@ -178,7 +171,7 @@ namespace Advanced.View.Vendas
                         retorno = Impressao.RealizarImpressoesPedidos(0, 0, 0, false);
                         if (!string.IsNullOrWhiteSpace(retorno))
                         {
-                            continuarImpressao = ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, 0, true, MessageBoxTamanho.Normal);
+                            continuarImpressao = ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true, MessageBoxTamanho.Normal);
                         }
                     }
                     retornoTicket = ".";
@@ -189,7 +182,7 @@ namespace Advanced.View.Vendas
                         retornoTicket = Impressao.ImprimirTickets(Array.Empty<Pedido.Item>());
                         if (!string.IsNullOrWhiteSpace(retornoTicket))
                         {
-                            continuarImpressao = ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir os tickets novamente?\nDescrição: {retornoTicket}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, 0, true, MessageBoxTamanho.Normal);
+                            continuarImpressao = ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir os tickets novamente?\nDescrição: {retornoTicket}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true, MessageBoxTamanho.Normal);
                         }
                     }
                 }
@@ -209,7 +202,7 @@ namespace Advanced.View.Vendas
                         List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Histórico de Caixas' AND NomeModulo='Financeiro' AND isVisualizar = 1").ToList();
                         if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para acessar o histórico de caixas.", lstUsuario) == 0)
                         {
-                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                             return;
                         }
                     }
@@ -240,7 +233,7 @@ namespace Advanced.View.Vendas
                         List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Entidades' AND NomeModulo='Cadastros' AND isVisualizar = 1").ToList();
                         if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para visualizar as entidades.", lstUsuario) == 0)
                         {
-                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                             return;
                         }
                     }
@@ -294,7 +287,7 @@ namespace Advanced.View.Vendas
                 List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Finalizar Vendas no Frente de Caixa' AND NomeModulo='Especiais' AND isVisualizar = 1").ToList();
                 if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para finalizar vendas.", lstUsuario) == 0)
                 {
-                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                     return;
                 }
             }
@@ -328,7 +321,7 @@ namespace Advanced.View.Vendas
                 List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Transferir Item no Frente de Caixa' AND NomeModulo='Especiais' AND isVisualizar = 1").ToList();
                 if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para transferir itens.", lstUsuario) == 0)
                 {
-                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                     return;
                 }
             }
@@ -354,7 +347,7 @@ namespace Advanced.View.Vendas
                 List<Usuario> lstUsuario = UsuariosDAO.ListarComPermissao("NomeMenu = 'Excluir Item no Frente de Caixa' AND NomeModulo='Especiais' AND isVisualizar = 1").ToList();
                 if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para excluir itens.", lstUsuario) == 0)
                 {
-                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                     return;
                 }
             }
@@ -408,7 +401,7 @@ namespace Advanced.View.Vendas
         {
             if (Parametros.Configuracao.IsSolicitarComandaBalanca && Comanda.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Selecione uma comanda para recuperar o peso da balança.", Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                Auxiliar.ExibirMensagem("Selecione uma comanda para recuperar o peso da balança.", Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                 return;
             }
             string mensagem = "Confirma criar uma nova comanda com o peso que será obtido da balança?";
@@ -416,7 +409,7 @@ namespace Advanced.View.Vendas
             {
                 mensagem = $"Confirma adicionar um item na comanda {Comanda.CodigoPedido} com o peso que será obtido da balança?";
             }
-            if (!Auxiliar.ExibirMensagem(mensagem, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Question, 0, false, MessageBoxTamanho.Normal))
+            if (!Auxiliar.ExibirMensagem(mensagem, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, false, MessageBoxTamanho.Normal))
             {
                 return;
             }
@@ -428,19 +421,19 @@ namespace Advanced.View.Vendas
             }
             if (Auxiliar.IsInt(retorno) <= 0)
             {
-                Auxiliar.ExibirMensagem(retorno, Title, MessageBoxTipo.Yes, MessageBoxImagem.Exclamation, 0, true, MessageBoxTamanho.Normal);
+                Auxiliar.ExibirMensagem(retorno, Title, MessageBoxTipo.OK, MessageBoxImagem.Exclamacao, 0, true, MessageBoxTamanho.Normal);
                 return;
             }
             await IniciarCarregamentoGerenciamentoAsync();
             if (Parametros.Configuracao.IsSolicitarComandaBalanca)
             {
-                Auxiliar.ExibirMensagem($"Mercadoria com peso obtido foi inserida na comanda {retorno} com sucesso!", "Obter Peso da Balança", MessageBoxTipo.Yes, MessageBoxImagem.Information, 0, false, MessageBoxTamanho.Normal, false);
+                Auxiliar.ExibirMensagem($"Mercadoria com peso obtido foi inserida na comanda {retorno} com sucesso!", "Obter Peso da Balança", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 0, false, MessageBoxTamanho.Normal, false);
             }
             else
             {
                 if (Parametros.Usuario.isExibirMensagemTemporariaComandas)
                 {
-                    Auxiliar.ExibirMensagem($"Comanda {retorno}", "A comanda foi criada com sucesso!", MessageBoxTipo.Yes, MessageBoxImagem.Information, 3, true, MessageBoxTamanho.Normal);
+                    Auxiliar.ExibirMensagem($"Comanda {retorno}", "A comanda foi criada com sucesso!", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 3, true, MessageBoxTamanho.Normal);
                 }
             }
         }

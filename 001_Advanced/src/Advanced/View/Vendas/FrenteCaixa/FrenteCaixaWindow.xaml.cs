@@ -1,13 +1,11 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Enums.Cadastros;
 using Advanced.Domain.Entities.Enums.Vendas;
 using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
-using Advanced.View.Cadastros.Mercadorias;
 using Microsoft.Web.WebView2.Core;
 using System;
 using System.Collections.Generic;

@@ -61,7 +61,7 @@ namespace Advanced.View.Vendas
 
         private void cboBandeira_LostFocus(object sender, RoutedEventArgs e)
         {
-            int ip = Functions.Auxiliar.IsInt(cboBandeira.Text);
+            int ip = Auxiliar.IsInt(cboBandeira.Text);
             if (ip != 0)
             {
                 var codigoPagamentos = cboBandeira.Items.Cast<KeyValuePair<int, string>>().ToDictionary(x => x.Key, y => y.Value);
@@ -105,7 +105,7 @@ namespace Advanced.View.Vendas
 
         private void cboCredenciadora_LostFocus(object sender, RoutedEventArgs e)
         {
-            int ip = Functions.Auxiliar.IsInt(cboCredenciadora.Text);
+            int ip = Auxiliar.IsInt(cboCredenciadora.Text);
             if (ip != 0)
             {
                 cboCredenciadora.SelectedIndex = ip;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Xml;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository;
@@ -16,6 +15,7 @@ using MahApps.Metro.Controls;
 
 namespace Advanced.View.Vendas
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     /// <summary>
     /// Interação lógica para SelecaoEntidadeWindow.xaml
     /// </summary>
@@ -31,7 +31,7 @@ namespace Advanced.View.Vendas
         {
             this.InitializeComponent();
 
-            this.acbEntidade.ItemsSource = EntidadesDAO.ListarMin();
+            this.acbEntidade.ItemsSource = EntidadesDAO.ListarMin(0);
             this.cboCidade.ItemsSource = CidadesDAO.Listar();
 
             if (pedido != null)
@@ -213,7 +213,7 @@ namespace Advanced.View.Vendas
             if (string.IsNullOrWhiteSpace(this.acbEntidade.Text) && string.IsNullOrWhiteSpace(this.txtCPFCNPJ.Text))
             {
                 this.acbEntidade.Focus();
-                Auxiliar.ExibirMensagem("É necessário informar o nome do cliente ou CPF/CNPJ.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("É necessário informar o nome do cliente ou CPF/CNPJ.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -221,7 +221,7 @@ namespace Advanced.View.Vendas
 
             if (!string.IsNullOrEmpty(cpfCnpj) && cpfCnpj.Length != 11 && cpfCnpj.Length != 14)
             {
-                Auxiliar.ExibirMensagem("O CPF ou CNPJ está incorreto.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("O CPF ou CNPJ está incorreto.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -235,7 +235,7 @@ namespace Advanced.View.Vendas
                 {
                     this.txtRazaoSocial.Focus();
                     Auxiliar.ExibirMensagem("O nome do cliente, razão social, cidade, endereço, bairro, número e CEP são obrigatórios para " +
-                                            "pessoa jurídica. Verifique se todos esses campos foram preenchidos corretamente.", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Warning);
+                                            "pessoa jurídica. Verifique se todos esses campos foram preenchidos corretamente.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
             }
@@ -334,7 +334,7 @@ namespace Advanced.View.Vendas
 
                 if (!string.IsNullOrWhiteSpace(pesquisa.Entidade.Endereco.Cidade.Estado) && pesquisa.Entidade.Endereco.Cidade.Estado != Configuracao.CidadePadrao.Estado)
                 {
-                    Auxiliar.ExibirMensagem("O estado da empresa do CNPJ obtido é diferente do estado do estabelecimento. A nota fiscal para emissão neste caso é a modelo 55 (NFe - Nota Fiscal Eleterônica)", this.Title, MessageBoxTipo.Ok, MessageBoxImagem.Warning, 0, false, MessageBoxTamanho.Medio);
+                    Auxiliar.ExibirMensagem("O estado da empresa do CNPJ obtido é diferente do estado do estabelecimento. A nota fiscal para emissão neste caso é a modelo 55 (NFe - Nota Fiscal Eleterônica)", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal);
                     return;
                 }
 

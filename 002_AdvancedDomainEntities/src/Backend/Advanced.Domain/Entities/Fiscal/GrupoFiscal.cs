@@ -18,5 +18,13 @@ namespace Advanced.Domain.Entities.Fiscal
         public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
         [Atributos.CampoBD("RegistroUsuarioExclusao", TipoCampo.Int)]
         public UsuarioMin UsuarioExclusao { get; set; } = new UsuarioMin();
+
+        /// <summary>Nomes das colunas usados pelo GruposFiscaisDAO.</summary>
+        public static class Ext
+        {
+            public const string CodigoGrupoFiscal = nameof(CodigoGrupoFiscal), NomeGrupoFiscal = nameof(NomeGrupoFiscal), Observacao = nameof(Observacao),
+                DataHoraExclusao = nameof(DataHoraExclusao), RegistroUsuarioExclusao = nameof(RegistroUsuarioExclusao), UsuarioExclusao = nameof(UsuarioExclusao),
+                NomeUsuarioExclusao = nameof(NomeUsuarioExclusao), CodigoUsuario = nameof(CodigoUsuario), NomeUsuario = nameof(NomeUsuario);
+        }
     }
 }

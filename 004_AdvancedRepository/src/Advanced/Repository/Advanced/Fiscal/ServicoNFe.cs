@@ -1,5 +1,5 @@
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Configuracao;
+using static Advanced.Domain.Entities.Configuracao;
 using Advanced.Domain.Entities.Fiscal;
 using static Advanced.Domain.Entities.Parametros;
 using Advanced.Domain.Entities.Utils;

@@ -31,6 +31,10 @@ public static class Util
         return resto == 0 || resto == 1 ? 0 : 11 - resto;
     }
 
+    /// <summary>Grava a imagem do QR Code da NFC-e no arquivo informado (usada no DANFE).</summary>
+    public static void GerarQRCode(string qrCode, string caminho) =>
+        global::Advanced.Functions.Impressao.Impressao.GerarQRCode(qrCode).Save(caminho);
+
     /// <summary>Junta a NF-e assinada e o protocolo (protNFe) do retorno da SEFAZ no XML de distribuição nfeProc.</summary>
     public static string MesclarXmls(TipoServico tipoServico, string xmlRetorno, string xmlNotaFiscal, string tipoDocumento, string protocolo)
     {
@@ -49,5 +53,23 @@ public static class Util
         proc.DocumentElement.AppendChild(proc.ImportNode(nfe.DocumentElement, true));
         proc.DocumentElement.AppendChild(proc.ImportNode(protNFe[0], true));
         return proc.OuterXml;
+    }
+}
+
+/// <summary>Código de barras CODE-128 da chave de acesso (DANFE).</summary>
+public static class Barra128
+{
+    public static System.Drawing.Image CriarCodigoBarra(string codigo)
+    {
+        var pixels = new ZXing.BarcodeWriterPixelData
+        {
+            Format = ZXing.BarcodeFormat.CODE_128,
+            Options = new ZXing.Common.EncodingOptions { Height = 50, Width = 400, PureBarcode = true, Margin = 0 }
+        }.Write(codigo);
+        var imagem = new System.Drawing.Bitmap(pixels.Width, pixels.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+        var dados = imagem.LockBits(new System.Drawing.Rectangle(0, 0, pixels.Width, pixels.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, imagem.PixelFormat);
+        System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, dados.Scan0, pixels.Pixels.Length);
+        imagem.UnlockBits(dados);
+        return imagem;
     }
 }

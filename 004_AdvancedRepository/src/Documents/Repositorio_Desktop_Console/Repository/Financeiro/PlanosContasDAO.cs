@@ -1,6 +1,7 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
+using static Advanced.Domain.Entities.Financeiro.PlanoContaMin;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using System;

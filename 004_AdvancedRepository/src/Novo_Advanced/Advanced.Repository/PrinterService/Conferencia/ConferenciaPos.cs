@@ -13,6 +13,7 @@ using System.Text;
 
 namespace Advanced.Repository.PrinterService.Conferencia
 {
+	using Pedido = global::Advanced.Domain.Entities.Vendas.Pedido;
 	internal class ConferenciaPos : ImpressaoBase
 	{
 
@@ -392,7 +393,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 		{
 			if (this._param.Tipo == "COMANDA" || this._param.Tipo == "MESA" || this._param.Tipo.StartsWith("DELIVERY"))
 			{
-				var tiporef = this._param.Tipo.StartsWith("DELIVERY") ? TipoFinalizacao.delivery : TipoFinalizacao.comanda;
+				var tiporef = this._param.Tipo.StartsWith("DELIVERY") ? TipoFinalizacao.Delivery : TipoFinalizacao.Comanda;
 				var ref_pedido = 0;
 
 				if (this.Pedido is not null)
@@ -424,7 +425,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 						graphics.DrawString(abatimento.FormaPagamento.NomeFormaPagamento, regularItens, Brushes.Black, 5, AddOffset(15));
 						graphics.DrawString(abatimento.ValorAbatido.ToString("C2"), regularItens, Brushes.Black, new RectangleF(0, AddOffset(0), pageWidth, regularItens.Height), formartRight);
 
-						if (tiporef == TipoFinalizacao.delivery)
+						if (tiporef == TipoFinalizacao.Delivery)
 						{
 							graphics.DrawString($"Abatido Em: {abatimento.DataHoraAbatimento:dd/MM/yyyy HH:mm:ss}", regularItens, Brushes.Black, 0, AddOffset(15));
 						}

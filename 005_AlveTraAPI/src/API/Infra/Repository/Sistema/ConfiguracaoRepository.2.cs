@@ -1,6 +1,4 @@
-using Advanced.Functions.Extensions;
 using AlveTra.API.Domain.Configuracoes;
-using AlveTra.API.Domain.Util;
 using MySqlConnector;
 
 namespace AlveTra.API.Infra.Repository.Sistema;

@@ -1,4 +1,3 @@
-using Advanced.Functions.Extensions;
 using AlveTra.API.Domain;
 using MySqlConnector;
 

@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Text.Json;
 
-using Advanced.Functions.Responses;
 using AlveTra.API.RequestModel;
 
 namespace AlveTra.API.Infra.Service.Integracoes;

@@ -1,11 +1,4 @@
-using Advanced.Functions.Cryptography;
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
-using AlveTra.API.Constants;
 using AlveTra.API.Domain.Configuracoes;
-using AlveTra.API.Domain.Integracoes;
-using AlveTra.API.Domain.Integracoes.Shared;
-using AlveTra.API.Domain.Integracoes.VellaVik;
 using AlveTra.API.Domain.Venda.Comandas;
 using AlveTra.API.Infra.Repository.Sistema;
 using AlveTra.API.RequestModel;

@@ -1,5 +1,3 @@
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
 using AlveTra.API.RequestModel;
 
 namespace AlveTra.API.Infra.Service.Localizacao;

@@ -1,5 +1,3 @@
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
 using MySqlConnector;
 using AlveTra.API.RequestModel;
 

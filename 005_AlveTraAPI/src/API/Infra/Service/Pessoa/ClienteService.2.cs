@@ -1,6 +1,3 @@
-using Advanced.Functions.Enums;
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
 using AlveTra.API.RequestModel;
 using MySqlConnector;
 

@@ -63,7 +63,7 @@ namespace AlveTra.API.Infra.Service.Pessoa
                     var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "Entidades");
 
                     if (!string.IsNullOrWhiteSpace(registros?.Registro))
-                        entidades = entidades.Where(c => c.CodigoEntidade == registros.Registro.ToInteger());
+                        entidades = entidades.Where(c => registros.Registros.Contains(c.CodigoEntidade.ToString()));
                 }
 
                 retorno.lista.AddRange(entidades);

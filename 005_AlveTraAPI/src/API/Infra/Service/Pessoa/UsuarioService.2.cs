@@ -1,4 +1,3 @@
-using Advanced.Functions.Responses;
 using AlveTra.API.RequestModel;
 
 namespace AlveTra.API.Infra.Service.Pessoa;

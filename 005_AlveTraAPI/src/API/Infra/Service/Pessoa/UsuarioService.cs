@@ -30,12 +30,12 @@ namespace AlveTra.API.Infra.Service.Pessoa
 
                 if (request.isSincronizacaoCompleta == 0)
                 {
-                    var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "TabelasPreco");
+                    var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "Usuarios");
 
                     if (string.IsNullOrEmpty(registros?.Registro))
                         return retorno;
 
-                    usuarios = usuarios.Where(t => t.CodigoUsuario == registros.Registro.ToInteger());
+                    usuarios = usuarios.Where(t => registros.Registros.Contains(t.CodigoUsuario.ToString()));
                 }
 
                 retorno.lista.AddRange(usuarios);

@@ -32,7 +32,7 @@ namespace AlveTra.API.Infra.Service.Produto.Categorias
                     var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "Categorias");
 
                     if (!string.IsNullOrWhiteSpace(registros?.Registro))
-                        categorias = categorias.Where(c => c.CodigoCategoria == registros.Registro.ToInteger());
+                        categorias = categorias.Where(c => registros.Registros.Contains(c.CodigoCategoria.ToString()));
                 }
 
                 retorno.lista.AddRange(categorias);

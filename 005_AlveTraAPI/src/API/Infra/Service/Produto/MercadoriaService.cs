@@ -34,7 +34,7 @@ namespace AlveTra.API.Infra.Service.Produto.Mercadorias
 
                     if (!string.IsNullOrWhiteSpace(registros?.Registro))
                     {
-                        mercadorias = mercadorias.Where(m => m.CodigoMercadoria == registros.Registro.ToInteger());
+                        mercadorias = mercadorias.Where(m => registros.Registros.Contains(m.CodigoMercadoria.ToString()));
 
                         retorno.lista.AddRange(mercadorias);
                     }

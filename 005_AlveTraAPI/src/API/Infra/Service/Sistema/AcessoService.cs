@@ -1,14 +1,6 @@
 using Advanced.Functions;
-using Advanced.Functions.Enums;
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
-using AlveTra.API.Constants;
 using AlveTra.API.Domain;
 using AlveTra.API.Domain.Configuracoes;
-using AlveTra.API.Domain.Financeiro.Caixa;
-using AlveTra.API.Domain.Financeiro.Operadora;
-using AlveTra.API.Domain.Integracoes.VisualFood;
-using AlveTra.API.Domain.Util.Usuario;
 using AlveTra.API.RequestModel;
 using Microsoft.AspNetCore.Mvc;
 using MySqlConnector;

@@ -1,7 +1,3 @@
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
-using AlveTra.API.Domain.Impressao;
-using AlveTra.API.Domain.Util;
 using AlveTra.API.RequestModel;
 using MySqlConnector;
 

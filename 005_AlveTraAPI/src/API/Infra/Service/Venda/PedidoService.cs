@@ -1,4 +1,3 @@
-using Advanced.Functions.Responses;
 using AlveTra.API.Infra.Repository.Sistema;
 using AlveTra.API.RequestModel;
 using MySqlConnector;

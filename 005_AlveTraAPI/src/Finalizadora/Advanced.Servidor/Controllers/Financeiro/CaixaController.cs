@@ -34,9 +34,9 @@ namespace AlveTra.API.Controllers.Financeiro
         }
 
         [HttpPost("AlterarRegistroCaixaPadraoUsuario")]
-        public object AlterarRegistroCaixaPadraoUsuario([FromBody] AlterarRegistroCaixaPadraoUsuarioRequest request)
+        public async Task<object> AlterarRegistroCaixaPadraoUsuario([FromBody] AlterarRegistroCaixaPadraoUsuarioRequest request)
         {
-            return _service.AlterarRegistroPorUsuarioAsync(request);
+            return await _service.AlterarRegistroPorUsuarioAsync(request);
         }
 
         [HttpPost("ListarCaixas")]

@@ -1,16 +1,11 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Caixa;
-using Advanced.Domain.Entities.Delivery;
 using Advanced.Domain.Entities.Enums.Vendas;
 using Advanced.Domain.Entities.Vendas;
-using Advanced.Domain.Entities.Vendas.Componentes;
 using Advanced.Functions;
 using Advanced.Functions.Impressao;
 using Advanced.Repository.Cadastros;
-using Advanced.Repository.Delivery;
 using Advanced.Repository.Vendas;
-using Advanced.View.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -22,7 +17,7 @@ namespace Advanced.View.Vendas
         #region Comanda        
         public async Task NovaComandaAsync(bool isExibirConfirmacao = true, string nomeCliente = "", bool isExibirMensagem = false)
         {
-            if (isExibirConfirmacao && !Auxiliar.ExibirMensagem("Confirma criar uma nova comanda?", Title, MessageBoxTipo.PERGUNTA, MessageBoxImagem.PERGUNTA, 0, false)) return;
+            if (isExibirConfirmacao && !Auxiliar.ExibirMensagem("Confirma criar uma nova comanda?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, false)) return;
 
             Pedido comanda = new Pedido
             {
@@ -43,11 +38,11 @@ namespace Advanced.View.Vendas
                     msgErro = Impressao.ImprimirComanda(comanda.CodigoPedido, comanda.DataHoraPedido, Parametros.Configuracao.ImpressoraComandas.CodigoImpressora, 0, 0);
                     if (!string.IsNullOrWhiteSpace(msgErro))
                     {
-                        bContinuarPerguntando = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir a comanda novamente?\nDescrição: " + msgErro, Title, MessageBoxTipo.PERGUNTA, MessageBoxImagem.PERGUNTA);
+                        bContinuarPerguntando = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir a comanda novamente?\nDescrição: " + msgErro, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao);
                     }
                 }
                 await IniciarCarregamentoGerenciamentoAsync();
-                if (Parametros.Usuario.isExibirMensagemTemporariaComandas || isExibirMensagem) Auxiliar.ExibirMensagem($"Comanda {comanda.CodigoPedido}", "A comanda foi criada com sucesso!", MessageBoxTipo.ALERTA, MessageBoxImagem.NENHUMA, 3);
+                if (Parametros.Usuario.isExibirMensagemTemporariaComandas || isExibirMensagem) Auxiliar.ExibirMensagem($"Comanda {comanda.CodigoPedido}", "A comanda foi criada com sucesso!", MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 3);
             }
         }
 
@@ -57,7 +52,7 @@ namespace Advanced.View.Vendas
             if (codigoComanda != 0)
             {
                 if (lvwComandas.Items.Cast<Pedido>().ToList().Where(c => c.CodigoPedido == codigoComanda).Count() == 1) ExibirComanda(codigoComanda);
-                else Auxiliar.ExibirMensagem($"A comanda {codigoComanda} não existe.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                else Auxiliar.ExibirMensagem($"A comanda {codigoComanda} não existe.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
         }
         #endregion
@@ -77,12 +72,12 @@ namespace Advanced.View.Vendas
         {
             if (Comanda.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             else if (Comanda.isBloqueado)
             {
-                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} está bloqueada.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} está bloqueada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -99,11 +94,11 @@ namespace Advanced.View.Vendas
         {
             if (Comanda.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
             else if (dgItens.Items.Count == 0)
             {
-                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens para serem marcados.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens para serem marcados.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
             else
             {
@@ -119,11 +114,11 @@ namespace Advanced.View.Vendas
         {
             if (Comanda.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
             else if (dgItens.Items.Count == 0)
             {
-                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens para serem desmarcados.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens para serem desmarcados.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
             else
             {
@@ -139,17 +134,17 @@ namespace Advanced.View.Vendas
         {
             if (Comanda.CodigoPedido == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             else if (Comanda.isBloqueado)
             {
-                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} está bloqueada.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} está bloqueada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             else if (dgItens.Items.Count == 0)
             {
-                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens para serem cancelados.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens para serem cancelados.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -160,15 +155,15 @@ namespace Advanced.View.Vendas
 
             if (bAbatidoMaiorQueTotal)
             {
-                Auxiliar.ExibirMensagem("Comanda possui valores abatidos", "Movimentação Não Permitida", MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA, 0, false);
+                Auxiliar.ExibirMensagem("Comanda possui valores abatidos", "Movimentação Não Permitida", MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false);
                 return;
             }
             if (itensMarcados.Count == 0)
             {
-                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens marcados para serem cancelados.", Title, MessageBoxTipo.ALERTA, MessageBoxImagem.ALERTA);
+                Auxiliar.ExibirMensagem($"A comanda {Comanda.CodigoPedido} não possui itens marcados para serem cancelados.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
-            if (!Auxiliar.ExibirMensagem($"Confirma cancelar os itens marcados da comanda {Comanda.CodigoPedido}?", Title, MessageBoxTipo.PERGUNTA, MessageBoxImagem.PERGUNTA, 0, false)) return;
+            if (!Auxiliar.ExibirMensagem($"Confirma cancelar os itens marcados da comanda {Comanda.CodigoPedido}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, false)) return;
 
             foreach (Pedido.Item item in dgItens.ItemsSource)
             {
@@ -190,10 +185,10 @@ namespace Advanced.View.Vendas
             bool bContinuarPerguntando = true;
             while (!string.IsNullOrWhiteSpace(msgErro) && bContinuarPerguntando)
             {
-                msgErro = Impressao.RealizarImpressoesPedidos((int)TipoPedido.MERCADORIA, Comanda.CodigoPedido, 0, true);
+                msgErro = Impressao.RealizarImpressoesPedidos((int)TipoPedido.Comandas, Comanda.CodigoPedido, 0, true);
                 if (!string.IsNullOrWhiteSpace(msgErro))
                 {
-                    bContinuarPerguntando = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: " + msgErro, Title, MessageBoxTipo.PERGUNTA, MessageBoxImagem.PERGUNTA);
+                    bContinuarPerguntando = Auxiliar.ExibirMensagem("Impressão não foi sucedida, deseja tentar imprimir os itens novamente?\nDescrição: " + msgErro, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao);
                 }
             }
             ExibirItensComanda();
@@ -303,7 +298,7 @@ namespace Advanced.View.Vendas
 
             Comanda.ValorDesconto = descontoPromocao;
             decimal valorGarcom = Math.Round(Parametros.Configuracao.TaxaGarcom / (decimal)100 * subtotalDesconto, 2);
-            decimal totalAbatido = AbatimentosDAO.ListaAbatimentos(Comanda.CodigoPedido, TipoFinalizacao.PEDIDO).Sum(a => a.ValorAbatido);
+            decimal totalAbatido = AbatimentosDAO.ListaAbatimentos(Comanda.CodigoPedido, TipoFinalizacao.FinalizarPedido).Sum(a => a.ValorAbatido);
             lblTotal.Content = $"Total: {subtotalDesconto + (totalCouvert == 0 ? Parametros.Configuracao.CouvertArtistico : totalCouvert) + valorGarcom - totalAbatido:C}";
 
             ListCollectionView agrupador = null;

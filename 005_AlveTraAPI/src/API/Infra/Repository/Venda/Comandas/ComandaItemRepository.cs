@@ -1,4 +1,3 @@
-using Advanced.Functions.Extensions;
 using AlveTra.API.Domain.Venda.Comandas;
 using MySqlConnector;
 using System.Data.Common;

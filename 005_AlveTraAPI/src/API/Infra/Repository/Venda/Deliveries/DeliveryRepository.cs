@@ -1,5 +1,3 @@
-using Advanced.Functions.Enums;
-using Advanced.Functions.Extensions;
 using AlveTra.API.Domain.Venda.Deliveries;
 using AlveTra.API.Domain.Venda.Promocoes;
 using MySqlConnector;

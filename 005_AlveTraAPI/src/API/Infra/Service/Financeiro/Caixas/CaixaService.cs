@@ -1,10 +1,7 @@
 using Advanced.Functions;
-using Advanced.Functions.Enums;
-using Advanced.Functions.Extensions;
 using AlveTra.API.Controllers.Financeiro;
 using AlveTra.API.Domain;
 using AlveTra.API.Domain.Financeiro;
-using AlveTra.API.Domain.Financeiro.Caixa;
 using AlveTra.API.RequestModel;
 using MySqlConnector;
 

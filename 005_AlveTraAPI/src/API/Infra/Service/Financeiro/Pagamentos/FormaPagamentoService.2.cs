@@ -1,5 +1,3 @@
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
 using AlveTra.API.Domain.Financeiro.Pagamento;
 using AlveTra.API.RequestModel;
 

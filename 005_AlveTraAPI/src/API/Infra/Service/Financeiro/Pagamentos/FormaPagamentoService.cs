@@ -40,7 +40,7 @@ namespace AlveTra.API.Infra.Service.Financeiro.Pagamentos
                     var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "FormasPagamento");
                     if (string.IsNullOrWhiteSpace(registros?.Registro))
                         return retorno;
-                    formas = formas.Where(c => c.CodigoFormaPagamento == Conversores.ToInteger(registros.Registro));
+                    formas = formas.Where(c => registros.Registros.Contains(c.CodigoFormaPagamento.ToString()));
                 }
 
                 retorno.lista.AddRange(formas);

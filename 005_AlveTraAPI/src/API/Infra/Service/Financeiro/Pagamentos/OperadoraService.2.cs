@@ -1,6 +1,3 @@
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
-using AlveTra.API.Domain.Financeiro.Operadora;
 using AlveTra.API.RequestModel;
 
 namespace AlveTra.API.Infra.Service.Financeiro.Pagamentos;

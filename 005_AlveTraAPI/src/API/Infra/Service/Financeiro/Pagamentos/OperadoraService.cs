@@ -40,7 +40,7 @@ namespace AlveTra.API.Infra.Service.Financeiro.Pagamentos
                     var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "Operadoras");
                     if (string.IsNullOrWhiteSpace(registros?.Registro))
                         return retorno;
-                    operadoras = operadoras.Where(op => op.CodigoOperadora == Conversores.ToInteger(registros.Registro));
+                    operadoras = operadoras.Where(op => registros.Registros.Contains(op.CodigoOperadora.ToString()));
                 }
 
                 retorno.lista.AddRange(operadoras);

@@ -1,9 +1,5 @@
-using Advanced.Functions.Enums;
 
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
 using AlveTra.API.Domain.Configuracoes;
-using AlveTra.API.Domain.Util;
 using AlveTra.API.RequestModel;
 using MySqlConnector;
 

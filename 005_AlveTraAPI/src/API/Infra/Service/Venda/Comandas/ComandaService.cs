@@ -1,14 +1,10 @@
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
 using AlveTra.API.Domain.Venda.Comandas;
 using AlveTra.API.RequestModel;
 using System.Net.Http;
 using Advanced.Functions;
 using MySqlConnector;
 using AlveTra.API.Domain;
-using AlveTra.API.Constants;
 using AlveTra.API.Infra.Repository.Sistema;
-using AlveTra.API.Domain.Util;
 
 namespace AlveTra.API.Infra.Service.Venda.Comandas;
 

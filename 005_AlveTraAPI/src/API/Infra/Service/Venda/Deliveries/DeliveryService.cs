@@ -1,14 +1,10 @@
 using Advanced.Functions;
-using Advanced.Functions.Extensions;
-using Advanced.Functions.Responses;
-using AlveTra.API.Domain.Util;
 using AlveTra.API.Domain.Venda.Comandas;
 using AlveTra.API.Domain.Venda.Deliveries;
 using AlveTra.API.RequestModel;
 using MySqlConnector;
 using AlveTra.API.Domain;
 using System.Net.Http;
-using AlveTra.API.Constants;
 using AlveTra.API.Infra.Repository.Sistema;
 
 namespace AlveTra.API.Infra.Service.Venda.Deliveries;

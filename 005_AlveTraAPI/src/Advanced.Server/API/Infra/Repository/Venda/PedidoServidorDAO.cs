@@ -26,7 +26,7 @@ namespace AlveTra.API.Infra.Repository.Venda
 
             var pedidoAbatimentos = AbatimentosDAO.ListaAbatimentos(
                 registroPedido,
-                isDelivery ? TipoFinalizacao.Balcao : TipoFinalizacao.Mesa).ToList();
+                isDelivery ? TipoFinalizacao.Delivery : TipoFinalizacao.Comanda).ToList();
 
             decimal pedidoAcrescimos = Math.Round(itensList.Sum(x => x.Acrescimo), 2, MidpointRounding.AwayFromZero);
             

@@ -1,6 +1,5 @@
-using Advanced.Domain.Entities.Parametros.Configuracao;
+using static Advanced.Domain.Entities.Parametros;
 using Advanced.Repository;
-using AlveTra.API.Domain.Configuracao;
 
 namespace AlveTra.API.Infra.Repository.Integracoes
 {
@@ -8,7 +7,7 @@ namespace AlveTra.API.Infra.Repository.Integracoes
     {
         public string ObterPeso(int registroUsuario)
         {
-            var peso = Balancas.InserirPesoBalancaComanda(Balanca.CodigoBalanca, registroUsuario, ImpressoraComandas.CodigoImpressora, 0).Item1;
+            var peso = Balancas.InserirPesoBalancaComanda(Configuracao.Balanca.CodigoBalanca, registroUsuario, Configuracao.ImpressoraComandas.CodigoImpressora, 0).Item1;
 
             return peso;
         }

@@ -1,4 +1,3 @@
-using AlveTra.API.Domain.Admin.Parametros;
 using AlveTra.API.Domain.Financeiro.Pagamento;
 using AlveTra.API.Infra.Data;
 using Dapper;
@@ -46,7 +45,7 @@ namespace AlveTra.API.Infra.Repository.Localizacao
             {
                 return true;
             }
-            var retorno = await _session.Connection.QuerySingleAsync<int>(@"SELECT isVisualizar as isDeliveries
+            var retorno = await _session.Connection.QueryFirstOrDefaultAsync<int>(@"SELECT isVisualizar as isDeliveries
                                 FROM permissoesmenu
                                 WHERE RegistroUsuario = @registroUsuario
                                 AND NomeModulo = 'Mobile' AND NomeMenu = 'Deliverys'", new { registroUsuario });

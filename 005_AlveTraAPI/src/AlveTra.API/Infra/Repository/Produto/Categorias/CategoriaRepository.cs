@@ -63,7 +63,7 @@ namespace AlveTra.API.Infra.Repository.Produto.Categorias
     {
         using (_session)
         {
-            var sql = @"SELECT * FROM CategoriasTiposComplementos";
+            var sql = @"SELECT RegistroCategoria, RegistroTipoComplemento AS RegistroComplemento FROM CategoriasTiposComplementos";
 
 
             return await _session.Connection.QueryAsync<CategoriaComplemento>(sql);

@@ -1,4 +1,3 @@
-using AlveTra.API.Domain.Financeiro.Cancela;
 using AlveTra.API.Domain.Financeiro.Pagamento;
 using AlveTra.API.Domain.Produto.Complemento;
 using AlveTra.API.Infra.Data;

@@ -1,9 +1,8 @@
-using Advanced.Domain.Entities.Cadastros;
+using Promocao = Advanced.Domain.Entities.Cadastros.Promocao;
 using Advanced.Repository.Cadastros;
 using AlveTra.API.Domain.Financeiro.Pagamento;
 using AlveTra.API.Domain.Produto.Mercadoria;
 using AlveTra.API.Infra.Data;
-using AlveTra.API.Services;
 using Dapper;
 using Microsoft.AspNetCore.Http.HttpResults;
 using MySqlConnector;

@@ -87,7 +87,7 @@ namespace AlveTra.API.Infra.Service.Financeiro.Caixas
                 {
                     var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "Caixas");
                     if (!string.IsNullOrWhiteSpace(registros?.Registro))
-                        caixas = caixas.Where(c => Advanced.Domain.Entities.Utils.Conversores.ToInteger(registros.Registro) == c.CodigoCaixa);
+                        caixas = caixas.Where(c => registros.Registros.Contains(c.CodigoCaixa.ToString()));
                 }
                 retorno.lista.AddRange(caixas);
             }

@@ -38,7 +38,7 @@ namespace AlveTra.API.Infra.Service.Financeiro.TabelasPreco
                     var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "TabelasPreco");
                     if (string.IsNullOrEmpty(registros?.Registro))
                         return retorno;
-                    tabelas = tabelas.Where(t => t.CodigoTabelaPreco == Conversores.ToInteger(registros.Registro));
+                    tabelas = tabelas.Where(t => registros.Registros.Contains(t.CodigoTabelaPreco.ToString()));
                 }
 
                 retorno.lista.AddRange(tabelas);

@@ -1,0 +1,191 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Advanced.Domain.Entities;
+using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Fiscal;
+using Advanced.Repository;
+using Advanced.Repository.Advanced.Fiscal;
+using Advanced.Repository.Estoque;
+using Advanced.Repository.Fiscal;
+using NFe.Servicos;
+using SefazStandIn;
+using Xunit;
+
+namespace Advanced.Tests;
+
+[Collection("Banco")]
+public class FiscalTests
+{
+    private static readonly ServidorSefaz Sefaz = new();
+    private static readonly X509Certificate2 Certificado = CertificadoDeTeste();
+
+    public FiscalTests()
+    {
+        ConfigurarEmitente();
+        ServicosNFe.UrlSefaz = Sefaz.Url;
+        Parametros.Configuracao.NumeroCertificado = Certificado.SerialNumber;
+    }
+
+    /// <summary>Emitente no ES, Simples Nacional, NFC-e em homologação; o fiscal liberado semeia grupos, operações e impostos.</summary>
+    internal static void ConfigurarEmitente()
+    {
+        var c = Parametros.Configuracao;
+        (c.CpfCnpjCliente, c.RazaoSocial, c.NomeCliente, c.Endereco, c.Numero, c.Bairro, c.CEP, c.Telefone, c.InscricaoEstadual) =
+            ("22222222000191", "RESTAURANTE TESTE LTDA", "RESTAURANTE TESTE", "AV BEIRA MAR", "10", "CENTRO", "29000000", "2733334444", "082000000");
+        c.CRT = 1;
+        c.CidadePadrao = new Cidade { CodigoIBGE = 3205309, NomeCidade = "VITORIA", Estado = "ES" };
+        (c.AmbienteNF, c.IDToken, c.CSCToken, c.isPodeUtilizarFiscal) = (Configuracao.Ambiente.Homologacao, "1", "CSC-TESTE", true);
+        Connection.InserirGruposFiscais();
+    }
+
+    /// <summary>Certificado A1 autoassinado no repositório do usuário, onde o EnvioFiscal o procura pelo número de série.</summary>
+    private static X509Certificate2 CertificadoDeTeste()
+    {
+        using var rsa = RSA.Create(2048);
+        var pedido = new CertificateRequest("CN=RESTAURANTE TESTE LTDA:22222222000191", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        pedido.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature, false));
+        using var gerado = pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        var certificado = X509CertificateLoader.LoadPkcs12(gerado.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+        using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadWrite);
+        store.Add(certificado);
+        return certificado;
+    }
+
+    /// <summary>Grava uma NFC-e de uma venda como PedidosDAO.FinalizarAsync faz: nota, item com o imposto do grupo fiscal e pagamento.</summary>
+    private static NotaFiscal GravarNFCe(int numeroXml, string produto, decimal quantidade, decimal preco)
+    {
+        int mercadoria = EntradasDAO.ListarItens(EstoqueTests.ImportarEntrada(numeroXml, produto, 50, 1).CodigoEntrada)[0].Mercadoria.CodigoMercadoria;
+        int grupo = GruposFiscaisDAO.ListarMin().First().CodigoGrupoFiscal;
+        DatabaseFixture.Scalar($"UPDATE Mercadorias SET RegistroGrupoFiscal = {grupo} WHERE CodigoMercadoria = {mercadoria}");
+
+        var nota = new NotaFiscal { Modelo = 65, Serie = "1", Ambiente = Configuracao.Ambiente.Homologacao, IndicadorPresenca = 1, DataHoraCadastro = DateTime.Now };
+        nota.Operacao = OperacoesDAO.Recuperar("Venda");
+        nota.Numero = NotasFiscaisDAO.IncrementarNumeroNfe(nota.Serie, nota.Modelo);
+        nota.ValorMercadorias = nota.ValorTotal = quantidade * preco;
+        Assert.True(NotasFiscaisDAO.Gravar(nota));
+        nota.CodigoNotaFiscal = Connection.RecuperarAutoIncrement();
+
+        var item = new NotaFiscal.Item { RegistroNotaFiscal = nota.CodigoNotaFiscal, CodigoItem = 1, Quantidade = quantidade, Preco = preco, Subtotal = quantidade * preco, SubtotalBruto = quantidade * preco };
+        item.Mercadoria.CodigoMercadoria = mercadoria;
+        item.Imp = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "ES", nota.Operacao.CodigoOperacao);
+        item.CFOP = item.Imp.CFOP;
+        Assert.True(NotasFiscaisDAO.GravarItem(item));
+        Assert.True(NotasFiscaisDAO.GravarPagamento(new NotaFiscal.Pagamento { RegistroNotaFiscal = nota.CodigoNotaFiscal, Valor = nota.ValorTotal }));
+        return nota;
+    }
+
+    private static Task<Tuple<int, string>> Enviar(NotaFiscal nota) => EnvioFiscal.EnviarAsync(new ParametrosEnvioNotaFiscal
+    {
+        NotaFiscal = nota,
+        Itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(nota.CodigoNotaFiscal),
+        Pagamentos = NotasFiscaisDAO.ListarPagamentosAgrupado(nota.CodigoNotaFiscal)
+    });
+
+    [Fact]
+    public async Task NFCe_de_uma_venda_e_autorizada_e_chave_protocolo_e_status_ficam_gravados()
+    {
+        NotaFiscal nota = GravarNFCe(9201, "AGUA COM GAS 500ML", 2, 3.5m);
+
+        var retorno = await Enviar(nota);
+
+        Assert.Equal(100, retorno.Item1);
+        NotaFiscal gravada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
+        Assert.Equal(100, gravada.Status);
+        Assert.Matches(@"^32\d{4}2222222200019165001\d{9}1\d{9}$", gravada.Chave);
+        Assert.Equal(Util.GerarDigito(gravada.Chave[..43]), gravada.Chave[43] - '0');
+        Assert.Matches(@"^132\d{12}$", gravada.ProtocoloAutorizacao);
+        Assert.Contains("<nfeProc", gravada.XML);
+        Assert.Contains($"<nProt>{gravada.ProtocoloAutorizacao}</nProt>", gravada.XML);
+        Assert.Contains("<qrCode>", gravada.XML);
+        Assert.False(gravada.IsContingencia);
+    }
+
+    [Fact]
+    public async Task NFCe_sem_NCM_e_rejeitada_e_a_rejeicao_fica_gravada_em_contingencia()
+    {
+        NotaFiscal nota = GravarNFCe(9202, "PASTEL DE CARNE", 1, 8m);
+        DatabaseFixture.Scalar($"UPDATE Mercadorias SET NCM = '' WHERE CodigoMercadoria = (SELECT RegistroMercadoria FROM NotasFiscaisItens WHERE RegistroNotaFiscal = {nota.CodigoNotaFiscal})");
+
+        var retorno = await Enviar(nota);
+
+        Assert.Equal(225, retorno.Item1);
+        NotaFiscal gravada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
+        Assert.Equal(225, gravada.Status);
+        Assert.Contains("det/prod/NCM", gravada.Mensagem);
+        Assert.True(gravada.IsContingencia);
+        Assert.Contains(NotasFiscaisDAO.ListarEmContingencia(), n => n.CodigoNotaFiscal == nota.CodigoNotaFiscal);
+    }
+
+    [Fact]
+    public async Task Cancelamento_exige_o_protocolo_da_autorizacao_e_grava_o_do_cancelamento()
+    {
+        NotaFiscal nota = GravarNFCe(9203, "CAFE EXPRESSO", 1, 5m);
+        Assert.Equal(100, (await Enviar(nota)).Item1);
+        NotaFiscal gravada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
+
+        var outro = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
+        outro.ProtocoloAutorizacao = "132000000000000";
+        Assert.Equal(222, EnvioFiscal.Cancelar(outro, "Cliente desistiu da compra no caixa").Item1);
+        Assert.Equal(225, EnvioFiscal.Cancelar(gravada, "Desistiu").Item1);
+        Assert.Equal(100, NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero).Status);
+
+        Assert.Equal(101, EnvioFiscal.Cancelar(gravada, "Cliente desistiu da compra no caixa").Item1);
+        NotaFiscal cancelada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
+        Assert.Equal(101, cancelada.Status);
+        Assert.Matches(@"^932\d{12}$", cancelada.ProtocoloCancelamento);
+        Assert.Contains("<tpEvento>110111</tpEvento>", cancelada.XMLCancelamento);
+    }
+
+    [Fact]
+    public void Inutilizacao_grava_a_numeracao_pulada()
+    {
+        int numero = NotasFiscaisDAO.ObterUltimaNumeracao() + 5;
+
+        EnvioFiscal.Inutilizar(65, "1", numero, numero, "Numeracao pulada por falha no sistema");
+
+        NotaFiscal inutilizada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", numero);
+        Assert.Equal(102, inutilizada.Status);
+        Assert.Matches(@"^8\d{14}$", inutilizada.ProtocoloInutilizacao);
+    }
+
+    [Fact]
+    public void Consultas_de_CFOP_CST_NCM_unidade_e_imposto_usadas_na_entrada()
+    {
+        CFOPsDAO.Gravar(new CFOP { CodigoCFOP = 1102, NomeCFOP = "Compra para comercializacao" });
+        CSTsDAO.Gravar(new CST { TipoCST = CST.Tipo.ICMS, CodigoCST = "00", NomeCST = "Tributada integralmente" });
+        CSTsDAO.Gravar(new CST { TipoCST = CST.Tipo.PIS, CodigoCST = "01", NomeCST = "Operacao tributavel" });
+        NCMsCESTsUnidadesDAO.Gravar(new NCMCESTUnidade { CodigoNCM = "22021000", CodigoCEST = "0300700", CodigoUnidade = "UN", Descricao = "Aguas minerais" });
+
+        Assert.Equal("1102-Compra para comercializacao", CFOPsDAO.Recuperar("1102").NomeExibicao);
+        Assert.Equal(1102, CFOPsDAO.Recuperar("Compra para comercializacao").CodigoCFOP);
+        Assert.Equal("00-Tributada integralmente", Assert.Single(CSTsDAO.Listar(CST.Tipo.ICMS), c => c.CodigoCST == "00").NomeExibicao);
+        Assert.DoesNotContain(CSTsDAO.Listar(CST.Tipo.ICMS), c => c.CodigoCST == "01");
+        Assert.Contains(NCMsCESTsUnidadesDAO.Listar(), n => n.CodigoNCM == "22021000" && n.CodigoCEST == "0300700");
+
+        UnidadesDAO.Gravar(new Unidade { CodigoUnidade = "CX", NomeUnidade = "Caixa" });
+        var caixa = UnidadesDAO.Recuperar("CX");
+        Assert.Equal("Caixa", caixa.NomeUnidade);
+        UnidadesDAO.Excluir(caixa);
+        Assert.Equal(string.Empty, UnidadesDAO.Recuperar("CX").CodigoUnidade);
+
+        int grupo = GruposFiscaisDAO.ListarMin().First().CodigoGrupoFiscal;
+        var venda = OperacoesDAO.Recuperar("Venda");
+        Imposto fisica = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "ES", venda.CodigoOperacao);
+        Assert.Equal(("ES", Imposto.Pessoa.Fisica, 5101), (fisica.Estado, fisica.PessoaFisicaJuridica, fisica.CFOP.CodigoCFOP));
+        Assert.Equal(0, ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "SP", venda.CodigoOperacao).CodigoImposto);
+    }
+
+    [Fact]
+    public void Validacao_fiscal_aponta_configuracao_e_mercadorias_incompletas()
+    {
+        Parametros.Configuracao.CSCToken = string.Empty;
+        Parametros.Configuracao.NomeCertificado = string.Empty;
+
+        var pendencias = ValidacoesFiscaisDAO.Listar();
+
+        var configuracao = Assert.Single(pendencias, p => p.Tipo == "Configurações");
+        Assert.Contains("CSC Token não configurado", configuracao.Descricao);
+        Assert.DoesNotContain("Estado não configurado", configuracao.Descricao);
+    }
+}
