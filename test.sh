@@ -43,7 +43,11 @@ cat > "$ADVANCED_SETTINGS" <<JSON
   "Servidor": "127.0.0.1",
   "BancoDados": "advanced_test",
   "Usuario": "advanced",
-  "Senha": "advanced"
+  "Senha": "advanced",
+  "URL_API_GERENCIADOR": "http://127.0.0.1:5082/v1",
+  "URL_PORTAL_PEDIDOS": "http://127.0.0.1:5082",
+  "URL_API_VELLAVIK": "http://127.0.0.1:5081",
+  "UrlSefaz": "http://127.0.0.1:5099/"
 }
 JSON
 

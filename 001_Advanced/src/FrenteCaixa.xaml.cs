@@ -32,11 +32,11 @@ namespace Advanced.View.Vendas
         private async Task VisualizarConferenciaComandaAsync() {
             try {
                 if (Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora == 0) {
-                    Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, true);
+                    Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                     return;
                 }
                 if (Comanda.CodigoPedido == 0) {
-                    Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, true);
+                    Auxiliar.ExibirMensagem("Nenhuma comanda foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                     return;
                 }
                 if (Comanda.isBloqueado) {
@@ -61,7 +61,7 @@ namespace Advanced.View.Vendas
                     }
                 }
                 if (Parametros.Configuracao.TaxaGarcom > 0 && !isVazia) {
-                    if (!Auxiliar.ExibirMensagem($"Deseja considerar a taxa do garçom para a conferência?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true)) {
+                    if (!Auxiliar.ExibirMensagem($"Deseja considerar a taxa do garçom para a conferência?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true)) {
                         Comanda.TaxaGarcom = 0;
                     }
                     else {
@@ -105,7 +105,7 @@ namespace Advanced.View.Vendas
                 while (!String.IsNullOrWhiteSpace(retorno) && isTentar) {
                     Impressao.GerarImpressaoConferencia(parametrosImpressao, out retorno);
                     if (!String.IsNullOrWhiteSpace(retorno)) {
-                        isTentar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true);
+                        isTentar = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true);
                     }
                 }
                 if (String.IsNullOrWhiteSpace(retorno) && Parametros.Configuracao.isBloquearComandaImpressaoConferencia && dgItens.Items.Cast<Item>().ToList().Count > 0) {
@@ -148,7 +148,7 @@ namespace Advanced.View.Vendas
             while (!String.IsNullOrWhiteSpace(retorno) && isOk) {
                 Impressao.GerarImpressaoConferencia(parametrosImpressao, out retorno);
                 if (!String.IsNullOrWhiteSpace(retorno)) {
-                    isOk = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true);
+                    isOk = Auxiliar.ExibirMensagem($"Impressão não foi sucedida, deseja tentar imprimir a conferência novamente?\nDescrição: {retorno}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true);
                 }
             }
             await FinalizarDeliveryVellaVikLocalAsync(DeliveryVellaVik);
@@ -163,7 +163,7 @@ namespace Advanced.View.Vendas
                     if (linha.CurrentColumn != null) {
                         if ((e.Source as DataGrid)?.CurrentColumn.Header?.ToString() == "E") {
                             if (pedido.Entregador.CodigoEntidade != 0) {
-                                if (!Auxiliar.ExibirMensagem($"O entregador do delivery {pedido.CodigoPedido} já foi definido, deseja alterar?", $"Delivery {pedido.CodigoPedido}", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, true)) {
+                                if (!Auxiliar.ExibirMensagem($"O entregador do delivery {pedido.CodigoPedido} já foi definido, deseja alterar?", $"Delivery {pedido.CodigoPedido}", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true)) {
                                     return;
                                 }
                             }

@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
@@ -15,6 +14,7 @@ using System.Windows.Input;
 
 namespace Advanced.View.Fiscal
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     /// <summary>
     ///     Lógica interna para NotaFiscalItemWindow.xaml
     /// </summary>
@@ -959,7 +959,7 @@ namespace Advanced.View.Fiscal
 
                 VerificarExclusaoLiberacao();
                 if (isExibirMensagem)
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, icone: MessageBoxImagem.SucessoGravar);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, imagem: MessageBoxImagem.Sucesso);
             }
         }
 
@@ -987,7 +987,7 @@ namespace Advanced.View.Fiscal
 
             var acao = btnExcluir.Tag.ToString();
             if (!Auxiliar.ExibirMensagem("Confirma " + acao?.ToLower() + " o registro?",
-                    Title, confirmacao: MessageBoxTipo.Confirmacao))
+                    Title, retorno: MessageBoxTipo.YesNo))
                 return;
 
             if (acao!.Equals(Parametros.ACAO_INATIVAR)) NotasFiscaisDAO.ExcluirItem(Item);

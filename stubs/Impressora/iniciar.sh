@@ -34,8 +34,11 @@ WebInterface No
   Allow all
 </Location>
 CONF
-[ -f "$DIR/cupsd.pid" ] && kill "$(cat "$DIR/cupsd.pid")" 2>/dev/null || true
+if [ -f "$DIR/cupsd.pid" ] && kill "$(cat "$DIR/cupsd.pid")" 2>/dev/null; then
+  while kill -0 "$(cat "$DIR/cupsd.pid")" 2>/dev/null; do sleep 0.1; done
+fi
+rm -f "$DIR/etc/printers.conf" "$DIR/etc/ppd/"*
 cupsd -f -c "$DIR/etc/cupsd.conf" -s "$DIR/etc/cups-files.conf" & echo $! > "$DIR/cupsd.pid"
 export CUPS_SERVER="$DIR/cups.sock"
-i=0; until lpstat -r >/dev/null 2>&1; do i=$((i+1)); [ $i -gt 50 ] && { echo "cupsd did not start"; exit 1; }; sleep 0.2; done
+i=0; until lpstat -r 2>/dev/null | grep -q "is running"; do i=$((i+1)); [ $i -gt 50 ] && { echo "cupsd did not start"; exit 1; }; sleep 0.2; done
 for fila in "$@"; do lpadmin -p "$fila" -E -v "advanced://$OUT"; done

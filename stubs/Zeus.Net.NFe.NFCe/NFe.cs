@@ -83,7 +83,10 @@ namespace NFe.Utils.NFe
             {
                 string ns = global::NFe.Classes.NFe.Ns;
                 var supl = doc.CreateElement("infNFeSupl", ns);
-                supl.InnerXml = $"<qrCode xmlns=\"{ns}\">{nfe.infNFeSupl.qrCode}</qrCode><urlChave xmlns=\"{ns}\">{nfe.infNFeSupl.urlChave}</urlChave>";
+                string qrCode = nfe.infNFeSupl.qrCode ?? string.Empty;
+                supl.AppendChild(doc.CreateElement("qrCode", ns)).AppendChild(qrCode.StartsWith("<![CDATA[")
+                    ? doc.CreateCDataSection(qrCode[9..^3]) : doc.CreateTextNode(qrCode));
+                supl.AppendChild(doc.CreateElement("urlChave", ns)).InnerText = nfe.infNFeSupl.urlChave ?? string.Empty;
                 doc.DocumentElement.InsertAfter(supl, doc.GetElementsByTagName("infNFe", ns)[0]);
             }
             return doc.DocumentElement.OuterXml;

@@ -4,6 +4,8 @@ using Advanced.Repository;
 using MySqlConnector;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Advanced.Tests;
 
 /// <summary>

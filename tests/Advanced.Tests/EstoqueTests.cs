@@ -1,8 +1,11 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Estoque;
+using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal.Sintegra;
 using Advanced.Repository;
+using Advanced.Repository.Cadastros;
 using Advanced.Repository.Estoque;
+using Advanced.Repository.Financeiro;
 using Advanced.Repository.Fiscal;
 using Xunit;
 
@@ -37,11 +40,13 @@ public class EstoqueTests
     internal static decimal Estoque(int codigoMercadoria) =>
         Convert.ToDecimal(DatabaseFixture.Scalar($"SELECT IFNULL(SUM(Estoque), 0) FROM MercadoriasEstoque WHERE RegistroMercadoria = {codigoMercadoria}"));
 
-    /// <summary>Importa o XML como a tela de entradas: abre, cria o fornecedor e grava entrada e itens.</summary>
+    /// <summary>Importa o XML como a tela de entradas (EntradaXMLsWindow): abre, acha ou cria o fornecedor e grava entrada e itens.</summary>
     internal static Entrada ImportarEntrada(int numero, string produto, decimal quantidade, decimal preco)
     {
         Entrada entrada = EntradasDAO.AbrirXMLEntrada(EscreverXmlFornecedor(numero, produto, quantidade, preco));
-        entrada.Entidade.CodigoEntidade = EntradasDAO.CriarFornecedorXML(entrada);
+        entrada.Entidade.CodigoEntidade = Connection.VerificarExistenciaRegistro(EntidadesDAO.NomeTabela, "CodigoEntidade", new() { { "CpfCnpj", entrada.NF.Entidade.CpfCnpj } });
+        if (entrada.Entidade.CodigoEntidade == 0)
+            entrada.Entidade.CodigoEntidade = EntradasDAO.CriarFornecedorXML(entrada);
         entrada.CodigoEntrada = EntradasDAO.GravarImportacaoXML(entrada);
         return entrada;
     }
@@ -90,8 +95,12 @@ public class EstoqueTests
         Assert.Equal(7, Estoque(mercadoria));
         Assert.Equal(3, Assert.Single(SaidasDAO.ListarItens(saida.CodigoSaida)).Quantidade);
 
-        // inventário fiscal: quantidade = entradas - saídas até a data; sem preço de custo na tabela padrão, fica de fora
+        // inventário fiscal: quantidade = entradas - saídas até a data, valorizada pelo custo da tabela de preço padrão
         Assert.DoesNotContain(InventarioEstoqueDAO.Recuperar(DateTime.Today, true), i => i.CodigoMercadoria == mercadoria);
+        Parametros.Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco = 1;
+        TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = 1 }, new Domain.Entities.Cadastros.Mercadoria { CodigoMercadoria = mercadoria, Preco = 12, PrecoCusto = 6 });
+        var inventario = Assert.Single(InventarioEstoqueDAO.Recuperar(DateTime.Today, true), i => i.CodigoMercadoria == mercadoria);
+        Assert.Equal((7m, 42m, "22021000"), (inventario.Quantidade, inventario.ValorTotal, inventario.NCM));
 
         SaidasDAO.Excluir(saida);
         Assert.Equal(10, Estoque(mercadoria));
@@ -107,8 +116,7 @@ public class EstoqueTests
         Assert.Equal("2102", grupo.RegistroCFOP);
         Assert.Equal(24m, grupo.Valor);
 
-        SintegraDAO.PeriodoInicial = DateTime.Today.ToString("dd/MM/yyyy");
-        SintegraDAO.PeriodoFinal = DateTime.Today.ToString("dd/MM/yyyy");
+        SintegraDAO.PeriodoInicial = SintegraDAO.PeriodoFinal = DateTime.Today.ToString("yyyy-MM-dd");
         SintegraDAO.ListaMercadorias.Clear();
 
         Tipo50 r50 = Assert.Single(SintegraDAO.RecuperarRegistroTipo50(), r => r.Numero == "9104");

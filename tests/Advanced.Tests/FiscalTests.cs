@@ -2,10 +2,13 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Estoque;
+using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Fiscal;
 using Advanced.Repository;
 using Advanced.Repository.Advanced.Fiscal;
 using Advanced.Repository.Estoque;
+using Advanced.Repository.Financeiro;
 using Advanced.Repository.Fiscal;
 using NFe.Servicos;
 using SefazStandIn;
@@ -41,8 +44,17 @@ public class FiscalTests
     /// <summary>Certificado A1 autoassinado no repositório do usuário, onde o EnvioFiscal o procura pelo número de série.</summary>
     private static X509Certificate2 CertificadoDeTeste()
     {
+        const string titular = "CN=RESTAURANTE TESTE LTDA:22222222000191";
+        using (var repositorio = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+        {
+            repositorio.Open(OpenFlags.ReadOnly);
+            var existente = repositorio.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, titular, false)
+                .FirstOrDefault(c => c.HasPrivateKey && c.NotAfter > DateTime.Now.AddDays(1));
+            if (existente != null)
+                return existente;
+        }
         using var rsa = RSA.Create(2048);
-        var pedido = new CertificateRequest("CN=RESTAURANTE TESTE LTDA:22222222000191", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var pedido = new CertificateRequest(titular, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         pedido.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature, false));
         using var gerado = pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
         var certificado = X509CertificateLoader.LoadPkcs12(gerado.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
@@ -71,7 +83,11 @@ public class FiscalTests
         item.Imp = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "ES", nota.Operacao.CodigoOperacao);
         item.CFOP = item.Imp.CFOP;
         Assert.True(NotasFiscaisDAO.GravarItem(item));
-        Assert.True(NotasFiscaisDAO.GravarPagamento(new NotaFiscal.Pagamento { RegistroNotaFiscal = nota.CodigoNotaFiscal, Valor = nota.ValorTotal }));
+        if (FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento == 0)
+            FormasPagamentoDAO.Gravar(new FormaPagamento { NomeFormaPagamento = "Dinheiro", TipoFormaPagamentoNF = "01" }, false);
+        var pagamento = new NotaFiscal.Pagamento { RegistroNotaFiscal = nota.CodigoNotaFiscal, Valor = nota.ValorTotal };
+        pagamento.FormaPagamento.CodigoFormaPagamento = FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento;
+        Assert.True(NotasFiscaisDAO.GravarPagamento(pagamento));
         return nota;
     }
 
@@ -98,6 +114,7 @@ public class FiscalTests
         Assert.Contains("<nfeProc", gravada.XML);
         Assert.Contains($"<nProt>{gravada.ProtocoloAutorizacao}</nProt>", gravada.XML);
         Assert.Contains("<qrCode>", gravada.XML);
+        Assert.Contains("<tPag>01</tPag><vPag>7.00</vPag>", gravada.XML);
         Assert.False(gravada.IsContingencia);
     }
 
@@ -174,6 +191,21 @@ public class FiscalTests
         Imposto fisica = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "ES", venda.CodigoOperacao);
         Assert.Equal(("ES", Imposto.Pessoa.Fisica, 5101), (fisica.Estado, fisica.PessoaFisicaJuridica, fisica.CFOP.CodigoCFOP));
         Assert.Equal(0, ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "SP", venda.CodigoOperacao).CodigoImposto);
+    }
+
+    [Fact]
+    public void Consulta_de_notas_emitidas_contra_o_CNPJ_fica_registrada_para_o_manifesto()
+    {
+        var consulta = new ManifestoDestinatario { Retorno = EnvioFiscal.BaixarNotasFiscais(), DataHoraConsulta = DateTime.Now };
+        Assert.Contains("<cStat>137</cStat>", consulta.Retorno);
+        Assert.True(ManifestosDestinatarioDAO.Gravar(consulta, false));
+        Assert.Contains(ManifestosDestinatarioDAO.Listar(), m => m.CodigoManifestacao == consulta.CodigoManifestacao && m.Retorno.Contains("137"));
+        Assert.Null(Record.Exception(() => EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = new string('3', 44), IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.CIEOP })));
+
+        var envio = new InfoEnvioFiscal { MesReferencia = 202612, GeradoEm = DateTime.Now, EnviadoEm = DateTime.Now, QuantidadesNFCeAutorizadas = 3, TotalNFCe = 21.5m };
+        EnvioDocumentosFiscaisDAO.Gravar(envio);
+        Assert.Equal((3, 21.5m), (EnvioDocumentosFiscaisDAO.ObterPorMes(202612).QuantidadesNFCeAutorizadas, EnvioDocumentosFiscaisDAO.ObterPorMes(202612).TotalNFCe));
+        Assert.Null(EnvioDocumentosFiscaisDAO.ObterPorMes(202611));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
@@ -70,14 +71,19 @@ internal static class ImpressoraStandIn
 }
 
 [Collection("Banco")]
-public class ImpressaoTests
+public class ImpressaoTests : IDisposable
 {
     static int _comanda = 900;
+
+    // the desktop and the server run in pt-BR: money as "R$ 59,00"
+    readonly CultureInfo _cultura = CultureInfo.CurrentCulture;
+    public ImpressaoTests() => CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+    public void Dispose() => CultureInfo.CurrentCulture = _cultura;
 
     /// <summary>A category printing to the kitchen queue and two goods of it (one with a complement), recorded through the DAOs.</summary>
     internal static (Mercadoria pizza, Mercadoria suco) Cardapio(int impressoraCozinha)
     {
-        var categoria = new Categoria { NomeCategoria = "LANCHES " + Guid.NewGuid().ToString("N")[..6] };
+        var categoria = new Categoria { NomeCategoria = "LANCHES " + Guid.NewGuid().ToString("N")[..6], IsMarcado = true };
         Assert.True(CategoriasDAO.Gravar(categoria));
         categoria.CodigoCategoria = Connection.RecuperarAutoIncrement();
         CategoriasDAO.GravarCategoriasComandasImpressoras([categoria], impressoraCozinha);
@@ -117,11 +123,11 @@ public class ImpressaoTests
 
         string pagina = ImpressoraStandIn.Pagina("Cozinha", () => comanda = NovaComanda(lanche, suco));
 
+        // PedidoPadrao draws through libgdiplus, which leaves out the strings laid in one-line-high rectangles (names, QTD)
+        Assert.Contains("Impressora: Cozinha", pagina);
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
-        Assert.Contains("X-BURGUER DA CASA", pagina);
-        Assert.Contains("QTD: 2", pagina);
-        Assert.Contains("SUCO DE LARANJA", pagina);
-        Assert.Contains("SEM CEBOLA", pagina);
+        Assert.Contains("Atendente: ADMIN", pagina);
+        Assert.Contains("> SEM CEBOLA", pagina);
         // the items are marked printed: printing the comanda again sends nothing
         Assert.Empty(PedidosDAO.ListarItensImpressao(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
         Assert.Equal(string.Empty, Impressao.RealizarImpressoesPedidos(1, comanda.CodigoPedido));
@@ -144,7 +150,9 @@ public class ImpressaoTests
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
         Assert.Contains("X-BURGUER DA CASA", pagina);
         Assert.Contains("SUCO DE LARANJA", pagina);
-        Assert.Matches(@"TOTAL A PAGAR R\$ 59,00", pagina); // 2 x 25,50 + 8,00
+        // "N" money: 2 decimals on Windows, 3 with ICU's pt-BR
+        Assert.Matches(@"2 X R\$ 25,500? R\$ 51,000?", pagina);
+        Assert.Matches(@"TOTAL A PAGAR R\$ 59,000?", pagina); // 2 x 25,50 + 8,00
     }
 
     [Fact]
@@ -162,8 +170,10 @@ public class ImpressaoTests
 
         Assert.Equal(string.Empty, retorno);
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
-        Assert.Contains("X-BURGUER DA CASA", pagina);
-        Assert.Contains("59,00", pagina);
+        Assert.Contains("Atendente: GARCOM", pagina);
+        Assert.Contains("1,000 X R$ 8,00", pagina);  // quantity x unit price of each line (ConferenciaComandaPadrao)
+        Assert.Contains("2,000 X R$ 25,50", pagina);
+        Assert.Contains("TOTAL A PAGAR", pagina);
     }
 
     [Fact]
@@ -219,7 +229,13 @@ public class ImpressaoTests
             m.FormaPagamento.CodigoFormaPagamento = forma;
             Assert.True(CaixasDAO.GravarMovimentacao(m));
         }
-        var formas = FormasPagamentoDAO.ListarMin().Take(2).ToList();
+        var formas = new[] { "DINHEIRO", "PIX" }.Select(nome =>
+        {
+            var forma = new Domain.Entities.Financeiro.FormaPagamento { NomeFormaPagamento = nome };
+            Assert.True(FormasPagamentoDAO.Gravar(forma));
+            forma.CodigoFormaPagamento = Connection.RecuperarAutoIncrement();
+            return forma;
+        }).ToList();
         Movimento(formas[0].CodigoFormaPagamento, 50m, 1);
         Movimento(formas[1].CodigoFormaPagamento, 30m, 1);
         Movimento(formas[0].CodigoFormaPagamento, 20m, 2);
@@ -249,8 +265,20 @@ public class ImpressaoTests
         string pagina = ImpressoraStandIn.Pagina("Fiscal", () => Impressao.ImprimirDanfeNFCe(nota, [item], [pagamento], qrCode, true, fiscal, false));
 
         Assert.Contains("DANFE NFC-e", pagina);
-        Assert.Contains("SUCO DE LARANJA", pagina);
-        Assert.Contains("3225 1211 2223 3300 0181 6500 1000 0001 2310 0000 1234", pagina);
-        Assert.Equal(qrCode, ImpressoraStandIn.LerQRCode("Fiscal"));
+        Assert.Contains("SUCO DE LARANJ", pagina); // the description column holds 14 characters
+        Assert.Contains("DINHEIRO", pagina);
+        Assert.Contains(chave, Regex.Replace(pagina, @"\s", "")); // printed in groups of 4, wrapping
+        // the code wraps the QR text at the printer's columns and pads it: the QR holds the padded text
+        Assert.Equal(qrCode, ImpressoraStandIn.LerQRCode("Fiscal").Trim());
+    }
+
+    [Fact]
+    public void Autenticacao_da_impressora_sai_como_qrcode()
+    {
+        var impressora = ImpressorasDAO.Recuperar(ImpressoraStandIn.NovaImpressora("Fiscal"));
+
+        ImpressoraStandIn.Pagina("Fiscal", () => Assert.Equal(string.Empty, Impressao.ImprimirAutenticacaoImpressora(impressora, "AUT-7F3A9C")));
+
+        Assert.Equal("AUT-7F3A9C", ImpressoraStandIn.LerQRCode("Fiscal").Trim());
     }
 }

@@ -107,6 +107,17 @@ public class VendasTests
         Assert.False(itens.Single(i => i.CodigoItem == pizza.CodigoItem).IsExcluido);
     }
 
+    /// <summary>Itens não excluídos (o número de uma comanda fechada volta a ser usado e os itens excluídos dela continuam na tabela).</summary>
+    internal static List<Pedido.Item> Abertos(string tabela, int codigo) => PedidosDAO.ListarItensPorPedido(tabela, codigo).Where(i => !i.IsExcluido).ToList();
+
+    /// <summary>Apaga os itens e a comanda (sem isso os itens ficariam para a próxima comanda com o mesmo número).</summary>
+    internal static bool DescartarComanda(int codigo)
+    {
+        foreach (var item in Abertos(PedidosDAO.NomeTabelaComandas, codigo))
+            PedidosDAO.ExcluirItem(PedidosDAO.NomeTabelaComandas, item, true);
+        return PedidosDAO.Excluir(PedidosDAO.NomeTabelaComandas, codigo, 1);
+    }
+
     internal static FormaPagamento Pagamento(int codigo, string nome, decimal valor) => new() { CodigoFormaPagamento = codigo, NomeFormaPagamento = nome, Valor = valor };
 
     /// <summary>Finaliza como a PedidoFinalizacaoWindow (comanda) e fecha a comanda como ela faz em seguida.</summary>
@@ -117,7 +128,7 @@ public class VendasTests
             NomeTabela = PedidosDAO.NomeTabelaComandas,
             Texto = $"Comanda {comanda.CodigoPedido}",
             Pedido = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
-            Itens = PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
+            Itens = Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
             FormasPagamento = pagamentos.ToList(),
             ValorTroco = troco,
             TipoPedido = TipoPedido.Comandas
@@ -126,6 +137,14 @@ public class VendasTests
         PedidosDAO.Excluir(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido, 1);
         AbatimentosDAO.ExcluirPorPedido(comanda.CodigoPedido);
         return retorno;
+    }
+
+    /// <summary>A saída que a finalização acabou de gravar (números de comanda se repetem; a saída é nova).</summary>
+    internal static int UltimaSaida(int pedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida tipo)
+    {
+        int saida = Convert.ToInt32(DatabaseFixture.Scalar("SELECT MAX(CodigoSaida) FROM Saidas"));
+        Assert.Equal(pedido, Convert.ToInt32(DatabaseFixture.Scalar($"SELECT RegistroPedido FROM Saidas WHERE CodigoSaida = {saida} AND TipoSaida = {(int)tipo}")));
+        return saida;
     }
 
     internal static decimal Soma(string sql) => Convert.ToDecimal(DatabaseFixture.Scalar(sql));
@@ -144,7 +163,7 @@ public class VendasTests
         var retorno = FinalizarComanda(comanda, 10m, Pagamento(Cadastro.Cartao, "Cartão de Crédito", 20m), Pagamento(Cadastro.Dinheiro, "Dinheiro", 50m));
 
         Assert.Equal(Tuple.Create(0, string.Empty, 0), retorno); // sem NFC-e
-        int saida = Convert.ToInt32(DatabaseFixture.Scalar($"SELECT CodigoSaida FROM Saidas WHERE RegistroPedido = {comanda.CodigoPedido} AND TipoSaida = {(int)Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Comanda}"));
+        int saida = UltimaSaida(comanda.CodigoPedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Comanda);
         Assert.Equal(60m, Soma($"SELECT SUM(Quantidade * Preco + Acrescimo) FROM SaidasItens WHERE RegistroSaida = {saida}"));
         var movimentos = CaixasDAO.ListarMovimentacoesPorCaixaHistorico(Cadastro.Historico).Where(m => m.Saida.CodigoSaida == saida).ToList();
         Assert.Equal(20m, movimentos.Single(m => m.FormaPagamento.CodigoFormaPagamento == Cadastro.Cartao).Valor);
@@ -154,5 +173,175 @@ public class VendasTests
         Assert.Equal(0, PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).CodigoPedido);
         Assert.DoesNotContain(PedidosDAO.ListarCodigosComandasOcupadas(), c => c == comanda.CodigoPedido);
         Assert.Empty(AbatimentosDAO.ListaAbatimentos(comanda.CodigoPedido, TipoFinalizacao.Comanda));
+    }
+
+    [Fact]
+    public void Item_transferido_vai_com_o_complemento_para_a_outra_comanda()
+    {
+        Pedido origem = AbrirComanda("MESA 7");
+        int destino = PedidosDAO.RecuperarCodigoComandaLivre();
+        PedidosDAO.Gravar(PedidosDAO.NomeTabelaComandas, new Pedido { CodigoPedido = destino, Usuario = new UsuarioMin { CodigoUsuario = 1 } });
+        var pizza = PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaComandas, origem.CodigoPedido).Single(i => i.Mercadoria.CodigoMercadoria == Cadastro.Pizza);
+
+        Assert.True(PedidosDAO.TransferirItem(origem.CodigoPedido, pizza, destino));
+
+        Assert.DoesNotContain(PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaComandas, origem.CodigoPedido), i => i.Mercadoria.CodigoMercadoria == Cadastro.Pizza);
+        var transferido = Assert.Single(Abertos(PedidosDAO.NomeTabelaComandas, destino));
+        Assert.Equal(origem.CodigoPedido, transferido.ComandaTransferencia.CodigoPedido);
+        Assert.NotEqual(DateTime.MinValue, transferido.DataHoraTransferencia);
+        Assert.Equal(Cadastro.Borda, Assert.Single(transferido.Complementos).CodigoComplemento);
+    }
+
+    [Fact]
+    public void Delivery_gravado_com_endereco_e_taxa_e_finalizado_leva_a_taxa_para_a_saida()
+    {
+        DatabaseFixture.Scalar("INSERT INTO Entidades (NomeEntidade, Celular) VALUES ('MARIA SOUZA', '27999990000')");
+        int cliente = Convert.ToInt32(DatabaseFixture.Scalar("SELECT MAX(CodigoEntidade) FROM Entidades"));
+        var delivery = new Pedido
+        {
+            Usuario = new UsuarioMin { CodigoUsuario = 1 },
+            Entidade = new Entidade { CodigoEntidade = cliente },
+            Endereco = new Endereco { NomeEndereco = "RUA DAS PALMEIRAS", Numero = "45", Bairro = "PRAIA DO CANTO", CEP = "29055000" },
+            FormaPagamento = new FormaPagamentoMin { CodigoFormaPagamento = Cadastro.Dinheiro },
+            TaxaEntrega = 7m,
+            Troco = 100m
+        };
+        Assert.True(PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, delivery));
+        Assert.True(delivery.CodigoPedido > 0);
+        var item = Item(Cadastro.Pizza, 2, 40m);
+        item.RegistroPedido = delivery.CodigoPedido;
+        PedidosDAO.GravarDeliveryItem(item);
+
+        Pedido gravado = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido);
+        Assert.Equal("MARIA SOUZA", gravado.Entidade.NomeEntidade);
+        Assert.Equal("RUA DAS PALMEIRAS", gravado.Endereco.NomeEndereco);
+        Assert.Equal("PRAIA DO CANTO", gravado.Endereco.Bairro);
+        Assert.Equal(7m, gravado.TaxaEntrega);
+        Assert.Equal("Dinheiro", gravado.FormaPagamento.NomeFormaPagamento);
+        Assert.Contains(PedidosDAO.ListarDeliverys(), d => d.CodigoPedido == delivery.CodigoPedido);
+        Assert.Equal(80m, PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido).Sum(i => i.Subtotal));
+
+        PedidosDAO.FinalizarPedidoAsync(new FinalizacaoPedido
+        {
+            NomeTabela = PedidosDAO.NomeTabelaDeliverys,
+            Texto = $"Delivery {delivery.CodigoPedido}",
+            Pedido = gravado,
+            Itens = Abertos(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido),
+            FormasPagamento = [Pagamento(Cadastro.Dinheiro, "Dinheiro", 100m)],
+            ValorTroco = 13m,
+            TipoPedido = TipoPedido.Deliverys
+        }, false, false).GetAwaiter().GetResult();
+        PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido, 1);
+
+        int saida = UltimaSaida(delivery.CodigoPedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Delivery);
+        Assert.Equal(7m, Soma($"SELECT TaxaEntrega FROM Saidas WHERE CodigoSaida = {saida}"));
+        Assert.Equal(87m, Soma($"SELECT Valor FROM CaixasMovimentacoes WHERE RegistroSaida = {saida}")); // 100 - troco 13
+        Assert.Equal(0, PedidosDAO.Recuperar(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido).CodigoPedido);
+        var entrega = Assert.Single(PedidosDAO.ListarEntregas(), e => e.CodigoDelivery == delivery.CodigoPedido);
+        Assert.Equal(80m, entrega.ValorDelivery);
+    }
+
+    [Fact]
+    public void Desconto_da_finalizacao_e_rateado_pelos_itens_e_o_ultimo_fica_com_o_resto()
+    {
+        Pedido comanda = AbrirComanda("RATEIO");
+        var param = new FinalizacaoPedido
+        {
+            NomeTabela = PedidosDAO.NomeTabelaComandas,
+            Texto = $"Comanda {comanda.CodigoPedido}",
+            Pedido = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
+            Itens = Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).OrderBy(i => i.CodigoItem).ToList(),
+            FormasPagamento = [Pagamento(Cadastro.Cartao, "Cartão de Crédito", 53m)],
+            ValorDesconto = 7m,
+            TipoPedido = TipoPedido.Comandas
+        };
+        PedidosDAO.FinalizarPedidoAsync(param, false, false).GetAwaiter().GetResult();
+
+        string itens = $"SELECT Desconto FROM SaidasItens WHERE RegistroSaida = {UltimaSaida(comanda.CodigoPedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Comanda)}";
+        Assert.Equal(5.6m, Soma(itens + $" AND RegistroMercadoria = {Cadastro.Pizza}")); // 7 * 48/60
+        Assert.Equal(1.4m, Soma(itens + $" AND RegistroMercadoria = {Cadastro.Refri}")); // o resto
+        Assert.Empty(Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
+    }
+
+    [Fact]
+    public void Comanda_so_com_couvert_finalizada_sem_itens_nao_gera_saida_e_o_couvert_e_apagado()
+    {
+        DatabaseFixture.Scalar("INSERT INTO Mercadorias (NomeMercadoria, Preco) VALUES ('COUVERT ARTISTICO', 10)");
+        int couvert = Convert.ToInt32(DatabaseFixture.Scalar("SELECT MAX(CodigoMercadoria) FROM Mercadorias"));
+        Parametros.Configuracao.MercadoriaCouvertArtistico = new Mercadoria { CodigoMercadoria = couvert };
+        try
+        {
+            var comanda = new Pedido { CodigoPedido = PedidosDAO.RecuperarCodigoComandaLivre(), Usuario = new UsuarioMin { CodigoUsuario = 1 }, ValorCouvertArtistico = 20m };
+            PedidosDAO.Gravar(PedidosDAO.NomeTabelaComandas, comanda);
+            var item = Item(couvert, 2, 10m);
+            item.RegistroPedido = comanda.CodigoPedido;
+            PedidosDAO.GravarComandaItem(item);
+            Assert.Equal(20m, PedidosDAO.ObterTotalCouvertArtistico(comanda.CodigoPedido));
+
+            var itens = Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido);
+            Assert.True(itens.All(Advanced.Functions.Auxiliar.IsItemCouvert));
+            object saidas = DatabaseFixture.Scalar("SELECT COUNT(*) FROM Saidas");
+            var retorno = PedidosDAO.FinalizarPedidoAsync(new FinalizacaoPedido
+            {
+                NomeTabela = PedidosDAO.NomeTabelaComandas,
+                Texto = $"Comanda {comanda.CodigoPedido}",
+                Pedido = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
+                Itens = itens.Where(x => !Advanced.Functions.Auxiliar.IsItemCouvert(x)).ToList(),
+                TipoPedido = TipoPedido.Comandas
+            }, false, false).GetAwaiter().GetResult();
+            PedidosDAO.ExcluirCouvertArtistico(comanda.CodigoPedido);
+
+            Assert.Equal(Tuple.Create(0, string.Empty, 0), retorno);
+            Assert.Equal(saidas, DatabaseFixture.Scalar("SELECT COUNT(*) FROM Saidas"));
+            Assert.Empty(Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
+        }
+        finally
+        {
+            Parametros.Configuracao.MercadoriaCouvertArtistico = new Mercadoria();
+        }
+    }
+
+    [Fact]
+    public void Conferencia_impressa_bloqueia_a_comanda_e_comanda_cadastrada_nao_e_excluida()
+    {
+        Pedido comanda = AbrirComanda("CONFERENCIA");
+        Assert.True(PedidosDAO.ConfirmarImpressaoConferenciaComanda(comanda.CodigoPedido));
+        Assert.True(PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).isBloqueado);
+        Assert.True(PedidosDAO.DesconfirmarImpressaoConferenciaComanda(comanda.CodigoPedido));
+        Assert.False(PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).isBloqueado);
+
+        Parametros.Configuracao.ComandaFinal = comanda.CodigoPedido;
+        try
+        {
+            Assert.False(PedidosDAO.Excluir(comanda.CodigoPedido, 1)); // dentro da faixa de comandas cadastradas
+            Assert.True(PedidosDAO.RecuperarCodigoComandaLivre() > comanda.CodigoPedido);
+        }
+        finally
+        {
+            Parametros.Configuracao.ComandaFinal = 0;
+        }
+        Assert.True(DescartarComanda(comanda.CodigoPedido));
+        Assert.Equal(0, PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).CodigoPedido);
+    }
+
+    [Fact]
+    public void Tickets_vendidos_pela_api_gravam_saida_de_tickets_e_o_caixa_sem_o_troco()
+    {
+        var param = new FinalizacaoPedido // como o TicketController.ImprimirTickets
+        {
+            NomeTabela = "Tickets",
+            Texto = $"Tickets de {DateTime.Now}",
+            Itens = [Item(Cadastro.Refri, 2, 6m)],
+            FormasPagamento = [Pagamento(Cadastro.Dinheiro, "Dinheiro", 20m)],
+            ValorTroco = 8m,
+            RegistroCaixaHistoricoPadrao = Cadastro.Historico,
+            IsChamouDoMobile = true
+        };
+        PedidosDAO.FinalizarPedidoAsync(param, Parametros.Configuracao.IsEnvioNotaOffline, false).GetAwaiter().GetResult();
+
+        int saida = UltimaSaida(0, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Outros);
+        Assert.Equal(saida, Assert.Single(param.Itens).RegistroPedido); // o ticket impresso leva o número da saída
+        Assert.Equal(12m, Soma($"SELECT SUM(Quantidade * Preco) FROM SaidasItens WHERE RegistroSaida = {saida}"));
+        Assert.Equal(12m, Assert.Single(CaixasDAO.ListarMovimentacoesPorCaixaHistorico(Cadastro.Historico), m => m.Saida.CodigoSaida == saida).Valor);
     }
 }

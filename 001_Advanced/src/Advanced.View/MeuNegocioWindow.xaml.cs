@@ -147,7 +147,7 @@ namespace Advanced.View
             if (cboAnoCategorias.SelectedIndex.Equals(0))
             {
                 cboAnoCategorias.Focus();
-                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -225,7 +225,7 @@ namespace Advanced.View
             if (cboAnoClientes.SelectedIndex.Equals(0))
             {
                 cboAnoClientes.Focus();
-                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 

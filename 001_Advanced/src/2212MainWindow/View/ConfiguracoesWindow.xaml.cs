@@ -264,7 +264,7 @@ public partial class ConfiguracoesWindow : MetroWindow
 
                 CarregarTabControl();
                 
-                Auxiliar.ExibirMensagem("Atualização concluída com sucesso.", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Informacao);
+                Auxiliar.ExibirMensagem("Atualização concluída com sucesso.", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Informacao);
             });
         }
     }
@@ -287,7 +287,7 @@ public partial class ConfiguracoesWindow : MetroWindow
 
             if (!File.Exists("C:\\Program Files\\WinRAR\\winrar.exe"))
             {
-                Auxiliar.ExibirMensagem("O arquivo 'winrar.exe' não foi encontrado na pasta downloads.", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("O arquivo 'winrar.exe' não foi encontrado na pasta downloads.", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -306,7 +306,7 @@ public partial class ConfiguracoesWindow : MetroWindow
             if (File.Exists($"{caminho}.sql"))
                 File.Delete($"{caminho}.sql");
             
-            Auxiliar.ExibirMensagem("Backup realizado com sucesso.", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Sucesso);
+            Auxiliar.ExibirMensagem("Backup realizado com sucesso.", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Sucesso);
         }
     }
 
@@ -329,7 +329,7 @@ public partial class ConfiguracoesWindow : MetroWindow
                 Functions.Functions.ObterWindow<MainWindow>().CarregarMenu();
 
             CarregarTabControl();
-            Auxiliar.ExibirMensagem("Importação do backup realizada com sucesso.", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Informacao);
+            Auxiliar.ExibirMensagem("Importação do backup realizada com sucesso.", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Informacao);
         }
     }
 
@@ -355,7 +355,7 @@ public partial class ConfiguracoesWindow : MetroWindow
     {
         if (Usuario.CodigoUsuario != 1 && Functions.Functions.ExibirPermissaoLogin("Você n\u00E3o possui permissão para abrir o editor de SQL.", UsuariosDAO.ListarUsuarioAdmin()) == 0)
         {
-            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.Botoes, MessageBoxImagem.Aviso);
+            Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao);
             return;
         }
         

@@ -21,7 +21,7 @@ namespace Advanced.View
                 cboAnoFinanceiro.Focus();
                 Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.",
                     this.Title,
-                    MessageBoxTipo.Ok,
+                    MessageBoxTipo.OK,
                     MessageBoxImagem.Exclamacao,
                     0,
                     true,
@@ -147,7 +147,7 @@ namespace Advanced.View
                 cboAnoFormasPagamento.Focus();
                 Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.",
                     this.Title,
-                    MessageBoxTipo.Ok,
+                    MessageBoxTipo.OK,
                     MessageBoxImagem.Exclamacao,
                     0,
                     true,
@@ -281,7 +281,7 @@ namespace Advanced.View
                 cboAnoMercadorias.Focus();
                 Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.",
                     this.Title,
-                    MessageBoxTipo.Ok,
+                    MessageBoxTipo.OK,
                     MessageBoxImagem.Exclamacao,
                     0,
                     true,

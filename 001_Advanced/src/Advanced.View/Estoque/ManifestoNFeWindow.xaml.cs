@@ -36,7 +36,7 @@ namespace Advanced.View.Estoque
                 iconFavoritar.Foreground = Functions.Functions.DefinirHexColor("#FFFFFFFF");
             }
 
-            if (IsAbertoWindow<MainWindow>())
+            if (Auxiliar.IsAbertoWindow<MainWindow>())
             {
                 Functions.Functions.ObterWindow<MainWindow>().CarregarMenu();
             }
@@ -80,7 +80,7 @@ namespace Advanced.View.Estoque
 
             if (!System.IO.File.Exists(caminhoXmlRetorno))
             {
-                Auxiliar.ExibirMensagem("Arquivo não encontrado.", "Manifesto NFe", MessageBoxTipo.OK, MessageBoxImagem.ATENCAO);
+                Auxiliar.ExibirMensagem("Arquivo não encontrado.", "Manifesto NFe", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -188,7 +188,7 @@ namespace Advanced.View.Estoque
                 NumeroProtocolo = infProtocolo.GetXmlDataProperty<string>("nProt"),
                 Valor = infNfTotalizadorIcms.GetXmlDataProperty<decimal>("vNF"),
                 Status = status,
-                Tipo = TipoNF.SAIDA
+                Tipo = TipoNF.NFe
             };
 
             return manifestoNfe;
@@ -212,7 +212,7 @@ namespace Advanced.View.Estoque
                 TipoEvento = infEvento.GetXmlDataProperty<int>("tpEvento"),
                 SequenciaEvento = infEvento.GetXmlDataProperty<int>("nSeqEvento"),
                 Justificativa = detEvento?.GetXmlDataProperty<string>("xJust") ?? string.Empty,
-                Tipo = TipoNF.SAIDA
+                Tipo = TipoNF.NFe
             };
 
             return manifesto;
@@ -250,10 +250,41 @@ namespace Advanced.View.Estoque
                 Valor = infNfe.GetXmlDataProperty<decimal>("vNF"),
                 CodigoSituacaoNf = infNfe.GetXmlDataProperty<int>("cSitNFe"),
                 Status = status,
-                Tipo = TipoNF.SAIDA
+                Tipo = TipoNF.NFe
             };
 
             return manifestoNfe;
+        }
+
+        private ManifestoNFe ObterManifestoCTe(string xml)
+        {
+            var documento = new XmlDocument();
+            documento.LoadXml(xml);
+
+            var infCteId = documento.GetElementsByTagName("infCte")[0]?.Attributes?["Id"]?.Value?.Replace("CTe", string.Empty);
+            var infCte = documento.GetElementsByTagName("ide")[0];
+            var infEmit = documento.GetElementsByTagName("emit")[0];
+            var infPrestacao = documento.GetElementsByTagName("vPrest")[0];
+            var infProtocolo = documento.GetElementsByTagName("infProt")[0];
+
+            if (infEmit == null || infCte == null || infProtocolo == null || infPrestacao == null)
+            {
+                throw new ArgumentNullException("Nó não encontrado.");
+            }
+
+            return new ManifestoNFe
+            {
+                Chave = infCteId,
+                Emitente = infEmit.GetXmlDataProperty<string>("xNome"),
+                Cnpj = infEmit.GetXmlDataProperty<string>("CNPJ"),
+                InscricaoEstadual = infEmit.GetXmlDataProperty<string>("IE"),
+                DataHoraEmissao = infCte.GetXmlDataProperty<DateTime>("dhEmi"),
+                DataHoraRecibo = infProtocolo.GetXmlDataProperty<DateTime>("dhRecbto"),
+                NumeroProtocolo = infProtocolo.GetXmlDataProperty<string>("nProt"),
+                Valor = infPrestacao.GetXmlDataProperty<decimal>("vTPrest"),
+                Status = infProtocolo.GetXmlDataProperty<int>("cStat") == 100 ? "Autorizada" : string.Empty,
+                Tipo = TipoNF.CTe
+            };
         }
 
         private void MetroWindow_KeyDown(object sender, KeyEventArgs e)

@@ -254,7 +254,7 @@ public partial class CaixaWindow : MetroWindow
             #endregion
 
             VerificarExclusaoLiberacao();
-            if (isExibirMensagem) { "Registro gravado com sucesso.".ExibirMensagem(Title, MessageBoxTipo.Transparente, Advanced.Domain.Entities.MessageBoxImagem.Sucesso, 2); }
+            if (isExibirMensagem) { "Registro gravado com sucesso.".ExibirMensagem(Title, MessageBoxTipo.OK, Advanced.Domain.Entities.MessageBoxImagem.Sucesso, 2); }
         }
     }
 
@@ -297,7 +297,7 @@ public partial class CaixaWindow : MetroWindow
 
         if (!mensagem.Equals(string.Empty))
         {
-            ("Os campos obrigátórios abaixo não foram preenchidos:" + mensagem).ExibirMensagem(Title, MessageBoxTipo.Transparente, Advanced.Domain.Entities.MessageBoxImagem.Aviso);
+            ("Os campos obrigátórios abaixo não foram preenchidos:" + mensagem).ExibirMensagem(Title, MessageBoxTipo.OK, Advanced.Domain.Entities.MessageBoxImagem.Atencao);
             isValido = false;
         }
 

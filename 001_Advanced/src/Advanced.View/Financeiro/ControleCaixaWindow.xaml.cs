@@ -89,7 +89,7 @@ namespace Advanced.View.Financeiro
             Parametros.Usuario.CaixaPadrao = CaixasDAO.RecuperarMin(Parametros.Usuario.CaixaPadrao.CodigoCaixa);
             Title = $"{Parametros.Usuario.CaixaPadrao.NomeCaixa} {Parametros.Usuario.CaixaPadrao.CodigoCaixa}";
 
-            var lucroLiquido = CaixasDAO.ListarFormasPagamentoPorCaixaHistorico(Historico.CodigoCaixaHistorico, (int)Domain.Entities.Financeiro.enumMovimentacaoTipo.Entrada).Sum(x => x.LucroLiquido);
+            var lucroLiquido = CaixasDAO.ListarFormasPagamentoPorCaixaHistorico(Historico.CodigoCaixaHistorico, (int)Domain.Entities.Financeiro.Caixa.Movimentacao.Tipo.Receita).Sum(x => x.LucroLiquido);
 
             ToggleExibicaoLucro(lucroLiquido);
 
@@ -193,7 +193,7 @@ namespace Advanced.View.Financeiro
                 }
                 if (lblStatusCaixa.Content.ToString() == "FECHADO")
                 {
-                    Auxiliar.ExibirMensagem("O caixa está fechado. Modificações não são permitidas.", $"Movimentação {movimentacao.CodigoCaixaMovimentacao}", MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem("O caixa está fechado. Modificações não são permitidas.", $"Movimentação {movimentacao.CodigoCaixaMovimentacao}", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
                 int codigoPermissao = Parametros.Usuario.CodigoUsuario;
@@ -202,7 +202,7 @@ namespace Advanced.View.Financeiro
                     codigoPermissao = Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para excluir movimentações do caixa. Contate um dos usuários disponíveis para que possa digitar a senha e efetuar a liberação.", Repository.Cadastros.UsuariosDAO.ListarComPermissao("NomeMenu = 'Histórico de Caixas' AND isExcluir = 1"));
                     if (codigoPermissao == 0)
                     {
-                        Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                        Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                         return;
                     }
                 }
@@ -211,7 +211,7 @@ namespace Advanced.View.Financeiro
                 {
                     if (string.IsNullOrWhiteSpace(tuple.Item2))
                     {
-                        Auxiliar.ExibirMensagem("Motivo da exclusão não informado.", $"Movimentação {movimentacao.CodigoCaixaMovimentacao}", MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                        Auxiliar.ExibirMensagem("Motivo da exclusão não informado.", $"Movimentação {movimentacao.CodigoCaixaMovimentacao}", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                         return;
                     }
                     movimentacao.MotivoExclusao = tuple.Item2;
@@ -286,12 +286,12 @@ namespace Advanced.View.Financeiro
             }
             if (Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             if (Historico.CodigoCaixaHistorico == 0)
             {
-                Auxiliar.ExibirMensagem("Não é possível imprimir a conferência do caixa. Caso tenha fechado o caixa anterior, você conseguirá realizar a impressão no 'Histórico de Caixas'.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("Não é possível imprimir a conferência do caixa. Caso tenha fechado o caixa anterior, você conseguirá realizar a impressão no 'Histórico de Caixas'.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             Dictionary<int, string> opcoes = new Dictionary<int, string> {
@@ -312,7 +312,7 @@ namespace Advanced.View.Financeiro
                     erroImpressao = Functions.Impressao.Impressao.ImprimirConferenciaCaixa(Historico, tuple.Item2, Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora);
                     if (!string.IsNullOrWhiteSpace(erroImpressao))
                     {
-                        imprimirNovamente = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência do caixa novamente?\nDescrição do Erro: {erroImpressao}", Title, MessageBoxTipo.YN, MessageBoxImagem.Question);
+                        imprimirNovamente = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência do caixa novamente?\nDescrição do Erro: {erroImpressao}", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao);
                     }
                 }
             }
@@ -327,7 +327,7 @@ namespace Advanced.View.Financeiro
             var saldoInicial = Auxiliar.IsDecimal(Functions.Functions.ExibirInput("Digite o saldo inicial do caixa:", Title).Item2);
             if (saldoInicial == 0)
             {
-                if (!Auxiliar.ExibirMensagem("Confirma realizar a abertura do caixa sem saldo inicial?", Title, MessageBoxTipo.YN, MessageBoxImagem.Question))
+                if (!Auxiliar.ExibirMensagem("Confirma realizar a abertura do caixa sem saldo inicial?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 {
                     return;
                 }
@@ -349,14 +349,14 @@ namespace Advanced.View.Financeiro
             {
                 return;
             }
-            if (!Auxiliar.ExibirMensagem("Confirma fechar o caixa?", Title, MessageBoxTipo.YN, MessageBoxImagem.Question))
+            if (!Auxiliar.ExibirMensagem("Confirma fechar o caixa?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
             ListarMovimentacoesCaixa();
             if (CaixasDAO.FecharCaixa(Historico))
             {
-                Auxiliar.ExibirMensagem("Caixa fechado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Information);
+                Auxiliar.ExibirMensagem("Caixa fechado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
                 Parametros.Usuario.CaixaHistoricoPadrao = Historico = new Domain.Entities.Financeiro.Caixa.Historico();
                 Repository.Cadastros.UsuariosDAO.GravarRegistrosHistoricoCaixaPadrao(Parametros.Usuario.CaixaPadrao.CodigoCaixa, 0);
                 dgMovimentacao.ItemsSource = dgEntradas.ItemsSource = dgSaidas.ItemsSource = null;
@@ -375,7 +375,7 @@ namespace Advanced.View.Financeiro
             if (PermissaoMov != null && PermissaoMov.isVisualizar)
                 dgMovimentacao.ItemsSource = listaMovimentacao;
 
-            var entradas = CaixasDAO.ListarFormasPagamentoPorCaixaHistoricoEntradas(Historico.CodigoCaixaHistorico, (int)Domain.Entities.Financeiro.enumMovimentacaoTipo.Entrada);
+            var entradas = CaixasDAO.ListarFormasPagamentoPorCaixaHistoricoEntradas(Historico.CodigoCaixaHistorico, (int)Domain.Entities.Financeiro.Caixa.Movimentacao.Tipo.Receita);
             var totalEntradas = entradas.Sum(e => e.Valor);
             decimal lucroLiquido = entradas.Sum(x => x.LucroLiquido);
             ToggleExibicaoLucro(lucroLiquido);
@@ -388,13 +388,13 @@ namespace Advanced.View.Financeiro
                 dgEntradas.Visibility = Visibility.Collapsed;
             }
 
-            var saidas = CaixasDAO.ListarFormasPagamentoPorCaixaHistorico(Historico.CodigoCaixaHistorico, (int)Domain.Entities.Financeiro.enumMovimentacaoTipo.Saida);
+            var saidas = CaixasDAO.ListarFormasPagamentoPorCaixaHistorico(Historico.CodigoCaixaHistorico, (int)Domain.Entities.Financeiro.Caixa.Movimentacao.Tipo.Despesa);
             var totalSaidas = saidas.Sum(e => e.Valor);
             saidas.Add(new Domain.Entities.Financeiro.Caixa.Movimentacao { FormaPagamento = new Domain.Entities.Financeiro.FormaPagamentoMin { NomeFormaPagamento = "Total" }, Valor = totalSaidas });
             dgSaidas.ItemsSource = saidas;
 
-            var valorTotalDinheiro = Historico.SaldoInicial + entradas.Where(e => e.FormaPagamento.CodigoFormaPagamento == (int)enumFormaPagamento.Dinheiro).Sum(e => e.Valor)
-                - saidas.Where(s => s.FormaPagamento.CodigoFormaPagamento == (int)enumFormaPagamento.Dinheiro).Sum(e => e.Valor);
+            var valorTotalDinheiro = Historico.SaldoInicial + entradas.Where(e => e.FormaPagamento.CodigoFormaPagamento == 1).Sum(e => e.Valor)
+                - saidas.Where(s => s.FormaPagamento.CodigoFormaPagamento == 1).Sum(e => e.Valor);
 
             Historico.SaldoFinal = Historico.SaldoInicial + totalEntradas - totalSaidas;
 
@@ -442,11 +442,11 @@ namespace Advanced.View.Financeiro
 
         private void GerenciarEntregadores()
         {
-            var entregadores = Repository.Cadastros.EntidadesDAO.Listar((int)Domain.Entities.Cadastros.enumEntidadeTipo.Entregador).
+            var entregadores = Repository.Cadastros.EntidadesDAO.Listar((int)Domain.Entities.Cadastros.Entidade.Tipo.Entregador).
                 Where(e => !e.IsExcluido).OrderBy(e => e.NomeEntidade).ToList();
             if (entregadores.Count == 0)
             {
-                Auxiliar.ExibirMensagem("Não há nenhum entregador cadastrado ativo.", Title, MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("Não há nenhum entregador cadastrado ativo.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             var opcoes = new Dictionary<int, string>();
@@ -501,7 +501,7 @@ namespace Advanced.View.Financeiro
         private void ExibirValorFiscal()
         {
             var valor = Repository.Fiscal.NotasFiscaisDAO.RecuperarValorEmitidoPorData(Historico.DataHoraAbertura, Historico.DataHoraFechamento);
-            Auxiliar.ExibirMensagem($"O valor fiscal emitido é de {valor:C}.", Title, MessageBoxTipo.OK, MessageBoxImagem.Information);
+            Auxiliar.ExibirMensagem($"O valor fiscal emitido é de {valor:C}.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
         }
 
         private void ToggleExibicaoLucro(decimal lucroLiquido)

@@ -215,7 +215,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
         // Impede que o evento seja utilizado caso já exista um delivery que foi confirmado por outro período.
@@ -225,7 +225,7 @@ public partial class FrenteCaixaWindow
             await Functions.Functions.ObterWindow<MainWindow>().IniciarBackgroundWorkerVellaVikAsync();
             return;
         }
-        if (Auxiliar.ExibirMensagem($"Confirma aceitar o delivery {DeliveryVellaVik.RegistroPedidoZTR}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, retirarAcentuacao: false) == false)
+        if (Auxiliar.ExibirMensagem($"Confirma aceitar o delivery {DeliveryVellaVik.RegistroPedidoZTR}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao) == false)
         {
             return;
         }
@@ -260,7 +260,7 @@ public partial class FrenteCaixaWindow
 
         if (dgItens.Items.Cast<Pedido.Item>().ToList().Count == 0)
         {
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
@@ -278,7 +278,7 @@ public partial class FrenteCaixaWindow
 
         if (string.IsNullOrWhiteSpace(input.Item2))
         {
-            Auxiliar.ExibirMensagem("O motivo da rejeição não foi informado corretamente.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O motivo da rejeição não foi informado corretamente.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
@@ -315,7 +315,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 
@@ -349,7 +349,7 @@ public partial class FrenteCaixaWindow
             }
             else
             {
-                if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} saiu para entrega?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, retirarAcentuacao: false) == false)
+                if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} saiu para entrega?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao) == false)
                 {
                     return;
                 }
@@ -359,7 +359,7 @@ public partial class FrenteCaixaWindow
         }
         else
         {
-            if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} está pronto para retirada?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, retirarAcentuacao: false) == false)
+            if (Auxiliar.ExibirMensagem($"Confirma notificar que o delivery {DeliveryVellaVik.RegistroPedidoZTR} está pronto para retirada?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao) == false)
             {
                 return;
             }
@@ -449,7 +449,7 @@ public partial class FrenteCaixaWindow
         {
             DeliveryVellaVik = new Pedido();
             LimparCampos();
-            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, retirarAcentuacao: false);
+            Auxiliar.ExibirMensagem("O delivery está sem itens. Por favor, clique novamente na linha do delivery para realizar a listagem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 

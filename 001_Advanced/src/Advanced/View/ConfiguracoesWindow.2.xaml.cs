@@ -54,13 +54,13 @@ public partial class ConfiguracoesWindow
                 if (usuario == 0)
                 {
                     Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title,
-                        MessageBoxTipo.Informacao, MessageBoxImagem.Exclamacao);
+                        MessageBoxTipo.OK, MessageBoxImagem.Exclamacao);
                     return;
                 }
             }
 
             if (
-                !Auxiliar.ExibirMensagem("Confirma resetar as configurações?", Title, MessageBoxTipo.Pergunta,
+                !Auxiliar.ExibirMensagem("Confirma resetar as configurações?", Title, MessageBoxTipo.YesNo,
                     MessageBoxImagem.Interrogacao))
                 return;
 
@@ -156,14 +156,14 @@ public partial class ConfiguracoesWindow
             if (dgDocumentos.Items.Cast<ModelExibicao>().Where(x => x.IsMarcado).ToList().Count == 0)
             {
                 Auxiliar.ExibirMensagem("Nenhum documento foi marcado para exportação.", "Exportar Documentos",
-                    MessageBoxTipo.Informacao, MessageBoxImagem.Exclamacao);
+                    MessageBoxTipo.OK, MessageBoxImagem.Exclamacao);
                 return;
             }
 
             if (!File.Exists(@"C:\Program Files\WinRAR\winrar.exe"))
             {
                 Auxiliar.ExibirMensagem("O arquivo 'winrar.exe' não foi encontrado.", "Exportar Documentos",
-                    MessageBoxTipo.Informacao, MessageBoxImagem.Exclamacao);
+                    MessageBoxTipo.OK, MessageBoxImagem.Exclamacao);
                 return;
             }
 
@@ -192,14 +192,14 @@ public partial class ConfiguracoesWindow
             if (!File.Exists(diretorioArquivo + ".zip"))
             {
                 Auxiliar.ExibirMensagem("O arquivo compactado diretório fiscal não foi encontrado.",
-                    "Enviar Documentos Por Email", MessageBoxTipo.Informacao, MessageBoxImagem.Exclamacao);
+                    "Enviar Documentos Por Email", MessageBoxTipo.OK, MessageBoxImagem.Exclamacao);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(txtEmailContador.Text) || !Auxiliar.IsEmail(txtEmailContador.Text))
             {
                 Auxiliar.ExibirMensagem("O e-mail do contador não foi preenchido.", "Enviar Documentos Por Email",
-                    MessageBoxTipo.Informacao, MessageBoxImagem.Exclamacao);
+                    MessageBoxTipo.OK, MessageBoxImagem.Exclamacao);
                 return;
             }
 
@@ -210,7 +210,7 @@ public partial class ConfiguracoesWindow
             Auxiliar.FinalizarLoading();
 
             Auxiliar.ExibirMensagem("Os documentos foram enviados com sucesso. Notifique seu contador.", Title,
-                MessageBoxTipo.Informacao, MessageBoxImagem.Informacao);
+                MessageBoxTipo.OK, MessageBoxImagem.Informacao);
         }
         catch (Exception err)
         {
@@ -271,8 +271,8 @@ public partial class ConfiguracoesWindow
         var primaryColor = Color.FromArgb(26, 26, 26);
         var brushLaranjaDesign = new SolidBrush(laranjaDesign);
         var brushPrimaryColor = new SolidBrush(primaryColor);
-        var fontMesa = new Font(zeFontFamilyRegular, 200, FontStyle.Regular, GraphicsUnit.Pixel);
-        var fontEmpresa = new Font(zeFontFamilyNormal, 70, FontStyle.Regular, GraphicsUnit.Pixel);
+        var fontMesa = new Font(zeFontFamilyRegular, 200, System.Drawing.FontStyle.Regular, GraphicsUnit.Pixel);
+        var fontEmpresa = new Font(zeFontFamilyNormal, 70, System.Drawing.FontStyle.Regular, GraphicsUnit.Pixel);
 
         graphicsQrCode.DrawImage(imagemTemplate, rectangle2, rectangle1, GraphicsUnit.Pixel);
 
@@ -333,7 +333,7 @@ public partial class ConfiguracoesWindow
 
             Auxiliar.FinalizarLoading();
             Auxiliar.ExibirMensagem($@"{quantidadeComanda} QR Code foram gerados com sucesso.", "QR Code gerado",
-                MessageBoxTipo.Informacao, MessageBoxImagem.Nenhuma, 2);
+                MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
         }
         catch (Exception err)
         {

@@ -241,7 +241,7 @@ namespace Advanced.View
 
             return logs?.Where(x => x is not null && x.Exception is not null)
                 .Select((rawLog, index) => new CustomLog(rawLog, true, index + 1))
-                .OrderByDescending(x => x.HappenedAt) ?? Array.Empty<CustomLog>();
+                .OrderByDescending(x => x.HappenedAt) ?? Enumerable.Empty<CustomLog>();
         }
 
         private IEnumerable<CustomLog> CarregarLogs()
@@ -255,7 +255,7 @@ namespace Advanced.View
 
             return logs?.Where(x => x is not null && x.Exception is not null)
                 .Select((rawLog, index) => new CustomLog(rawLog, false, index + 1))
-                .OrderByDescending(x => x.HappenedAt) ?? Array.Empty<CustomLog>();
+                .OrderByDescending(x => x.HappenedAt) ?? Enumerable.Empty<CustomLog>();
         }
 
         private void SelecionarDetalheLog(bool servidor = false)

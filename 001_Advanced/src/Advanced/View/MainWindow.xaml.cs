@@ -12,6 +12,7 @@ using Advanced.View.Financeiro;
 using Advanced.View.Fiscal;
 using Advanced.View.VellaVikOnline;
 using Advanced.View.Vendas;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -42,10 +43,10 @@ namespace Advanced.View
             [(enumModulo.Cadastros, "Categorias")] = p => Mostrar(() => new CategoriasWindow(p)),
             [(enumModulo.Cadastros, "Complementos e Observações")] = p => Mostrar(() => new ComplementosObservacoesWindow()),
             [(enumModulo.Cadastros, "Promoções")] = p => MostrarRegistros(p, typeof(Promocao)),
-            [(enumModulo.Cadastros, "Bairros")] = p => Mostrar(App.GetWindow<BairrosWindow>),
-            [(enumModulo.Cadastros, "Impressoras")] = p => Mostrar(() => new ConfiguracoesWindow()),
+            [(enumModulo.Cadastros, "Bairros")] = p => MostrarServico<BairrosWindow>(),
+            [(enumModulo.Outros, "Impressoras")] = p => Mostrar(() => new ConfiguracoesWindow()),
             [(enumModulo.Cadastros, "Credenciadoras")] = p => Mostrar(() => new ConfiguracoesWindow()),
-            [(enumModulo.Vendas, "Frente de Caixa")] = p => Mostrar(App.GetWindow<FrenteCaixaWindow>),
+            [(enumModulo.Vendas, "Frente de Caixa")] = p => MostrarServico<FrenteCaixaWindow>(),
             [(enumModulo.Vendas, "Histórico de Vendas")] = p => Mostrar(() => new HistoricoVendasWindow(p)),
             [(enumModulo.Vendas, "Senhas dos Tickets")] = p => Mostrar(() => new SenhasTicketsWindow()),
             [(enumModulo.Financeiro, "Caixas")] = p => MostrarRegistros(p, typeof(Caixa)),
@@ -62,13 +63,13 @@ namespace Advanced.View
             [(enumModulo.Estoque, "Perda de Estoque de Produtos")] = p => Mostrar(() => new PerdaEstoqueProdutosWindow()),
             [(enumModulo.Fiscal, "Notas Fiscais")] = p => Mostrar(() => new NotasFiscaisWindow(p)),
             [(enumModulo.Fiscal, "Operações")] = p => MostrarRegistros(p, typeof(Operacao)),
-            [(enumModulo.Fiscal, "Unidades")] = p => MostrarRegistros(p, typeof(Unidade)),
+            [(enumModulo.Cadastros, "Unidades")] = p => MostrarRegistros(p, typeof(Unidade)),
             [(enumModulo.Fiscal, "Validações Fiscais")] = p => Mostrar(() => new ValidacoesFiscaisWindow()),
             [(enumModulo.Fiscal, "Exportar Sintegra")] = p => Mostrar(() => new SintegraWindow()),
             [(enumModulo.Fiscal, "Exportação de XMLs")] = p => Mostrar(() => new NotasFiscaisExportacaoXMLWindow()),
             [(enumModulo.Fiscal, "Manifesto NFe")] = p => Mostrar(() => new ManifestoNFeWindow()),
             [(enumModulo.Gerenciais, "Meu Negócio")] = p => Mostrar(() => new MeuNegocioWindow()),
-            [(enumModulo.VellaVik, "Avaliações VellaVik")] = p => Mostrar(App.GetWindow<AvaliacoesWindow>),
+            [(enumModulo.VellaVik, "Avaliações VellaVik")] = p => MostrarServico<AvaliacoesWindow>(),
             [(enumModulo.Configuracoes, "Configurações")] = p => Mostrar(() => new ConfiguracoesWindow()),
         };
 
@@ -166,6 +167,15 @@ namespace Advanced.View
             if (Auxiliar.IsAbertoWindow<T>())
                 Functions.Functions.ObterWindow<T>().Close();
             T janela = criar();
+            if (!janela.IsVisible)
+                janela.Show();
+            janela.Activate();
+        }
+
+        /// <summary>As janelas que recebem serviços no construtor: a aberta é trazida à frente; senão, uma nova, com os serviços do AppHost.</summary>
+        private static void MostrarServico<T>() where T : Window
+        {
+            T janela = Functions.Functions.ObterWindow<T>() ?? ActivatorUtilities.CreateInstance<T>(App.AppHost.Services);
             if (!janela.IsVisible)
                 janela.Show();
             janela.Activate();

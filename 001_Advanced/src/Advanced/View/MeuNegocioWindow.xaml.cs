@@ -1,10 +1,7 @@
 using Advanced.Domain.Entities;
-using Advanced.Domain.Utilities;
-using Advanced.Functions.Utilities;
 using Advanced.Repository;
 using LiveCharts;
 using LiveCharts.Wpf;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MessagingToolkit.QRCode.Codec;
 using System;
@@ -14,11 +11,6 @@ using System.Net.Mail;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static Advanced.Functions.Utilities.Functions;
-using static Advanced.Functions.Utilities.Methods;
-using static Advanced.Functions.Utilities.Sounds;
-using static Advanced.Functions.Utilities.WhatsApp;
-using Keyboard = Advanced.Functions.Utilities.Keyboard;
 
 namespace Advanced.View
 {

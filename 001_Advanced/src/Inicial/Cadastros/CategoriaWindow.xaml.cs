@@ -1,6 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
-using Advanced.Domain.Entities.Cadastros.Mercadoria;
+using static Advanced.Domain.Entities.Cadastros.Mercadoria;
 using Advanced.Domain.Entities.Fiscal;
 using Advanced.Functions;
 using Advanced.Repository;

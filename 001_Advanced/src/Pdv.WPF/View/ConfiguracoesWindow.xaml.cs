@@ -45,7 +45,7 @@ namespace Advanced.View
             if (string.IsNullOrWhiteSpace(this.txtDiretorioBackupBancoDados.Text))
             {
                 this.txtDiretorioBackupBancoDados.Focus();
-                Auxiliar.ExibirMensagem("Diretório para exportar o backup não foi informado.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Excluir);
+                Auxiliar.ExibirMensagem("Diretório para exportar o backup não foi informado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
             Auxiliar.IniciarLoading("Realizando Backup...");
@@ -65,7 +65,7 @@ namespace Advanced.View
         {
             if (Parametros.Usuario.CodigoUsuario != 1 && Advanced.Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para importar backups do banco de dados.", Repository.Cadastros.UsuariosDAO.ListarUsuarioAdmin()) == 0)
             {
-                Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Excluir);
+                Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace Advanced.View
                     }
                 }
 
-                Auxiliar.ExibirMensagem("A data de emissão das notas fiscais foram ajustadas com sucesso.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Informacao);
+                Auxiliar.ExibirMensagem("A data de emissão das notas fiscais foram ajustadas com sucesso.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             }
             catch (Exception ex)
             {
@@ -210,7 +210,7 @@ namespace Advanced.View
             {
                 this.RetornoEnvioDocumentosFiscal = ex.Message;
                 ex.RecuperarErro(false);
-                Auxiliar.ExibirMensagem("Ocorreu um erro durante a exportação dos documentos fiscais. Tente novamente ou entre em contato com o suporte técnico: \n" + this.RetornoEnvioDocumentosFiscal, this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Sucesso);
+                Auxiliar.ExibirMensagem("Ocorreu um erro durante a exportação dos documentos fiscais. Tente novamente ou entre em contato com o suporte técnico: \n" + this.RetornoEnvioDocumentosFiscal, this.Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso);
             }
             Auxiliar.FinalizarLoading();
         }
@@ -390,7 +390,7 @@ namespace Advanced.View
         private void btnSelecionarCertificado_Click(object sender, RoutedEventArgs e)
         {
             // Buscar certificado do sistema.
-            (string nome, string numero, DateTime validade) certificado = EnvioFiscal.SelecionarCertificadoDigital();
+            (string nome, string numero, DateTime validade) certificado = EnvioFiscal.SelecionarCertificadoDigital().ToValueTuple();
 
             // Pegar certificado selecionado.
             if (!string.IsNullOrWhiteSpace(certificado.nome))
@@ -531,7 +531,7 @@ namespace Advanced.View
         {
             try
             {
-                if (!Auxiliar.ExibirMensagem("Confirmar iniciar o servidor?", this.Title, MessageBoxTipo.Questao, MessageBoxImagem.Alerta))
+                if (!Auxiliar.ExibirMensagem("Confirmar iniciar o servidor?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
                 {
                     return;
                 }
@@ -556,7 +556,7 @@ namespace Advanced.View
         {
             try
             {
-                if (!Auxiliar.ExibirMensagem("Confirmar parar o servidor?", this.Title, MessageBoxTipo.Questao, MessageBoxImagem.Alerta))
+                if (!Auxiliar.ExibirMensagem("Confirmar parar o servidor?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
                 {
                     return;
                 }
@@ -594,18 +594,18 @@ namespace Advanced.View
                 // Validar executável.
                 if (!File.Exists(AppDomain.CurrentDomain.BaseDirectory + Parametros.NOME_EXECUTAVEL_SERVICO))
                 {
-                    Auxiliar.ExibirMensagem("O executável do servidor não foi encontrado.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Excluir);
+                    Auxiliar.ExibirMensagem("O executável do servidor não foi encontrado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                     return;
                 }
 
                 // Validar se existe o serviço.
                 if (Auxiliar.VerificarExistenciaServico(Parametros.NOME_SERVICO))
                 {
-                    Auxiliar.ExibirMensagem("O servidor já existe.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Excluir);
+                    Auxiliar.ExibirMensagem("O servidor já existe.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                     return;
                 }
 
-                if (!Auxiliar.ExibirMensagem("Confirma criar o servidor?", this.Title, MessageBoxTipo.Questao, MessageBoxImagem.Alerta))
+                if (!Auxiliar.ExibirMensagem("Confirma criar o servidor?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
                 {
                     return;
                 }
@@ -614,7 +614,7 @@ namespace Advanced.View
 
                 this.CarregarConfiguracoesServidor();
 
-                Auxiliar.ExibirMensagem("Servidor criado com sucesso.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Informacao);
+                Auxiliar.ExibirMensagem("Servidor criado com sucesso.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             }
             catch (Exception ex)
             {
@@ -635,18 +635,18 @@ namespace Advanced.View
                 // Validar executável.
                 if (!File.Exists(caminhoExecutavel))
                 {
-                    Auxiliar.ExibirMensagem("O executável do servidor não foi encontrado.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Excluir);
+                    Auxiliar.ExibirMensagem("O executável do servidor não foi encontrado.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                     return;
                 }
 
                 // Validar se existe o serviço.
                 if (!Auxiliar.VerificarExistenciaServico(Parametros.NOME_SERVICO))
                 {
-                    Auxiliar.ExibirMensagem("O servidor não existe.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Excluir);
+                    Auxiliar.ExibirMensagem("O servidor não existe.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                     return;
                 }
 
-                if (!Auxiliar.ExibirMensagem("Confirma excluir o servidor?", this.Title, MessageBoxTipo.Questao, MessageBoxImagem.Alerta))
+                if (!Auxiliar.ExibirMensagem("Confirma excluir o servidor?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
                 {
                     return;
                 }
@@ -662,7 +662,7 @@ namespace Advanced.View
 
                 this.CarregarConfiguracoesServidor();
 
-                Auxiliar.ExibirMensagem("Servidor excluído com sucesso.", this.Title, MessageBoxTipo.Alerta, MessageBoxImagem.Informacao);
+                Auxiliar.ExibirMensagem("Servidor excluído com sucesso.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             }
             catch (Exception ex)
             {
@@ -689,7 +689,7 @@ namespace Advanced.View
             // Verificar se foi clicado na coluna X para excluir.
             if ((e.Source as DataGrid)?.CurrentColumn.Header.ToString() == "X")
             {
-                if (!Auxiliar.ExibirMensagem("Confirma excluir a comanda cadastrada?", this.Title, MessageBoxTipo.Questao, MessageBoxImagem.Alerta))
+                if (!Auxiliar.ExibirMensagem("Confirma excluir a comanda cadastrada?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
                 {
                     return;
                 }

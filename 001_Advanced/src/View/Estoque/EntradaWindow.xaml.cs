@@ -245,7 +245,7 @@ namespace Advanced.View.Estoque
 			DateTime dataEmissao = Auxiliar.IsDate(dtpDataEmissao.SelectedDate.ToString());
 			if (dataEntrada < dataEmissao)
 			{
-				Auxiliar.ExibirMensagem("Data de Entrada não pode ser anterior a Data de Emissão da NF", "Operação Não Permitida", MessageBoxTipo.OK, MessageBoxImagem.Alerta);
+				Auxiliar.ExibirMensagem("Data de Entrada não pode ser anterior a Data de Emissão da NF", "Operação Não Permitida", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
 				return;
 			}
 			Entrada.CodigoEntrada = Auxiliar.IsInt(txtCodigoEntrada.Text);
@@ -446,7 +446,7 @@ namespace Advanced.View.Estoque
 
 			if (!msg.Equals(string.Empty))
 			{
-				Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + msg, Title, MessageBoxTipo.OK, MessageBoxImagem.Alerta);
+				Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + msg, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
 				erro = false;
 			}
 
@@ -460,14 +460,14 @@ namespace Advanced.View.Estoque
 
 			if (Entrada.XML.Equals(string.Empty) || !Entrada.XML.Contains("\""))
 			{
-				Auxiliar.ExibirMensagem("A entrada não possui um XML vinculado!", Title, MessageBoxTipo.OK, MessageBoxImagem.Alerta);
+				Auxiliar.ExibirMensagem("A entrada não possui um XML vinculado!", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
 				return;
 			}
 
 			Entrada.NF.XML = Entrada.XML;
 			var envio = EnvioFiscal.Imprimir(Entrada.NF, true);
 			if (!envio.Item2.Equals(string.Empty))
-				Auxiliar.ExibirMensagem(envio.Item2, Title, MessageBoxTipo.OK, MessageBoxImagem.Alerta);
+				Auxiliar.ExibirMensagem(envio.Item2, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
 		}
 		#endregion
 

@@ -40,7 +40,7 @@ namespace Advanced.View.Financeiro
             cboFormaPagamento.ItemsSource = FormasPagamentoDAO.ListarMin();
             cboPlanoConta.ItemsSource = from plano in PlanosContasDAO.ListarMin(2)
                                         where (int)plano.TipoPlanoConta == (int)tipoConta ||
-                                        plano.TipoPlanoConta == Advanced.Domain.Entities.Financeiro.Tipo.Outros
+                                        plano.TipoPlanoConta == Advanced.Domain.Entities.Financeiro.PlanoContaMin.Tipo.Outros
                                         select plano;
         }
         #endregion
@@ -174,7 +174,7 @@ namespace Advanced.View.Financeiro
             if (!btnExcluir.IsEnabled) return;
 
             string acao = btnExcluir.Tag.ToString();
-            if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", Title, MessageBoxTipo.SimNao, MessageBoxImagem.Pergunta, 0, true, MessageBoxTamanho.Normal, true, false))
+            if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true, MessageBoxTamanho.Normal, true, false))
                 return;
 
             if (acao.Equals(Parametros.ACAO_INATIVAR))

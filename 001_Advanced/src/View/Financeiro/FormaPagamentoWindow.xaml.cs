@@ -179,7 +179,7 @@ public partial class FormaPagamentoWindow
         if (!Auxiliar.ExibirMensagem($"Confirma {titleAcao.ToLower()} o registro?",
             Title,
             MessageBoxTipo.YesNo,
-            MessageBoxImagem.Question,
+            MessageBoxImagem.Interrogacao,
             0,
             true))
         {
@@ -238,8 +238,8 @@ public partial class FormaPagamentoWindow
             {
                 Auxiliar.ExibirMensagem("Registro gravado com sucesso.",
                     Title,
-                    MessageBoxTipo.Ok,
-                    MessageBoxImagem.Info,
+                    MessageBoxTipo.OK,
+                    MessageBoxImagem.Informacao,
                     2,
                     true);
             }

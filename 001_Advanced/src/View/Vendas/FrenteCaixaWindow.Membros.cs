@@ -52,11 +52,11 @@ namespace Advanced.View.Vendas
         private Task GerenciamentoTask { get; set; } = Task.CompletedTask;
         private Task ListarItensVellaVikTask { get; set; }
 
-        public FrenteCaixaWindow(HttpClientService httpClientService)
+        public FrenteCaixaWindow(HttpClientService httpClientService, ErrorHandler errorHandler, SincronizacaoVellaVik sincronizacao)
         {
             _client = httpClientService;
-            _errorHandler = new ErrorHandler(httpClientService);
-            _sincronizacao = new SincronizacaoVellaVik(httpClientService);
+            _errorHandler = errorHandler;
+            _sincronizacao = sincronizacao;
             _timerGerenciamento.Tick += async (s, e) => await IniciarCarregamentoGerenciamentoAsync();
 
             InitializeComponent();

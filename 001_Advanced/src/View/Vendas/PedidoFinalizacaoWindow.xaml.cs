@@ -495,7 +495,7 @@ namespace Advanced.View.Vendas
 
                 if (!FormasPagamentoFinalizacao.Count.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("Não é possível diminuir a quantidade quando já existe algum pagamento.", "Diminuir Quantidade", icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("Não é possível diminuir a quantidade quando já existe algum pagamento.", "Diminuir Quantidade", imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -528,7 +528,7 @@ namespace Advanced.View.Vendas
 
                 if (!FormasPagamentoFinalizacao.Count.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("Não é possível aumentar a quantidade quando já existe algum pagamento.", "Aumentar Quantidade", icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("Não é possível aumentar a quantidade quando já existe algum pagamento.", "Aumentar Quantidade", imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -639,7 +639,7 @@ namespace Advanced.View.Vendas
                 if (Itens.Count == 0 && !Configuracao.isUtilizarNovasComandas && !Configuracao.isUtilizarBalcao ||
                     !(_TipoFinalizacao == TipoFinalizacao.Comanda || _TipoFinalizacao == TipoFinalizacao.Delivery  ||  _TipoFinalizacao == TipoFinalizacao.Ticket ||  _TipoFinalizacao == TipoFinalizacao.PDV))
                 {
-                    Auxiliar.ExibirMensagem("Alguma coisa aconteceu. Não detectamos nenhum item para finalização. Por favor, tente novamente.", Title, MessageBoxTipo.OK, icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("Alguma coisa aconteceu. Não detectamos nenhum item para finalização. Por favor, tente novamente.", Title, MessageBoxTipo.OK, imagem: MessageBoxImagem.Atencao);
                     Close();
 
                     return;
@@ -908,13 +908,13 @@ namespace Advanced.View.Vendas
                 // Finalizar a venda
                 if (ValorPago.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("Nenhum pagamento adicionado. Favor inserir valor e forma de pagamento.", Title, icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("Nenhum pagamento adicionado. Favor inserir valor e forma de pagamento.", Title, imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
                 if (ValorPago < ValorTotalAPagar && ValorTotalAPagar > 0 && _TipoFinalizacao != TipoFinalizacao.Delivery)
                 {
-                    Auxiliar.ExibirMensagem("O valor total não foi atingido.", Title, icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("O valor total não foi atingido.", Title, imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -928,7 +928,7 @@ namespace Advanced.View.Vendas
 
                     if (listaItensNFCe.Count <= 0)
                     {
-                        Auxiliar.ExibirMensagem("A venda não possui nenhum item que emite NFC-e. Verifique as configurações da mercadoria e tente novamente.", Title, icon: MessageBoxImagem.Atencao);
+                        Auxiliar.ExibirMensagem("A venda não possui nenhum item que emite NFC-e. Verifique as configurações da mercadoria e tente novamente.", Title, imagem: MessageBoxImagem.Atencao);
                         return;
                     }
 
@@ -995,7 +995,7 @@ namespace Advanced.View.Vendas
                     int ItensLista = Itens.Where(i => !i.IsExcluido && !Auxiliar.IsItemCouvert(i)).Count();
                     if (Configuracao.ImpressoraConferencia.CodigoImpressora != 0 && ItensLista != 0 && Configuracao.isExibirOpcaoConferenciaFinalizacao && ComandasFinalizacao.Count == 0)
                     {
-                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência dos itens selecionados da comanda {Pedido.CodigoPedido}?", Title, icon: MessageBoxImagem.Interrogacao, tipo: MessageBoxTipo.YesNo))
+                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência dos itens selecionados da comanda {Pedido.CodigoPedido}?", Title, imagem: MessageBoxImagem.Interrogacao, retorno: MessageBoxTipo.YesNo))
                         {
                             isFinalizacao = true;
                             await ImprimirConferenciaComandaAsync();
@@ -1026,7 +1026,7 @@ namespace Advanced.View.Vendas
 
                     if (Configuracao.ImpressoraConferencia.CodigoImpressora != 0 && ItensLista != 0 && Configuracao.isExibirOpcaoConferenciaFinalizacao && !Pedido.IsVellaVik)
                     {
-                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência do delivery {Pedido.CodigoPedido}?", Title, icon: MessageBoxImagem.Interrogacao, tipo: MessageBoxTipo.YesNo))
+                        if (Auxiliar.ExibirMensagem($"Deseja realizar impressão de conferência do delivery {Pedido.CodigoPedido}?", Title, imagem: MessageBoxImagem.Interrogacao, retorno: MessageBoxTipo.YesNo))
                         {
                             await ImprimirConferenciaDeliveryAsync();
                         }
@@ -1060,7 +1060,7 @@ namespace Advanced.View.Vendas
 
                     if (Configuracao.ImpressoraConferencia.CodigoImpressora != 0)
                     {
-                        if (Configuracao.isExibirOpcaoConferenciaFinalizacao && Auxiliar.ExibirMensagem("Deseja realizar impressão de conferência?", Title, icon: MessageBoxImagem.Interrogacao, tipo: MessageBoxTipo.YesNo))
+                        if (Configuracao.isExibirOpcaoConferenciaFinalizacao && Auxiliar.ExibirMensagem("Deseja realizar impressão de conferência?", Title, imagem: MessageBoxImagem.Interrogacao, retorno: MessageBoxTipo.YesNo))
                         {
                             ImprimirConferenciaPDV();
                         }
@@ -1446,7 +1446,7 @@ namespace Advanced.View.Vendas
 
                 if (codigo == 0)
                 {
-                    Auxiliar.ExibirMensagem("A comanda não foi informada corretamente.", Title, icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("A comanda não foi informada corretamente.", Title, imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1457,10 +1457,10 @@ namespace Advanced.View.Vendas
 
                 if (ComandasFinalizacao.FirstOrDefault(c => c.CodigoPedido == codigo) != null || Pedido.CodigoPedido == codigo)
                 {
-                    Auxiliar.ExibirMensagem("A comanda já foi adicionada à finalização.", Title, icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("A comanda já foi adicionada à finalização.", Title, imagem: MessageBoxImagem.Atencao);
                     return;
                 }else if ( Auxiliar.IsAbertoWindow<FrenteCaixaWindow>() && Functions.Functions.ObterWindow<FrenteCaixaWindow>().lvwComandas.Items.Cast<Pedido>().ToList().Where(c => c.CodigoPedido == codigo).Count() == 0) {
-                    Auxiliar.ExibirMensagem( $"A comanda {codigo} não existe.", Title, icon: MessageBoxImagem.Atencao );
+                    Auxiliar.ExibirMensagem( $"A comanda {codigo} não existe.", Title, imagem: MessageBoxImagem.Atencao );
                     return;
                 }
 
@@ -1513,13 +1513,13 @@ namespace Advanced.View.Vendas
 
                 if (window.ValorDesconto < 0)
                 {
-                    Auxiliar.ExibirMensagem("O desconto não pode ser negativo.", "Informar Desconto", icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("O desconto não pode ser negativo.", "Informar Desconto", imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
                 if (window.ValorDesconto > (ValorRestante + ValorDesconto))
                 {
-                    Auxiliar.ExibirMensagem("O desconto não pode ser maior que o valor restante.", "Informar Desconto", icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("O desconto não pode ser maior que o valor restante.", "Informar Desconto", imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1613,7 +1613,7 @@ namespace Advanced.View.Vendas
 
                 if (window.TaxaGarcom < 0)
                 {
-                    Auxiliar.ExibirMensagem("A taxa do garçom não pode ser negativa.", "Taxa do Garçom", icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("A taxa do garçom não pode ser negativa.", "Taxa do Garçom", imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1628,7 +1628,7 @@ namespace Advanced.View.Vendas
                     ValorTaxaGarcomEntrega = Pedido.ValorTaxaGarcom = valorTaxaGarcomEntregaAntigo;
                     Pedido.TaxaGarcom = taxaGarcomAntigo;
 
-                    Auxiliar.ExibirMensagem("A taxa do garçom não pode fazer que o valor restante fique negativo.", "Taxa do Garçom", icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("A taxa do garçom não pode fazer que o valor restante fique negativo.", "Taxa do Garçom", imagem: MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -1650,13 +1650,13 @@ namespace Advanced.View.Vendas
 
             if (Configuracao.ImpressoraConferencia.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, icon: MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.", Title, imagem: MessageBoxImagem.Atencao);
                 return;
             }
 
             if (_TipoFinalizacao == TipoFinalizacao.Delivery && Configuracao.ImpressoraDeliverysVellaVik.CodigoImpressora == 0)
             {
-                Auxiliar.ExibirMensagem("A impressora de delivery não foi configurada.", Title, icon: MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("A impressora de delivery não foi configurada.", Title, imagem: MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -1668,7 +1668,7 @@ namespace Advanced.View.Vendas
 
                 if (Functions.Functions.ExibirPermissaoLogin("Você não possui permissão para imprimir conferência.", usuarios) == 0)
                 {
-                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, icon: MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("Nenhum usuário com a permissão necessária foi selecionado.", Title, imagem: MessageBoxImagem.Atencao);
                     return;
                 }
             }
@@ -1689,7 +1689,7 @@ namespace Advanced.View.Vendas
 
         private async Task ImprimirConferenciaComandaAsync()
         {
-            if (Pedido.isBloqueado && Auxiliar.ExibirMensagem($"A comanda {Pedido.CodigoPedido} está bloqueada. Deseja realmente desbloqueá-la?", Title, tipo: MessageBoxTipo.YesNo))
+            if (Pedido.isBloqueado && Auxiliar.ExibirMensagem($"A comanda {Pedido.CodigoPedido} está bloqueada. Deseja realmente desbloqueá-la?", Title, retorno: MessageBoxTipo.YesNo))
             {
                 if (PedidosDAO.DesconfirmarImpressaoConferenciaComanda(Pedido.CodigoPedido))
                 {
@@ -1913,7 +1913,7 @@ namespace Advanced.View.Vendas
 
                     ImpressorasDAO.Recuperar( Configuracao.ImpressoraConferencia.CodigoImpressora );
 
-                    Impressao.ImprimirDanfeNFCe( notaFiscalNT2015, itensNFCeNT2015, pagamentosNFCeNT2015, qrCode, true, Configuracao.ImpressoraConferencia.CodigoImpressora );
+                    Impressao.ImprimirDanfeNFCe( notaFiscalNT2015, itensNFCeNT2015, pagamentosNFCeNT2015, qrCode, true, Configuracao.ImpressoraConferencia.CodigoImpressora, false );
 
                     Auxiliar.ExibirMensagem( "Pedido finalizado. Para emissão de NFCe, consulte o menu NotasFiscais.", "Pedido Salvo", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 3 );
                 }
@@ -2043,7 +2043,7 @@ namespace Advanced.View.Vendas
                 SelecionarCredenciadora( formaPagamento.TipoFormaPagamentoNF );
 
                 if ( Credenciadora is null || Credenciadora.CodigoCredenciadora.Equals( 0 ) ) {
-                    Auxiliar.ExibirMensagem( "Nenhuma Máquina de cartão cadastrada.", Title, tipo: MessageBoxTipo.OK, icon: MessageBoxImagem.Atencao );
+                    Auxiliar.ExibirMensagem( "Nenhuma Máquina de cartão cadastrada.", Title, retorno: MessageBoxTipo.OK, imagem: MessageBoxImagem.Atencao );
                     return false;
                 }
 

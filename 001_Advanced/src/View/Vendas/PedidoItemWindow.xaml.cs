@@ -449,7 +449,7 @@ namespace Advanced.View.Vendas
             }
             catch (Exception ex)
             {
-                Auxiliar.RecuperarErro(ex, isViaComando: true);
+                Auxiliar.RecuperarErro(ex, exibirMensagem: true);
             }
         }
 
@@ -597,7 +597,7 @@ namespace Advanced.View.Vendas
                 }
                 foreach (Mercadoria m in Item.Mercadorias)
                 {
-                    TabelaPrecoMercadoria tabelaPrecoMerc = TabelasPrecoDAO.RecuperarMercadoria(Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, m.CodigoMercadoria, Item.Mercadoria.TamanhoPadrao.CodigoTamanho);
+                    Mercadoria tabelaPrecoMerc = TabelasPrecoDAO.RecuperarMercadoria(Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, m.CodigoMercadoria, Item.Mercadoria.TamanhoPadrao.CodigoTamanho);
                     m.Preco = tabelaPrecoMerc.Preco;
                 }
                 string informacoes = string.Empty;

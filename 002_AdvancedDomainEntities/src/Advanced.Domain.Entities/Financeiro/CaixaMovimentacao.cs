@@ -5,6 +5,8 @@ using System;
 
 namespace Advanced.Domain.Entities.Financeiro
 {
+    public enum enumMovimentacaoTipo { Entrada = 1, Saida = 2 }
+
     public partial class Caixa
     {
         public partial class Movimentacao

@@ -6,7 +6,7 @@ namespace Advanced.Domain.Entities
 
     public enum MessageBoxTamanho { Pequeno, Normal, Grande }
 
-    public enum enumModulo { Cadastros, Vendas, Financeiro, Estoque, Fiscal, Gerenciais, Especiais, Configuracoes, Mobile, Outros, VellaVik }
+    public enum enumModulo { Cadastros, Vendas, Financeiro, Estoque, Fiscal, Gerenciais, Especiais, Configuracoes, Mobile, Outros, VellaVik, QRCode, Administrativo, NFe, Sair, Ajuda }
 
     public enum TipoRetorno { Sucesso, Erro }
 }

@@ -4,7 +4,7 @@ namespace Advanced.Domain.Entities.Cadastros
 {
     public class Entidade : EntidadeMin
     {
-        public enum Tipo { Cliente = 1, Fornecedor = 2, Entregador = 3, Ambos = 4 }
+        public enum Tipo { Cliente = 1, Fornecedor = 2, Ambos = 3, Entregador = 5 }
 
         [CampoBD("CpfCnpj", TipoCampo.String, "20", false, false, false, "")]
         public string CpfCnpj { get; set; } = string.Empty;
@@ -14,6 +14,9 @@ namespace Advanced.Domain.Entities.Cadastros
 
         [CampoBD("InscricaoMunicipal", TipoCampo.String, "20", false, false, false, "")]
         public string InscricaoMunicipal { get; set; } = string.Empty;
+
+        [CampoBD("ISUF", TipoCampo.String, "9", false, false, false, "")]
+        public string ISUF { get; set; } = string.Empty;
 
         [CampoBD("DataNascimento", TipoCampo.Date, "", false, false, true, "")]
         public DateTime DataNascimento { get; set; } = DateTime.MinValue;

@@ -15,6 +15,8 @@ namespace Advanced.Domain.Entities.Cadastros
 
         public bool IsExcluido { get; set; }
 
+        public bool IsMarcado { get; set; }
+
         [CampoBD("DataHoraExclusao", TipoCampo.DateTime, "", false, false, true, "")]
         public DateTime DataHoraExclusao { get; set; } = DateTime.MinValue;
 

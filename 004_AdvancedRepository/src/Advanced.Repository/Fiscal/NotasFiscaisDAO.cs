@@ -154,7 +154,6 @@ namespace Advanced.Repository.Fiscal
                 { "QuantidadeVolume", model.QuantidadeVolume },
                 { "PesoLiquido", model.PesoLiquido },
                 { "PesoBruto", model.PesoBruto },
-                { "DataHoraCadastro", model.DataHoraCadastro },
                 { "DataMovimentacao", model.DataMovimentacao },
                 { "InformacoesFisco", model.InformacoesFisco },
                 { "InformacoesComplementares", model.InformacoesComplementares },
@@ -170,6 +169,8 @@ namespace Advanced.Repository.Fiscal
                 { "Marca", model.Marca },
                 { "NumeracaoVolume", model.NumeracaoVolume }
             };
+            if (model.DataHoraCadastro != DateTime.MinValue || model.CodigoNotaFiscal == 0)
+                campos.Add("DataHoraCadastro", model.DataHoraCadastro == DateTime.MinValue ? DateTime.Now : model.DataHoraCadastro);
             return Connection.GravarRegistro(NomeTabela, chave, campos, isGravarLog);
         }
 

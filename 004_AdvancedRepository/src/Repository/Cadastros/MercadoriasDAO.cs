@@ -381,6 +381,7 @@ namespace Advanced.Repository.Cadastros
 
         /// <summary>
         /// Cria o registro de estoque da mercadoria/tamanho quando ainda não existe (não altera o estoque existente).
+        /// O de um tamanho ainda não gravado fica para o gatilho MercadoriasTamanhos_Insert.
         /// </summary>
         public static bool GravarEstoque(MercadoriaEstoque model)
         {
@@ -391,6 +392,10 @@ namespace Advanced.Repository.Cadastros
             };
 
             if (Connection.VerificarExistenciaRegistro("MercadoriasEstoque", "RegistroMercadoria", modelKey) > 0)
+                return true;
+
+            if (!string.IsNullOrEmpty(model.RegistroTamanho) && Connection.VerificarExistenciaRegistro("MercadoriasTamanhos", "RegistroMercadoria",
+                new Dictionary<string, object> { { "RegistroMercadoria", model.RegistroMercadoria }, { "CodigoTamanho", model.RegistroTamanho } }) == 0)
                 return true;
 
             Dictionary<string, object> modelDados = new()

@@ -5,10 +5,10 @@ using AlveTra.API.Configurations;
 using AlveTra.API.Infra.Data;
 using System.Globalization;
 
+// O código lê e escreve datas e números como no Windows em português, onde o servidor rodava.
+CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
 // Configurações (servidor, banco, usuário, senha) do arquivo lido por Auxiliar.CarregarConfiguracoesRegistro;
 // o banco é criado/atualizado como na configuração inicial do desktop.
-// o código lê e escreve datas e números como no Windows em português, onde o servidor rodava
-CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
 Auxiliar.CarregarConfiguracoesRegistro();
 if (Connection.VerificarBanco(Conexao.GetInstance().BancoDados))
     Connection.AtualizarBanco();

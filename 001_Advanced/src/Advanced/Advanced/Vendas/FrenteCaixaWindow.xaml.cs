@@ -17,26 +17,7 @@ namespace Advanced.View.Vendas
         {
             try
             {
-                await Task.Run(() =>
-                {
-                    var cmd = Comanda;
-                    if (cmd != null && cmd.Pedido != null)
-                    {
-                        var interfaceImpressao = new InterfaceImpressao();
-                        interfaceImpressao.IpImpressora = Parametros.Configuracao.ImpressoraReImpressaoComanda.ListaIp[0];
-
-                        var html = interfaceImpressao.RetornarConferenciaEmHtml(cmd.Pedido, false, false, false, false, false);
-                        if (html != null && !string.IsNullOrWhiteSpace(html))
-                        {
-                            var siglaSistema = Parametros.Servidor.Siglas.SiglaSistemaImpressao;
-                            //Monta o arquivo html da impressão de conferência corretamente
-                            var htmlRecortado = Functions.Functions.InterfaceImpressoraHtmlObterRecortado(html, siglaSistema);
-                            //Pega o html exportado montado acima
-                            html = interfaceImpressao.ObterConferenciaSalaEmHtmlExportado(htmlRecortado);
-                        }
-
-                    }
-                });
+                await VisualizarConferenciaComandaAsync();
             }
             catch (Exception ex)
             {

@@ -27,17 +27,17 @@ namespace Advanced.View
             {
                 if (txtComandaInicial.Text.IsInt() <= 0 && txtComandaFinal.Text.IsInt() > 0)
                 {
-                    Auxiliar.ExibirMensagem("A comanda inicial precisa ser maior que 0.", Title, Domain.Entities.MessageBoxTipo.Ok, Domain.Entities.MessageBoxImagem.Advertencia);
+                    Auxiliar.ExibirMensagem("A comanda inicial precisa ser maior que 0.", Title, Domain.Entities.MessageBoxTipo.OK, Domain.Entities.MessageBoxImagem.Atencao);
                     return;
                 }
                 else if (txtComandaInicial.Text.IsInt() > txtComandaFinal.Text.IsInt())
                 {
-                    Auxiliar.ExibirMensagem("A comanda final precisa ser maior que a comanda inicial.", Title, Domain.Entities.MessageBoxTipo.Ok, Domain.Entities.MessageBoxImagem.Advertencia);
+                    Auxiliar.ExibirMensagem("A comanda final precisa ser maior que a comanda inicial.", Title, Domain.Entities.MessageBoxTipo.OK, Domain.Entities.MessageBoxImagem.Atencao);
                     return;
                 }
                 else if (txtRegistroCidadePadrao.Text.IsInt() == 0)
                 {
-                    Auxiliar.ExibirMensagem("A cidade padrão não foi selecionada.", Title, Domain.Entities.MessageBoxTipo.Ok, Domain.Entities.MessageBoxImagem.Advertencia);
+                    Auxiliar.ExibirMensagem("A cidade padrão não foi selecionada.", Title, Domain.Entities.MessageBoxTipo.OK, Domain.Entities.MessageBoxImagem.Atencao);
                     return;
                 }
                 var mercadoriaTamanhoPadraoSelfService = txtRegistroMercadoriaSelfService.Text.IsInt() > 0 ? cboMercadoriaSelfService.SelectedItem as Domain.Entities.Cadastros.MercadoriaTamanho : new Domain.Entities.Cadastros.MercadoriaTamanho();
@@ -198,7 +198,7 @@ namespace Advanced.View
                     Functions.Functions.ObterWindow<MainWindow>().CarregarMenu();
 
                 if (isExibirMensagem)
-                    Auxiliar.ExibirMensagem("Configurações alteradas com sucesso.", Title, Domain.Entities.MessageBoxTipo.Ok, Domain.Entities.MessageBoxImagem.Sucesso);
+                    Auxiliar.ExibirMensagem("Configurações alteradas com sucesso.", Title, Domain.Entities.MessageBoxTipo.OK, Domain.Entities.MessageBoxImagem.Sucesso);
             }
             catch (Exception ex) { Auxiliar.RecuperarErro(ex); }
         }

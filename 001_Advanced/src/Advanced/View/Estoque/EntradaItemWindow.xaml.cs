@@ -700,7 +700,7 @@ namespace Advanced.View.Estoque
             Item.Entrada = this.Entrada;
             string acao = this.btnExcluir.Tag.ToString();
             // Solicita confirmação do usuário.
-            if (!Auxiliar.ExibirMensagem($"Confirma {acao.ToLower()} o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem($"Confirma {acao.ToLower()} o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }

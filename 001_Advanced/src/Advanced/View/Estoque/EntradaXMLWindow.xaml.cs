@@ -317,7 +317,7 @@ namespace Advanced.View.Estoque
             }
 
             // Confirmação da importação
-            if (!"Confirma importar a nota fiscal?".ExibirMensagem(Title, MessageBoxTipo.Question, MessageBoxImagem.Question))
+            if (!"Confirma importar a nota fiscal?".ExibirMensagem(Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 return;
 
             // Nota Fiscal
@@ -339,7 +339,7 @@ namespace Advanced.View.Estoque
 
             if (CodigoEntrada > 0)
             {
-                "A nota fiscal foi importada com sucesso.".ExibirMensagem(Title, tipoImagem: MessageBoxImagem.Hand);
+                "A nota fiscal foi importada com sucesso.".ExibirMensagem(Title, imagem: MessageBoxImagem.Erro);
                 Close();
             }
         }
@@ -358,8 +358,8 @@ namespace Advanced.View.Estoque
             if (Entrada.CnpjDestinatario != Parametros.Configuracao.CpfCnpjCliente &&
                 !"Essa Nota fiscal não Pertence ao seu CNPJ. Deseja importar a nota mesmo assim ?".ExibirMensagem(
                     "A NOTA FISCAL NÃO PERTENCE AO SEU CNPJ",
-                    MessageBoxTipo.Question,
-                    MessageBoxImagem.Question))
+                    MessageBoxTipo.YesNo,
+                    MessageBoxImagem.Interrogacao))
             {
                 LimparDados();
                 return;

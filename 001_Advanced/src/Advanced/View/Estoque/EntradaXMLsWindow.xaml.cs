@@ -5,13 +5,13 @@ using System.Windows.Input;
 using Advanced.Functions;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Estoque;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Estoque;
 
 namespace Advanced.View.Estoque
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public partial class EntradaXMLsWindow
     {
         public string[] Arquivos { get; set; }
@@ -83,7 +83,7 @@ namespace Advanced.View.Estoque
 
         private void Importar()
         {
-            if (!Auxiliar.ExibirMensagem("Confirma importar todas as notas de entradas que ainda não foram importadas?", Title, MessageBoxTipo.Confirmacao, MessageBoxImagem.Interrogacao, MessageBoxPadrao.NaoReconhece))
+            if (!Auxiliar.ExibirMensagem("Confirma importar todas as notas de entradas que ainda não foram importadas?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
@@ -136,7 +136,7 @@ namespace Advanced.View.Estoque
                 }
             }
 
-            Auxiliar.ExibirMensagem($"Quantidade de entradas criadas: {quantidadeImportada}", Title, MessageBoxTipo.Alerta);
+            Auxiliar.ExibirMensagem($"Quantidade de entradas criadas: {quantidadeImportada}", Title, MessageBoxTipo.OK);
 
             DialogResult = true;
         }

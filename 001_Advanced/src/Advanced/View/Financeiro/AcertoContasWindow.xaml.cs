@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
 using System;
 using System.Collections.Generic;
@@ -32,7 +31,7 @@ namespace Advanced.View.Financeiro
     public partial class AcertoContasWindow : MetroWindow
     {
         #region Variaveis
-        private static List<EntidadeMin> Entidades { get; } = EntidadesDAO.ListarMin().OrderBy(x => x.CodigoEntidade).ToList();
+        private static List<EntidadeMin> Entidades { get; } = EntidadesDAO.ListarMin(0).OrderBy(x => x.CodigoEntidade).ToList();
         private EntidadeMin EntidadeSelecionada { get; set; }
         public DateTime? PeriodoInicial { get; set; }
         public DateTime? PeriodoFinal { get; set; }
@@ -293,7 +292,7 @@ namespace Advanced.View.Financeiro
 
             if (codigo > 0)
             {
-                var source = EntidadesDAO.ListarMin();
+                var source = EntidadesDAO.ListarMin(0);
 
                 if (box.Items.Count != source.Count)
                     box.ItemsSource = source;
@@ -912,7 +911,7 @@ namespace Advanced.View.Financeiro
 
             if (!string.IsNullOrEmpty(searchParam) || Auxiliar.IsInt(searchParam) == 0)
             {
-                var entidades = EntidadesDAO.ListarMin()
+                var entidades = EntidadesDAO.ListarMin(0)
                     .Where(ent => ent.NomeEntidade.StartsWith(searchParam, StringComparison.InvariantCultureIgnoreCase))
                     .ToList();
 

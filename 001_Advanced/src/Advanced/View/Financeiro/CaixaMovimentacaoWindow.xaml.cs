@@ -117,21 +117,21 @@ namespace Advanced.View.Financeiro
             if (Auxiliar.IsInt(txtRegistroFormaPagamento.Text).Equals(0))
             {
                 cboFormaPagamento.Focus();
-                Auxiliar.ExibirMensagem("Forma de pagamento não informada.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Error);
+                Auxiliar.ExibirMensagem("Forma de pagamento não informada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
 
             if (Auxiliar.IsDecimal(txtValor.Text).Equals(decimal.Zero))
             {
                 txtValor.Focus();
-                Auxiliar.ExibirMensagem("Valor não informado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Error);
+                Auxiliar.ExibirMensagem("Valor não informado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
 
             if (txtObservacao.Text.Trim().Equals(string.Empty))
             {
                 txtObservacao.Focus();
-                Auxiliar.ExibirMensagem("Observação não informada.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Error);
+                Auxiliar.ExibirMensagem("Observação não informada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 return;
             }
 

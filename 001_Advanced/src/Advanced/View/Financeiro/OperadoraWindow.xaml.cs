@@ -87,7 +87,7 @@ namespace Advanced.View.Financeiro
                 var registros = Application.Current.Windows.OfType<RegistrosWindow>().FirstOrDefault(w => w.Tipo.Equals(typeof(Domain.Entities.Financeiro.Operadora)));
                 if (registros is not null) registros.ListarRegistros();
                 VerificarExclusaoLiberacao();
-                if(isExibirMensagem) Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Informacao, MessageBoxButtonPersonalizado.Ok);
+                if(isExibirMensagem) Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             }
         }
         private void ExcluirRegistro()
@@ -96,7 +96,7 @@ namespace Advanced.View.Financeiro
             if (Operadora.CodigoOperadora.Equals(0)) return;
 
             var tag = btnExcluir.Tag.ToString();
-            if (!Auxiliar.ExibirMensagem("Confirma " + tag.ToLower() + " o registro?", Title, MessageBoxTipo.Confirmacao, MessageBoxImagem.Confirmacao, MessageBoxButtonPersonalizado.Sim_Nao)) return;
+            if (!Auxiliar.ExibirMensagem("Confirma " + tag.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao)) return;
             if (tag.Equals(Parametros.ACAO_INATIVAR)) OperadorasDAO.Excluir(Operadora);
             else OperadorasDAO.Liberar(Operadora);
             VerificarExclusaoLiberacao();
@@ -144,7 +144,7 @@ namespace Advanced.View.Financeiro
 
             if (!campos.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso, MessageBoxButtonPersonalizado.Sim_Nao);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 isValidar = false;
             }
             return isValidar;

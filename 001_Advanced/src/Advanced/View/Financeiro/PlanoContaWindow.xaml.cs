@@ -196,7 +196,7 @@ namespace Advanced.View.Financeiro
             }
 
             PlanoConta.NomePlanoConta = txtNomePlanoConta.Text;
-            PlanoConta.TipoPlanoConta = (Tipo)(cboTipo.SelectedIndex + 1);
+            PlanoConta.TipoPlanoConta = (PlanoContaMin.Tipo)(cboTipo.SelectedIndex + 1);
             PlanoConta.Observacao = txtObservacao.Text;
 
             PlanoConta.PlanoContaPai.CodigoPlanoConta = txtRegistroPlanoContaPai.Text.IsInt();
@@ -218,7 +218,7 @@ namespace Advanced.View.Financeiro
 
                 if (isExibirMensagem)
                 {
-                    _ = Auxiliar.ExibirMensagem("Registro gravado com sucesso.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.OK, 2, true);
+                    _ = Auxiliar.ExibirMensagem("Registro gravado com sucesso.", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2, true);
                 }
             }
         }
@@ -235,7 +235,7 @@ namespace Advanced.View.Financeiro
 
             string acao = btnExcluir.Tag.ToString();
 
-            if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", this.Title, MessageBoxTipo.YESNO, MessageBoxImagem.YESNO, 0, true))
+            if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", this.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true))
             {
                 return;
             }
@@ -348,7 +348,7 @@ namespace Advanced.View.Financeiro
 
             if (!msg.Equals(string.Empty))
             {
-                _ = Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + msg, this.Title, MessageBoxTipo.OK, MessageBoxImagem.Info);
+                _ = Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + msg, this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
                 isOk = false;
             }
 

@@ -80,7 +80,7 @@ namespace Advanced.View.Fiscal
 
                 if (periodoInicial.Equals(DateTime.MinValue) || periodoFinal.Equals(DateTime.MinValue))
                 {
-                    "A data inicial e final são obrigatórias.".ExibirMensagem(Title, MessageBoxTipo.Atencao, MessageBoxImagem.ImagemEmAlerta, 0, true, MessageBoxTamanho.Normal, true, false);
+                    "A data inicial e final são obrigatórias.".ExibirMensagem(Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true, MessageBoxTamanho.Normal, true, false);
                     return;
                 }
 
@@ -134,7 +134,7 @@ namespace Advanced.View.Fiscal
                 if (notasFiscais.Count > 0)
                     $@"{diretorio}fiscal\xmls\".StartProcess();
                 else
-                    "Não há nenhuma nota fiscal no período informado.".ExibirMensagem(Title, MessageBoxTipo.Atencao, MessageBoxImagem.ImagemEmAlerta, 0, true, MessageBoxTamanho.Normal, true, false);
+                    "Não há nenhuma nota fiscal no período informado.".ExibirMensagem(Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true, MessageBoxTamanho.Normal, true, false);
             }
             catch (Exception ex)
             {

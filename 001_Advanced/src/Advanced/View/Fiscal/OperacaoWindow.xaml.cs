@@ -175,7 +175,7 @@ namespace Advanced.View.Fiscal
                 VerificarExclusaoLiberacao();
                 
                 if (isExibirMensagem)
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Correto, 2, true, MessageBoxTamanho.Pequena, true);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2, true, MessageBoxTamanho.Pequeno, true);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Advanced.View.Fiscal
 
             if (!camposObrigatorios.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposObrigatorios, Title, MessageBoxTipo.Ok, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposObrigatorios, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 isCamposPreenchidos = false;
             }
 

@@ -176,12 +176,12 @@ namespace Advanced.View.Fiscal
                         if (!ValidacaoCampos.Equals(string.Empty))
                         {
                             Auxiliar.ExibirMensagem($"Arquivo exportado com sucesso.\n\nDurante a exportação foram encontrados campos inválidos, isso pode ocasionar erro na validação do arquivo:\n\n{ValidacaoCampos}", "Exportar Sintegra",
-                                MessageBoxTipo.Ok, MessageBoxImagem.Aviso);
+                                MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                         }
                         else
                         {
                             Auxiliar.ExibirMensagem($"Arquivo exportado com sucesso.\n\nDisponível em:\n{Diretorio}", "Exportar Sintegra",
-                                MessageBoxTipo.Ok, MessageBoxImagem.Sucesso);
+                                MessageBoxTipo.OK, MessageBoxImagem.Sucesso);
                         }
                     }
                 }

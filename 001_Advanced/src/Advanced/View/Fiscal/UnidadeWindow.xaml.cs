@@ -147,7 +147,7 @@ namespace Advanced.View.Fiscal
             }
             var acao = btnExcluir.Tag.ToString();
             if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", this.Title,
-                MessageBoxTipo.Botoes, MessageBoxImagem.Questao, 0, true))
+                MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, 0, true))
             {
                 return;
             }
@@ -188,7 +188,7 @@ namespace Advanced.View.Fiscal
                 if (isExibirMensagem)
                 {
                     Auxiliar.ExibirMensagem("Registro gravado com sucesso.", this.Title,
-                    MessageBoxTipo.Informacao, MessageBoxImagem.Informacao, 2);
+                    MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
                 }
             }
 
@@ -245,7 +245,7 @@ namespace Advanced.View.Fiscal
             if (!msgCampos.Equals(string.Empty))
             {
                 Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + msgCampos, this.Title,
-                    MessageBoxTipo.Informacao, MessageBoxImagem.Alerta);
+                    MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 isCamposValidados = false;
             }
             return isCamposValidados;

@@ -76,7 +76,7 @@ namespace Advanced.View.Fiscal
             else if (registroSelecionado.Tipo.Equals("Configurações"))
             {
                 Auxiliar.ExibirMensagem("Para alterar registros de configurações, entre em contato com nosso suporte técnico.", "Validações Fiscais",
-                   MessageBoxTipo.Informacao, MessageBoxImagem.Informacao);
+                   MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             }
         }
 

@@ -229,6 +229,11 @@ namespace Advanced.View.Vendas
 
         private void btnRatearItem2_Click(object sender, RoutedEventArgs e)
         {
+            if (dgItens.SelectedItem is not Domain.Entities.Vendas.Pedido.Item item) return;
+            new FrenteCaixaRatearItemWindow(item).ShowDialog();
+            ItensSelecionadosComanda.RemoveAll(i => i.CodigoItem == item.CodigoItem && i.RegistroPedido == item.RegistroPedido);
+            ItensSelecionadosComanda.Add(item);
+            dgItens.Items.Refresh();
         }
     }
 }

@@ -400,7 +400,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens para serem marcados.", Title,
-                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempo: 0);
                 return;
             }
 
@@ -418,7 +418,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens para serem desmarcados.", Title,
-                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempo: 0);
                 return;
             }
 
@@ -434,7 +434,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count.Equals(0))
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens para serem excluídos.", Title,
-                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempo: 0);
                 return;
             }
 
@@ -442,12 +442,12 @@ namespace Advanced.View.Vendas
             if (itensMarcados.Count.Equals(0))
             {
                 Auxiliar.ExibirMensagem("O pedido não possui itens marcados para serem excluídos.", Title,
-                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempoSegundos: 0, isFonteAutomatica: true);
+                                        MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempo: 0);
                 return;
             }
 
             if (!Auxiliar.ExibirMensagem("Confirma excluir os itens marcados do pedido?", Title,
-                                         MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, isFonteAutomatica: true))
+                                         MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
@@ -474,7 +474,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("Nenhuma mercadoria foi adicionada para inserção na comanda.",
-                                        Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, isFonteAutomatica: true);
+                                        Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -538,7 +538,7 @@ namespace Advanced.View.Vendas
             if (dgItens.Items.Count == 0)
             {
                 Auxiliar.ExibirMensagem("Nenhuma mercadoria foi adicionada para inserção no delivery.",
-                                        Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, isFonteAutomatica: true);
+                                        Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -641,7 +641,7 @@ namespace Advanced.View.Vendas
                     if (!string.IsNullOrWhiteSpace(operacao))
                         exibirMsgErro = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?" +
                                                                 $"\nDescrição do Erro: {operacao}", "Impressão de Conferência", MessageBoxTipo.YesNo,
-                                                                MessageBoxImagem.Interrogacao, isFonteAutomatica: true);
+                                                                MessageBoxImagem.Interrogacao);
                 }
 
                 Impressao.RealizarImpressoesPedidos(2, Delivery.CodigoPedido);

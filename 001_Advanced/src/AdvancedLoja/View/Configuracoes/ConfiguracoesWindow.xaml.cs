@@ -49,7 +49,7 @@ namespace Advanced.View
                 txtDiretorioBackupBancoDados.Text = Configuracao.DiretorioBackup;
                 chkRealizarBackupDiario.IsChecked = Configuracao.isRealizarBackupDiario;
 
-                ListCollectionView lcv = new ListCollectionView(PermissoesMenu.Where(m => !m.NomeModulo.Equals(enumModulo.Administrativo) && !m.NomeModulo.Equals(enumModulo.Configurações) && !m.NomeModulo.Equals(enumModulo.NFe) && !m.NomeModulo.Equals(enumModulo.Sair) && !m.NomeModulo.Equals(enumModulo.Ajuda) && m.isVisualizar).OrderBy(m => m.NomeModulo.ToString()).ThenBy(m => m.NomeMenu).ToList());
+                ListCollectionView lcv = new ListCollectionView(PermissoesMenu.Where(m => !m.NomeModulo.Equals(enumModulo.Administrativo) && !m.NomeModulo.Equals(enumModulo.Configuracoes) && !m.NomeModulo.Equals(enumModulo.NFe) && !m.NomeModulo.Equals(enumModulo.Sair) && !m.NomeModulo.Equals(enumModulo.Ajuda) && m.isVisualizar).OrderBy(m => m.NomeModulo.ToString()).ThenBy(m => m.NomeMenu).ToList());
                 lcv.GroupDescriptions.Add(new PropertyGroupDescription("NomeModulo"));
                 dgFavoritos.ItemsSource = lcv;
 

@@ -1,3 +1,4 @@
+using Advanced.Domain.Entities;
 using Advanced.Functions;
 using Advanced.Repository;
 using LiveCharts;
@@ -49,7 +50,7 @@ namespace Advanced.View
             if (ano.Equals(0))
             {
                 cboAnoUsuarios.Focus();
-                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OkOnly, MessageBoxImagem.Atencao, 0);
+                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0);
                 return;
             }
 
@@ -96,7 +97,7 @@ namespace Advanced.View
             if (ano.Equals(0))
             {
                 cboAnoVendas.Focus();
-                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OkOnly, MessageBoxImagem.Atencao, 0);
+                Auxiliar.ExibirMensagem("Somente é possível visualizar os valores nos dias do mês quando o ano for selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0);
                 return;
             }
 

@@ -25,7 +25,7 @@ public static class DataExtension
         }
         else
         {
-            switch (typeof(T).Name)
+            switch ((Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)).Name)
             {
                 case "Int32":
                     return (T)Convert.ChangeType(value.ToInteger(), typeof(T));
@@ -34,7 +34,7 @@ public static class DataExtension
                 case "String":
                     return (T)Convert.ChangeType(value.ToString() ?? string.Empty, typeof(T));
                 case "DateTime":
-                    return (T)Convert.ChangeType(value.ToDate(), typeof(T));
+                    return (T)(object)value.ToDate();
                 case "Boolean":
                     return (T)Convert.ChangeType(value.ToBool(), typeof(T));
                 case "Decimal":

@@ -167,14 +167,14 @@ namespace Advanced.Functions
         {
             var menus = new Dictionary<enumModulo, string[]>
             {
-                [enumModulo.Cadastros] = new[] { "Usuários", "Entidades", "Mercadorias", "Categorias", "Complementos e Observações", "Promoções", "Bairros", "Impressoras", "Credenciadoras" },
+                [enumModulo.Cadastros] = new[] { "Usuários", "Entidades", "Mercadorias", "Categorias", "Complementos e Observações", "Promoções", "Bairros", "Unidades", "Credenciadoras" },
                 [enumModulo.Vendas] = new[] { "Frente de Caixa", "Histórico de Vendas", "Senhas dos Tickets" },
                 [enumModulo.Financeiro] = new[] { "Caixas", "Histórico de Caixas", "Visualizar Movimentação", "Acerto de Contas", "Contas a Pagar", "Contas a Receber", "Formas de Pagamento", "Operadoras", "Planos de Contas", "Tabelas de Preço" },
                 [enumModulo.Estoque] = new[] { "Entradas", "Perda de Estoque de Produtos" },
-                [enumModulo.Fiscal] = new[] { "Notas Fiscais", "Operações", "Unidades", "Validações Fiscais", "Exportar Sintegra", "Exportação de XMLs", "Manifesto NFe" },
+                [enumModulo.Fiscal] = new[] { "Notas Fiscais", "Operações", "Validações Fiscais", "Exportar Sintegra", "Exportação de XMLs", "Manifesto NFe" },
                 [enumModulo.Gerenciais] = new[] { "Categorias", "Clientes", "Financeiro", "Formas de Pagamento", "Mercadorias", "Usuários", "Vendas" },
                 [enumModulo.Especiais] = new[] { "Visualizar Informações do Caixa", "Finalizar Vendas no Frente de Caixa", "Transferir Item no Frente de Caixa", "Excluir Item no Frente de Caixa", "Imprimir Conferência no Frente de Caixa" },
-                [enumModulo.Outros] = new[] { "Geral", "Frente de Caixa", "Servidor", "Balanças", "Banco de Dados", "Logs" },
+                [enumModulo.Outros] = new[] { "Geral", "Frente de Caixa", "Servidor", "Balanças", "Impressoras", "Banco de Dados", "Logs" },
             };
             return menus.SelectMany(m => m.Value.Select(nome => new PermissaoMenu { NomeModulo = m.Key, NomeMenu = nome })).ToList();
         }

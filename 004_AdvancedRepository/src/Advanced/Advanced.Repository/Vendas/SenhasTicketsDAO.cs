@@ -46,7 +46,7 @@ namespace Advanced.Repository.Vendas
 				{ "DataSenha", model.DataSenha}
 			};
 
-			return Connection.ExcluirRegistro(NomeTabela, filtro);
+			return Connection.ExcluirRegistro(NomeTabela, filtro, true);
 		}
 
 		// Método para listar

@@ -193,7 +193,7 @@ namespace AlveTra.API.Infra.Repository.Venda.Comandas
                     new { codigoComanda, codigoItem });
 
                 DateTime? dataItem = itemExclusao != null
-                    ? Advanced.Domain.Entities.Utils.Conversores.ToDate(itemExclusao.DataHoraItem)
+                    ? DateTime.Parse(itemExclusao.DataHoraItem, System.Globalization.CultureInfo.InvariantCulture)
                     : null;
                 TimeSpan? dif = DateTime.Now - dataItem;
                 int? minutos = (int?)dif?.TotalMinutes;

@@ -1,6 +1,5 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Fiscal;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using MahApps.Metro.Controls;
 using System;
@@ -12,6 +11,7 @@ using System.Windows.Input;
 
 namespace Advanced.View.Fiscal
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     /// <summary>
     /// Tabela de base Pagamento Fiscal
     /// </summary>
@@ -261,7 +261,7 @@ namespace Advanced.View.Fiscal
 
             if (valorPagamentos > NotaFiscal.ValorTotal)
             {
-                Auxiliar.ExibirMensagem("O valor dos pagamentos não pode ultrapassar o valor total da nota fiscal.", Title, MessageBoxTipo.Erro, MessageBoxImagem.Aviso, 0);
+                Auxiliar.ExibirMensagem("O valor dos pagamentos não pode ultrapassar o valor total da nota fiscal.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0);
 
                 return;
             }
@@ -292,7 +292,7 @@ namespace Advanced.View.Fiscal
                 Application.Current.Windows.OfType<NotaFiscalWindow>().FirstOrDefault().ListarPagamentos();
             }
 
-            Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Erro, MessageBoxImagem.Informacao, 2);
+            Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace Advanced.View.Fiscal
                 return;
             }
 
-            if (!Auxiliar.ExibirMensagem("Confirma excluir o pagamento " + Pagamento.FormaPagamento.NomeFormaPagamento + "?", Title, MessageBoxTipo.Confirmacao, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem("Confirma excluir o pagamento " + Pagamento.FormaPagamento.NomeFormaPagamento + "?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
@@ -355,7 +355,7 @@ namespace Advanced.View.Fiscal
 
             if (!camposIncorretos.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposIncorretos, Title, MessageBoxTipo.Erro, MessageBoxImagem.Aviso, 0);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposIncorretos, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0);
 
                 result = false;
             }

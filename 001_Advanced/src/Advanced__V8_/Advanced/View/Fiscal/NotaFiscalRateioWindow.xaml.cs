@@ -122,7 +122,7 @@ namespace Advanced.View.Fiscal
             {
                 if (txtValor.Text.IsDecimal() < decimal.Zero)
                 {
-                    Auxiliar.ExibirMensagem("O valor para rateio não foi informado corretamente.", Title, MessageBoxTipo.Erro, MessageBoxImagem.Aviso, 0);
+                    Auxiliar.ExibirMensagem("O valor para rateio não foi informado corretamente.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0);
 
                     return;
                 }
@@ -181,7 +181,7 @@ namespace Advanced.View.Fiscal
                     Repository.Fiscal.NotasFiscaisDAO.GravarItem(item);
                 }
 
-                Auxiliar.ExibirMensagem("Valor rateado com sucesso!", Title, MessageBoxTipo.Erro, MessageBoxImagem.Sucesso, 0);
+                Auxiliar.ExibirMensagem("Valor rateado com sucesso!", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 0);
 
                 DialogResult = true;
             }

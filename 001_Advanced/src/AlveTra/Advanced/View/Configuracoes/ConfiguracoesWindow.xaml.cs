@@ -85,7 +85,7 @@ public partial class ConfiguracoesWindow
                 if (bytes > 500000)
                 {
                     Auxiliar.ExibirMensagem("Não é possível realizar upload de imagens com mais de 500KB.", Title,
-                        MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                        MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -153,7 +153,7 @@ public partial class ConfiguracoesWindow
                 if (bytes > 500000)
                 {
                     Auxiliar.ExibirMensagem("Não é possível realizar upload de imagens com mais de 500KB.", Title,
-                        MessageBoxTipo.OK, MessageBoxImagem.Warning);
+                        MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -162,14 +162,14 @@ public partial class ConfiguracoesWindow
                     StrCapa = diag.FileName;
 
                     Auxiliar.ExibirMensagem("Capa salva com sucesso.", "Arquivo Salvo", MessageBoxTipo.OK,
-                        MessageBoxImagem.Success, 2);
+                        MessageBoxImagem.Sucesso, 2);
 
                     imgCapa.Source = new BitmapImage(new Uri(diag.FileName, UriKind.RelativeOrAbsolute));
                 }
                 else
                 {
                     Auxiliar.ExibirMensagem("Erro ao salvar arquivo.", "Arquivo Não Salvo", MessageBoxTipo.OK,
-                        MessageBoxImagem.Warning, 3);
+                        MessageBoxImagem.Atencao, 3);
                 }
             }
         }
@@ -277,8 +277,8 @@ public partial class ConfiguracoesWindow
 
     private void btnExcluirLogErrosServidor_Click(object sender, RoutedEventArgs e)
     {
-        if (!Auxiliar.ExibirMensagem("Confirma limpar o log de erros do servidor?", Title, MessageBoxTipo.YESNO,
-                MessageBoxImagem.Question))
+        if (!Auxiliar.ExibirMensagem("Confirma limpar o log de erros do servidor?", Title, MessageBoxTipo.YesNo,
+                MessageBoxImagem.Interrogacao))
             return;
 
         if (File.Exists(@"C:\AlveTra\log\errosservidor.json"))
@@ -289,8 +289,8 @@ public partial class ConfiguracoesWindow
 
     private void btnExcluirLogErros_Click(object sender, RoutedEventArgs e)
     {
-        if (!Auxiliar.ExibirMensagem("Confirma limpar o log de erros?", Title, MessageBoxTipo.YESNO,
-                MessageBoxImagem.Question))
+        if (!Auxiliar.ExibirMensagem("Confirma limpar o log de erros?", Title, MessageBoxTipo.YesNo,
+                MessageBoxImagem.Interrogacao))
             return;
 
         if (File.Exists(@"C:\AlveTra\log\erros.json"))
@@ -355,8 +355,8 @@ public partial class ConfiguracoesWindow
         if (!string.IsNullOrWhiteSpace(log.Observacao))
             Auxiliar.ExibirMensagem(
                 log.Observacao + "\n\n" + log.Observacao2,
-                $"{log.PrimaryKey} - {log.DataHoraLog} - {log.NomeTabela}", MessageBoxTipo.OK, MessageBoxImagem.Info,
-                0, false, MessageBoxTamanho.GRANDE, false, true);
+                $"{log.PrimaryKey} - {log.DataHoraLog} - {log.NomeTabela}", MessageBoxTipo.OK, MessageBoxImagem.Informacao,
+                0, false, MessageBoxTamanho.Grande, false, true);
     }
 
     private void btnSelecionarDiretorioExecutavelAnyDesk_Click(object sender, RoutedEventArgs e)
@@ -377,12 +377,12 @@ public partial class ConfiguracoesWindow
     {
         if (numComandas?.Value <= 0)
         {
-            Auxiliar.ExibirMensagem("Informar o Número de comandas.", "Definir quantidade a ser gerada", MessageBoxTipo.OK, MessageBoxImagem.Warning, ocultarSegundos: 3);
+            Auxiliar.ExibirMensagem("Informar o Número de comandas.", "Definir quantidade a ser gerada", MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempo: 3);
             return;
         }
         if (string.IsNullOrEmpty(txtQrCodeDir.Text))
         {
-            Auxiliar.ExibirMensagem("Informar o diretório.", "Definir quantidade a ser gerada", MessageBoxTipo.OK, MessageBoxImagem.Warning, ocultarSegundos: 3);
+            Auxiliar.ExibirMensagem("Informar o diretório.", "Definir quantidade a ser gerada", MessageBoxTipo.OK, MessageBoxImagem.Atencao, tempo: 3);
             return;
         }
         Auxiliar.IniciarLoading("Gerando QR code...");

@@ -26,10 +26,12 @@ namespace Advanced.View;
 public partial class MeuNegocioWindow : MetroWindow
 {
     #region Classes
+#if false // PeriodoInicial e PeriodoFinal repetem os de Advanced.View/MeuNegocioWindow.xaml.cs (a cópia construída)
 
     private DateTime PeriodoInicial { get; set; }
 
     private DateTime PeriodoFinal { get; set; }
+#endif
 
     #endregion Classes
 
@@ -40,7 +42,7 @@ public partial class MeuNegocioWindow : MetroWindow
         var entregas = PedidosDAO.ListarEntregas(dtpDataVendaInicial.SelectedDate, dtpDataVendaFinal.SelectedDate);
         if (!entregas.Any())
         {
-            Auxiliar.ExibirMensagem("Nenhum registro encontrado.", "Relatório de Entregas", MessageBoxTipo.Ok, MessageBoxImagem.Atencao);
+            Auxiliar.ExibirMensagem("Nenhum registro encontrado.", "Relatório de Entregas", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             return;
         }
 

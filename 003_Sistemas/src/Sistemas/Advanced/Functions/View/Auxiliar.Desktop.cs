@@ -132,6 +132,7 @@ namespace Advanced.Functions
     public static class AuxiliarExtensoesDesktop
     {
         public static bool IsEmail(this string email) => Auxiliar.IsEmail(email);
+        public static void StartProcess(this string caminho) => Auxiliar.StartProcess(caminho);
 
         public static bool ExibirMensagem(this string mensagem, string titulo = "", MessageBoxTipo retorno = MessageBoxTipo.Confirmar,
             MessageBoxImagem imagem = MessageBoxImagem.Informacao, int tempo = 0, bool isFecharMouseUp = true,

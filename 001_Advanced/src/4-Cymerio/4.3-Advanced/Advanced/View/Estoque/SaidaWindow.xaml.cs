@@ -13,6 +13,7 @@ using Advanced.Repository.Financeiro;
 using Advanced.Repository.Vendas;
 using Advanced.View.Cadastros;
 using Advanced.View.Vendas;
+using Enums = Advanced.Domain.Entities.Enums;
 
 namespace Advanced.View.Estoque
 {
@@ -172,7 +173,7 @@ namespace Advanced.View.Estoque
             }
 
             string acao = btnExcluir.Tag.ToString();
-            if (!Auxiliar.ExibirMensagem($"Confirma {acao?.ToLower()} o registro?", Title, MessageBoxTipo.Confirmar,
+            if (!Auxiliar.ExibirMensagem($"Confirma {acao?.ToLower()} o registro?", Title, MessageBoxTipo.YesNo,
                     MessageBoxImagem.Exclamacao, isUtilizarLog: true))
             {
                 return;
@@ -292,7 +293,7 @@ namespace Advanced.View.Estoque
             if (Saida.RegistroPedido == 0)
             {
                 Auxiliar.ExibirMensagem($"A saída {Saida.CodigoSaida} não possui um pedido vinculado, não é possível reabrí-la.",
-                    Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                    Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
 
                 return;
             }
@@ -300,16 +301,16 @@ namespace Advanced.View.Estoque
             if (Saida.isAlimentare)
             {
                 Auxiliar.ExibirMensagem($"A saída {Saida.CodigoSaida} não pode ser reaberta pois foi feita através do VellaVik.",
-                    Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                    Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
 
                 return;
             }
 
-            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.PDV || Saida.TipoSaida == Enums.Financeiro.TipoSaida.Ticket ||
-                Saida.TipoSaida == Enums.Financeiro.TipoSaida.Avulsa)
+            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.PDV || Saida.TipoSaida == Enums.Financeiro.TipoSaida.Outros ||
+                Saida.TipoSaida == Enums.Financeiro.TipoSaida.Livre)
             {
                 Auxiliar.ExibirMensagem($"A saída {Saida.CodigoSaida} não pode ser reaberta pois foi uma venda do PDV, uma venda de tickets ou uma venda avulsa.",
-                    Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                    Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
 
                 return;
             }
@@ -324,7 +325,7 @@ namespace Advanced.View.Estoque
                 if (pedido.CodigoPedido != 0)
                 {
                     Auxiliar.ExibirMensagem($"A comanda {pedido.CodigoPedido} está aberta, não é possível reabrir essa saída.",
-                        Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                        Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
                     return;
                 }
             }
@@ -334,7 +335,7 @@ namespace Advanced.View.Estoque
                 delivery = true;
             }
 
-            if (!Auxiliar.ExibirMensagem($"Confirma reabrir a saída {Saida.CodigoSaida} ({Saida.Observacao})?", Title, MessageBoxTipo.Confirmar,
+            if (!Auxiliar.ExibirMensagem($"Confirma reabrir a saída {Saida.CodigoSaida} ({Saida.Observacao})?", Title, MessageBoxTipo.YesNo,
                     MessageBoxImagem.Exclamacao, isUtilizarLog: true))
             {
                 return;
@@ -367,7 +368,7 @@ namespace Advanced.View.Estoque
                 pedido_r.CodigoPedido = Saida.RegistroPedido;
             }
 
-            PedidosDAO.Gravar(tabelaPedido, pedido_r, reabertura: true);
+            PedidosDAO.Gravar(tabelaPedido, pedido_r);
 
             foreach (var item in listaItens)
             {
@@ -442,19 +443,19 @@ namespace Advanced.View.Estoque
             AbatimentosDAO.ExcluirPorPedido(Saida.RegistroPedido);
 
             Auxiliar.ExibirMensagem($"O pedido foi reaberto com sucesso. Tipo: {tabelaPedido} Código: {pedido_r.CodigoPedido}",
-                Title, MessageBoxTipo.Alertar, MessageBoxImagem.Informacao, isUtilizarLog: true);
+                Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, isUtilizarLog: true);
 
             Close();
         }
 
         private void ImprimirRegistro()
         {
-            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.Ticket)
+            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.Outros)
             {
                 if (Parametros.Usuario.ImpressoraTicket.CodigoImpressora == 0)
                 {
                     Auxiliar.ExibirMensagem("A impressora de tickets não foi configurada para o usuário atual.",
-                        Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                        Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
                     return;
                 }
             }
@@ -464,19 +465,19 @@ namespace Advanced.View.Estoque
                 if (Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora == 0)
                 {
                     Auxiliar.ExibirMensagem("A impressora de conferência não foi configurada.",
-                        Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                        Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
                     return;
                 }
             }
 
-            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.Avulsa)
+            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.Livre)
             {
                 Auxiliar.ExibirMensagem($"A saída {Saida.CodigoSaida} não pode ser impressa pois foi uma venda avulsa.",
-                    Title, MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                    Title, MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
                 return;
             }
 
-            if (!Auxiliar.ExibirMensagem($"Confirma imprimir a saída {Saida.CodigoSaida} ({Saida.Observacao})?", Title, MessageBoxTipo.Confirmar,
+            if (!Auxiliar.ExibirMensagem($"Confirma imprimir a saída {Saida.CodigoSaida} ({Saida.Observacao})?", Title, MessageBoxTipo.YesNo,
                     MessageBoxImagem.Exclamacao, isUtilizarLog: true))
             {
                 return;
@@ -506,7 +507,7 @@ namespace Advanced.View.Estoque
                 Acrescimo = i.Acrescimo
             }).ToList();
 
-            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.Ticket)
+            if (Saida.TipoSaida == Enums.Financeiro.TipoSaida.Outros)
             {
                 var erro = ".";
 
@@ -516,7 +517,7 @@ namespace Advanced.View.Estoque
                     if (!string.IsNullOrWhiteSpace(erro))
                     {
                         Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {erro}", Title,
-                        MessageBoxTipo.Alertar, MessageBoxImagem.Erro, isUtilizarLog: true);
+                        MessageBoxTipo.OK, MessageBoxImagem.Erro, isUtilizarLog: true);
                     }
                 }
                 else
@@ -530,7 +531,7 @@ namespace Advanced.View.Estoque
                         if (!string.IsNullOrWhiteSpace(erro))
                         {
                             repeatPrint = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {erro}", Title,
-                        MessageBoxTipo.Confirmar, MessageBoxImagem.Exclamacao, isUtilizarLog: false, notificacaoBarraTarefas: MessageBoxTamanho.Grande);
+                        MessageBoxTipo.YesNo, MessageBoxImagem.Exclamacao, isUtilizarLog: false, tamanho: MessageBoxTamanho.Grande);
                         }
                     }
                 }
@@ -542,7 +543,7 @@ namespace Advanced.View.Estoque
                         NomeTabela = "Saidas",
                         PrimaryKey = Saida.CodigoSaida.ToString(),
                         Usuario = Parametros.Usuario,
-                        TipoEventoLog = Domain.Entities.LogSQL.TipoEvento.Impressao,
+                        TipoEventoLog = Domain.Entities.LogSQL.TipoEvento.Outro,
                         Observacao = "Impressão de Conferência de Tickets Através da Saída"
                     });
                 }
@@ -590,18 +591,18 @@ namespace Advanced.View.Estoque
                 var retry = true;
                 while (!string.IsNullOrWhiteSpace(msgErro) & retry)
                 {
-                    Functions.Impressao.Impressao.GerarImpressaoConferencia(parametros, ref msgErro);
+                    Functions.Impressao.Impressao.GerarImpressaoConferencia(parametros, out msgErro);
 
                     if (!string.IsNullOrWhiteSpace(msgErro))
                     {
                         retry = Auxiliar.ExibirMensagem($"Aparentemente um erro aconteceu, deseja tentar imprimir a conferência novamente?\nDescrição do Erro: {msgErro}", Title,
-                            MessageBoxTipo.Confirmar, MessageBoxImagem.Exclamacao, isUtilizarLog: false, notificacaoBarraTarefas: MessageBoxTamanho.Grande);
+                            MessageBoxTipo.YesNo, MessageBoxImagem.Exclamacao, isUtilizarLog: false, tamanho: MessageBoxTamanho.Grande);
                     }
                 }
 
                 if (string.IsNullOrWhiteSpace(msgErro))
                 {
-                    Auxiliar.ExibirMensagem("Conferência impressa com sucesso!", Title, MessageBoxTipo.Alertar, MessageBoxImagem.OK, isUtilizarLog: true);
+                    Auxiliar.ExibirMensagem("Conferência impressa com sucesso!", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, isUtilizarLog: true);
                 }
             }
         }

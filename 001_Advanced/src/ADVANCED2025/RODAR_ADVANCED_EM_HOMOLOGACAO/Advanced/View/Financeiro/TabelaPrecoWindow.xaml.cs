@@ -15,9 +15,9 @@ using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
 using MahApps.Metro.Controls;
-using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.View.Financeiro;
+using static global::Advanced.Domain.Entities.Parametros;
 /// <summary>
 /// Interaction logic for TabelaPrecoWindow.xaml
 /// </summary>
@@ -167,6 +167,22 @@ public partial class TabelaPrecoWindow : MetroWindow
         (sender as TextBox)?.SelectAll();
     }
 
+    private void txtPrecoCusto_KeyDown(object sender, KeyEventArgs e)
+    {
+        if (e.Key.Equals(Key.Enter))
+        {
+            MoveToNextUIElement(e);
+        }
+    }
+
+    private void txtPrecoMercadoria_KeyDown(object sender, KeyEventArgs e)
+    {
+        if (e.Key.Equals(Key.Enter))
+        {
+            MoveToNextUIElement(e);
+        }
+    }
+
     private void BackgroundWorkerGravar_DoWork(object? sender, DoWorkEventArgs e)
     {
         IsGravou = false;
@@ -241,7 +257,7 @@ public partial class TabelaPrecoWindow : MetroWindow
 
         VerificarExclusaoLiberacao();
 
-        Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok,
+        Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK,
             MessageBoxImagem.Informacao, 2);
     }
 
@@ -351,8 +367,8 @@ public partial class TabelaPrecoWindow : MetroWindow
 
         var acao = btnExcluir.Tag.ToString();
 
-        if (!Auxiliar.ExibirMensagem("Confirma " + acao!.ToLower() + " o registro?", Title, MessageBoxTipo.SimNao,
-                MessageBoxImagem.Pergunta))
+        if (!Auxiliar.ExibirMensagem("Confirma " + acao!.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo,
+                MessageBoxImagem.Interrogacao))
         {
             return;
         }
@@ -464,8 +480,8 @@ public partial class TabelaPrecoWindow : MetroWindow
             return;
         }
 
-        if (!Auxiliar.ExibirMensagem("Confirma copiar o registro?", Title, MessageBoxTipo.SimNao,
-                MessageBoxImagem.Pergunta))
+        if (!Auxiliar.ExibirMensagem("Confirma copiar o registro?", Title, MessageBoxTipo.YesNo,
+                MessageBoxImagem.Interrogacao))
         {
             return;
         }
@@ -508,7 +524,7 @@ public partial class TabelaPrecoWindow : MetroWindow
         if (!campo.Equals(string.Empty))
         {
             Auxiliar.ExibirMensagem(
-                "Os campos obrigátórios abaixo não foram preenchidos:" + campo, Title, MessageBoxTipo.Ok,
+                "Os campos obrigátórios abaixo não foram preenchidos:" + campo, Title, MessageBoxTipo.OK,
                 MessageBoxImagem.Erro);
             status = false;
         }

@@ -191,7 +191,7 @@ namespace Advanced.View.Estoque
         {
             if (!dtpDataEmissaoInicial.SelectedDate.HasValue || !dtpDataEmissaoFinal.SelectedDate.HasValue)
             {
-                Auxiliar.ExibirMensagem("Selecione o período.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("Selecione o período.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -279,7 +279,7 @@ namespace Advanced.View.Estoque
             {
                 if (Parametros.Configuracao.OperacaoPadraoCompra.CodigoOperacao.Equals(0))
                 {
-                    Auxiliar.ExibirMensagem("A operação padrão de compra não foi configurada.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Atencao);
+                    Auxiliar.ExibirMensagem("A operação padrão de compra não foi configurada.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
             }
@@ -316,7 +316,7 @@ namespace Advanced.View.Estoque
                     {
                         string[] arquivos = Directory.GetFiles(folderBrowserDialog.SelectedPath, "*.xml");
                         if (arquivos.Length.Equals(0))
-                            Auxiliar.ExibirMensagem("Nenhum arquivo com a extensão 'XML' foi encontrado no diretório selecionado.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Atencao);
+                            Auxiliar.ExibirMensagem("Nenhum arquivo com a extensão 'XML' foi encontrado no diretório selecionado.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                         else
                         {
                             var entradaXMLsWindow = new EntradaXMLsWindow()
@@ -371,7 +371,7 @@ namespace Advanced.View.Estoque
                     }
 
                     Auxiliar.FinalizarLoading();
-                    Auxiliar.ExibirMensagem("Notas Exportadas com sucesso.", "Exportação bem sucedido", MessageBoxTipo.Ok, MessageBoxImagem.Nenhum, 5);
+                    Auxiliar.ExibirMensagem("Notas Exportadas com sucesso.", "Exportação bem sucedido", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 5);
                 }
                 else
                 {
@@ -380,7 +380,7 @@ namespace Advanced.View.Estoque
             }
             else
             {
-                Auxiliar.ExibirMensagem("Favor selecionar período inicial e final.", "Selecionar Período", MessageBoxTipo.Ok, MessageBoxImagem.Atencao);
+                Auxiliar.ExibirMensagem("Favor selecionar período inicial e final.", "Selecionar Período", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
         }
         private string DefinirDiretorio()

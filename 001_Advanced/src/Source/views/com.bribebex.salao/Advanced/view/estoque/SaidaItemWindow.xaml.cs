@@ -81,7 +81,7 @@ namespace Advanced.View.Estoque
             if (Item.CodigoItem == 0) return;
             string Operacao = btnExcluir.Tag.ToString();
 
-            if (!Auxiliar.ExibirMensagem("Confirma " + Operacao.ToLower() + " o registro?", Title, MessageBoxTipo.Question, MessageBoxImagem.Question, MessageBoxOpcao.Sim_Nao, isBloquearTela: true)) return;
+            if (!Auxiliar.ExibirMensagem("Confirma " + Operacao.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao, isBloquearTela: true)) return;
             if (Operacao == ACAO_INATIVAR)
             {
                 SaidasDAO.ExcluirItem(Item, false);

@@ -1,0 +1,224 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Advanced.Domain.Entities.Cadastros;
+using Advanced.Repository;
+using Advanced.Repository.Cadastros;
+using Advanced.Repository.Financeiro;
+using Xunit;
+using static Advanced.Tests.ApiServidor;
+
+namespace Advanced.Tests;
+
+/// <summary>Each controller of AlveTra.API over HTTP (POST Alimentare/Service/...), on data recorded through the project's DAOs.</summary>
+[Collection("Banco")]
+public class ApiTests : IClassFixture<ApiServidor>
+{
+    readonly ApiServidor Api;
+
+    public ApiTests(ApiServidor api)
+    {
+        Api = api;
+        VendasTests.Cadastro.Garantir();
+    }
+
+    static JsonArray Lista(JsonNode resposta, string envelope = null)
+    {
+        var retorno = envelope is null ? resposta : resposta[envelope]!;
+        Assert.True((string)retorno["erro"] == "", (string)retorno["erro"]);
+        return retorno["lista"]!.AsArray();
+    }
+
+    static object Sinc(int usuario = 1, int completa = 1, string serial = Serial) => new { serial, registroUsuario = usuario, isSincronizacaoCompleta = completa };
+
+    static int Int(string sql) => Convert.ToInt32(DatabaseFixture.Scalar(sql));
+
+    [Fact]
+    public async Task Swagger_lista_as_81_rotas()
+    {
+        var swagger = JsonNode.Parse(await (await Api.Get("swagger/v1/swagger.json")).Content.ReadAsStringAsync())!;
+        Assert.Equal(81, swagger["paths"]!.AsObject().Count(p => p.Key.StartsWith("/Alimentare/Service/")));
+    }
+
+    [Fact]
+    public async Task Serial_errado_e_recusado()
+    {
+        Assert.Equal("Autenticação inválida!", (string)(await Api.Post("ListarCaixas", Sinc(serial: Serial)))["erro"]);
+        Assert.Equal("Autenticação inválida!", (string)(await Api.Post("ListarCategorias", Sinc(serial: SerialCaixa)))["erro"]);
+        Assert.Equal("Autenticação inválida!", (string)(await Api.Post("ImprimirTickets", new { serial = "x", itens = "[]", formasPagamento = "[]" }))["erro"]);
+        Assert.Equal("Autenticação inválida!", (string)(await Api.Post("InserirNovaComanda", new { serial = "x", registroUsuario = 1 }))["InserirNovaComandaResult"]!["erro"]);
+    }
+
+    // Caixa, FormaPagamento, Operadora, TabelaPreco
+    [Fact]
+    public async Task Caixa_padrao_abertura_e_listas_financeiras()
+    {
+        Assert.Equal(1, (int)Lista(await Api.Post("AlterarRegistroCaixaPadraoUsuario", new { serial = SerialCaixa, registroUsuario = 1, registroCaixa = 1 }))[0]);
+        Assert.Equal("Caixa", (string)Lista(await Api.Post("RecuperarCaixaPadraoUsuario", new { serial = SerialCaixa, registroUsuario = 1 }))[0]);
+
+        int historico = (int)Lista(await Api.Post("AbrirCaixa", new { serial = SerialCaixa, registroUsuario = 1, registroCaixa = 1, saldoInicial = 25.5m }))[0];
+        Assert.Equal(25.5m, Convert.ToDecimal(DatabaseFixture.Scalar($"SELECT SaldoInicial FROM CaixasHistorico WHERE CodigoCaixaHistorico = {historico}")));
+        Assert.Equal(historico, Int("SELECT RegistroCaixaHistoricoPadrao FROM Usuarios WHERE CodigoUsuario = 1"));
+        Assert.True((int)Lista(await Api.Post("VerificarAberturaCaixa", new { serial = SerialCaixa, registroUsuario = 1 }))[0] > 0);
+
+        Assert.Contains(Lista(await Api.Post("ListarCaixas", Sinc(serial: SerialCaixa))), c => (int)c["CodigoCaixa"] == 1);
+        Assert.Contains(Lista(await Api.Post("ListarFormasPagamento", Sinc(serial: SerialCaixa))), f => (string)f["NomeFormaPagamento"] == "Dinheiro");
+        Assert.Contains(Lista(await Api.Post("ListarTabelasPreco", Sinc(serial: SerialCaixa))), t => (int)t["CodigoTabelaPreco"] == 1);
+        Lista(await Api.Post("ListarOperadoras", Sinc(serial: SerialCaixa)));
+    }
+
+    // Categoria, Acesso (limpeza do registro de sincronização): a lista incremental traz só o que o desktop registrou depois
+    [Fact]
+    public async Task Sincronizacao_incremental_traz_somente_os_registros_alterados()
+    {
+        Lista(await Api.Post("LimparRegistrosSincronizacao", new { serial = Serial, registroUsuario = 1 }));
+        Assert.Equal(0, Int("SELECT COUNT(*) FROM RegistrosSincronizacao WHERE RegistroUsuario = 1"));
+
+        CategoriasDAO.Gravar(new Categoria { NomeCategoria = "API LANCHES" });
+        int codigo = Int("SELECT CodigoCategoria FROM Categorias WHERE NomeCategoria = 'API LANCHES'");
+
+        var incremental = Lista(await Api.Post("ListarCategorias", Sinc(completa: 0)));
+        Assert.Equal(codigo, (int)Assert.Single(incremental)["CodigoCategoria"]);
+        Assert.True(Lista(await Api.Post("ListarCategorias", Sinc())).Count > 1);
+
+        Lista(await Api.Post("LimparTabelaRegistroSincronizacao", new { serial = Serial, registroUsuario = 1, nomeTabela = "Categorias" }));
+        Assert.Equal(0, Int("SELECT COUNT(*) FROM RegistrosSincronizacao WHERE RegistroUsuario = 1 AND NomeTabela = 'Categorias'"));
+    }
+
+    // Mercadoria, Complemento, Observacao
+    [Fact]
+    public async Task Mercadorias_complementos_e_observacoes_cadastrados()
+    {
+        var mercadoria = new Mercadoria { NomeMercadoria = "API X-BURGUER", Categoria = new Categoria { CodigoCategoria = 1 } };
+        Assert.True(MercadoriasDAO.Gravar(mercadoria));
+        int codigo = Int("SELECT CodigoMercadoria FROM Mercadorias WHERE NomeMercadoria = 'API X-BURGUER'");
+        MercadoriasDAO.GravarEstoque(new MercadoriaEstoque { RegistroMercadoria = codigo, RegistroTamanho = "" });
+
+        Assert.Contains(Lista(await Api.Post("ListarMercadorias", Sinc())), m => (int)m["CodigoMercadoria"] == codigo && (string)m["NomeMercadoria"] == "API X-BURGUER");
+        Assert.Equal(codigo, (int)Lista(await Api.Post("ObterEstoqueMercadoria", new { serial = Serial, registroMercadoria = codigo, tamanho = "" }))[0]["RegistroMercadoria"]);
+
+        Assert.Contains(Lista(await Api.Post("ListarComplementos", Sinc())), c => (string)c["NomeComplemento"] == "BORDA CATUPIRY");
+        Assert.Contains(Lista(await Api.Post("ListarObservacoes", Sinc())), o => (string)o["NomeObservacao"] == "SEM CEBOLA");
+    }
+
+    // Cliente, Endereco, Usuario, Bairro (permissão Mobile/Deliverys)
+    [Fact]
+    public async Task Clientes_enderecos_e_permissao_de_bairros()
+    {
+        string cliente = JsonSerializer.Serialize(new { NomeEntidade = "API MARIA", Celular = "11999990000" });
+        int entidade = (int)Lista(await Api.Post("GravarCliente", new { serial = Serial, cliente }))[0];
+        Assert.Contains(Lista(await Api.Post("ListarClientes", Sinc())), c => (int)c["CodigoEntidade"] == entidade && (string)c["NomeEntidade"] == "API MARIA");
+
+        string endereco = JsonSerializer.Serialize(new { NomeEndereco = "RUA DAS PALMEIRAS", Bairro = "CENTRO", Numero = "12", Complemento = "", RegistroEntidade = entidade, RegistroCidade = 0 });
+        int codigoEndereco = (int)Lista(await Api.Post("GravarEndereco", new { serial = Serial, endereco }))[0];
+        Assert.Equal("RUA DAS PALMEIRAS", (string)Assert.Single(Lista(await Api.Post("ListarEnderecos", new { serial = Serial, registroEntidade = entidade })))["NomeEndereco"]);
+        Lista(await Api.Post("ExcluirEndereco", new { serial = Serial, registroEndereco = codigoEndereco }));
+        Assert.Empty(Lista(await Api.Post("ListarEnderecos", new { serial = Serial, registroEntidade = entidade })));
+
+        Assert.Contains(Lista(await Api.Post("ListarUsuarios", Sinc())), u => (string)u["NomeUsuario"] == "ADMIN");
+
+        BairrosDAO.Gravar(new Bairro("API JARDIM", 4m, true, new Cidade()));
+        DatabaseFixture.Scalar("INSERT INTO PermissoesMenu (RegistroUsuario, NomeModulo, NomeMenu, isVisualizar) VALUES (1, 'Mobile', 'Deliverys', 0)");
+        Assert.Empty(Lista(await Api.Post("ListarBairros", Sinc())));
+        DatabaseFixture.Scalar("UPDATE PermissoesMenu SET isVisualizar = 1 WHERE RegistroUsuario = 1 AND NomeModulo = 'Mobile' AND NomeMenu = 'Deliverys'");
+        Assert.Contains(Lista(await Api.Post("ListarBairros", Sinc())), b => (string)b["NomeBairro"] == "API JARDIM");
+    }
+
+    // Comanda (+ ObterValoresPedido), Impressao
+    [Fact]
+    public async Task Itens_inseridos_na_comanda_aparecem_e_somam_no_pedido()
+    {
+        int comanda = (int)Lista(await Api.Post("InserirNovaComanda", new { serial = Serial, registroUsuario = 1 }), "InserirNovaComandaResult")[0];
+        string cabecalho = JsonSerializer.Serialize(new { CodigoComanda = comanda, RegistroUsuario = 1, NomeCliente = "MESA 4" });
+        string itens = JsonSerializer.Serialize(new[] { new { RegistroComanda = comanda, RegistroMercadoria = VendasTests.Cadastro.Refri, RegistroTamanho = "", Quantidade = 3m, Preco = 6m, RegistroUsuario = 1, NomeCliente = "MESA 4", Observacao = "" } });
+        Assert.Single(Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult"));
+
+        var item = Assert.Single(Lista(await Api.Post("ListarComandasItens", new { serial = Serial, registroComanda = comanda }), "ListarComandasItensResult"));
+        Assert.Equal("REFRIGERANTE", (string)item["NomeMercadoria"]);
+        Assert.Contains(Lista(await Api.Post("ListarComandasAbertas2", new { serial = Serial }), "ListarComandasAbertasResult"), c => (int)c["CodigoComanda"] == comanda);
+        Assert.Equal(18m, (decimal)Lista(await Api.Post("ObterValoresPedido", new { serial = Serial, registroComanda = comanda }))[0]["ValorItens"]);
+
+        var excluido = await Api.Post("ExcluirItemComanda", new { serial = Serial, registroComanda = comanda, codigoItem = (int)item["CodigoItem"], registroUsuario = 1 });
+        Assert.Equal("Excluído com sucesso!", (string)Lista(excluido, "ExcluirItemComandaResult")[0]);
+
+        var conferencia = await Api.Post("ImprimirConferencia2", new { serial = Serial, tipo = "COMANDA", registroPedido = comanda, registroUsuario = 1 });
+        Assert.Equal("A impressora de conferência não foi configurada.", (string)conferencia["erro"]);
+    }
+
+    // Delivery
+    [Fact]
+    public async Task Delivery_gravado_aparece_com_os_itens()
+    {
+        string delivery = JsonSerializer.Serialize(new { RegistroUsuario = 1, RegistroEntidade = 0, NomeEndereco = "RUA B", Bairro = "CENTRO", Numero = "5", Complemento = "", HoraEntrega = "", TaxaEntregaDelivery = 4m });
+        string itens = JsonSerializer.Serialize(new[] { new { RegistroMercadoria = VendasTests.Cadastro.Pizza, RegistroTamanho = "", Quantidade = 1m, Preco = 40m, RegistroUsuario = 1, Observacao = "" } });
+        Lista(await Api.Post("InserirItensDelivery", new { serial = Serial, delivery, itens }), "InserirItensDeliveryResult");
+        int codigo = Int("SELECT MAX(CodigoDelivery) FROM Deliverys");
+
+        var gravado = Lista(await Api.Post("ListarDeliverys", new { serial = Serial }), "ListarDeliverysResult").Single(d => (int)d["CodigoDelivery"] == codigo);
+        Assert.Equal(44m, (decimal)gravado["Subtotal"]);
+        Assert.Equal(VendasTests.Cadastro.Pizza, (int)Assert.Single(Lista(await Api.Post("ListarDeliverysItens", new { serial = Serial, registroDelivery = codigo }), "ListarDeliverysItensResult"))["RegistroMercadoria"]);
+
+        int novo = (int)Lista(await Api.Post("GravarDelivery", new { serial = Serial, delivery, registroEndereco = 0 }), "GravarDeliveryResult")[0];
+        Assert.Contains(Lista(await Api.Post("ListarDeliverys", new { serial = Serial }), "ListarDeliverysResult"), d => (int)d["CodigoDelivery"] == novo);
+    }
+
+    // Ticket: a venda de balcão é finalizada (Saídas) pelo próprio PedidosDAO
+    [Fact]
+    public async Task ImprimirTickets_finaliza_a_venda()
+    {
+        int saidas = Int("SELECT COUNT(*) FROM Saidas");
+        string itens = JsonSerializer.Serialize(new[] { new { Mercadoria = new { CodigoMercadoria = VendasTests.Cadastro.Refri, NomeMercadoria = "REFRIGERANTE" }, Quantidade = 2m, Preco = 6m, Usuario = new { CodigoUsuario = 1 } } });
+        string formasPagamento = JsonSerializer.Serialize(new[] { new { CodigoFormaPagamento = VendasTests.Cadastro.Dinheiro, NomeFormaPagamento = "Dinheiro", Valor = 12m } });
+
+        var resposta = await Api.Post("ImprimirTickets", new { serial = SerialCaixa, itens, formasPagamento, registroCaixaHistoricoPadrao = VendasTests.Cadastro.Historico });
+        Assert.Equal("", (string)resposta["erro"]);
+        Assert.Equal(saidas + 1, Int("SELECT COUNT(*) FROM Saidas"));
+    }
+
+    // Acesso, Configuracao
+    [Fact]
+    public async Task Senha_alterada_autentica_e_configuracoes()
+    {
+        Assert.Equal(1, (int)Lista(await Api.Post("TestarConexao", new { serial = Serial }))[0]);
+        Lista(await Api.Post("AlterarSenha", new { serial = Serial, registroUsuario = 1, senhaUsuario = "garcom123" }));
+        Assert.Equal("ADMIN", (string)Lista(await Api.Post("AutenticarCliente", new { serial = Serial, nomeUsuario = "ADMIN", senhaUsuario = "garcom123" }))[0]["NomeUsuario"]);
+        Assert.Equal("Usuário ou senha inválidos!", (string)(await Api.Post("AutenticarCliente", new { serial = Serial, nomeUsuario = "ADMIN", senhaUsuario = "outra" }))["erro"]);
+        Lista(await Api.Post("AtualizarDataHoraUltimoAcesso2", new { serial = Serial, registroUsuario = 1, versaoMobile = "3.1" }));
+        Assert.Equal("3.1", (string)DatabaseFixture.Scalar("SELECT VersaoMobile FROM Usuarios WHERE CodigoUsuario = 1"));
+
+        Assert.Equal(1, (int)Lista(await Api.Post("ListarConfiguracoes", new { serial = Serial }))[0]["RegistroTabelaPrecoPadrao"]);
+        Assert.Equal(7, Lista(await Api.Post("ListarHorarioFuncionamento", new { serial = Serial })).Count);
+        Lista(await Api.Post("ListarPromocoes2", Sinc()), "ListarPromocoesResult");
+    }
+
+    // VellaVik: pedidos e status vão e vêm da plataforma (stand-in); o aceite grava o delivery local
+    [Fact]
+    public async Task VellaVik_lista_pedidos_da_plataforma_e_envia_status()
+    {
+        using (var http = new HttpClient())
+            await http.PostAsync(Api.UrlVellaVik + "/api/VellaVik/v1/Pedido/ListarPorEmpresa", new StringContent("""{"CodigoPedido":901,"Status":0}"""));
+
+        Assert.Contains(Lista(await Api.Post("ListarPedidosVellaVik", new { serial = Serial })), p => (int)p["CodigoPedido"] == 901);
+        Assert.True((int)Lista(await Api.Post("ListarQuantidadePedidosAguardandoVellaVik", new { serial = Serial }))[0] >= 1);
+
+        Lista(await Api.Post("EnviarStatusPedidoVellaVik", new { serial = Serial, registroPedidoZTR = 901, status = 2, motivo = "" }));
+        Assert.Contains(Api.VellaVik.Recebidos["/api/VellaVik/v1/Pedido/EnviarStatus"], corpo => corpo.Contains("\"CodigoPedido\":901"));
+
+        Assert.Equal(0, (int)Lista(await Api.Post("ObterQuantidadePedidosPorRegistroPedidoZTR", new { serial = Serial, registroPedidoZTR = 901 }))[0]);
+    }
+
+    // Balanca: o peso lido do P05 (stand-in) entra como item self-service numa comanda nova
+    [Fact]
+    public async Task ObterPesoBalanca2_le_a_balanca_e_lanca_na_comanda()
+    {
+        BalancasDAO.Gravar(new Balanca { NomeBalanca = "API TOLEDO", PortaBalanca = "COM1", ModeloBalanca = Balanca.Modelo.ToledoPrix3 });
+        int balanca = Int("SELECT MAX(CodigoBalanca) FROM Balancas");
+        TabelasPrecoDAO.GravarMercadoria(new Advanced.Domain.Entities.Financeiro.TabelaPreco { CodigoTabelaPreco = 1 }, new Mercadoria { CodigoMercadoria = VendasTests.Cadastro.Pizza, Preco = 60m });
+        DatabaseFixture.Scalar($"UPDATE Configuracoes SET RegistroMercadoriaSelfService = {VendasTests.Cadastro.Pizza}");
+        Api.Configurar("CodigoBalanca", balanca);
+        Lista(await Api.Post("ListarConfiguracoes", new { serial = Serial })); // relê configurações e arquivo
+        File.WriteAllText(Api.ArquivoPeso, "1250");
+
+        Assert.Equal("", (string)(await Api.Post("ObterPesoBalanca2", new { serial = Serial, registroUsuario = 1 }))["erro"]);
+        Assert.Equal(1.25m, Convert.ToDecimal(DatabaseFixture.Scalar($"SELECT Quantidade FROM ComandasItens WHERE RegistroMercadoria = {VendasTests.Cadastro.Pizza} ORDER BY CodigoItem DESC LIMIT 1")));
+    }
+}

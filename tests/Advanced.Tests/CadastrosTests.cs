@@ -1,0 +1,350 @@
+using Advanced.Domain.Entities;
+using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Financeiro;
+using Advanced.Domain.Entities.Vendas;
+using Advanced.Functions;
+using Advanced.Repository;
+using Advanced.Repository.Cadastros;
+using Advanced.Repository.Financeiro;
+using Advanced.Repository.Fiscal;
+using Xunit;
+
+namespace Advanced.Tests;
+
+/// <summary>Each cadastro as its window or the API calls the DAO: record, read back, delete and release.</summary>
+[Collection("Banco")]
+public class CadastrosTests
+{
+    public CadastrosTests()
+    {
+        Parametros.Usuario = UsuariosDAO.Recuperar(1);
+    }
+
+    static string Unico(string nome) => $"{nome} {Guid.NewGuid().ToString("N")[..8]}";
+
+    static int Novo(bool gravou)
+    {
+        Assert.True(gravou);
+        return Connection.RecuperarAutoIncrement();
+    }
+
+    [Fact]
+    public void Usuario_com_senha_gravado_excluido_e_liberado()
+    {
+        var usuario = new Usuario { NomeUsuario = Unico("CAIXA"), SenhaUsuario = new Criptografia().Encriptografar("1234"), CaixaPadrao = new CaixaMin { CodigoCaixa = 1 } };
+        usuario.CodigoUsuario = Novo(UsuariosDAO.Gravar(usuario));
+
+        var lido = UsuariosDAO.Recuperar(usuario.CodigoUsuario);
+        Assert.Equal(usuario.NomeUsuario, lido.NomeUsuario);
+        Assert.Equal("1234", new Criptografia().Descriptografar(lido.SenhaUsuario));
+        Assert.Equal("Caixa", lido.CaixaPadrao.NomeCaixa);
+        Assert.Contains(UsuariosDAO.ListarMin(), u => u.CodigoUsuario == usuario.CodigoUsuario);
+
+        Assert.True(UsuariosDAO.Excluir(lido));
+        Assert.True(UsuariosDAO.Recuperar(usuario.CodigoUsuario).IsExcluido);
+        Assert.DoesNotContain(UsuariosDAO.ListarMin(), u => u.CodigoUsuario == usuario.CodigoUsuario);
+        Assert.True(UsuariosDAO.Liberar(lido));
+        Assert.False(UsuariosDAO.Recuperar(usuario.CodigoUsuario).IsExcluido);
+    }
+
+    [Fact]
+    public void Entidade_com_endereco_principal()
+    {
+        Assert.True(CidadesDAO.Gravar(new Cidade { NomeCidade = "Vitória", Estado = "ES", CodigoIBGE = 3205309 }));
+        var cidade = CidadesDAO.RecuperarMinPorCodigoIBGE(3205309);
+
+        var entidade = new Entidade { NomeEntidade = Unico("Cliente"), TipoEntidade = Entidade.Tipo.Cliente, Celular = "27999990000" };
+        entidade.CodigoEntidade = Novo(EntidadesDAO.Gravar(entidade));
+        entidade.Endereco = new Endereco { NomeEndereco = "Rua Sete", Numero = "10", Bairro = "Centro", Cidade = cidade, Entidade = entidade };
+        entidade.Endereco.CodigoEndereco = Novo(EnderecosDAO.Gravar(entidade.Endereco));
+        Assert.True(EntidadesDAO.DefinirEnderecoPrincipalEntidade(entidade));
+
+        var lida = EntidadesDAO.Recuperar(entidade.CodigoEntidade);
+        Assert.Equal(entidade.NomeEntidade, lida.NomeEntidade);
+        Assert.NotEqual(DateTime.MinValue, lida.DataCadastro);
+        var endereco = Assert.Single(EnderecosDAO.ListarPorEntidade(lida));
+        Assert.True(endereco.isPrincipal);
+        Assert.Equal("Vitória", endereco.Cidade.NomeCidade);
+        Assert.Equal("Centro", EntidadesDAO.ListarMin(0).Single(e => e.CodigoEntidade == entidade.CodigoEntidade).BairroPrincipal);
+
+        Assert.True(EntidadesDAO.Excluir(lida));
+        Assert.True(EntidadesDAO.Recuperar(entidade.CodigoEntidade).IsExcluido);
+        Assert.True(EntidadesDAO.Liberar(lida));
+        Assert.True(EnderecosDAO.Excluir(endereco));
+        Assert.Empty(EnderecosDAO.ListarPorEntidade(lida));
+    }
+
+    [Fact]
+    public void Entidade_com_cpf_ja_cadastrado_nao_e_gravada()
+    {
+        var primeira = new Entidade { NomeEntidade = Unico("Fornecedor"), CpfCnpj = "11222333000181", TipoEntidade = Entidade.Tipo.Fornecedor };
+        Assert.True(EntidadesDAO.Gravar(primeira));
+
+        var segunda = new Entidade { NomeEntidade = Unico("Outro"), CpfCnpj = "11222333000181", TipoEntidade = Entidade.Tipo.Fornecedor };
+        Assert.False(EntidadesDAO.Gravar(segunda));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Entidades WHERE CpfCnpj = '11222333000181'")));
+    }
+
+    [Fact]
+    public void Tamanho_da_categoria_passa_as_suas_mercadorias()
+    {
+        var categoria = new Categoria { NomeCategoria = Unico("Pizzas") };
+        categoria.CodigoCategoria = Novo(CategoriasDAO.Gravar(categoria));
+        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Calabresa"), Categoria = categoria };
+        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
+
+        var tamanho = new Mercadoria.Tamanho { CodigoTamanho = "G", Indice = 1 };
+        Assert.True(CategoriasDAO.GravarCategoriaTamanho(categoria, tamanho));
+        Assert.Equal("G", Assert.Single(CategoriasDAO.ListarTamanhosPorCategoria(categoria)).CodigoTamanho);
+        Assert.Equal("G", Assert.Single(MercadoriasDAO.ListarTamanhosPorMercadoria(mercadoria.CodigoMercadoria)).CodigoTamanho);
+
+        Assert.True(CategoriasDAO.ExcluirCategoriaTamanho(categoria, tamanho));
+        Assert.True(Assert.Single(CategoriasDAO.ListarTamanhosPorCategoria(categoria)).IsExcluido);
+        Assert.True(Assert.Single(MercadoriasDAO.ListarTamanhosPorMercadoria(mercadoria.CodigoMercadoria)).IsExcluido);
+
+        Assert.True(CategoriasDAO.LiberarCategoriaTamanho(categoria, tamanho));
+        Assert.False(Assert.Single(MercadoriasDAO.ListarTamanhosPorMercadoria(mercadoria.CodigoMercadoria)).IsExcluido);
+        Assert.Contains(CategoriasDAO.Listar(), c => c.CodigoCategoria == categoria.CodigoCategoria);
+    }
+
+    [Fact]
+    public void Mercadoria_com_tamanho_preco_e_estoque()
+    {
+        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Refrigerante"), CodigoPesquisa = "77", CodigoBarra = "7891000100103", isControlarEstoque = true };
+        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
+
+        var tamanho = new Mercadoria.Tamanho { CodigoTamanho = "2L", Indice = 1 };
+        Assert.True(MercadoriasDAO.GravarEstoque(new MercadoriaEstoque { RegistroMercadoria = mercadoria.CodigoMercadoria, RegistroTamanho = tamanho.CodigoTamanho }));
+        Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, tamanho));
+        Assert.True(MercadoriasDAO.GravarEstoque(new MercadoriaEstoque { RegistroMercadoria = mercadoria.CodigoMercadoria, RegistroTamanho = "" }));
+        mercadoria.TamanhoPadrao = tamanho;
+        mercadoria.Preco = 9.5m;
+        Assert.True(TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = 1 }, mercadoria));
+
+        var lida = MercadoriasDAO.Recuperar(mercadoria.CodigoMercadoria.ToString());
+        Assert.Equal(mercadoria.NomeMercadoria, lida.NomeMercadoria);
+        Assert.True(lida.isControlarEstoque);
+        Assert.Equal(lida.CodigoMercadoria, MercadoriasDAO.RecuperarPDV("7891000100103").CodigoMercadoria);
+        Assert.Equal(lida.CodigoMercadoria, MercadoriasDAO.RecuperarPDVCodigoPesquisa("77").CodigoMercadoria);
+        Assert.Equal("2L", Assert.Single(MercadoriasDAO.ListarTamanhosPorMercadoria(lida.CodigoMercadoria)).CodigoTamanho);
+        var preco = Assert.Single(MercadoriasDAO.ListarPrecosPorMercadoria(lida.CodigoMercadoria, false));
+        Assert.Equal(9.5m, preco.Preco);
+        Assert.Equal("2L", preco.TamanhoPadrao.CodigoTamanho);
+        Assert.Equal(0m, MercadoriasDAO.RecuperarEstoquePorMercadoria(lida.CodigoMercadoria, "2L"));
+
+        Assert.True(MercadoriasDAO.Excluir(lida));
+        Assert.True(MercadoriasDAO.Recuperar(lida.CodigoMercadoria.ToString()).IsExcluido);
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar($"SELECT IsExcluido FROM Mercadorias WHERE CodigoMercadoria = {lida.CodigoMercadoria}")));
+        Assert.DoesNotContain(MercadoriasDAO.ListarMin(), m => m.CodigoMercadoria == lida.CodigoMercadoria);
+        Assert.True(MercadoriasDAO.Liberar(lida));
+        Assert.Contains(MercadoriasDAO.ListarMin(), m => m.CodigoMercadoria == lida.CodigoMercadoria);
+    }
+
+    [Fact]
+    public void Ficha_tecnica_e_estoque_previsto()
+    {
+        var insumo = new Mercadoria { NomeMercadoria = Unico("Queijo"), isInsumo = true };
+        insumo.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(insumo));
+        var lanche = new Mercadoria { NomeMercadoria = Unico("Misto") };
+        lanche.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(lanche));
+
+        Assert.True(MercadoriasDAO.GravarMercadoriaInsumo(lanche.CodigoMercadoria, new Mercadoria { CodigoMercadoria = insumo.CodigoMercadoria, Quantidade = 0.2m }));
+        var ficha = Assert.Single(MercadoriasDAO.ListarFichaTecnicaPorMercadoria(lanche.CodigoMercadoria, ""));
+        Assert.Equal(insumo.NomeMercadoria, ficha.NomeMercadoria);
+        Assert.Equal(0.2m, ficha.Quantidade);
+        Assert.Contains(MercadoriasDAO.ListarInsumos(), m => m.CodigoMercadoria == insumo.CodigoMercadoria);
+        Assert.True(MercadoriasDAO.ExcluirMercadoriaInsumo(lanche.CodigoMercadoria, new Mercadoria { CodigoMercadoria = insumo.CodigoMercadoria }));
+        Assert.Empty(MercadoriasDAO.ListarFichaTecnicaPorMercadoria(lanche.CodigoMercadoria, ""));
+
+        // estoque 10 menos 3 lançados numa comanda ainda aberta
+        Connection.ExecutarComando($"UPDATE MercadoriasEstoque SET Estoque = 10 WHERE RegistroMercadoria = {lanche.CodigoMercadoria} AND RegistroTamanho = ''");
+        Connection.ExecutarComando($"INSERT INTO Comandas (CodigoComanda, RegistroSaida) VALUES (9001, 0)");
+        Connection.ExecutarComando($"INSERT INTO ComandasItens (RegistroComanda, RegistroMercadoria, RegistroTamanho, Quantidade) VALUES (9001, {lanche.CodigoMercadoria}, '', 3)");
+        Assert.Equal(10m, MercadoriasDAO.RecuperarEstoquePorMercadoria(lanche.CodigoMercadoria));
+        Assert.Equal(7m, MercadoriasDAO.RecuperarEstoquePrevisaoPorMercadoria(lanche.CodigoMercadoria));
+        Connection.ExecutarComando("DELETE FROM ComandasItens WHERE RegistroComanda = 9001; DELETE FROM Comandas WHERE CodigoComanda = 9001");
+    }
+
+    [Fact]
+    public void Tipo_de_complemento_com_complementos_na_mercadoria()
+    {
+        var tipo = new TipoComplemento { NomeTipoComplemento = Unico("Molhos"), QuantidadeMaximaComplementos = 2 };
+        tipo.CodigoTipoComplemento = Novo(TiposComplementosDAO.Gravar(tipo));
+        var complemento = new Complemento { NomeComplemento = "Barbecue", ValorComplemento = 1.5m, TipoComplemento = tipo };
+        complemento.CodigoComplemento = Novo(ComplementosDAO.Gravar(complemento));
+
+        var lido = ComplementosDAO.Recuperar(complemento.CodigoComplemento);
+        Assert.Equal(1.5m, lido.ValorComplemento);
+        Assert.Equal(tipo.CodigoTipoComplemento, lido.TipoComplemento.CodigoTipoComplemento);
+        Assert.Contains(TiposComplementosDAO.ListarMin(), t => t.CodigoTipoComplemento == tipo.CodigoTipoComplemento);
+
+        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Hamburguer") };
+        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
+        Assert.True(MercadoriasDAO.GravarComplemento(mercadoria.CodigoMercadoria, "", tipo.CodigoTipoComplemento));
+        Assert.Equal(tipo.NomeTipoComplemento, Assert.Single(MercadoriasDAO.ListarComplementosPorMercadoria(mercadoria.CodigoMercadoria, "")).Tipo);
+        Assert.True(MercadoriasDAO.ExcluirComplemento(mercadoria.CodigoMercadoria, tipo.CodigoTipoComplemento, ""));
+        Assert.Empty(MercadoriasDAO.ListarComplementosPorMercadoria(mercadoria.CodigoMercadoria, ""));
+
+        Assert.True(ComplementosDAO.Excluir(lido));
+        Assert.True(ComplementosDAO.Recuperar(complemento.CodigoComplemento).IsExcluido);
+        Assert.True(TiposComplementosDAO.Excluir(tipo));
+        Assert.True(TiposComplementosDAO.Listar().Single(t => t.CodigoTipoComplemento == tipo.CodigoTipoComplemento).IsExcluido);
+        Assert.True(TiposComplementosDAO.Liberar(tipo));
+    }
+
+    [Fact]
+    public void Observacao_gravada_excluida_e_liberada()
+    {
+        var observacao = new Observacao { NomeObservacao = Unico("Sem cebola"), isComercializavelCliente = true };
+        observacao.CodigoObservacao = Novo(ObservacoesDAO.Gravar(observacao));
+
+        var lida = ObservacoesDAO.Recuperar(observacao.CodigoObservacao);
+        Assert.Equal(observacao.NomeObservacao, lida.NomeObservacao);
+        Assert.True(lida.isComercializavelCliente);
+
+        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Pastel") };
+        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
+        Assert.True(MercadoriasDAO.GravarOberservacao(mercadoria.CodigoMercadoria, "", observacao.CodigoObservacao));
+        Assert.Equal(observacao.NomeObservacao, Assert.Single(MercadoriasDAO.ListarObservacoesPorMercadoria(mercadoria.CodigoMercadoria, "")).Observacao);
+
+        Assert.True(ObservacoesDAO.Excluir(lida));
+        Assert.True(ObservacoesDAO.Recuperar(observacao.CodigoObservacao).IsExcluido);
+        Assert.True(ObservacoesDAO.Liberar(lida));
+        Assert.False(ObservacoesDAO.Recuperar(observacao.CodigoObservacao).IsExcluido);
+    }
+
+    [Fact]
+    public void Promocao_vale_somente_nos_dias_marcados_e_calcula_o_combo()
+    {
+        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Chopp") };
+        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
+        var promocao = new Promocao { Descricao = Unico("2 por 10"), Quantidade = 2, Preco = 10 };
+        promocao.CodigoPromocao = Novo(PromocoesDAO.Gravar(promocao));
+        PromocoesDAO.GravarMercadoriasEmPromocao(promocao.CodigoPromocao, new[] { new PromocaoMercadoria { Mercadoria = mercadoria, RegistroTamanho = "" } });
+
+        int hoje = HorariosFuncionamentoDAO.RecuperarDiaAtual();
+        Assert.True(PromocoesDAO.GravarDiasSemana(promocao, new List<DiaSemana> { new() { CodigoDiaSemana = (hoje + 1) % 7 } }));
+        Assert.Equal(0, PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "").CodigoPromocao);
+
+        Assert.True(PromocoesDAO.GravarDiasSemana(promocao, new List<DiaSemana> { new() { CodigoDiaSemana = (int)DateTime.Today.DayOfWeek } }));
+        var lida = PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "");
+        Assert.Equal(promocao.CodigoPromocao, lida.CodigoPromocao);
+        Assert.Equal(mercadoria.CodigoMercadoria, Assert.Single(lida.Mercadorias).Mercadoria.CodigoMercadoria);
+
+        // 3 chopps de 7,00 com "2 por 10,00": 10,00 + 7,00
+        var itens = Enumerable.Range(0, 3).Select(_ => new Pedido.Item
+        {
+            Mercadoria = new Mercadoria { CodigoMercadoria = mercadoria.CodigoMercadoria },
+            Quantidade = 1,
+            Preco = 7,
+            EmPromocao = true
+        }).ToList();
+        var valores = PromocoesDAO.ObterValoresItens(itens);
+        Assert.Equal(21m, valores.Item1);
+        Assert.Equal(4m, valores.Item2);
+        Assert.Equal(17m, valores.Item3);
+
+        Assert.True(PromocoesDAO.Excluir(lida));
+        Assert.True(PromocoesDAO.Listar().Single(p => p.CodigoPromocao == promocao.CodigoPromocao).IsExcluido);
+        Assert.Equal(0, PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "").CodigoPromocao);
+        Assert.True(PromocoesDAO.Liberar(lida));
+    }
+
+    [Fact]
+    public void Bairro_impressora_balanca_e_credenciadora()
+    {
+        Assert.True(BairrosDAO.Gravar(new Bairro { NomeBairro = "Praia do Canto", ValorTaxaEntregaDelivery = 6, isHabilitado = true, Cidade = new Cidade { CodigoCidade = 1 } }));
+        Assert.Equal(6m, BairrosDAO.RecuperarPorNome("Praia do Canto", 1).ValorTaxaEntregaDelivery);
+        Assert.Contains(BairrosDAO.Listar(), b => b.NomeBairro == "Praia do Canto");
+
+        var impressora = new Impressora { NomeImpressora = Unico("Cozinha"), IP = "127.0.0.1" };
+        impressora.CodigoImpressora = Novo(ImpressorasDAO.Gravar(impressora));
+        Assert.Equal(impressora.NomeImpressora, ImpressorasDAO.Recuperar(impressora.CodigoImpressora).NomeImpressora);
+        Assert.True(ImpressorasDAO.Excluir(impressora));
+        Assert.DoesNotContain(ImpressorasDAO.ListarMin(), i => i.CodigoImpressora == impressora.CodigoImpressora);
+
+        var balanca = new Balanca { NomeBalanca = Unico("Balcão") };
+        balanca.CodigoBalanca = Novo(BalancasDAO.Gravar(balanca));
+        Assert.Equal(balanca.NomeBalanca, BalancasDAO.Recuperar(balanca.CodigoBalanca).NomeBalanca);
+
+        var credenciadora = new Domain.Entities.Fiscal.Credenciadora { NomeEmpresa = Unico("Rede"), Cnpj = "01425787000104", CodigoAutorizacao = "", Habilitado = true };
+        credenciadora.CodigoCredenciadora = Novo(CredenciadorasDAO.Gravar(credenciadora));
+        Assert.Equal(credenciadora.NomeEmpresa, CredenciadorasDAO.Recuperar(credenciadora.CodigoCredenciadora).NomeEmpresa);
+        Assert.True(CredenciadorasDAO.Excluir(credenciadora));
+    }
+
+    [Fact]
+    public void Gravacao_registra_log_e_sincronizacao_por_usuario()
+    {
+        var categoria = new Categoria { NomeCategoria = Unico("Bebidas") };
+        categoria.CodigoCategoria = Novo(CategoriasDAO.Gravar(categoria));
+        Connection.LimparTabelaRegistroSincronizacao(1, CategoriasDAO.NomeTabela);
+
+        categoria.NomeCategoria = Unico("Drinks");
+        Assert.True(CategoriasDAO.Gravar(categoria));
+
+        Assert.Contains($".{categoria.CodigoCategoria}.", Convert.ToString(DatabaseFixture.Scalar(
+            $"SELECT Registros FROM RegistrosSincronizacao WHERE RegistroUsuario = 1 AND NomeTabela = '{CategoriasDAO.NomeTabela}'")));
+        var log = LogSQLDAO.Listar(DateTime.Today, DateTime.Today.AddDays(1), CategoriasDAO.NomeTabela, 1).First(l => l.PrimaryKey == categoria.CodigoCategoria.ToString());
+        Assert.Equal(LogSQL.TipoEvento.Alteração, log.TipoEventoLog);
+        Assert.Contains(categoria.NomeCategoria, log.Observacao2);
+
+        Assert.Equal(string.Empty, Connection.LimparTabelaRegistroSincronizacao(1, CategoriasDAO.NomeTabela));
+        Assert.Equal(string.Empty, Connection.ListarRegistrosSincronizacao(1, CategoriasDAO.NomeTabela).Item1);
+    }
+    [Fact]
+    public void Configuracao_grava_licenca_e_permissoes_cifradas_e_libera_os_recursos()
+    {
+        var original = Parametros.Configuracao;
+        try
+        {
+            ConfiguracoesDAO.Recuperar();
+            var conf = Parametros.Configuracao;
+            conf.NomeCliente = string.Empty;
+            Assert.Throws<InvalidOperationException>(() => ConfiguracoesDAO.Gravar());
+
+            conf.NomeCliente = conf.NomeLicenciado = conf.RazaoSocial = "RESTAURANTE TESTE";
+            conf.CidadePadrao = new Cidade { CodigoCidade = 1 };
+            conf.DataExpiracaoLicenca = DateTime.Today.AddDays(10).ToString();
+            conf.Permissoes = "Fiscal;Garcom";
+            Assert.True(ConfiguracoesDAO.Gravar());
+            Assert.DoesNotContain("Fiscal", Convert.ToString(DatabaseFixture.Scalar("SELECT Permissoes FROM Configuracoes")));
+
+            ConfiguracoesDAO.Recuperar();
+            Assert.Equal(10, Parametros.QuantidadeDiasLicenca);
+            Assert.Equal("RESTAURANTE TESTE", Parametros.Configuracao.RazaoSocial);
+            Assert.True(Parametros.Configuracao.isPodeUtilizarFiscal);
+            Assert.True(Parametros.Configuracao.IsPodeUtilizarComandaGarcom);
+            Assert.False(Parametros.Configuracao.IsPodeUtilizarVellaVik);
+        }
+        finally
+        {
+            Connection.ExecutarComando("UPDATE Configuracoes SET Permissoes = ''");
+            Parametros.Configuracao = original;
+        }
+    }
+
+    [Fact]
+    public void Backup_gravado_e_importado_restaura_os_registros()
+    {
+        var categoria = new Categoria { NomeCategoria = Unico("Sobremesas") };
+        categoria.CodigoCategoria = Novo(CategoriasDAO.Gravar(categoria));
+        string pasta = Directory.CreateTempSubdirectory("backup").FullName;
+        try
+        {
+            Assert.True(Connection.RealizarBackup(pasta));
+            string arquivo = Assert.Single(Directory.GetFiles(pasta, "*.sql"));
+
+            Connection.ExecutarComando($"DELETE FROM Categorias WHERE CodigoCategoria = {categoria.CodigoCategoria}");
+            Assert.Equal(0, CategoriasDAO.Recuperar(categoria.CodigoCategoria).CodigoCategoria);
+
+            Assert.True(Connection.ImportarBackup(arquivo));
+            Assert.Equal(categoria.NomeCategoria, CategoriasDAO.Recuperar(categoria.CodigoCategoria).NomeCategoria);
+            Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_NAME = 'Mercadorias_Insert'")));
+        }
+        finally
+        {
+            Directory.Delete(pasta, true);
+        }
+    }
+}

@@ -1,0 +1,191 @@
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using Advanced.Domain.Entities;
+using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Financeiro;
+using Advanced.Functions;
+using Advanced.Repository;
+using Advanced.Repository.Cadastros;
+using Advanced.Repository.Financeiro;
+using Advanced.Repository.Services;
+using Advanced.Repository.Vendas;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Advanced.Tests;
+
+[Collection("Banco")]
+public class IntegracoesTests : IDisposable
+{
+    readonly CultureInfo _cultura = CultureInfo.CurrentCulture;
+    readonly (string, string, string) _urls = (Parametros.URL_API_GERENCIADOR, Parametros.URL_API_VELLAVIK, Parametros.URL_PORTAL_PEDIDOS);
+    public IntegracoesTests() => CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+    public void Dispose()
+    {
+        CultureInfo.CurrentCulture = _cultura;
+        (Parametros.URL_API_GERENCIADOR, Parametros.URL_API_VELLAVIK, Parametros.URL_PORTAL_PEDIDOS) = _urls;
+    }
+
+    /// <summary>The Toledo driver stand-in (stubs/P05) reads the weight in grams from this file.</summary>
+    static string ArquivoPeso => Environment.GetEnvironmentVariable("P05_PESO") ?? Path.Combine(Environment.CurrentDirectory, "p05-peso.txt");
+
+    static string UrlLivre()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int porta = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return $"http://127.0.0.1:{porta}/";
+    }
+
+    static HttpClientService Cliente() => new(new HttpClient());
+
+    static int NovaBalanca()
+    {
+        Assert.True(BalancasDAO.Gravar(new Balanca { NomeBalanca = "TOLEDO PRIX 3", PortaBalanca = "COM3", ModeloBalanca = Balanca.Modelo.ToledoPrix3 }));
+        return Connection.RecuperarAutoIncrement();
+    }
+
+    /// <summary>The self-service good (R$ 59,90 per kg in the default price table), as the configuration screen sets it.</summary>
+    static Mercadoria SelfService()
+    {
+        var (buffet, _) = ImpressaoTests.Cardapio(0);
+        buffet.Preco = 59.90m;
+        Parametros.Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco = 1;
+        Assert.True(TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = 1 }, buffet));
+        Parametros.Configuracao.MercadoriaSelfService = buffet;
+        return buffet;
+    }
+
+    [Fact]
+    public void Peso_da_balanca_entra_na_comanda_como_item_self_service_e_imprime_a_comanda()
+    {
+        int balanca = NovaBalanca();
+        var buffet = SelfService();
+        int impressora = ImpressoraStandIn.NovaImpressora("Caixa");
+        File.WriteAllText(ArquivoPeso, "350");
+        Tuple<string, int> retorno = null;
+
+        string pagina = ImpressoraStandIn.Pagina("Caixa", () => retorno = Balancas.InserirPesoBalancaComanda(balanca, 1, impressora, 7001));
+
+        Assert.Equal(string.Empty, retorno.Item1);
+        Assert.Equal(7001, retorno.Item2);
+        var item = Assert.Single(PedidosDAO.ListarItensConferencia(PedidosDAO.NomeTabelaComandas, 7001, string.Empty));
+        Assert.Equal(buffet.CodigoMercadoria, item.Mercadoria.CodigoMercadoria);
+        Assert.Equal(0.350m, item.Quantidade);
+        Assert.Equal(59.90m, item.Preco);
+        Assert.Contains("COMANDA 7001", pagina);
+        Assert.Contains("PESO: 0,35 KG", pagina);
+        Assert.Contains("PREÇO: R$ 20,97", pagina); // 0,350 kg x R$ 59,90
+    }
+
+    [Fact]
+    public void Balanca_que_nao_responde_e_relatada()
+    {
+        int balanca = NovaBalanca();
+        SelfService();
+
+        File.WriteAllText(ArquivoPeso, ""); // connected, but no weight comes back
+        var retorno = Balancas.InserirPesoBalancaComanda(balanca, 1, 0, 7002);
+        Assert.StartsWith("O retorno da balança não está correto.", retorno.Item1);
+        Assert.Equal(0, retorno.Item2);
+        Assert.Empty(PedidosDAO.ListarItensConferencia(PedidosDAO.NomeTabelaComandas, 7002, string.Empty));
+
+        File.WriteAllText(ArquivoPeso, "0"); // nothing on the plate
+        Assert.StartsWith("O peso não está estabilizado", Balancas.InserirPesoBalancaComanda(balanca, 1, 0, 7002).Item1);
+
+        File.Delete(ArquivoPeso); // the port does not open
+        Assert.Equal("Problema ao iniciar a balança. Retorno: 0", Balancas.TestarBalanca(balanca));
+        File.WriteAllText(ArquivoPeso, "1");
+        Assert.Equal(string.Empty, Balancas.TestarBalanca(balanca));
+    }
+
+    [Fact]
+    public async Task Sincronizacao_VellaVik_envia_as_categorias_e_mercadorias_alteradas()
+    {
+        string url = UrlLivre();
+        using var vellaVik = new VellaVik.Servidor.Servidor(url);
+        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
+        var (lanche, _) = ImpressaoTests.Cardapio(0);
+        Parametros.IsSincronizandoDadosVellaVik = false;
+        var c = Parametros.Configuracao; // what ConfiguracoesDAO.Gravar requires to store the company code
+        (c.NomeCliente, c.NomeLicenciado, c.RazaoSocial, c.CpfCnpjCliente) = ("RESTAURANTE TESTE", "RESTAURANTE TESTE", "RESTAURANTE TESTE LTDA", "22222222000191");
+        if (c.CidadePadrao.CodigoCidade == 0) c.CidadePadrao.CodigoCidade = 1;
+
+        await new SincronizacaoVellaVik(Cliente()).SincronizarRegistrosVellaVik(false);
+
+        Assert.False(Parametros.IsSincronizandoDadosVellaVik, "stopped after: " + string.Join(", ", vellaVik.Recebidos.Keys));
+        Assert.Equal(1, Parametros.Configuracao.CodigoEmpresaAlimentare); // the company code the platform answered
+        Assert.Single(vellaVik.Recebidos["/api/VellaVik/v1/Empresa/Cadastrar"]);
+        Assert.Contains(JArray.Parse(vellaVik.Recebidos["/api/VellaVik/v1/Mercadoria/Cadastrar"].Last()),
+            m => (int)m["CodigoMercadoria"] == lanche.CodigoMercadoria && (string)m["NomeMercadoria"] == "X-BURGUER DA CASA");
+
+        // the category is renamed: the next sync posts it with its new name
+        var categoria = CategoriasDAO.Recuperar(lanche.Categoria.CodigoCategoria);
+        categoria.NomeCategoria = "LANCHES NOVOS " + categoria.CodigoCategoria;
+        Assert.True(CategoriasDAO.Gravar(categoria));
+        await new SincronizacaoVellaVik(Cliente()).SincronizarRegistrosVellaVik(false);
+
+        var categorias = vellaVik.Recebidos["/api/VellaVik/v1/Categoria/Cadastrar"];
+        Assert.Equal(2, categorias.Count);
+        Assert.Contains(JArray.Parse(categorias.Last()), c => (string)c["NomeCategoria"] == categoria.NomeCategoria);
+    }
+
+    [Fact]
+    public async Task Licenca_vencida_consulta_o_gerenciador_que_recusa_e_continua_vencida()
+    {
+        string url = UrlLivre();
+        using var gerenciador = new Gerenciador.Servidor.Servidor(url);
+        Parametros.URL_API_GERENCIADOR = url + "v1";
+        Parametros.URL_PORTAL_PEDIDOS = url.TrimEnd('/');
+        Parametros.QuantidadeDiasLicenca = 0;
+        Parametros.Configuracao.CpfCnpjCliente = "11222333000181";
+
+        int dias = await new AuthenticationService(Cliente()).VerificarLicenca(false);
+
+        Assert.Equal(0, dias);
+        Assert.Equal(0, Parametros.QuantidadeDiasLicenca);
+        var pedido = JObject.Parse(Assert.Single(gerenciador.Recebidos["/v1/geral/ChecarLicenca"]));
+        Assert.Equal("11222333000181", (string)pedido["CNPJ"]);
+        Assert.NotEmpty(pedido["ListaTabelas"]);
+
+        // a licence with days left does not ask the server again
+        Parametros.QuantidadeDiasLicenca = 10;
+        Assert.Equal(10, await new AuthenticationService(Cliente()).VerificarLicenca(false));
+        Assert.Single(gerenciador.Recebidos["/v1/geral/ChecarLicenca"]);
+        Parametros.QuantidadeDiasLicenca = 0;
+    }
+
+    [Fact]
+    public async Task Erro_tratado_chega_ao_gerenciador()
+    {
+        string url = UrlLivre();
+        using var gerenciador = new Gerenciador.Servidor.Servidor(url);
+        Parametros.URL_API_GERENCIADOR = url + "v1";
+
+        await new ErrorHandler(Cliente()).HandleErrorAsync(new InvalidOperationException("falha ao fechar a comanda", new TimeoutException("banco lento")), "FecharComanda");
+
+        var log = JObject.Parse(Assert.Single(gerenciador.Recebidos["/v1/Geral/EnviarLogErro"]));
+        string payload = System.Text.Encoding.Default.GetString(Convert.FromBase64String((string)log["Log"]));
+        Assert.Contains("falha ao fechar a comanda", payload);
+        Assert.Contains("banco lento", payload);
+        Assert.Contains("FecharComanda", payload);
+    }
+
+    [Fact]
+    public void Backup_restaura_o_registro_excluido_depois_dele()
+    {
+        var forma = new FormaPagamento { NomeFormaPagamento = "VALE BACKUP" };
+        Assert.True(FormasPagamentoDAO.Gravar(forma));
+        int codigo = Connection.RecuperarAutoIncrement();
+        string pasta = Directory.CreateTempSubdirectory("advanced-backup").FullName;
+
+        Assert.True(Connection.RealizarBackup(pasta));
+        DatabaseFixture.Scalar($"DELETE FROM FormasPagamento WHERE CodigoFormaPagamento = {codigo}");
+        Assert.Equal(0L, Convert.ToInt64(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM FormasPagamento WHERE CodigoFormaPagamento = {codigo}")));
+
+        Assert.True(Connection.ImportarBackup(Assert.Single(Directory.GetFiles(pasta, "*.sql"))));
+        Assert.Equal("VALE BACKUP", DatabaseFixture.Scalar($"SELECT NomeFormaPagamento FROM FormasPagamento WHERE CodigoFormaPagamento = {codigo}"));
+    }
+}

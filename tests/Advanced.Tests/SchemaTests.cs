@@ -1,0 +1,93 @@
+using System.Data;
+using Advanced.Domain.Entities;
+using Advanced.Functions;
+using Advanced.Repository;
+using Advanced.Repository.Cadastros;
+using Advanced.Repository.Fiscal;
+using Xunit;
+
+namespace Advanced.Tests;
+
+/// <summary>The schema that VerificarBanco + AtualizarBanco (DatabaseFixture) build on an empty database.</summary>
+[Collection("Banco")]
+public class SchemaTests
+{
+    static readonly string[] Tabelas =
+    {
+        "Usuarios", "LogSQL", "FormasPagamento", "PermissoesMenu", "Configuracoes", "Cidades", "Entidades", "Balancas", "Impressoras",
+        "Enderecos", "Caixas", "Mercadorias", "Categorias", "TabelasPreco", "Entradas", "EntradasItens", "Saidas", "SaidasItens", "Promocoes",
+        "Contas", "ContasDocumentos", "HorariosFuncionamento", "Complementos", "Observacoes", "TiposComplementos", "Operadoras", "Impostos",
+        "NCMsCESTsUnidades", "NotasFiscais", "NotasFiscaisItens", "NotasFiscaisPagamentos", "CFOPs", "GruposFiscais", "Unidades", "Operacoes",
+        "SenhasTickets", "CSTs", "Bairros", "HorariosFuncionamentoVellaVik", "PlanosContas", "Credenciadoras", "CaixasHistorico",
+        "CaixasMovimentacoes", "MercadoriasEstoque", "MercadoriasTamanhos", "CategoriasTamanhos", "CategoriasGrupos", "PromocoesMercadorias",
+        "ImpostosGruposFiscais", "TabelasPrecoMercadorias", "Comandas", "ComandasItens", "ComandasItensMercadorias", "ComandasItensComplementos",
+        "ComandasItensObservacoes", "Deliverys", "DeliverysItens", "DeliverysItensMercadorias", "DeliverysItensComplementos",
+        "DeliverysItensObservacoes", "SaidasItensMercadorias", "SaidasItensComplementos", "SaidasItensObservacoes", "CategoriasTiposComplementos",
+        "MercadoriasAdicionais", "CategoriasObservacoes", "MercadoriasTiposComplementos", "MercadoriasObservacoes", "ComandasCadastradas",
+        "RegistrosSincronizacao", "PromocoesDias", "FormasPagamentoOperadoras", "MercadoriasFichaTecnica", "Abatimentos",
+        "AbatimentosFinalizados", "ManifestosDestinatario", "EnvioDocumentosFiscais"
+    };
+
+    static string Banco => Conexao.GetInstance().BancoDados;
+
+    static List<string> Colunas() => ((DataTable)Connection.ExecutarComando(
+            $"SELECT CONCAT(TABLE_NAME, '.', COLUMN_NAME, ' ', COLUMN_TYPE, ' ', IS_NULLABLE, ' ', IFNULL(COLUMN_DEFAULT, '-')) c FROM information_schema.columns " +
+            $"WHERE table_schema = '{Banco}' ORDER BY TABLE_NAME, COLUMN_NAME", Connection.TipoComando.ExecuteDataTable, true))
+        .Rows.Cast<DataRow>().Select(r => r["c"].ToString()).ToList();
+
+    [Fact]
+    public void AtualizarBanco_cria_as_tabelas_e_o_usuario_master()
+    {
+        var existentes = ((DataTable)Connection.ExecutarComando($"SELECT lower(TABLE_NAME) t FROM information_schema.tables WHERE table_schema = '{Banco}'",
+            Connection.TipoComando.ExecuteDataTable, true)).Rows.Cast<DataRow>().Select(r => r["t"].ToString()).ToHashSet();
+        Assert.Empty(Tabelas.Where(t => !existentes.Contains(t.ToLower())));
+
+        var master = UsuariosDAO.Recuperar(1);
+        Assert.Equal(Parametros.NOME_USUARIO, master.NomeUsuario);
+        Assert.Equal(Parametros.SENHA_USUARIO, new Criptografia().Descriptografar(master.SenhaUsuario));
+        Assert.NotEmpty(PermissoesMenuDAO.Listar(master));
+        Assert.Equal(7, HorariosFuncionamentoDAO.Listar().Count);
+        Assert.Equal(14, HorariosFuncionamentoVellaVikDAO.Listar().Count);
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Configuracoes")));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Caixas")));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM TabelasPreco")));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_NAME = 'Mercadorias_Insert'")));
+    }
+
+    [Fact]
+    public void Segunda_execucao_nao_altera_o_esquema_nem_os_registros()
+    {
+        var antes = Colunas();
+        long usuarios = Convert.ToInt64(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Usuarios"));
+        long permissoes = Convert.ToInt64(DatabaseFixture.Scalar("SELECT COUNT(*) FROM PermissoesMenu"));
+
+        Connection.VerificarBanco(Banco);
+        Connection.AtualizarBanco();
+
+        Assert.Equal(antes, Colunas());
+        Assert.Equal(usuarios, Convert.ToInt64(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Usuarios")));
+        Assert.Equal(permissoes, Convert.ToInt64(DatabaseFixture.Scalar("SELECT COUNT(*) FROM PermissoesMenu")));
+        Assert.Equal(7, HorariosFuncionamentoDAO.Listar().Count);
+    }
+
+    [Fact]
+    public void ImportarDados_le_os_arquivos_que_existem_e_ignora_os_que_faltam()
+    {
+        string pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloads");
+        Directory.CreateDirectory(pasta);
+        File.WriteAllText(Path.Combine(pasta, "cfops.json"), "[{\"CodigoCFOP\": 5102, \"NomeCFOP\": \"Venda de mercadoria adquirida\"}]",
+            System.Text.Encoding.Latin1);
+        try
+        {
+            Connection.ImportarDados();
+
+            Assert.Equal("Venda de mercadoria adquirida", CFOPsDAO.Recuperar("5102").NomeCFOP);
+            Assert.Equal(0, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM CSTs")));
+            Assert.Equal(0, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM NCMsCESTsUnidades")));
+        }
+        finally
+        {
+            Directory.Delete(pasta, true);
+        }
+    }
+}
