@@ -340,7 +340,7 @@ public class CadastrosTests
 
             Assert.True(Connection.ImportarBackup(arquivo));
             Assert.Equal(categoria.NomeCategoria, CategoriasDAO.Recuperar(categoria.CodigoCategoria).NomeCategoria);
-            Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_NAME = 'Mercadorias_Insert'")));
+            Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_SCHEMA = '{Conexao.GetInstance().BancoDados}' AND TRIGGER_NAME = 'Mercadorias_Insert'")));
         }
         finally
         {

@@ -201,6 +201,11 @@ public class FinanceiroTests
         convenio = FormasPagamentoDAO.Listar().Single(f => f.NomeFormaPagamento == "Convênio");
         Assert.True(convenio.isConvenio);
         int cliente = Inserir("INSERT INTO Entidades (NomeEntidade) VALUES ('EMPRESA CONVENIADA')", "Entidades", "CodigoEntidade");
+        if (PlanosContasDAO.Listar().Count == 0) // os planos 1 e 2 da instalação (CriarPlanoConvenio põe o novo plano sob o 2, RECEITAS)
+        {
+            PlanosContasDAO.Gravar(new PlanoConta { NomePlanoConta = "DESPESAS", TipoPlanoConta = PlanoContaMin.Tipo.Despesa });
+            PlanosContasDAO.Gravar(new PlanoConta { NomePlanoConta = "RECEITAS", TipoPlanoConta = PlanoContaMin.Tipo.Receita });
+        }
 
         Pedido comanda = AbrirComanda("CONVENIO");
         comanda.Entidade = new Entidade { CodigoEntidade = cliente };

@@ -49,9 +49,9 @@ public class SchemaTests
         Assert.Equal(7, HorariosFuncionamentoDAO.Listar().Count);
         Assert.Equal(14, HorariosFuncionamentoVellaVikDAO.Listar().Count);
         Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Configuracoes")));
-        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Caixas")));
-        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM TabelasPreco")));
-        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_NAME = 'Mercadorias_Insert'")));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM Caixas WHERE CodigoCaixa = 1")));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM TabelasPreco WHERE CodigoTabelaPreco = 1")));
+        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_SCHEMA = '{Banco}' AND TRIGGER_NAME = 'Mercadorias_Insert'")));
     }
 
     [Fact]

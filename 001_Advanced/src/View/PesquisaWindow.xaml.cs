@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Fiscal;
-using static Advanced.Domain.Entities.Parametros;
 using static Advanced.Domain.Entities.Vendas.Pedido;
 using Advanced.Functions;
 using MahApps.Metro.Controls;
@@ -20,6 +19,7 @@ using System.Windows.Input;
 
 namespace Advanced.View
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     /// <summary>
     /// Interação lógica para PesquisaWindow.xam
     /// </summary>

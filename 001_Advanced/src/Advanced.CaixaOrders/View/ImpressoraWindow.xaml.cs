@@ -153,7 +153,7 @@ namespace Advanced.View
 
             if (!string.IsNullOrWhiteSpace(txtIP.Text) && !txtIP.Text.IsIP())
             {
-                Auxiliar.ExibirMensagem("O IP informado não é válido.", Title, eImagem: MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("O IP informado não é válido.", Title, imagem: MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -179,7 +179,7 @@ namespace Advanced.View
             // Salvando no banco caso ocorra sucesso, cancelando o procedimento em caso de erro.
             if (!string.IsNullOrWhiteSpace(mensagem))
             {
-                Auxiliar.ExibirMensagem("Erro ao testar impressora: " + mensagem, Title, eImagem: MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem("Erro ao testar impressora: " + mensagem, Title, imagem: MessageBoxImagem.Atencao);
                 if (Functions.Auxiliar.IsAbertoWindow<ConfiguracoesWindow>())
                 {
                     Functions.Functions.ObterWindow<ConfiguracoesWindow>().ListarImpressoras();
@@ -205,7 +205,7 @@ namespace Advanced.View
                 }
 
                 VerificarExclusaoLiberacao();
-                if (isExibirMensagem) Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Information, 2);
+                if (isExibirMensagem) Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
             }
         }
 
@@ -217,7 +217,7 @@ namespace Advanced.View
             if (!btnExcluir.IsEnabled) return;
             if (Impressora.CodigoImpressora == 0) return;
             string acao = btnExcluir.Tag.ToString();
-            if (!Auxiliar.ExibirMensagem($"Confirma {acao?.ToLower()} o registro?", Title, eTipo: MessageBoxTipo.YesNoCancel, eImagem: MessageBoxImagem.Question)) return;
+            if (!Auxiliar.ExibirMensagem($"Confirma {acao?.ToLower()} o registro?", Title, retorno: MessageBoxTipo.YesNo, imagem: MessageBoxImagem.Interrogacao)) return;
 
             if (acao == Domain.Entities.Parametros.ACAO_INATIVAR) ImpressorasDAO.Excluir(Impressora);
             else ImpressorasDAO.Liberar(Impressora);
@@ -303,7 +303,7 @@ namespace Advanced.View
 
             if (!string.IsNullOrWhiteSpace(mensagem))
             {
-                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{mensagem}", Title, eImagem: MessageBoxImagem.Warning);
+                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{mensagem}", Title, imagem: MessageBoxImagem.Atencao);
                 isValido = false;
             }
             return isValido;
@@ -380,7 +380,7 @@ namespace Advanced.View
                 if (string.IsNullOrWhiteSpace(erro))
                     Auxiliar.ExibirMensagem("Autenticação impressa com sucesso.", Title);
                 else
-                    Auxiliar.ExibirMensagem(erro, Title, eImagem: MessageBoxImagem.Warning);
+                    Auxiliar.ExibirMensagem(erro, Title, imagem: MessageBoxImagem.Atencao);
             }
             catch (Exception ex)
             {

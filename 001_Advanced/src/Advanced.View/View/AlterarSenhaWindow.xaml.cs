@@ -35,13 +35,13 @@ public partial class AlterarSenhaWindow : Window
     {
         if (new Criptografia().Descriptografar(Usuario.SenhaUsuario) != pswSenhaAtual.Password)
         {
-            Auxiliar.ExibirMensagem("A senha atual não confere.",Title,MessageBoxTipo.Ok,MessageBoxImagem.Erro);
+            Auxiliar.ExibirMensagem("A senha atual não confere.",Title,MessageBoxTipo.OK,MessageBoxImagem.Erro);
             return;
         }
 
         if (pswNovaSenha.Password != pswConfirmacaoNovaSenha.Password)
         {
-            Auxiliar.ExibirMensagem("As novas senhas não conferem.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+            Auxiliar.ExibirMensagem("As novas senhas não conferem.", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
             return;
         }
 
@@ -52,7 +52,7 @@ public partial class AlterarSenhaWindow : Window
             return;
         }
 
-        Auxiliar.ExibirMensagem("Senha alterada com sucesso.",Title, MessageBoxTipo.Ok, MessageBoxImagem.Ok);
+        Auxiliar.ExibirMensagem("Senha alterada com sucesso.",Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
         Close();
     }
 

@@ -13,10 +13,10 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static Advanced.Domain.Entities.Parametros;
 
 namespace Advanced.View.Cadastros
 {
+    using static global::Advanced.Domain.Entities.Parametros;
     public partial class CategoriaWindow
     {
         private int TipoOperacaoTamanhos { get; set; }
@@ -216,7 +216,7 @@ namespace Advanced.View.Cadastros
                 {
                     return;
                 }
-                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_INATIVAR} o tamanho {tamanho.CodigoTamanho}?", base.Title, MessageBoxTipo.Confirmacao, MessageBoxImagem.Pergunta))
+                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_INATIVAR} o tamanho {tamanho.CodigoTamanho}?", base.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 {
                     return;
                 }
@@ -243,7 +243,7 @@ namespace Advanced.View.Cadastros
                 {
                     return;
                 }
-                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_ATIVAR} o tamanho {tamanho.CodigoTamanho}?", base.Title, MessageBoxTipo.Confirmacao, MessageBoxImagem.Pergunta))
+                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_ATIVAR} o tamanho {tamanho.CodigoTamanho}?", base.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 {
                     return;
                 }
@@ -369,7 +369,7 @@ namespace Advanced.View.Cadastros
                 {
                     Functions.Functions.ObterWindow<MercadoriasWindow>().ListarRegistros();
                 }
-                Auxiliar.ExibirMensagem("As configurações fiscais das mercadorias foram atualizadas com sucesso!", "Configurações Fiscais", MessageBoxTipo.Validacao, MessageBoxImagem.Informacao);
+                Auxiliar.ExibirMensagem("As configurações fiscais das mercadorias foram atualizadas com sucesso!", "Configurações Fiscais", MessageBoxTipo.OK, MessageBoxImagem.Informacao);
             }
         }
 
@@ -478,7 +478,7 @@ namespace Advanced.View.Cadastros
                 return;
             }
             string text = btnExcluir.Tag.ToString();
-            if (!Auxiliar.ExibirMensagem("Confirma " + text.ToLower() + " o registro?", base.Title, MessageBoxTipo.Confirmacao, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem("Confirma " + text.ToLower() + " o registro?", base.Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
@@ -584,7 +584,7 @@ namespace Advanced.View.Cadastros
                     this.VerificarExclusaoLiberacao();
                     if (isExibirMensagem)
                     {
-                        Auxiliar.ExibirMensagem("Registro gravado com sucesso.", base.Title, MessageBoxTipo.Aceitacao, MessageBoxImagem.Aceitacao, 2);
+                        Auxiliar.ExibirMensagem("Registro gravado com sucesso.", base.Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2);
                     }
                 }
             }
@@ -698,7 +698,7 @@ namespace Advanced.View.Cadastros
                 cboGrupo.ItemsSource = itemsSource;
                 cboGrupo.SelectedValue = itemsSource.FirstOrDefault((CategoriaGrupo x) => x.CodigoGrupo == Categoria.RegistroGrupo);
                 grupoWindow.Close();
-                Auxiliar.ExibirMensagem("Grupo salvo com sucesso", "Gravar Grupo", MessageBoxTipo.Validacao, MessageBoxImagem.Informacao, 5);
+                Auxiliar.ExibirMensagem("Grupo salvo com sucesso", "Gravar Grupo", MessageBoxTipo.OK, MessageBoxImagem.Informacao, 5);
             }
         }
 
@@ -709,7 +709,7 @@ namespace Advanced.View.Cadastros
             {
                 if (!this.ValidarTipoCobrancaGrupo(categoriaGrupo.CodigoGrupo))
                 {
-                    Auxiliar.ExibirMensagem("Só é permitido adicionar ao Grupo Categorias com o mesmo tipo de cobrança nas mercadorias adiconais", "Tipo Cobrança não Permitido", MessageBoxTipo.Validacao, MessageBoxImagem.Validacao);
+                    Auxiliar.ExibirMensagem("Só é permitido adicionar ao Grupo Categorias com o mesmo tipo de cobrança nas mercadorias adiconais", "Tipo Cobrança não Permitido", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     cboGrupo.SelectedIndex = -1;
                     return;
                 }

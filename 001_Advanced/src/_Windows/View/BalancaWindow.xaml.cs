@@ -160,13 +160,13 @@ namespace Advanced.View
                     Balanca.IP = txtIP.Text;
                     Balanca.PortaBalanca = cboPorta.Text;
 
-                    Auxiliar.ExibirMensagem(retorno, Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+                    Auxiliar.ExibirMensagem(retorno, Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                     return;
                 }
 
                 if (isExibirMensagem)
                 {
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Sucesso, 2);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2);
                 }
             }
         }
@@ -252,7 +252,7 @@ namespace Advanced.View
 
             if (!string.IsNullOrWhiteSpace(campos))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title, MessageBoxTipo.Ok, MessageBoxImagem.Erro);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 retorno = false;
             }
 

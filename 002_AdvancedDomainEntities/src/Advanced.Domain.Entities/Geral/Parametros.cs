@@ -47,6 +47,9 @@ namespace Advanced.Domain.Entities
         /// <summary>Servidor de e-mail (smtp://servidor:porta) por onde o programa envia e-mails (Functions.EnviarEmail).</summary>
         public static string URL_SMTP { get; set; } = "smtp://127.0.0.1:25";
 
+        /// <summary>Serviço de consulta de CNPJ da Receita (GET {URL}/{cnpj}), usado por PesquisaCNPJReceita.</summary>
+        public static string URL_RECEITA_CNPJ { get; set; } = "https://www.receita-cnpj.example/v1/cnpj";
+
         public static string EMPRESA_IMPRESSAO { get; } = "Loja Exemplo";
 
         public static string CONTATO_IMPRESSAO { get; } = "www.loja.example";

@@ -96,7 +96,6 @@ namespace Advanced.Domain.Entities.Cadastros
         public decimal Quantidade { get; set; }
         public decimal Estoque { get; set; }
         public string RegistroTamanhoInsumo { get; set; } = string.Empty;
-        public bool IsMarcado { get; set; }
         public Financeiro.TabelaPrecoMin TabelaPreco { get; set; } = new();
 
         [CampoBD("IsExcluido", TipoCampo.Boolean, "", false, false, false, "")]

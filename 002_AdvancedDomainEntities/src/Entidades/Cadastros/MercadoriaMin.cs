@@ -9,5 +9,7 @@ namespace Advanced.Domain.Entities.Cadastros
 
         [CampoBD("NomeMercadoria", TipoCampo.String, "150", false, false, false, "")]
         public string NomeMercadoria { get; set; } = string.Empty;
+
+        public bool IsMarcado { get; set; }
     }
 }

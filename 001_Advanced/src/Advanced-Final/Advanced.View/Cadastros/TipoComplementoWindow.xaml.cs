@@ -187,7 +187,7 @@ namespace Advanced.View.Cadastros
 
                 if (isExibirMensagem)
                 {
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Sucesso, 2);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2);
                 }
             }
 
@@ -297,7 +297,7 @@ namespace Advanced.View.Cadastros
 
             if (!string.IsNullOrWhiteSpace(campos))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title, MessageBoxTipo.Ok, MessageBoxImagem.Alerta);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 isValidado = false;
             }
 

@@ -122,7 +122,7 @@ namespace Advanced.View.Cadastros
             {
                 if (tamanho.Length > 10)
                 {
-                    Auxiliar.ExibirMensagem("O tamanho só pode possuir até 10 caracteres.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                    Auxiliar.ExibirMensagem("O tamanho só pode possuir até 10 caracteres.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
 
@@ -164,7 +164,7 @@ namespace Advanced.View.Cadastros
                     FileInfo fileInfo = new FileInfo(openFileDialog.FileName);
                     if (fileInfo.Length > 500000)
                     {
-                        Auxiliar.ExibirMensagem("Não é possível realizar upload de imagens com mais de 500KB.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                        Auxiliar.ExibirMensagem("Não é possível realizar upload de imagens com mais de 500KB.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                         return;
                     }
 
@@ -275,7 +275,7 @@ namespace Advanced.View.Cadastros
         {
             if (Mercadoria.CodigoMercadoria.Equals(0))
             {
-                Auxiliar.ExibirMensagem("Grave a mercadoria antes de prosseguir.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Grave a mercadoria antes de prosseguir.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -345,7 +345,7 @@ namespace Advanced.View.Cadastros
         {
             if (txtEstoqueDesejado.Text.Trim().Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem("Estoque desejado não preenchido.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Estoque desejado não preenchido.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -354,7 +354,7 @@ namespace Advanced.View.Cadastros
 
             if (estoqueAtual.Equals(estoqueNovo))
             {
-                Auxiliar.ExibirMensagem("Estoque desejado é igual ao estoque atual.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Estoque desejado é igual ao estoque atual.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
@@ -369,7 +369,7 @@ namespace Advanced.View.Cadastros
                 message += $" ({cboTamanhoEstoque.Text})";
 
             string textoExibirMensagem = $"Confirma ajustar o estoque da mercadoria {message} de {txtEstoqueAtual.Text} para {estoqueNovo.ToString("N", CultureInfo.CreateSpecificCulture("pt-BR"))}?";
-            if (!Auxiliar.ExibirMensagem(textoExibirMensagem, Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem(textoExibirMensagem, Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 return;
 
             if (estoqueNovo > estoqueAtual)
@@ -391,7 +391,7 @@ namespace Advanced.View.Cadastros
                         Quantidade = (estoqueNovo - estoqueAtual),
                         Preco = TabelasPrecoDAO.RecuperarMercadoria(Parametros.Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, Mercadoria.CodigoMercadoria, cboTamanhoEstoque.Text).PrecoCusto
                     }, true);
-                    Auxiliar.ExibirMensagem($"Entrada no estoque gerada com sucesso!\nCódigo da Entrada: {entrada.CodigoEntrada}", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Informacao);
+                    Auxiliar.ExibirMensagem($"Entrada no estoque gerada com sucesso!\nCódigo da Entrada: {entrada.CodigoEntrada}", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
                 }
             }
             else
@@ -412,7 +412,7 @@ namespace Advanced.View.Cadastros
                         Quantidade = (estoqueAtual - estoqueNovo),
                         Preco = TabelasPrecoDAO.RecuperarMercadoria(Parametros.Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, Mercadoria.CodigoMercadoria, cboTamanhoEstoque.Text).Preco
                     }, true);
-                    Auxiliar.ExibirMensagem($"Saída no estoque gerada com sucesso!\nCódigo da Saída: {saida.CodigoSaida}", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Informacao);
+                    Auxiliar.ExibirMensagem($"Saída no estoque gerada com sucesso!\nCódigo da Saída: {saida.CodigoSaida}", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
                 }
             }
 
@@ -533,7 +533,7 @@ namespace Advanced.View.Cadastros
                 if (info.IsExcluido)
                     return;
 
-                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_INATIVAR} o tamanho {info.CodigoTamanho}?", Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_INATIVAR} o tamanho {info.CodigoTamanho}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                     return;
 
                 if (MercadoriasDAO.ExcluirMercadoriaTamanho(Mercadoria, info))
@@ -545,7 +545,7 @@ namespace Advanced.View.Cadastros
                 }
                 else
                 {
-                    Auxiliar.ExibirMensagem("Erro ao excluir tamanho", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                    Auxiliar.ExibirMensagem("Erro ao excluir tamanho", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 }
 
             }
@@ -565,7 +565,7 @@ namespace Advanced.View.Cadastros
                 if (!info.IsExcluido)
                     return;
 
-                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_ATIVAR} o tamanho {info.CodigoTamanho}?", Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+                if (!Auxiliar.ExibirMensagem($"Confirma {Parametros.ACAO_ATIVAR} o tamanho {info.CodigoTamanho}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                     return;
 
                 MercadoriasDAO.LiberarMercadoriaTamanho(Mercadoria, info);
@@ -588,7 +588,7 @@ namespace Advanced.View.Cadastros
                 if (dgFichaTecnica.SelectedItem is not Mercadoria insumo)
                     return;
 
-                if (!Auxiliar.ExibirMensagem($"Confirma excluir o insumo {insumo.NomeMercadoria}?", Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+                if (!Auxiliar.ExibirMensagem($"Confirma excluir o insumo {insumo.NomeMercadoria}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                     return;
 
                 MercadoriasDAO.ExcluirMercadoriaInsumo(Mercadoria.CodigoMercadoria, insumo);
@@ -628,7 +628,7 @@ namespace Advanced.View.Cadastros
 
             EntradasDAO.AtualizarCFOPMercadoria(Mercadoria.CodigoMercadoria, Mercadoria.CFOPEntrada.CodigoCFOP);
             ListarEstoque(true);
-            Auxiliar.ExibirMensagem("CFOP das entradas com a mercadoria foi atualizado com sucesso!", Title, MessageBoxTipo.Informacao, default(MessageBoxImagem));
+            Auxiliar.ExibirMensagem("CFOP das entradas com a mercadoria foi atualizado com sucesso!", Title, MessageBoxTipo.OK, default(MessageBoxImagem));
         }
 
         private void cboTamanhos_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -652,7 +652,7 @@ namespace Advanced.View.Cadastros
         {
             if (cboComplementos.SelectedValue is not TipoComplemento && cboObservacoes.SelectedValue is not Observacao)
             {
-                Auxiliar.ExibirMensagem("Selecione um complemento ou observação", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem("Selecione um complemento ou observação", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             string tamanho = cboTamanhos.Text;
@@ -672,7 +672,7 @@ namespace Advanced.View.Cadastros
                     MercadoriasDAO.GravarComplemento(Mercadoria.CodigoMercadoria, tamanho, comp.CodigoTipoComplemento);
             }
 
-            Auxiliar.ExibirMensagem("Registro Salvo com sucesso!", Title, MessageBoxTipo.Informacao, default(MessageBoxImagem), 5);
+            Auxiliar.ExibirMensagem("Registro Salvo com sucesso!", Title, MessageBoxTipo.OK, default(MessageBoxImagem), 5);
 
             var complementos = MercadoriasDAO.ListarComplementosPorMercadoria(Mercadoria.CodigoMercadoria, tamanho);
             CarregarListaComplementos();
@@ -690,7 +690,7 @@ namespace Advanced.View.Cadastros
             var complemento = ComplementosDAO.Listar().FirstOrDefault(x => x.TipoComplemento.CodigoTipoComplemento == merComplemento.CodigoTipo);
             int codigoTipoComps = lstTiposComplemento.FirstOrDefault(obs => obs.CodigoTipoComplemento == complemento.TipoComplemento.CodigoTipoComplemento).CodigoTipoComplemento;
 
-            if (!Auxiliar.ExibirMensagem($"Remover os complementos do tipo {merComplemento.Tipo}?", Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem($"Remover os complementos do tipo {merComplemento.Tipo}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 return;
 
             MercadoriasDAO.ExcluirComplemento(Mercadoria.CodigoMercadoria, codigoTipoComps, tamanho);
@@ -705,7 +705,7 @@ namespace Advanced.View.Cadastros
             var lstObs = ObservacoesDAO.Listar();
             var obs = lstObs.FirstOrDefault(obs => obs.NomeObservacao == merComplemento.Observacao);
 
-            if (!Auxiliar.ExibirMensagem($"Remover observação {merComplemento.Observacao}?", Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem($"Remover observação {merComplemento.Observacao}?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 return;
 
             MercadoriasDAO.ExcluirObservacao(Mercadoria.CodigoMercadoria, obs.CodigoObservacao, tamanho);
@@ -824,7 +824,7 @@ namespace Advanced.View.Cadastros
 
             string acao = btnExcluir.Tag.ToString() ?? string.Empty;
 
-            if (!Auxiliar.ExibirMensagem($"Confirma " + acao.ToLower() + " o registro?", Title, MessageBoxTipo.Pergunta, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem($"Confirma " + acao.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
                 return;
 
             if (acao == Parametros.ACAO_INATIVAR)
@@ -878,7 +878,7 @@ namespace Advanced.View.Cadastros
                 int mercadoria = Repository.Connection.VerificarExistenciaRegistro(MercadoriasDAO.NomeTabela, "CodigoMercadoria", new Dictionary<string, object> { { "CodigoBarra", txtCodigoBarras.Text } }, false);
                 if (!mercadoria.Equals(0) && !mercadoria.Equals(Mercadoria.CodigoMercadoria))
                 {
-                    Auxiliar.ExibirMensagem($"Já existe uma mercadoria cadastrada com este código de barras. O código da mercadoria é: {mercadoria}", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                    Auxiliar.ExibirMensagem($"Já existe uma mercadoria cadastrada com este código de barras. O código da mercadoria é: {mercadoria}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
                 }
             }
@@ -997,7 +997,7 @@ namespace Advanced.View.Cadastros
                 VerificarExclusaoLiberacao();
 
                 if (isExibirMensagem)
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Informacao, 2);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
             }
         }
 
@@ -1092,7 +1092,7 @@ namespace Advanced.View.Cadastros
 
             if (!textoValidacao.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{textoValidacao}", Title, MessageBoxTipo.Informacao, MessageBoxImagem.Aviso);
+                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{textoValidacao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 isValidado = false;
             }
 
@@ -1187,7 +1187,7 @@ namespace Advanced.View.Cadastros
                 if (cboTamanhoEstoque.Items.Count.Equals(0))
                 {
                     Mercadoria = MercadoriasDAO.Recuperar(Mercadoria.CodigoMercadoria.ToString());
-                    txtEstoqueAtual.Text = Mercadoria.Estoque;
+                    txtEstoqueAtual.Text = Mercadoria.Estoque.ToString("N", CultureInfo.CreateSpecificCulture("pt-BR"));
                 }
                 var lstEstoque = MercadoriasDAO.ListarMovimentacoesEstoquePorMercadoria(Mercadoria.CodigoMercadoria);
                 if (lstEstoque.Where(p => !p.RegistroTamanho.Equals(string.Empty)).ToList().Count > 0)

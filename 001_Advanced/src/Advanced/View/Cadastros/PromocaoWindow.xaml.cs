@@ -221,7 +221,7 @@ namespace Advanced.View.Cadastros
                 VerificarExclusaoLiberacao();
                 if (isExibirMensagem)
                 {
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Done, 2);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2);
                 }
             }
         }
@@ -492,7 +492,7 @@ namespace Advanced.View.Cadastros
             }
             if (!string.IsNullOrWhiteSpace(validar))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + validar, Title, MessageBoxTipo.Ok, MessageBoxImagem.Alert);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + validar, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 retorno = false;
             }
             return retorno;
@@ -525,7 +525,7 @@ namespace Advanced.View.Cadastros
             Promocao promocao = PromocoesDAO.Recuperar(mercadoriaTamanho.CodigoMercadoria, mercadoriaTamanho.CodigoTamanho);
             if (promocao.CodigoPromocao > 0 && !promocao.IsExcluido)
             {
-                Auxiliar.ExibirMensagem($"Mercadoria está na promoção #{promocao.CodigoPromocao} e não pode ser incluida!!", "Mercadoria já Ultilizada", MessageBoxTipo.Ok, MessageBoxImagem.Alert);
+                Auxiliar.ExibirMensagem($"Mercadoria está na promoção #{promocao.CodigoPromocao} e não pode ser incluida!!", "Mercadoria já Ultilizada", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             PromocaoMercadoria mercadoriaEmPromocao = new()
@@ -536,7 +536,7 @@ namespace Advanced.View.Cadastros
             List<PromocaoMercadoria> mercadorias = dgMercadorias.Items.Cast<PromocaoMercadoria>().ToList();
             if (mercadorias.Any(x => x.Mercadoria.CodigoMercadoria == mercadoriaEmPromocao.Mercadoria.CodigoMercadoria && x.RegistroTamanho == mercadoriaEmPromocao.RegistroTamanho))
             {
-                Auxiliar.ExibirMensagem("Mercadoria já foi incluida.", "Mercadoria incluida", MessageBoxTipo.Ok, MessageBoxImagem.Alert);
+                Auxiliar.ExibirMensagem("Mercadoria já foi incluida.", "Mercadoria incluida", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
             mercadorias.Add(mercadoriaEmPromocao);

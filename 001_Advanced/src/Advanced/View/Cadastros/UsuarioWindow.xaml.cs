@@ -113,7 +113,7 @@ namespace Advanced.View.Cadastros
             if (!btnExcluir.IsEnabled) return;
             string acao = btnExcluir.Tag.ToString();
             bool isConfirma = Auxiliar.ExibirMensagem($"Confirma {acao.ToLower()} o registro?", Title, MessageBoxTipo.YesNo,
-                icone: MessageBoxImagem.Question);
+                imagem: MessageBoxImagem.Interrogacao);
             if (!isConfirma) return;
             if (acao == Parametros.ACAO_INATIVAR) UsuariosDAO.Excluir(Usuario);
             else UsuariosDAO.Liberar(Usuario);
@@ -131,7 +131,7 @@ namespace Advanced.View.Cadastros
             if (codigo != 0 && codigo != Usuario.CodigoUsuario)
             {
                 Auxiliar.ExibirMensagem("Não é possível gravar o registro pois já existe um usuário " +
-                    $"com o nome informado. Código: {codigo}", Title, MessageBoxTipo.Ok, icone: MessageBoxImagem.Stop);
+                    $"com o nome informado. Código: {codigo}", Title, MessageBoxTipo.OK, imagem: MessageBoxImagem.Erro);
                 return;
             }
             Usuario.NomeUsuario = txtNomeUsuario.Text;
@@ -153,7 +153,7 @@ namespace Advanced.View.Cadastros
                 registros?.ListarRegistros();
                 VerificarExclusaoLiberacao();
                 if (isExibirMensagem) Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title,
-                    MessageBoxTipo.Ok, MessageBoxImagem.Information, 2);
+                    MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
             }
         }
         private void VerificarExclusaoLiberacao()
@@ -191,7 +191,7 @@ namespace Advanced.View.Cadastros
             if (!string.IsNullOrWhiteSpace(campos))
             {
                 Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + campos, Title,
-                    MessageBoxTipo.Ok, icone: MessageBoxImagem.Stop);
+                    MessageBoxTipo.OK, imagem: MessageBoxImagem.Erro);
                 isValidado = false;
             }
             return isValidado;

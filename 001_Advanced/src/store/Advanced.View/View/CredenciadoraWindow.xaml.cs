@@ -114,7 +114,7 @@ namespace Advanced.View
 
             string acao = btnExcluir.Tag.ToString();
 
-            if (!Auxiliar.ExibirMensagem($"Confirma {acao.ToLower()} o registro?", $"{acao.ToLower()} Registro", MessageBoxTipo.YesNo, MessageBoxImagem.Question)) return;
+            if (!Auxiliar.ExibirMensagem($"Confirma {acao.ToLower()} o registro?", $"{acao.ToLower()} Registro", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao)) return;
 
             if (acao.Equals(Parametros.ACAO_INATIVAR))
                 CredenciadorasDAO.Excluir(Credenciadora);
@@ -150,7 +150,7 @@ namespace Advanced.View
 				}
 
 				if (isExibirMensagem)
-					Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Information, 2);
+					Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
 
 				VerificarExclusaoLiberacao();
 
@@ -185,7 +185,7 @@ namespace Advanced.View
 
             if (!campos.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{campos}", Title, MessageBoxTipo.Ok, MessageBoxImagem.Stop);
+                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{campos}", Title, MessageBoxTipo.OK, MessageBoxImagem.Erro);
                 valido = false;
             }
 

@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Enums;
-using static Advanced.Domain.Entities.Parametros;
 using Advanced.Functions;
 using Advanced.Repository.Cadastros;
 using Advanced.View.Vendas;
@@ -18,6 +17,7 @@ using System.Windows.Input;
 
 namespace Advanced.View.Cadastros
 {
+    using static global::Advanced.Domain.Entities.Parametros;
 
     /// <summary>
     /// Lógica interna para EnderecoWindow.xaml
@@ -442,7 +442,7 @@ namespace Advanced.View.Cadastros
 
                     if (isExibirMensagem)
                     {
-                        Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Ok, MessageBoxImagem.Sucesso, 2);
+                        Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2);
                     }
                 }
             }
@@ -455,7 +455,7 @@ namespace Advanced.View.Cadastros
                 return;
             }
 
-            if (!Auxiliar.ExibirMensagem("Confirma excluir o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Questao))
+            if (!Auxiliar.ExibirMensagem("Confirma excluir o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
@@ -523,7 +523,7 @@ namespace Advanced.View.Cadastros
 
             if (!validacao.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{validacao}", Title, MessageBoxTipo.Ok, MessageBoxImagem.Alerta);
+                Auxiliar.ExibirMensagem($"Os campos obrigátórios abaixo não foram preenchidos:{validacao}", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
             }
 
             return string.IsNullOrWhiteSpace(validacao);

@@ -140,7 +140,7 @@ namespace Advanced.View.Cadastros
                 VerificarExclusaoLiberacao();
 
                 if ( isExibirMensagem )
-                    Auxiliar.ExibirMensagem( "Registro gravado com sucesso.", Title, MessageBoxTipo.Exibicao, MessageBoxImagem.Sucesso, 2 );
+                    Auxiliar.ExibirMensagem( "Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2 );
             }
         }
 
@@ -155,7 +155,7 @@ namespace Advanced.View.Cadastros
             if ( Observacao.CodigoObservacao.Equals( 0 ) )
                 return;
             var txtAcao = btnExcluir.Tag.ToString();
-            if ( !Auxiliar.ExibirMensagem( "Confirma " + txtAcao.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Pergunta ) )
+            if ( !Auxiliar.ExibirMensagem( "Confirma " + txtAcao.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao ) )
                 return;
 
             if ( txtAcao.Equals( Parametros.ACAO_INATIVAR ) )
@@ -225,7 +225,7 @@ namespace Advanced.View.Cadastros
 
             if ( !backgroundCampos.Equals( string.Empty ) )
             {
-                Auxiliar.ExibirMensagem( "Os campos obrigátórios abaixo não foram preenchidos:" + backgroundCampos, Title, MessageBoxTipo.Exibicao, MessageBoxImagem.Alerta );
+                Auxiliar.ExibirMensagem( "Os campos obrigátórios abaixo não foram preenchidos:" + backgroundCampos, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao );
                 hasValido = false;
             }
 

@@ -174,7 +174,7 @@ namespace Advanced.View.Cadastros
 
                 if (isExibirMensagem)
                 {
-                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Mensagem, MessageBoxImagem.Informacao, 2);
+                    Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, 2);
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace Advanced.View.Cadastros
 
             string acao = btnExcluir.Tag.ToString();
 
-            if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", Title, MessageBoxTipo.PerguntaSimNao, MessageBoxImagem.Pergunta))
+            if (!Auxiliar.ExibirMensagem("Confirma " + acao.ToLower() + " o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
             {
                 return;
             }
@@ -289,7 +289,7 @@ namespace Advanced.View.Cadastros
 
             if (!camposNaoPreenchidos.Equals(string.Empty))
             {
-                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposNaoPreenchidos, Title, MessageBoxTipo.Mensagem, MessageBoxImagem.Advertencia);
+                Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposNaoPreenchidos, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 isValido = false;
             }
 

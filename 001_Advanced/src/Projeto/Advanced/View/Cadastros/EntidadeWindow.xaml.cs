@@ -106,7 +106,7 @@ public partial class EntidadeWindow : MetroWindow
             {
                 if (!cpfCnpjFormatar.IsCpf() && !Parametros.Configuracao.PossuiIntegracoes)
                 {
-                    Auxiliar.ExibirMensagem("CPF inválido.", Title, MessageBoxTipo.Error, MessageBoxImagem.Warning, 0, false, MessageBoxTamanho.Small, false, true);
+                    Auxiliar.ExibirMensagem("CPF inválido.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Pequeno, false, true);
                     txtCPFCNPJ.Text = string.Empty;
                     txtCPFCNPJ.Focus();
                 }
@@ -119,7 +119,7 @@ public partial class EntidadeWindow : MetroWindow
             {
                 if (!cpfCnpjFormatar.IsCnpj())
                 {
-                    Auxiliar.ExibirMensagem("CNPJ inválido.", Title, MessageBoxTipo.Error, MessageBoxImagem.Warning, 0, false, MessageBoxTamanho.Small, false, true);
+                    Auxiliar.ExibirMensagem("CNPJ inválido.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Pequeno, false, true);
                     txtCPFCNPJ.Text = string.Empty;
                     txtCPFCNPJ.Focus();
                 }
@@ -235,7 +235,7 @@ public partial class EntidadeWindow : MetroWindow
         {
             if (txtCelular.Text.Length < 9 || txtCelular.Text.Length > 13)
             {
-                Auxiliar.ExibirMensagem("Favor informe número de celular válido , iniciando com DDD Exemplo: 27998989898", "Celular inválido", MessageBoxTipo.Error, MessageBoxImagem.Warning, 0, true);
+                Auxiliar.ExibirMensagem("Favor informe número de celular válido , iniciando com DDD Exemplo: 27998989898", "Celular inválido", MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
                 return;
             }
 
@@ -293,7 +293,7 @@ public partial class EntidadeWindow : MetroWindow
 
         if (isExibirMensagem)
         {
-            Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.Error, MessageBoxImagem.Success, 2, true);
+            Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2, true);
         }
     }
     private void ExcluirRegistro()
@@ -304,7 +304,7 @@ public partial class EntidadeWindow : MetroWindow
         }
 
         string acaoRegistro = btnExcluir.Tag.ToString();
-        if (!Auxiliar.ExibirMensagem($"Confirma {acaoRegistro.ToLower()} o registro?", Title, MessageBoxTipo.Warn, MessageBoxImagem.Attention))
+        if (!Auxiliar.ExibirMensagem($"Confirma {acaoRegistro.ToLower()} o registro?", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Atencao))
         {
             return;
         }
@@ -428,7 +428,7 @@ public partial class EntidadeWindow : MetroWindow
 
         if (!camposVazios.Equals(string.Empty))
         {
-            Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposVazios, Title, MessageBoxTipo.Error, MessageBoxImagem.Warning, 0, true);
+            Auxiliar.ExibirMensagem("Os campos obrigátórios abaixo não foram preenchidos:" + camposVazios, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, true);
             hasCamposPreenchidos = false;
         }
 
@@ -480,7 +480,7 @@ public partial class EntidadeWindow : MetroWindow
             {
                 if (!string.IsNullOrWhiteSpace(tela.Entidade.Endereco.Cidade.Estado) && tela.Entidade.Endereco.Cidade.Estado != Parametros.Configuracao.CidadePadrao.Estado)
                 {
-                    Auxiliar.ExibirMensagem("O estado da empresa do CNPJ obtido é diferente do estado do estabelecimento. A nota fiscal para emissão neste caso é a modelo 55 (NFe - Nota Fiscal Eleterônica)", Title, MessageBoxTipo.Error, MessageBoxImagem.Warning, 0, false, MessageBoxTamanho.Medium, true);
+                    Auxiliar.ExibirMensagem("O estado da empresa do CNPJ obtido é diferente do estado do estabelecimento. A nota fiscal para emissão neste caso é a modelo 55 (NFe - Nota Fiscal Eleterônica)", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, true);
                     return;
                 }
 

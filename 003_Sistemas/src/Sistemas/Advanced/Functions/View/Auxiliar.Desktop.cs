@@ -138,5 +138,38 @@ namespace Advanced.Functions
             MessageBoxImagem imagem = MessageBoxImagem.Informacao, int tempo = 0, bool isFecharMouseUp = true,
             MessageBoxTamanho tamanho = MessageBoxTamanho.Pequeno, bool isBloquearTela = true, bool isUtilizarLog = false) =>
             Auxiliar.ExibirMensagem(mensagem, titulo, retorno, imagem, tempo, isFecharMouseUp, tamanho, isBloquearTela, isUtilizarLog);
+
+        public static void IniciarLoading(this string mensagem, bool activeCloseButton = false, bool isExibirHistorico = false) =>
+            Auxiliar.IniciarLoading(mensagem, activeCloseButton, isExibirHistorico);
+
+        /// <summary>CPF com 11 dígitos e os dois dígitos verificadores certos.</summary>
+        public static bool IsCpf(this string cpf)
+        {
+            string numeros = new string((cpf ?? string.Empty).Where(char.IsDigit).ToArray());
+            if (numeros.Length != 11 || numeros.Distinct().Count() == 1)
+                return false;
+            for (int digito = 9; digito <= 10; digito++)
+            {
+                int soma = 0;
+                for (int i = 0; i < digito; i++)
+                    soma += (numeros[i] - '0') * (digito + 1 - i);
+                int resto = soma * 10 % 11 % 10;
+                if (numeros[digito] - '0' != resto)
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>Endereço IPv4 (quatro números de 0 a 255 separados por pontos).</summary>
+        public static bool IsIP(this string ip)
+        {
+            string[] partes = (ip ?? string.Empty).Trim().Split('.');
+            return partes.Length == 4 && partes.All(p => p.Length > 0 && p.All(char.IsDigit) && int.TryParse(p, out int n) && n <= 255);
+        }
+
+        /// <summary>O nome de [Display(Name)] do valor, ou o nome do valor.</summary>
+        public static string ObterDisplayEnum(this Enum valor) =>
+            valor.GetType().GetField(valor.ToString())?.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), false)
+                .OfType<System.ComponentModel.DataAnnotations.DisplayAttribute>().FirstOrDefault()?.Name ?? valor.ToString();
     }
 }
