@@ -51,7 +51,7 @@ namespace Advanced.View
             [(enumModulo.Vendas, "Senhas dos Tickets")] = p => Mostrar(() => new SenhasTicketsWindow()),
             [(enumModulo.Financeiro, "Caixas")] = p => MostrarRegistros(p, typeof(Caixa)),
             [(enumModulo.Financeiro, "Histórico de Caixas")] = p => Mostrar(() => new HistoricoCaixasWindow(p)),
-            [(enumModulo.Financeiro, "Visualizar Movimentação")] = p => Mostrar(() => new ControleCaixaWindow(p, new Caixa.Historico())),
+            [(enumModulo.Financeiro, "Visualizar Movimentação")] = p => new ControleCaixaWindow(p, new Caixa.Historico()).ShowDialog(),
             [(enumModulo.Financeiro, "Acerto de Contas")] = p => Mostrar(() => new AcertoContasWindow(p)),
             [(enumModulo.Financeiro, "Contas a Pagar")] = p => MostrarContas(p, ContaMin.Tipo.Pagar),
             [(enumModulo.Financeiro, "Contas a Receber")] = p => MostrarContas(p, ContaMin.Tipo.Receber),
