@@ -31,7 +31,7 @@ namespace Advanced.View
         {
             InitializeComponent();
             cboPorta.ItemsSource = PrinterSettings.InstalledPrinters.Cast<string>();
-            cboFonte.ItemsSource = FontFamily.Families.Select(f => f.Name);
+            cboFonte.ItemsSource = System.Drawing.FontFamily.Families.Select(f => f.Name);
             Impressora = impressora;
         }
 

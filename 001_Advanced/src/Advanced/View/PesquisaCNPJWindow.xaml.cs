@@ -24,6 +24,7 @@ namespace Advanced.View
 
 		private void BackgroundWorkerPesquisa_DoWork(object sender, DoWorkEventArgs e)
 		{
+			e.Result = PesquisaCNPJReceita.ConsultarCnpj(e.Argument as string).GetAwaiter().GetResult();
 		}
 
 		private async void btnConfirmar_Click(object sender, RoutedEventArgs e)

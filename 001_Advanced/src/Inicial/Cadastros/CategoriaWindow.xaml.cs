@@ -183,7 +183,7 @@ namespace Advanced.View.Cadastros
             {
                 return;
             }
-            (string, string) tupleCategoria = Functions.Functions.ExibirInput("Digite o tamanho da categoria:", "Adicionar Tamanho", false, "", 0);
+            (bool, string) tupleCategoria = Functions.Functions.ExibirInput("Digite o tamanho da categoria:", "Adicionar Tamanho", false, "", 0);
             string item = tupleCategoria.Item2;
             if (!string.IsNullOrWhiteSpace(item))
             {

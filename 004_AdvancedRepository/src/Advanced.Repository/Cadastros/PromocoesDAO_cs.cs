@@ -137,7 +137,7 @@ namespace Advanced.Repository.Cadastros
                 { "RegistroMercadoria", model.Mercadoria.CodigoMercadoria },
                 { "RegistroTamanho", model.RegistroTamanho }
             };
-            Connection.ExcluirRegistro("PromocoesMercadorias", chavepesquisa);
+            Connection.ExcluirRegistro("PromocoesMercadorias", chavepesquisa, true);
         }
 
         #endregion
