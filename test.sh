@@ -24,6 +24,10 @@ character-set-server = utf8mb4
 collation-server = utf8mb4_general_ci
 CNF
 
+# A server started before these settings were written (e.g. by the package install) is restarted with them.
+if mariadb-admin ping --silent >/dev/null 2>&1 && [ "$(mariadb -uroot -N -e 'SELECT @@lower_case_table_names' 2>/dev/null)" != "1" ]; then
+  mariadb-admin -uroot shutdown >/dev/null 2>&1; sleep 2
+fi
 if ! mariadb-admin ping --silent >/dev/null 2>&1; then
   mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
   (setsid mariadbd --user=mysql --pid-file=/run/mysqld/advanced.pid >/tmp/advanced-mariadb.log 2>&1 &)

@@ -1,0 +1,44 @@
+using Advanced.Functions;
+using Xunit;
+
+namespace Advanced.Tests;
+
+/// <summary>The conversions every DAO reads its rows through, and the cipher of stored passwords and licence fields.</summary>
+public class AuxiliarTests
+{
+    [Fact]
+    public void Conversoes_devolvem_o_valor_neutro_em_entrada_invalida()
+    {
+        Assert.Equal(0, Auxiliar.IsInt("abc"));
+        Assert.Equal(0, Auxiliar.IsInt(null));
+        Assert.Equal(1, Auxiliar.IsInt("True"));
+        Assert.Equal(3, Auxiliar.IsInt("3.000"));
+        Assert.Equal(1234.56m, Auxiliar.IsDecimal("R$ 1.234,56"));
+        Assert.Equal(1234.56m, Auxiliar.IsDecimal("1,234.56"));
+        Assert.Equal(0m, Auxiliar.IsDecimal("dez"));
+        Assert.Equal(new DateTime(2025, 12, 31), Auxiliar.IsDate("31/12/2025"));
+        Assert.Equal(DateTime.MinValue, Auxiliar.IsDate("amanhã"));
+        Assert.True(Auxiliar.IsBool("1"));
+        Assert.False(Auxiliar.IsBool("sim"));
+    }
+
+    [Fact]
+    public void IsCnpj_confere_os_digitos_verificadores()
+    {
+        Assert.True(Auxiliar.IsCnpj("11.222.333/0001-81"));
+        Assert.False(Auxiliar.IsCnpj("11.222.333/0001-82"));
+        Assert.False(Auxiliar.IsCnpj("11111111111111"));
+    }
+
+    [Fact]
+    public void Criptografia_volta_ao_texto_e_recusa_texto_que_nao_cifrou()
+    {
+        var criptografia = new Criptografia();
+        string cifrado = criptografia.Encriptografar("SENHA 123");
+
+        Assert.NotEqual("SENHA 123", cifrado);
+        Assert.Equal(cifrado, criptografia.Encriptografar("SENHA 123"));
+        Assert.Equal("SENHA 123", criptografia.Descriptografar(cifrado));
+        Assert.Equal(string.Empty, criptografia.Descriptografar("não cifrado"));
+    }
+}
