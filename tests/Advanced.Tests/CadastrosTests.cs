@@ -323,28 +323,4 @@ public class CadastrosTests
             Parametros.Configuracao = original;
         }
     }
-
-    [Fact]
-    public void Backup_gravado_e_importado_restaura_os_registros()
-    {
-        var categoria = new Categoria { NomeCategoria = Unico("Sobremesas") };
-        categoria.CodigoCategoria = Novo(CategoriasDAO.Gravar(categoria));
-        string pasta = Directory.CreateTempSubdirectory("backup").FullName;
-        try
-        {
-            Assert.True(Connection.RealizarBackup(pasta));
-            string arquivo = Assert.Single(Directory.GetFiles(pasta, "*.sql"));
-
-            Connection.ExecutarComando($"DELETE FROM Categorias WHERE CodigoCategoria = {categoria.CodigoCategoria}");
-            Assert.Equal(0, CategoriasDAO.Recuperar(categoria.CodigoCategoria).CodigoCategoria);
-
-            Assert.True(Connection.ImportarBackup(arquivo));
-            Assert.Equal(categoria.NomeCategoria, CategoriasDAO.Recuperar(categoria.CodigoCategoria).NomeCategoria);
-            Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_SCHEMA = '{Conexao.GetInstance().BancoDados}' AND TRIGGER_NAME = 'Mercadorias_Insert'")));
-        }
-        finally
-        {
-            Directory.Delete(pasta, true);
-        }
-    }
 }

@@ -187,5 +187,6 @@ public class IntegracoesTests : IDisposable
 
         Assert.True(Connection.ImportarBackup(Assert.Single(Directory.GetFiles(pasta, "*.sql"))));
         Assert.Equal("VALE BACKUP", DatabaseFixture.Scalar($"SELECT NomeFormaPagamento FROM FormasPagamento WHERE CodigoFormaPagamento = {codigo}"));
+        Assert.Equal(1L, Convert.ToInt64(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_SCHEMA = DATABASE() AND TRIGGER_NAME = 'Mercadorias_Insert'")));
     }
 }
