@@ -96,6 +96,20 @@ namespace Advanced.Repository.Cadastros
             return lista;
         }
 
+        /// <summary>O primeiro valor da consulta como texto; vazio quando não há ou dá erro (registrado).</summary>
+        private static string Escalar(string sql)
+        {
+            try
+            {
+                return Connection.ExecutarComando(sql, Connection.TipoComando.ExecuteScalar)?.ToString() ?? string.Empty;
+            }
+            catch (Exception err)
+            {
+                _ = Auxiliar.RecuperarErro(err, true);
+                return string.Empty;
+            }
+        }
+
         #region Mercadoria
 
         public static bool Gravar(Mercadoria model, bool isGravarLog = true)
@@ -202,16 +216,7 @@ namespace Advanced.Repository.Cadastros
 
         public static string RecuperarImagem(int codigoMercadoria)
         {
-            try
-            {
-                return Connection.ExecutarComando($"SELECT ImagemMercadoria FROM {NomeTabela} WHERE CodigoMercadoria = {codigoMercadoria}",
-                    Connection.TipoComando.ExecuteScalar)?.ToString() ?? string.Empty;
-            }
-            catch (Exception err)
-            {
-                _ = Auxiliar.RecuperarErro(err, true);
-                return string.Empty;
-            }
+            return Escalar($"SELECT ImagemMercadoria FROM {NomeTabela} WHERE CodigoMercadoria = {codigoMercadoria}");
         }
 
         private static MercadoriaMin DefinirMin(DataRow dr)
@@ -332,47 +337,31 @@ namespace Advanced.Repository.Cadastros
                 });
         }
 
+        private static Dictionary<string, object> ChaveTamanho(Mercadoria mercadoria, Mercadoria.Tamanho tamanho) => new()
+        {
+            { "RegistroMercadoria", mercadoria.CodigoMercadoria },
+            { "CodigoTamanho", tamanho.CodigoTamanho }
+        };
+
         public static bool GravarMercadoriaTamanho(Mercadoria mercadoria, Mercadoria.Tamanho tamanho, bool isGravarLog = true)
         {
-            Dictionary<string, object> modelKey = new()
-            {
-                { "RegistroMercadoria", mercadoria.CodigoMercadoria },
-                { "CodigoTamanho", tamanho.CodigoTamanho }
-            };
+            Dictionary<string, object> modelDados = ChaveTamanho(mercadoria, tamanho);
+            modelDados.Add("Indice", tamanho.Indice);
+            modelDados.Add("isComercializavelCliente", tamanho.isComercializavelCliente);
+            modelDados.Add("ExibirCardapio", tamanho.ExibirCardapio);
+            modelDados.Add("ComercializavelDelivery", tamanho.ComercializavelDelivery);
 
-            Dictionary<string, object> modelDados = new()
-            {
-                { "RegistroMercadoria", mercadoria.CodigoMercadoria },
-                { "CodigoTamanho", tamanho.CodigoTamanho },
-                { "Indice", tamanho.Indice },
-                { "isComercializavelCliente", tamanho.isComercializavelCliente },
-                { "ExibirCardapio", tamanho.ExibirCardapio },
-                { "ComercializavelDelivery", tamanho.ComercializavelDelivery }
-            };
-
-            return Connection.GravarRegistro("MercadoriasTamanhos", modelKey, modelDados, isGravarLog);
+            return Connection.GravarRegistro("MercadoriasTamanhos", ChaveTamanho(mercadoria, tamanho), modelDados, isGravarLog);
         }
 
         public static bool ExcluirMercadoriaTamanho(Mercadoria mercadoria, Mercadoria.Tamanho tamanho)
         {
-            Dictionary<string, object> modelKey = new()
-            {
-                { "RegistroMercadoria", mercadoria.CodigoMercadoria },
-                { "CodigoTamanho", tamanho.CodigoTamanho }
-            };
-
-            return Connection.ExcluirRegistro("MercadoriasTamanhos", modelKey);
+            return Connection.ExcluirRegistro("MercadoriasTamanhos", ChaveTamanho(mercadoria, tamanho));
         }
 
         public static bool LiberarMercadoriaTamanho(Mercadoria mercadoria, Mercadoria.Tamanho tamanho)
         {
-            Dictionary<string, object> modelKey = new()
-            {
-                { "RegistroMercadoria", mercadoria.CodigoMercadoria },
-                { "CodigoTamanho", tamanho.CodigoTamanho }
-            };
-
-            return Connection.LiberarRegistro("MercadoriasTamanhos", modelKey);
+            return Connection.LiberarRegistro("MercadoriasTamanhos", ChaveTamanho(mercadoria, tamanho));
         }
 
         #endregion
@@ -410,16 +399,8 @@ namespace Advanced.Repository.Cadastros
 
         public static decimal RecuperarEstoquePorMercadoria(int codigoMercadoria, string codigoTamanho = "")
         {
-            try
-            {
-                return Auxiliar.IsDecimal(Connection.ExecutarComando($"SELECT Estoque FROM MercadoriasEstoque WHERE RegistroMercadoria = {codigoMercadoria} " +
-                    $"AND RegistroTamanho = {Connection.At(codigoTamanho)} LIMIT 1", Connection.TipoComando.ExecuteScalar)?.ToString());
-            }
-            catch (Exception err)
-            {
-                _ = Auxiliar.RecuperarErro(err, true);
-                return 0;
-            }
+            return Auxiliar.IsDecimal(Escalar($"SELECT Estoque FROM MercadoriasEstoque WHERE RegistroMercadoria = {codigoMercadoria} " +
+                $"AND RegistroTamanho = {Connection.At(codigoTamanho)} LIMIT 1"));
         }
 
         /// <summary>
@@ -428,20 +409,11 @@ namespace Advanced.Repository.Cadastros
         public static decimal RecuperarEstoquePrevisaoPorMercadoria(int codigoMercadoria, string codigoTamanho = "")
         {
             string filtro = $"RegistroMercadoria = {codigoMercadoria} AND RegistroTamanho = {Connection.At(codigoTamanho)}";
-            try
-            {
-                return Auxiliar.IsDecimal(Connection.ExecutarComando($"SELECT IFNULL((SELECT Estoque FROM MercadoriasEstoque WHERE {filtro} LIMIT 1), 0)\r\n" +
-                    $"                - IFNULL((SELECT SUM(ci.Quantidade) FROM ComandasItens ci INNER JOIN Comandas c ON c.CodigoComanda = ci.RegistroComanda\r\n" +
-                    $"                    WHERE ci.{filtro.Replace(" AND ", " AND ci.")} AND ci.DataHoraExclusao is null AND c.RegistroSaida = 0), 0)\r\n" +
-                    $"                - IFNULL((SELECT SUM(di.Quantidade) FROM DeliverysItens di WHERE di.{filtro.Replace(" AND ", " AND di.")} AND di.DataHoraExclusao is null\r\n" +
-                    $"                    AND di.RegistroDelivery NOT IN (SELECT RegistroPedido FROM Saidas WHERE TipoSaida = {(int)TipoSaida.Delivery})), 0)",
-                    Connection.TipoComando.ExecuteScalar)?.ToString());
-            }
-            catch (Exception err)
-            {
-                _ = Auxiliar.RecuperarErro(err, true);
-                return 0;
-            }
+            return Auxiliar.IsDecimal(Escalar($"SELECT IFNULL((SELECT Estoque FROM MercadoriasEstoque WHERE {filtro} LIMIT 1), 0)\r\n" +
+                $"                - IFNULL((SELECT SUM(ci.Quantidade) FROM ComandasItens ci INNER JOIN Comandas c ON c.CodigoComanda = ci.RegistroComanda\r\n" +
+                $"                    WHERE ci.{filtro.Replace(" AND ", " AND ci.")} AND ci.DataHoraExclusao is null AND c.RegistroSaida = 0), 0)\r\n" +
+                $"                - IFNULL((SELECT SUM(di.Quantidade) FROM DeliverysItens di WHERE di.{filtro.Replace(" AND ", " AND di.")} AND di.DataHoraExclusao is null\r\n" +
+                $"                    AND di.RegistroDelivery NOT IN (SELECT RegistroPedido FROM Saidas WHERE TipoSaida = {(int)TipoSaida.Delivery})), 0)"));
         }
 
         /// <summary>
