@@ -2,9 +2,12 @@ using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Constants;
 using Advanced.Domain.Entities.Enums.Vendas;
+using Advanced.Domain.Entities.Financeiro;
 using Advanced.Domain.Entities.Vendas;
 using Advanced.Domain.Entities.VellaVik;
+using Advanced.Repository;
 using Advanced.Repository.Cadastros;
+using Advanced.Repository.Financeiro;
 using Advanced.Repository.Vendas;
 using Xunit;
 using static Advanced.Tests.VendasTests;
@@ -16,6 +19,122 @@ namespace Advanced.Tests;
 public class JanelasVendasTests
 {
     public JanelasVendasTests() => Cadastro.Garantir();
+
+    [Fact]
+    public void Frente_de_caixa_carrega_as_mercadorias_da_tabela_de_preco_com_os_tamanhos()
+    {
+        // Cadastro: um suco sem tamanhos e uma pizza com P e G, com os preços na tabela 1.
+        int Nova(string nome, params (string Tamanho, decimal Preco)[] precos)
+        {
+            var mercadoria = new Mercadoria { NomeMercadoria = $"{nome} {Guid.NewGuid().ToString("N")[..6]}" };
+            Assert.True(MercadoriasDAO.Gravar(mercadoria));
+            mercadoria.CodigoMercadoria = Connection.RecuperarAutoIncrement();
+            foreach (var (tamanho, preco) in precos)
+            {
+                if (tamanho != "") MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, new Mercadoria.Tamanho { CodigoTamanho = tamanho });
+                mercadoria.TamanhoPadrao = new Mercadoria.Tamanho { CodigoTamanho = tamanho };
+                mercadoria.Preco = preco;
+                Assert.True(TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = 1 }, mercadoria));
+            }
+            return mercadoria.CodigoMercadoria;
+        }
+        int suco = Nova("SUCO FC", ("", 9m)), pizza = Nova("PIZZA FC", ("P", 30m), ("G", 45m));
+        string Precos(List<Mercadoria> lista) => string.Join(" ", lista.Where(m => m.CodigoMercadoria == suco || m.CodigoMercadoria == pizza)
+            .Select(m => $"{(m.CodigoMercadoria == suco ? "SUCO" : "PIZZA")}{m.TamanhoPadrao.CodigoTamanho}={m.Preco:0}").Order());
+
+        // FrenteCaixaWindow.CarregarInformacoesAsync (com os tamanhos) e a pesquisa do PDV (sem eles)
+        Assert.Equal("PIZZAG=45 PIZZAP=30 SUCO=9", Precos(MercadoriasDAO.ListarPorTabelaPreco(1, true)));
+        Assert.Equal("SUCO=9", Precos(MercadoriasDAO.ListarPorTabelaPreco(1, false)));
+    }
+
+    [Fact]
+    public void Item_rateado_para_3_pessoas_cobra_a_parte_e_o_resto_fica_na_comanda()
+    {
+        var comanda = new Pedido { CodigoPedido = PedidosDAO.RecuperarCodigoComandaLivre(), NomeCliente = "RATEAR", Usuario = new UsuarioMin { CodigoUsuario = 1 } };
+        Assert.True(PedidosDAO.Gravar(PedidosDAO.NomeTabelaComandas, comanda));
+        var pizza = Item(Cadastro.Pizza, 1, 63m);
+        pizza.RegistroPedido = comanda.CodigoPedido;
+        pizza.Acrescimo = 8m;
+        PedidosDAO.GravarComandaItem(pizza);
+
+        // FrenteCaixaRatearItemWindow.Confirmar: 71,00 para 3 pessoas
+        var item = Assert.Single(Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
+        item.IsMarcado = true;
+        item.QuantidadePessoas = 3;
+        item.SubTotalFinalizacao = 23.67m;
+        // PedidoFinalizacaoWindow (parcial): CarregarInformacoesAsync e o total que cobra
+        item.CalcularSubTotalParcial();
+        Assert.Equal(23.67m, item.Subtotal);
+        PedidosDAO.FinalizarPedidoAsync(new FinalizacaoPedido
+        {
+            NomeTabela = PedidosDAO.NomeTabelaComandas,
+            Texto = $"Comanda {comanda.CodigoPedido}",
+            Pedido = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
+            Itens = [item],
+            FormasPagamento = [Pagamento(Cadastro.Dinheiro, "Dinheiro", item.Subtotal)],
+            TipoPedido = TipoPedido.Comandas
+        }, false, false).GetAwaiter().GetResult();
+
+        int saida = UltimaSaida(comanda.CodigoPedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Comanda);
+        Assert.Equal(0.333m, Soma($"SELECT Quantidade FROM SaidasItens WHERE RegistroSaida = {saida}"));
+        Assert.Equal(23.67m, Soma($"SELECT Valor FROM CaixasMovimentacoes WHERE RegistroSaida = {saida}"));
+        Assert.Equal(47.33m, Assert.Single(Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido)).Subtotal);
+        Assert.True(DescartarComanda(comanda.CodigoPedido));
+    }
+
+    [Fact]
+    public void Frente_de_caixa_lista_as_comandas_cadastradas_nas_configuracoes()
+    {
+        var antes = ConfiguracoesDAO.ListarComandasCadastradas();
+        int livre = PedidosDAO.RecuperarCodigoComandaLivre();
+        try
+        {
+            // ConfiguracoesWindow grava as comandas cadastradas; a tela de pedido abre uma delas
+            ConfiguracoesDAO.GravarComandasCadastradas([new Pedido { CodigoPedido = livre }, new Pedido { CodigoPedido = livre + 1 }]);
+            Assert.True(PedidosDAO.Gravar(PedidosDAO.NomeTabelaComandas, new Pedido { CodigoPedido = livre, Usuario = new UsuarioMin { CodigoUsuario = 1 } }));
+
+            // FrenteCaixaWindow.CarregarInformacoesAsync e ExibirComandas
+            var cadastradas = ConfiguracoesDAO.ListarComandasCadastradas();
+            Assert.Equal([$"{livre}", $"{livre + 1}"], cadastradas.Select(c => c.Exibicao).Order());
+            var ocupadas = PedidosDAO.ListarCodigosComandasOcupadas();
+            Assert.Equal([livre], cadastradas.Where(c => ocupadas.Contains(c.CodigoPedido)).Select(c => c.CodigoPedido));
+        }
+        finally
+        {
+            ConfiguracoesDAO.GravarComandasCadastradas(antes);
+            PedidosDAO.Excluir(PedidosDAO.NomeTabelaComandas, livre, 1);
+        }
+    }
+
+    [Fact]
+    public void Venda_finalizada_depois_de_abrir_o_frente_de_caixa_fica_no_caixa_aberto()
+    {
+        Assert.True(CaixasDAO.Gravar(new Caixa { NomeCaixa = "CAIXA FRENTE" }));
+        var usuario = Parametros.Usuario;
+        Parametros.Usuario = new Usuario { CodigoUsuario = 1, CaixaPadrao = new CaixaMin { CodigoCaixa = CaixasDAO.ListarMin().Single(c => c.NomeCaixa == "CAIXA FRENTE").CodigoCaixa } };
+        try
+        {
+            // FrenteCaixaWindow.CarregarInformacoesAsync: sem caixa aberto, AbrirCaixa abre o ControleCaixaWindow (Loaded e AbrirCaixa)
+            Assert.Equal(0, Parametros.Usuario.CaixaHistoricoPadrao.CodigoCaixaHistorico);
+            Assert.Equal(0, CaixasDAO.RecuperarHistoricoCaixaAberto(Parametros.Usuario.CaixaPadrao.CodigoCaixa).CodigoCaixaHistorico);
+            var historico = new Caixa.Historico { Caixa = new CaixaMin { CodigoCaixa = Parametros.Usuario.CaixaPadrao.CodigoCaixa }, SaldoInicial = 10m };
+            CaixasDAO.GravarHistorico(historico, false);
+            historico.CodigoCaixaHistorico = Connection.RecuperarAutoIncrement();
+            Parametros.Usuario.CaixaHistoricoPadrao = historico;
+
+            Pedido comanda = AbrirComanda("CAIXA ABERTO");
+            FinalizarComanda(comanda, 0m, Pagamento(Cadastro.Dinheiro, "Dinheiro", 60m));
+
+            int saida = UltimaSaida(comanda.CodigoPedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Comanda);
+            Assert.Equal(60m, Assert.Single(CaixasDAO.ListarMovimentacoesPorCaixaHistorico(historico.CodigoCaixaHistorico), m => m.Saida.CodigoSaida == saida).Valor);
+            Assert.Equal(historico.CodigoCaixaHistorico, CaixasDAO.RecuperarHistoricoCaixaAberto(historico.Caixa.CodigoCaixa).CodigoCaixaHistorico);
+            Assert.True(CaixasDAO.FecharCaixa(historico));
+        }
+        finally
+        {
+            Parametros.Usuario = usuario;
+        }
+    }
 
     [Fact]
     public void Finalizacao_da_comanda_com_taxa_do_garcom_e_couvert_leva_os_dois_para_a_saida_e_o_caixa()

@@ -120,7 +120,7 @@ public class VendasTests
 
     internal static FormaPagamento Pagamento(int codigo, string nome, decimal valor) => new() { CodigoFormaPagamento = codigo, NomeFormaPagamento = nome, Valor = valor };
 
-    /// <summary>Finaliza como a PedidoFinalizacaoWindow (comanda) e fecha a comanda como ela faz em seguida.</summary>
+    /// <summary>Finaliza como a PedidoFinalizacaoWindow (comanda) e fecha a comanda como ela faz em seguida (os abatimentos a finalização apaga).</summary>
     internal static Tuple<int, string, int> FinalizarComanda(Pedido comanda, decimal troco, params FormaPagamento[] pagamentos)
     {
         var param = new FinalizacaoPedido
@@ -135,7 +135,6 @@ public class VendasTests
         };
         var retorno = PedidosDAO.FinalizarPedidoAsync(param, false, false).GetAwaiter().GetResult();
         PedidosDAO.Excluir(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido, 1);
-        AbatimentosDAO.ExcluirPorPedido(comanda.CodigoPedido);
         return retorno;
     }
 

@@ -102,7 +102,8 @@ namespace Advanced.Domain.Entities.Vendas
 
             public void CalcularSubTotalParcial()
             {
-                subtotal = SubTotalFinalizacao;
+                Quantidade = QuantidadeAnterior / QuantidadePessoas;
+                Acrescimo = AcrescimoAnterior / QuantidadePessoas;
             }
 
             public void RecuperarExtrasPorItem()

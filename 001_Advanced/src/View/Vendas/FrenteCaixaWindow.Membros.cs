@@ -69,9 +69,8 @@ namespace Advanced.View.Vendas
         {
             TabItemFoco = (TabItem)tabControl.SelectedItem;
 
-            MaiorComandaCadastrada = Parametros.Configuracao.ComandaFinal;
-            ComandasCadastradas = Enumerable.Range(Parametros.Configuracao.ComandaInicial, Math.Max(0, Parametros.Configuracao.ComandaFinal - Parametros.Configuracao.ComandaInicial + 1))
-                                            .Select(c => new Pedido { CodigoPedido = c }).ToList();
+            ComandasCadastradas = ConfiguracoesDAO.ListarComandasCadastradas();
+            MaiorComandaCadastrada = Parametros.Configuracao.ComandaFinal != 0 ? Parametros.Configuracao.ComandaFinal : ComandasCadastradas.Select(c => c.CodigoPedido).DefaultIfEmpty().Max();
 
             Mercadorias = MercadoriasDAO.ListarPorTabelaPreco(Parametros.Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco, true);
             Mercadorias.ForEach(m => m.PrecoOriginal = m.Preco);
@@ -84,6 +83,9 @@ namespace Advanced.View.Vendas
             VerificarBotaoTipoStatusPedidosOnline();
 
             await IniciarCarregamentoGerenciamentoAsync();
+
+            if (Parametros.Usuario.CaixaHistoricoPadrao.CodigoCaixaHistorico == 0)
+                AbrirCaixa();
         }
 
         /// <summary>

@@ -131,6 +131,11 @@ namespace Advanced.View.Vendas
         /// </summary>
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            if (Parametros.Configuracao.isAbrirFrenteCaixaModoJanela)
+                WindowState = WindowState.Normal;
+
+            tabControl.SelectedItem = tabControl.Items.Cast<TabItem>().FirstOrDefault(t => t.Header.ToString() == Parametros.Configuracao.AbaPadraoFrenteCaixa) ?? tabControl.SelectedItem;
+
             await CarregarInformacoesAsync();
         }
 

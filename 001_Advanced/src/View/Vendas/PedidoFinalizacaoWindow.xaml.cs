@@ -981,7 +981,7 @@ namespace Advanced.View.Vendas
                             CodigoComanda = Pedido.CodigoPedido,
                         };
 
-                        var controller = "https://api.pedidos-online.example/api/Pedidos/v1/Comandas/Finalizar";
+                        var controller = $"{Parametros.URL_PORTAL_PEDIDOS}/api/Pedidos/v1/Comandas/Finalizar";
 
                         var message = await _client.PostAsync<string>(controller, fields);
 

@@ -394,7 +394,7 @@ namespace Advanced.Repository.Vendas
             List<Abatimento> abatimentos = new();
 
             if (param.Pedido is not null)
-                abatimentos = AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.FinalizarPedido);
+                abatimentos = AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, param.TipoPedido == TipoPedido.Deliverys ? TipoFinalizacao.Delivery : TipoFinalizacao.Comanda);
 
             if (qtdeItensValidos > 0 && registroNotaFiscal is 0)
             {
@@ -477,7 +477,7 @@ namespace Advanced.Repository.Vendas
                         SaidasDAO.AtualizarObservacaoSaida(registroPedido, saida.Observacao);
                     }
 
-                    if (param.Texto.ToLower().Contains("comanda") && AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.FinalizarConta).Count > 0)
+                    if (param.Texto.ToLower().Contains("comanda") && AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.Comanda).Count > 0)
                         AbatimentosDAO.ExcluirPorPedido(param.Pedido.CodigoPedido);
                 }
                 #endregion
@@ -493,7 +493,7 @@ namespace Advanced.Repository.Vendas
             if (param.TipoPedido == TipoPedido.Deliverys)
             {
                 isItensGraveSaida = SaidasDAO.VerificarExistenciaSaidaItens(saida.CodigoSaida);
-                isPedidoClienteMesaPay = AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.FinalizarPedido).Count > 1;
+                isPedidoClienteMesaPay = AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.Delivery).Count > 1;
             }
 
             foreach (Pedido.Item itemPedido in param.Itens)

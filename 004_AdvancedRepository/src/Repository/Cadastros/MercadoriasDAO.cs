@@ -243,7 +243,7 @@ namespace Advanced.Repository.Cadastros
 
         public static List<Mercadoria> ListarPorTabelaPreco(int codigoTabelaPreco, bool isIncluirTamanhos = false)
         {
-            return Listar($"SELECT {Campos}, tpm.RegistroTamanho, tpm.Preco PrecoTabela\r\n" +
+            return Listar($"SELECT tpm.RegistroTamanho, tpm.Preco PrecoTabela, {Campos}\r\n" +
                 $"                INNER JOIN TabelasPrecoMercadorias tpm ON tpm.RegistroMercadoria = {NomeTabela}.CodigoMercadoria AND tpm.RegistroTabelaPreco = {codigoTabelaPreco}\r\n" +
                 $"                WHERE {NomeTabela}.DataHoraExclusao is null" + (isIncluirTamanhos ? string.Empty : " AND tpm.RegistroTamanho = ''"), dr =>
                 {

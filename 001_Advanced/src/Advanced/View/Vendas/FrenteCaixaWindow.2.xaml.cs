@@ -55,8 +55,9 @@ namespace Advanced.View.Vendas
             gridOpcoesItens.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
             gridOpcoesItens.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
             gridOpcoesItens.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+            gridOpcoesItens.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
             Grid.SetColumn(btnFinalizarItens, 2);
-            Grid.SetColumn(btnImprimirConferencia, 1);
+            Grid.SetColumn(btnImprimirConferencia, 3);
 
             cboAgrupamento.Items.Clear();
             cboAgrupamento.Items.Add("Sem Agrupamento");

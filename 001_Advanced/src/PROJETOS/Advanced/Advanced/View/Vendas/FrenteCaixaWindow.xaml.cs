@@ -298,7 +298,7 @@ namespace Advanced.View.Vendas
 
             Comanda.ValorDesconto = descontoPromocao;
             decimal valorGarcom = Math.Round(Parametros.Configuracao.TaxaGarcom / (decimal)100 * subtotalDesconto, 2);
-            decimal totalAbatido = AbatimentosDAO.ListaAbatimentos(Comanda.CodigoPedido, TipoFinalizacao.FinalizarPedido).Sum(a => a.ValorAbatido);
+            decimal totalAbatido = AbatimentosDAO.ListaAbatimentos(Comanda.CodigoPedido, TipoFinalizacao.Comanda).Sum(a => a.ValorAbatido);
             lblTotal.Content = $"Total: {subtotalDesconto + (totalCouvert == 0 ? Parametros.Configuracao.CouvertArtistico : totalCouvert) + valorGarcom - totalAbatido:C}";
 
             ListCollectionView agrupador = null;
