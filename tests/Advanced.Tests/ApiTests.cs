@@ -190,20 +190,39 @@ public class ApiTests : IClassFixture<ApiServidor>
         Lista(await Api.Post("ListarPromocoes2", Sinc()), "ListarPromocoesResult");
     }
 
-    // VellaVik: pedidos e status vão e vêm da plataforma (stand-in); o aceite grava o delivery local
+    // VellaVik: pedidos, itens e "vim comer" vêm da plataforma (stand-in, que os recebe como dos clientes), filtrados pela empresa;
+    // status, respostas e logs vão a ela; contagens do que ela guarda
     [Fact]
     public async Task VellaVik_lista_pedidos_da_plataforma_e_envia_status()
     {
-        using (var http = new HttpClient())
-            await http.PostAsync(Api.UrlVellaVik + "/api/VellaVik/v1/Pedido/ListarPorEmpresa", new StringContent("""{"CodigoPedido":901,"Status":0}"""));
+        Lista(await Api.Post("ListarConfiguracoes", new { serial = Serial })); // o servidor relê a configuração: o código da empresa
+        int empresa = Int("SELECT CodigoEmpresaAlimentare FROM Configuracoes WHERE CodigoConfiguracao = 1");
+        using var http = new HttpClient { BaseAddress = new Uri(Api.UrlVellaVik + "/api/VellaVik/v1/") };
+        async Task<int> Receber(string rota, string json) => int.Parse(await (await http.PostAsync(rota, new StringContent(json))).Content.ReadAsStringAsync());
+        int pedido = await Receber($"Pedido/Cadastrar?empresa={empresa}", """{"CodigoPedido":0,"Status":0}""");
+        int outro = await Receber($"Pedido/Cadastrar?empresa={empresa + 1}", """{"CodigoPedido":0,"Status":0}""");
+        await Receber($"PedidoItem/Cadastrar?pedido={pedido}", """{"CodigoItem":0,"Quantidade":2,"Preco":40}""");
+        int vimComer = await Receber($"VimComer/Cadastrar?empresa={empresa}", """{"Codigo":0,"NomeCliente":"MESA API","Mesa":3,"Aceito":0}""");
 
-        Assert.Contains(Lista(await Api.Post("ListarPedidosVellaVik", new { serial = Serial })), p => (int)p["CodigoPedido"] == 901);
-        Assert.True((int)Lista(await Api.Post("ListarQuantidadePedidosAguardandoVellaVik", new { serial = Serial }))[0] >= 1);
+        var pedidos = Lista(await Api.Post("ListarPedidosVellaVik", new { serial = Serial }));
+        Assert.Contains(pedidos, p => (int)p["CodigoPedido"] == pedido);
+        Assert.DoesNotContain(pedidos, p => (int)p["CodigoPedido"] == outro);
+        Assert.Equal(2m, (decimal)Assert.Single(Lista(await Api.Post("ListarItensPedidoVellaVik", new { serial = Serial, registroPedidoZTR = pedido })))["Quantidade"]);
+        Assert.Empty(Lista(await Api.Post("ListarItensPedidoVellaVik", new { serial = Serial, registroPedidoZTR = outro })));
 
-        Lista(await Api.Post("EnviarStatusPedidoVellaVik", new { serial = Serial, registroPedidoZTR = 901, status = 2, motivo = "" }));
-        Assert.Contains(Api.VellaVik.Recebidos["/api/VellaVik/v1/Pedido/EnviarStatus"], corpo => corpo.Contains("\"CodigoPedido\":901"));
+        int aguardando = (int)Lista(await Api.Post("ListarQuantidadePedidosAguardandoVellaVik", new { serial = Serial }))[0];
+        Assert.Equal(pedido.ToString(), (string)Lista(await Api.Post("EnviarStatusPedidoVellaVik", new { serial = Serial, registroPedidoZTR = pedido, status = 3, motivo = "" }))[0]);
+        Assert.Equal(aguardando - 1, (int)Lista(await Api.Post("ListarQuantidadePedidosAguardandoVellaVik", new { serial = Serial }))[0]);
+        Assert.NotEqual("", (string)(await Api.Post("EnviarStatusPedidoVellaVik", new { serial = Serial, registroPedidoZTR = 999999, status = 3, motivo = "" }))["erro"]);
 
-        Assert.Equal(0, (int)Lista(await Api.Post("ObterQuantidadePedidosPorRegistroPedidoZTR", new { serial = Serial, registroPedidoZTR = 901 }))[0]);
+        Assert.Contains(Lista(await Api.Post("ListarVimComer", new { serial = Serial })), v => (int)v["Codigo"] == vimComer && (string)v["NomeCliente"] == "MESA API");
+        int semResposta = (int)Lista(await Api.Post("ObterQuantidadeVimComer", new { serial = Serial }))[0];
+        Lista(await Api.Post("ResponderVimComer", new { serial = Serial, codigo = vimComer, aceito = 1 }));
+        Assert.Equal(semResposta - 1, (int)Lista(await Api.Post("ObterQuantidadeVimComer", new { serial = Serial }))[0]);
+
+        Lista(await Api.Post("GravarLogIntranet", new { serial = Serial, log = "LOG API VELLAVIK" }));
+        Assert.Contains(Api.VellaVik.Recebidos["/api/VellaVik/v1/Log/Gravar"], corpo => corpo.Contains("LOG API VELLAVIK"));
+        Assert.Equal(Int($"SELECT COUNT(*) FROM Deliverys WHERE RegistroPedidoZTR = {pedido}"), (int)Lista(await Api.Post("ObterQuantidadePedidosPorRegistroPedidoZTR", new { serial = Serial, registroPedidoZTR = pedido }))[0]);
     }
 
     // Balanca: o peso lido do P05 (stand-in) entra como item self-service numa comanda nova

@@ -3,7 +3,11 @@ using System.Net;
 using System.Net.Sockets;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Constants;
+using Advanced.Domain.Entities.Enums.Vendas;
 using Advanced.Domain.Entities.Financeiro;
+using Advanced.Domain.Entities.VellaVik;
+using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
@@ -130,6 +134,122 @@ public class IntegracoesTests : IDisposable
         var categorias = vellaVik.Recebidos["/api/VellaVik/v1/Categoria/Cadastrar"];
         Assert.Equal(2, categorias.Count);
         Assert.Contains(JArray.Parse(categorias.Last()), c => (string)c["NomeCategoria"] == categoria.NomeCategoria);
+    }
+
+    // FrenteCaixaWindow (ListarItensVellaVikAsync, EnviarStatusPedidoVellaVikAsync, IniciarGerenciamento): o pedido que a
+    // plataforma recebeu é aceito, sai para entrega e é finalizado; cada status enviado fica com o delivery e a próxima carga o mostra
+    [Fact]
+    public async Task Delivery_VellaVik_vai_de_confirmado_a_finalizado_e_cada_status_fica_com_o_delivery()
+    {
+        VendasTests.Cadastro.Garantir();
+        string url = UrlLivre(), api = url + "api/VellaVik/v1/";
+        using var vellaVik = new VellaVik.Servidor.Servidor(url);
+        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
+        var cliente = Cliente();
+        int ztr = Convert.ToInt32(DatabaseFixture.Scalar("SELECT IFNULL(MAX(RegistroPedidoZTR), 0) + 1 FROM Deliverys"));
+        await cliente.PostAsync<int>(api + "Pedido/Cadastrar?empresa=1", new PedidoVellaVik { CodigoPedido = ztr });
+        await cliente.PostAsync<int>(api + $"PedidoItem/Cadastrar?pedido={ztr}", new PedidoItemVellaVik { Quantidade = 1, Preco = 40m, Mercadoria = new() { CodigoMercadoria = VendasTests.Cadastro.Pizza } });
+
+        var delivery = new Pedido { RegistroPedidoZTR = ztr, IsVellaVik = true, Usuario = new UsuarioMin { CodigoUsuario = 1 }, Entidade = new Entidade { RegistroClienteZTR = ztr, NomeEntidade = "CLIENTE STATUS VELLAVIK" } };
+        Assert.True(delivery.StatusOnline < StatusPedido.PedidoOnline_RecusadoEmpresa); // Confirmado: ainda não aceito (Aceitar/Rejeitar)
+        var itens = (await cliente.GetAsync<List<PedidoItemVellaVik>>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoItem/ListarPorPedido?pedido={ztr}")).Retorno
+            .Select(i => new Pedido.Item { CodigoItem = i.CodigoItem, Quantidade = i.Quantidade, Preco = i.Preco, Mercadoria = new Mercadoria { CodigoMercadoria = i.Mercadoria.CodigoMercadoria }, Usuario = new UsuarioMin { CodigoUsuario = 1 } }).ToList();
+
+        async Task Enviar(StatusPedido status)
+        {
+            if (status == StatusPedido.PedidoOnilne_EmPreparo && PedidosDAO.RecuperarCodigoDeliveryZTR(ztr) == 0)
+                delivery = PedidosDAO.AceitarDeliveryVellaVik(delivery, itens, false);
+            var retorno = await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Pedido/EnviarStatus", new EnviarStatusVellaVik { CodigoPedido = ztr, Status = status });
+            Assert.Equal((ztr, (string)null), (retorno.Retorno, retorno.Mensagem));
+            if (string.IsNullOrWhiteSpace(retorno.Mensagem) && PedidosDAO.RecuperarCodigoDeliveryZTR(ztr) > 0)
+            {
+                delivery.StatusOnline = status;
+                PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, delivery, true, true);
+            }
+            delivery = PedidosDAO.ListarDeliverys().Single(d => d.IsVellaVik && d.RegistroPedidoZTR == ztr);
+            Assert.Equal(status, delivery.StatusOnline);
+        }
+
+        await Enviar(StatusPedido.PedidoOnilne_EmPreparo);
+        Assert.Equal("EmPreparo", delivery.NomeStatusOnline);
+        Assert.True(delivery.StatusOnline >= StatusPedido.PedidoOnline_RecusadoEmpresa); // aceito: itens do banco, Em entrega/Pronto
+        await Enviar(StatusPedido.PedidoOnilne_SaiuEntrega);
+        Assert.Equal("SaiuEntrega", delivery.NomeStatusOnline);
+        await Enviar(StatusPedido.PedidoOnline_Finalizado);
+        await PedidosDAO.FinalizarPedidoAsync(new FinalizacaoPedido
+        {
+            NomeTabela = PedidosDAO.NomeTabelaDeliverys,
+            Texto = $"Delivery {delivery.CodigoPedido}",
+            Pedido = delivery,
+            Itens = PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido),
+            FormasPagamento = [VendasTests.Pagamento(VendasTests.Cadastro.Dinheiro, "Dinheiro", 40m)],
+            TipoPedido = TipoPedido.Deliverys
+        }, false);
+        PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido, 1);
+
+        Assert.DoesNotContain(PedidosDAO.ListarDeliverys(), d => d.RegistroPedidoZTR == ztr);
+        Assert.Equal(StatusPedido.PedidoOnline_Finalizado, Assert.Single((await cliente.GetAsync<List<PedidoVellaVik>>(api + "Pedido/ListarPorEmpresa?empresa=1")).Retorno).Status);
+    }
+
+    // O que cada chamador lê da plataforma: a SincronizacaoVellaVik o código da empresa, um por CNPJ; o Frente de Caixa a abertura
+    // do estabelecimento (int), os itens só do pedido pedido e o código do pedido ao enviar o status
+    [Fact]
+    public async Task Plataforma_VellaVik_responde_a_cada_chamador_o_que_ele_le()
+    {
+        string url = UrlLivre(), api = url + "api/VellaVik/v1/";
+        using var vellaVik = new VellaVik.Servidor.Servidor(url);
+        var cliente = Cliente();
+        Assert.Equal(1, (await cliente.PostAsync<int>(api + "Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = "22222222000191" })).Retorno);
+        Assert.Equal(2, (await cliente.PostAsync<int>(api + "Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = "33333333000191" })).Retorno);
+        Assert.Equal(1, (await cliente.PostAsync<int>(api + "Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = "22222222000191" })).Retorno);
+        Assert.Equal(1, (await cliente.GetAsync<int>(api + "Empresa/AbrirEstabelecimento?cnpj=33333333000191")).Retorno);
+        Assert.NotNull((await cliente.GetAsync<int>(api + "Empresa/AbrirEstabelecimento?cnpj=44444444000191")).Mensagem);
+
+        int pedido1 = (await cliente.PostAsync<int>(api + "Pedido/Cadastrar?empresa=1", new PedidoVellaVik())).Retorno;
+        int pedido2 = (await cliente.PostAsync<int>(api + "Pedido/Cadastrar?empresa=1", new PedidoVellaVik())).Retorno;
+        await cliente.PostAsync<int>(api + $"PedidoItem/Cadastrar?pedido={pedido1}", new PedidoItemVellaVik { Quantidade = 1 });
+        await cliente.PostAsync<int>(api + $"PedidoItem/Cadastrar?pedido={pedido2}", new PedidoItemVellaVik { Quantidade = 3 });
+        Assert.Equal(3m, Assert.Single((await cliente.GetAsync<List<PedidoItemVellaVik>>(api + $"PedidoItem/ListarPorPedido?pedido={pedido2}")).Retorno).Quantidade);
+        Assert.Equal(pedido2, (await cliente.PostAsync<int>(api + "Pedido/EnviarStatus", new EnviarStatusVellaVik { CodigoPedido = pedido2, Status = StatusPedido.PedidoOnilne_EmPreparo })).Retorno);
+    }
+
+    // LoginWindow (EnviarQtdContingenciaAsync, ObterAvaliacoesAsync) nos endereços da configuração: a plataforma guarda a contagem
+    // de contingência da empresa e lista só as avaliações dela
+    [Fact]
+    public async Task Login_envia_a_contingencia_e_le_as_avaliacoes_da_empresa_na_plataforma()
+    {
+        string url = UrlLivre();
+        using var vellaVik = new VellaVik.Servidor.Servidor(url);
+        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
+        var cliente = Cliente();
+        Parametros.Configuracao.CodigoEmpresaAlimentare = (await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = Parametros.Configuracao.CpfCnpjCliente })).Retorno;
+        await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", new PedidoFinalizadoVellaVik { RegistroPedido = 71, Avaliacao = 4, DescricaoAvaliacao = "BOA" });
+        await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare + 1}", new PedidoFinalizadoVellaVik { RegistroPedido = 72 });
+
+        var retorno = await cliente.PostAsync<string>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/AtualizarQuantidadeNFContingencia", new { cnpjEmpresa = Parametros.Configuracao.CpfCnpjCliente, qtd = 2 }, false, 25);
+        Assert.Equal(("2", (string)null), (retorno.Retorno, retorno.Mensagem));
+        var avaliacoes = await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", 30);
+        Assert.Equal("BOA", Assert.Single(avaliacoes.Retorno).DescricaoAvaliacao);
+    }
+
+    // AvaliacoesWindow: a resposta à avaliação selecionada vai à plataforma, que deixa de listá-la como sem resposta
+    [Fact]
+    public async Task Avaliacao_respondida_sai_da_lista_das_sem_resposta()
+    {
+        string url = UrlLivre();
+        using var vellaVik = new VellaVik.Servidor.Servidor(url);
+        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
+        Parametros.Configuracao.CodigoEmpresaAlimentare = 1;
+        var cliente = Cliente();
+        string listar = $"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}";
+        foreach (int pedido in new[] { 81, 82 })
+            await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa=1", new PedidoFinalizadoVellaVik { RegistroPedido = pedido, Avaliacao = 5 });
+
+        var selecionada = (await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>(listar)).Retorno.Single(a => a.RegistroPedido == 81);
+        var retorno = await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ResponderAvaliacao", new ResponderAvaliacaoVellaVik { CodigoPedidoFinalizado = selecionada.CodigoPedidoFinalizado, RespostaAvaliacao = "OBRIGADO!" });
+        Assert.Equal((selecionada.CodigoPedidoFinalizado, (string)null), (retorno.Retorno, retorno.Mensagem));
+
+        Assert.Equal(82, Assert.Single((await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>(listar)).Retorno).RegistroPedido);
     }
 
     [Fact]

@@ -150,7 +150,8 @@ namespace Advanced.Repository
 				new ("isRetiradaEstabelecimento", TipoCampo.Int),
 				new ("RegistroEntregador", TipoCampo.Int),
 				new ("CPFCNPJCliente", TipoCampo.String, tamanhoCampo: "14"),
-				new ("RegistroNotaFiscal", TipoCampo.Int)
+				new ("RegistroNotaFiscal", TipoCampo.Int),
+				new ("StatusOnline", TipoCampo.Int)
 			];
 
             AtualizarTabela(Vendas.PedidosDAO.NomeTabelaDeliverys, listaCampos);

@@ -79,7 +79,7 @@ namespace Advanced.View
 
         private void btnAreaDoClienteLogin_Click(object sender, RoutedEventArgs e)
         {
-            Auxiliar.StartProcess($"https://portal.example/Login?cnpj={Parametros.Configuracao.CpfCnpjCliente}&pass={Parametros.Configuracao.CpfCnpjCliente.Substring(0,4)}"); 
+            Auxiliar.StartProcess($"{Parametros.URL_PORTAL_PEDIDOS}/Login?cnpj={Parametros.Configuracao.CpfCnpjCliente}&pass={Parametros.Configuracao.CpfCnpjCliente.Substring(0,4)}"); 
         }
 
         #region Metodos
@@ -193,7 +193,7 @@ namespace Advanced.View
         {
             if (Parametros.QuantidadeDiasLicenca <= 3)
                 if (Auxiliar.ExibirMensagem("Fatura disponível. Deseja pagar agora?", "Cobrança Disponível", MessageBoxTipo.YesNo, MessageBoxImagem.Interrogacao))
-                    Auxiliar.StartProcess($"https://portal.example/Login?cnpj={Parametros.Configuracao.CpfCnpjCliente}&pass={Parametros.Configuracao.CpfCnpjCliente.Substring(0, 4)}");
+                    Auxiliar.StartProcess($"{Parametros.URL_PORTAL_PEDIDOS}/Login?cnpj={Parametros.Configuracao.CpfCnpjCliente}&pass={Parametros.Configuracao.CpfCnpjCliente.Substring(0, 4)}");
         }
 
         private async Task ExibirMensagemContingenciaAsync()
@@ -218,7 +218,7 @@ namespace Advanced.View
             if (Parametros.IsDebug)
                 return;
 
-            string url = "https://delivery.example/api/VellaVik/v1/Empresa/AtualizarQuantidadeNFContingencia";
+            string url = $"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/AtualizarQuantidadeNFContingencia";
             var retorno = await _httpClientService.PostAsync<string>(url, new { cnpjEmpresa = Parametros.Configuracao.CpfCnpjCliente, qtd = qtdNF }, false, 25);
             if (!String.IsNullOrWhiteSpace(retorno?.Mensagem))
                 Auxiliar.RecuperarErro(new Exception(retorno.Mensagem), false);
@@ -226,7 +226,7 @@ namespace Advanced.View
 
         private async Task ObterAvaliacoesAsync()
         {
-            string url = $"https://delivery.example/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}";
+            string url = $"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}";
             var retorno = await _httpClientService.GetAsync<List<PedidoFinalizadoVellaVik>>(url, 30);
             if (!String.IsNullOrWhiteSpace(retorno.Mensagem))
                 return;

@@ -123,6 +123,13 @@ namespace Advanced.View.Vendas
                 });
                 AcaoVellaVik.Retorno = retorno.Mensagem;
 
+                // O status enviado fica com o delivery local: a próxima carga exibe os botões seguintes e o status.
+                if (string.IsNullOrWhiteSpace(AcaoVellaVik.Retorno) && PedidosDAO.RecuperarCodigoDeliveryZTR(AcaoVellaVik.Delivery.RegistroPedidoZTR) > 0)
+                {
+                    AcaoVellaVik.Delivery.StatusOnline = AcaoVellaVik.Status;
+                    PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, AcaoVellaVik.Delivery, true, true);
+                }
+
                 if (string.IsNullOrWhiteSpace(AcaoVellaVik.Retorno) && AcaoVellaVik.Status == StatusPedido.PedidoOnline_Finalizado)
                 {
                     await PedidosDAO.FinalizarPedidoAsync(FinalizacaoVellaVik, IsEnvioOffline);

@@ -1,4 +1,4 @@
 namespace Advanced.Domain.Entities.VellaVik
 {
-    public enum StatusPedido { Confirmado, Aceito, PedidoOnilne_EmPreparo, PedidoOnline_Pronto, PedidoOnilne_SaiuEntrega, PedidoOnline_Finalizado, Concluido, PedidoOnline_RecusadoEmpresa, Cancelado }
+    public enum StatusPedido { Confirmado, Aceito, PedidoOnline_RecusadoEmpresa, PedidoOnilne_EmPreparo, PedidoOnline_Pronto, PedidoOnilne_SaiuEntrega, PedidoOnline_Finalizado, Concluido, Cancelado }
 }

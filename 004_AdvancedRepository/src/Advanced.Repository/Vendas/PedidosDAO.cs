@@ -108,7 +108,9 @@ namespace Advanced.Repository.Vendas
                 CPFCNPJCliente = dr["CPFCNPJCliente"].ToString(),
                 RegistroNotaFiscal = Auxiliar.IsInt(dr["RegistroNotaFiscal"].ToString()),
                 DataHoraEntrega = Auxiliar.IsDate(dr["DataHoraEntrega"].ToString()),
+                StatusOnline = (Domain.Entities.VellaVik.StatusPedido)Auxiliar.IsInt(dr["StatusOnline"].ToString()),
             };
+            delivery.NomeStatusOnline = delivery.StatusOnline.ToString().Split('_').Last();
 
             if (delivery.TaxaEntrega == 0 && delivery.isRetiradaEstabelecimento is false)
                 if (delivery.IsVellaVik is false)
@@ -381,6 +383,7 @@ namespace Advanced.Repository.Vendas
                 registrosValores.Add("RegistroEntregador", model.Entregador.CodigoEntidade);
                 registrosValores.Add("CPFCNPJCliente", model.CPFCNPJCliente);
                 registrosValores.Add("RegistroNotaFiscal", model.RegistroNotaFiscal);
+                registrosValores.Add("StatusOnline", (int)model.StatusOnline);
                 if (model.DataHoraEntrega is not null)
                     if (model.DataHoraEntrega != DateTime.MinValue)
                         registrosValores.Add("DataHoraEntrega", model.DataHoraEntrega);
