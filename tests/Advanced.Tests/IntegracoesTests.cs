@@ -192,7 +192,7 @@ public class IntegracoesTests : IDisposable
     }
 
     // O que cada chamador lê da plataforma: a SincronizacaoVellaVik o código da empresa, um por CNPJ; o Frente de Caixa a abertura
-    // do estabelecimento (int), os itens só do pedido pedido e o código do pedido ao enviar o status
+    // do estabelecimento (int), só os itens do pedido e o código do pedido ao enviar o status
     [Fact]
     public async Task Plataforma_VellaVik_responde_a_cada_chamador_o_que_ele_le()
     {
