@@ -41,6 +41,7 @@ namespace Advanced
             base.OnStartup(e);
 
             Auxiliar.CarregarConfiguracoesRegistro();
+            Parametros.Configuracao.VersaoSistema = typeof(App).Assembly.GetName().Version?.ToString() ?? string.Empty;
 
             if (Conexao.GetInstance() is null)
                 GetWindow<AutenticacaoLicencaWindow>().Show();

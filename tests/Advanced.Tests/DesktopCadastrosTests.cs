@@ -296,4 +296,34 @@ public class DesktopCadastrosTests
         Assert.True(CredenciadorasDAO.Liberar(credenciadora));
         Assert.Contains(CredenciadorasDAO.Listar(), c => c.CodigoCredenciadora == credenciadora.CodigoCredenciadora && !c.isExcluido);
     }
+
+    [Fact]
+    public void Balanca_gravada_com_os_itens_da_BalancaWindow_volta_com_modelo_paridade_bits_e_baud()
+    {
+        // BalancaWindow.xaml: os itens de cada combo, na ordem em que GravarRegistro e ExibirRegistro os leem
+        string raiz = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(raiz, "001_Advanced")))
+            raiz = Path.GetDirectoryName(raiz)!;
+        var xaml = System.Xml.Linq.XDocument.Load(Path.Combine(raiz, "001_Advanced/src/_Windows/View/BalancaWindow.xaml"));
+        List<string> Itens(string combo) => xaml.Descendants().Single(e => (string)e.Attribute(System.Xml.Linq.XName.Get("Name", "http://schemas.microsoft.com/winfx/2006/xaml")) == combo)
+            .Elements().Select(e => (string)e.Attribute("Content")).ToList();
+        var (modelo, paridade, bits, baud) = (Itens("cboModelo"), Itens("cboParidade"), Itens("cboBits"), Itens("cboBaudRate"));
+
+        // GravarRegistro com Elgin SA110, Par, 8 bits, 9600
+        var balanca = new Balanca
+        {
+            NomeBalanca = Unico("ELGIN"),
+            PortaBalanca = "COM3",
+            ModeloBalanca = (Balanca.Modelo)modelo.IndexOf("Elgin SA110") + 1,
+            ParidadeBalanca = (Balanca.Paridade)paridade.IndexOf("Par"),
+            BitsBalanca = (Balanca.Bits)bits.IndexOf("8") + 1,
+            BaudRateBalanca = Auxiliar.IsInt(baud.Single(b => b == "9600"))
+        };
+        Assert.True(BalancasDAO.Gravar(balanca));
+
+        // ConfiguracoesWindow.ListarBalancas e ExibirRegistro
+        var gravada = BalancasDAO.Listar().Single(b => b.NomeBalanca == balanca.NomeBalanca);
+        Assert.Equal((Balanca.Modelo.ElginSA110, Balanca.Paridade.Par, Balanca.Bits.OitoBits, 9600), (gravada.ModeloBalanca, gravada.ParidadeBalanca, gravada.BitsBalanca, gravada.BaudRateBalanca));
+        Assert.Equal(("Elgin SA110", "Par", "8"), (modelo[(int)gravada.ModeloBalanca - 1], paridade[(int)gravada.ParidadeBalanca], bits[(int)gravada.BitsBalanca - 1]));
+    }
 }

@@ -141,11 +141,14 @@ public class IntegracoesTests : IDisposable
         Parametros.URL_PORTAL_PEDIDOS = url.TrimEnd('/');
         Parametros.QuantidadeDiasLicenca = 0;
         Parametros.Configuracao.CpfCnpjCliente = "11222333000181";
+        string expiracao = Parametros.Configuracao.DataExpiracaoLicenca;
 
         int dias = await new AuthenticationService(Cliente()).VerificarLicenca(false);
 
+        // LoginWindow and LicencaEmergenciaWindow (online): refused, no expiry granted, no DialogResult, the login returns
         Assert.Equal(0, dias);
         Assert.Equal(0, Parametros.QuantidadeDiasLicenca);
+        Assert.Equal(expiracao, Parametros.Configuracao.DataExpiracaoLicenca);
         var pedido = JObject.Parse(Assert.Single(gerenciador.Recebidos["/v1/geral/ChecarLicenca"]));
         Assert.Equal("11222333000181", (string)pedido["CNPJ"]);
         Assert.NotEmpty(pedido["ListaTabelas"]);

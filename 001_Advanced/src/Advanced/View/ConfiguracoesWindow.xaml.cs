@@ -218,6 +218,7 @@ namespace Advanced.View
             dgLogsErros.ItemsSource = CarregarLogs();
 
             List<LogSQL> tabelas = LogSQLDAO.ListarTabelas();
+            cboTabelaLogsAlteracoes.Items.Clear();
             cboTabelaLogsAlteracoes.Items.Add("Todas");
             foreach (LogSQL tabela in tabelas)
             {
@@ -227,7 +228,7 @@ namespace Advanced.View
 
             cboUsuarioLogsAlteracoes.ItemsSource = LogSQLDAO.ListarUsuarios();
 
-            dtpDataInicialLogsAlteracoes.SelectedDate = dtpDataInicialLogsAlteracoes.SelectedDate = DateTime.Now;
+            dtpDataInicialLogsAlteracoes.SelectedDate = dtpDataFinalLogsAlteracoes.SelectedDate = DateTime.Now;
         }
 
         private IEnumerable<CustomLog> CarregarLogsServidor()

@@ -55,7 +55,7 @@ public partial class LicencaEmergenciaWindow : Window
         else
         {
             Auxiliar.ExibirMensagem($"A licença foi autenticada com sucesso. Dias licenciados: {Parametros.QuantidadeDiasLicenca}", this.Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao);
-            this.Close();
+            this.DialogResult = true;
         }
     }
 
@@ -109,7 +109,7 @@ public partial class LicencaEmergenciaWindow : Window
             Parametros.Configuracao.DataExpiracaoLicenca = DateTime.Now.AddDays(qtdDiasLicenca).ToShortDateString();
             Parametros.QuantidadeDiasLicenca = qtdDiasLicenca;
 
-            this.Close();
+            this.DialogResult = true;
         }
         catch (Exception exception)
         {

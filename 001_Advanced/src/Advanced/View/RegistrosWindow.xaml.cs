@@ -50,7 +50,7 @@ namespace Advanced.View
                 Title = Permissao.NomeMenu;
             colCodigo.Binding = new Binding(Registro.Codigo);
             colNome.Binding = new Binding(Registro.Nome);
-            btnNovo.IsEnabled = Permissao.isAlterar;
+            btnNovo.IsEnabled = Permissao.isNovoRegistro;
         }
 
         private void MetroWindow_Loaded(object sender, RoutedEventArgs e)

@@ -584,7 +584,7 @@ namespace Advanced.Repository
         public static List<DashModel> ListarVendasPorAno(int tipo, string ano)
         {
             var dashs = new List<DashModel>();
-            string sql = "SELECT " +
+            string sql = "SELECT Tipo, Mes, count(CodigoSaida) Qtd, sum(Valor) Valor FROM (SELECT " +
                 "CASE " +
                 "WHEN TipoSaida = 1 THEN 'Comandas'" +
                 "WHEN TipoSaida = 2 THEN 'Deliverys'" +
@@ -592,7 +592,7 @@ namespace Advanced.Repository
                 "WHEN TipoSaida = 4 THEN 'PDV'" +
                 "ELSE 'Outros'" +
                 "END Tipo, " + Connection.DataHoraParaMesSQL("DataHoraSaida") + " Mes,\r\n" +
-                "count(DISTINCT CodigoSaida) Qtd,\r\n" +
+                "CodigoSaida,\r\n" +
                 "sum(SaidasItens.Quantidade * SaidasItens.Preco + SaidasItens.Acrescimo - SaidasItens.Desconto) + Saidas.ValorTaxaGarcom + Saidas.TaxaEntrega Valor\r\n" +
                 "\tFROM Saidas" +
                 "\nINNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null";
@@ -600,7 +600,7 @@ namespace Advanced.Repository
             {
                 sql += " AND " + Connection.DataHoraParaAnoSQL("DataHoraSaida") + " = " + Connection.At(ano);
             }
-            sql += " GROUP BY TipoSaida, " + Connection.DataHoraParaMesSQL("DataHoraSaida") + ", Saidas.ValorTaxaGarcom, Saidas.TaxaEntrega ";
+            sql += " GROUP BY CodigoSaida, Saidas.ValorTaxaGarcom, Saidas.TaxaEntrega) Vendas GROUP BY Tipo, Mes";
             try
             {
                 DataTable dt = (DataTable)Connection.ExecutarComando(sql, Connection.TipoComando.ExecuteDataTable);
@@ -621,7 +621,7 @@ namespace Advanced.Repository
         public static List<DashModel> ListarVendasPorMes(int tipo, int mes, string ano)
         {
             var dashs = new List<DashModel>();
-            string sql = $"SELECT " +
+            string sql = $"SELECT Tipo, Dia, count(CodigoSaida) Qtd, sum(Valor) Valor FROM (SELECT " +
                 "CASE " +
                 "WHEN TipoSaida = 1 THEN 'Comandas'" +
                 "WHEN TipoSaida = 2 THEN 'Deliverys'" +
@@ -629,13 +629,13 @@ namespace Advanced.Repository
                 "WHEN TipoSaida = 4 THEN 'PDV'" +
                 "ELSE 'Outros'" +
                 $"END Tipo, {Connection.DataHoraParaDiaSQL("DataHoraSaida")} Dia,\r\n" +
-                "count(DISTINCT CodigoSaida) Qtd,\r\n" +
+                "CodigoSaida,\r\n" +
                 "sum(SaidasItens.Quantidade * SaidasItens.Preco + SaidasItens.Acrescimo - SaidasItens.Desconto) + Saidas.ValorTaxaGarcom + Saidas.TaxaEntrega Valor\r\n" +
                 "\tFROM Saidas" +
                 "\nINNER JOIN SaidasItens ON RegistroSaida = CodigoSaida" +
                 $"\nWHERE Saidas.DataHoraExclusao is null AND {Connection.DataHoraParaAnoSQL("DataHoraSaida")} = {Connection.At(ano)} " +
                 $"AND {Connection.DataHoraParaMesSQL("DataHoraSaida")} = {mes}" +
-                $"\nGROUP BY Tipo, {Connection.DataHoraParaDiaSQL("DataHoraSaida")}, Saidas.ValorTaxaGarcom, Saidas.TaxaEntrega";
+                "\nGROUP BY CodigoSaida, Saidas.ValorTaxaGarcom, Saidas.TaxaEntrega) Vendas GROUP BY Tipo, Dia";
             try
             {
                 DataTable dt = (DataTable)Connection.ExecutarComando(sql, Connection.TipoComando.ExecuteDataTable);

@@ -193,7 +193,7 @@ public partial class ConfiguracoesWindow : MetroWindow
     internal CheckBox chkIniciarSistemaWindows;
     internal CheckBox chkAbrirFrenteCaixaModoJanela;
 
-    internal Canvas spCheckboxes;
+    internal StackPanel spCheckboxes;
 
     internal DatePicker dtpPeriodoInicial;
     internal DatePicker dtpPeriodoFinal;
@@ -222,8 +222,8 @@ public partial class ConfiguracoesWindow : MetroWindow
         tabControl = new TabControl();
 
         // Balanças
-        tiBalancas = new TabItem();
-        btnNovaBalanca = new Button();
+        tiBalancas = new TabItem { Header = "Balanças", Tag = 1 };
+        btnNovaBalanca = new Button { Content = "Nova Balança" };
         btnNovaBalanca.Click += btnNovaBalanca_Click;
         dgBalancas = new DataGrid();
         dgBalancas.MouseDoubleClick += dgBalancas_MouseDoubleClick;
@@ -231,30 +231,30 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboBalanca.SelectionChanged += cboBalanca_SelectionChanged;
         cboBalanca.LostFocus += cboBalanca_LostFocus;
         txtRegistroBalanca = new TextBox();
-        chkExibirMensagemTemporariaComanda = new CheckBox();
+        chkExibirMensagemTemporariaComanda = new CheckBox { Content = "Exibir mensagem temporária nas comandas" };
         cboMercadoriaSelfService = new ComboBox();
         cboMercadoriaSelfService.SelectionChanged += cboMercadoriaSelfService_SelectionChanged;
         cboMercadoriaSelfService.LostFocus += cboMercadoriaSelfService_LostFocus;
         txtRegistroMercadoriaSelfService = new TextBox();
-        chkSolicitarComandaBalanca = new CheckBox();
+        chkSolicitarComandaBalanca = new CheckBox { Content = "Solicitar comanda na balança" };
         tiBalancas.Content = Painel(btnNovaBalanca, dgBalancas, cboBalanca, txtRegistroBalanca,
             chkExibirMensagemTemporariaComanda, cboMercadoriaSelfService, txtRegistroMercadoriaSelfService,
             chkSolicitarComandaBalanca);
         tabControl.Items.Add(tiBalancas);
 
         // Banco de dados
-        tiBancoDados = new TabItem();
-        btnAtualizarBancoDados = new Button();
+        tiBancoDados = new TabItem { Header = "Banco de Dados", Tag = 2 };
+        btnAtualizarBancoDados = new Button { Content = "Atualizar Banco de Dados" };
         btnAtualizarBancoDados.Click += btnAtualizarBancoDados_Click;
-        btnEditorBancoDados = new Button();
+        btnEditorBancoDados = new Button { Content = "Editor SQL" };
         btnEditorBancoDados.Click += btnEditorBancoDados_Click;
         txtDiretorioBackupBancoDados = new TextBox();
-        btnSelecionarDiretorioBackupBancoDados = new Button();
+        btnSelecionarDiretorioBackupBancoDados = new Button { Content = "Selecionar Diretório" };
         btnSelecionarDiretorioBackupBancoDados.Click += btnSelecionarDiretorioBackupBancoDados_Click;
-        chkRealizarBackupDiario = new CheckBox();
-        btnImportarBackupBancoDados = new Button();
+        chkRealizarBackupDiario = new CheckBox { Content = "Realizar backup diário" };
+        btnImportarBackupBancoDados = new Button { Content = "Importar Backup" };
         btnImportarBackupBancoDados.Click += btnImportarBackupBancoDados_Click;
-        btnExportarBackupBancoDados = new Button();
+        btnExportarBackupBancoDados = new Button { Content = "Exportar Backup" };
         btnExportarBackupBancoDados.Click += btnExportarBackupBancoDados_Click;
         tiBancoDados.Content = Painel(btnAtualizarBancoDados, btnEditorBancoDados, txtDiretorioBackupBancoDados,
             btnSelecionarDiretorioBackupBancoDados, chkRealizarBackupDiario, btnImportarBackupBancoDados,
@@ -262,8 +262,8 @@ public partial class ConfiguracoesWindow : MetroWindow
         tabControl.Items.Add(tiBancoDados);
 
         // Impressoras
-        tiImpressoras = new TabItem();
-        btnNovaImpressora = new Button();
+        tiImpressoras = new TabItem { Header = "Impressoras", Tag = 3 };
+        btnNovaImpressora = new Button { Content = "Nova Impressora" };
         btnNovaImpressora.Click += btnNovaImpressora_Click;
         dgImpressoras = new DataGrid();
         dgImpressoras.MouseDoubleClick += dgImpressoras_MouseDoubleClick;
@@ -279,35 +279,35 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboImpressoraDeliverys.SelectionChanged += cboImpressoraDeliverys_SelectionChanged;
         cboImpressoraDeliverys.LostFocus += cboImpressoraDeliverys_LostFocus;
         txtRegistroImpressoraDeliverys = new TextBox();
-        spCheckboxes = new Canvas { Visibility = Visibility.Collapsed };
-        chkExibirOpcaoConferenciaFinalizacao = new CheckBox();
-        chkImprimirDescricaoAcrescimoConferencia = new CheckBox();
-        chkNaoImprimirValorTotalAcrescimoConferencia = new CheckBox();
-        chkNaoImprimirNenhumaViaEstabelecimento = new CheckBox();
-        chkExibirPerguntaImpressaoDANFCe = new CheckBox();
-        chkBloquearComandaImpressaoConferencia = new CheckBox();
-        chkImprimirDanfceMinimo = new CheckBox();
-        chkImprimirConferenciaDeliveryAutomaticamente = new CheckBox();
-        chkMarcarTaxaOpcioal = new CheckBox();
-        chkAgruparImpressao = new CheckBox();
+        spCheckboxes = new StackPanel();
+        chkExibirOpcaoConferenciaFinalizacao = new CheckBox { Content = "Exibir opção de conferência na finalização" };
+        chkImprimirDescricaoAcrescimoConferencia = new CheckBox { Content = "Imprimir descrição do acréscimo na conferência" };
+        chkNaoImprimirValorTotalAcrescimoConferencia = new CheckBox { Content = "Não imprimir valor total do acréscimo na conferência" };
+        chkNaoImprimirNenhumaViaEstabelecimento = new CheckBox { Content = "Não imprimir nenhuma via do estabelecimento" };
+        chkExibirPerguntaImpressaoDANFCe = new CheckBox { Content = "Exibir pergunta de impressão do DANFC-e" };
+        chkBloquearComandaImpressaoConferencia = new CheckBox { Content = "Bloquear comanda na impressão da conferência" };
+        chkImprimirDanfceMinimo = new CheckBox { Content = "Imprimir DANFC-e mínimo" };
+        chkImprimirConferenciaDeliveryAutomaticamente = new CheckBox { Content = "Imprimir conferência do delivery automaticamente" };
+        chkMarcarTaxaOpcioal = new CheckBox { Content = "Marcar taxa opcional" };
+        chkAgruparImpressao = new CheckBox { Content = "Agrupar impressão" };
         txtRodapeImpressaoConferencia = new TextBox { AcceptsReturn = true };
-        dgFavoritos = new DataGrid();
+        dgFavoritos = new DataGrid { CanUserAddRows = false };
         dgFavoritos.MouseUp += dgFavoritos_MouseUp;
         tiImpressoras.Content = Painel(btnNovaImpressora, dgImpressoras, cboImpressoraConferencia,
             txtRegistroImpressoraConferencia, cboImpressoraComandas, txtRegistroImpressoraComandas,
             cboImpressoraDeliverys, txtRegistroImpressoraDeliverys, spCheckboxes,
             chkExibirOpcaoConferenciaFinalizacao, chkImprimirDescricaoAcrescimoConferencia,
-            chkNaoImprimirValorTotalAcrescimoConferencia, chkNaoImprimirNenhumaViaEstabelecimento,
-            chkExibirPerguntaImpressaoDANFCe, chkBloquearComandaImpressaoConferencia, chkImprimirDanfceMinimo,
+            chkNaoImprimirValorTotalAcrescimoConferencia,
+            chkBloquearComandaImpressaoConferencia, chkImprimirDanfceMinimo,
             chkImprimirConferenciaDeliveryAutomaticamente, chkMarcarTaxaOpcioal, chkAgruparImpressao,
             txtRodapeImpressaoConferencia, dgFavoritos);
         tabControl.Items.Add(tiImpressoras);
 
         // Fiscal
-        tiFiscal = new TabItem();
-        chkIsUtilizarNFCe = new CheckBox();
-        chkModoOffile = new CheckBox();
-        cboAmbiente = new ComboBox();
+        tiFiscal = new TabItem { Header = "Fiscal", Tag = 4 };
+        chkIsUtilizarNFCe = new CheckBox { Content = "Utilizar NFC-e" };
+        chkModoOffile = new CheckBox { Content = "Modo offline" };
+        cboAmbiente = new ComboBox { ItemsSource = new[] { "Produção", "Homologação" } };
         txtCSCToken = new TextBox();
         txtIDToken = new TextBox();
         cboOperacaoPadraoVenda = new ComboBox();
@@ -320,39 +320,39 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtRegistroOperacaoPadraoCompra = new TextBox();
         txtUltimoNumeroNotaFiscal = new TextBox();
         txtNumeroCertificado = new TextBox();
-        btnSelecionarCertificado = new Button();
+        btnSelecionarCertificado = new Button { Content = "Selecionar Certificado" };
         btnSelecionarCertificado.Click += btnSelecionarCertificado_Click;
         txtNomeCertificado = new TextBox();
         txtValidadeCertificado = new TextBox();
         txtDiretorioEsquemasValidacao = new TextBox();
-        btnSelecionarDiretorioEsquemasValidacao = new Button();
+        btnSelecionarDiretorioEsquemasValidacao = new Button { Content = "Selecionar Diretório" };
         btnSelecionarDiretorioEsquemasValidacao.Click += btnSelecionarDiretorioEsquemasValidacao_Click;
-        cboCRT = new ComboBox();
+        cboCRT = new ComboBox { ItemsSource = new[] { "1 - Simples Nacional", "2 - Simples Nacional - excesso de sublimite de receita bruta", "3 - Regime Normal" } };
         txtInscricaoEstadual = new TextBox();
         txtInscricaoMunicipal = new TextBox();
         txtCNAE = new TextBox();
         txtTextoPadraoInutilizar = new TextBox();
         txtTextoPadraoCancelar = new TextBox();
         txtInformacaoComplementarPadraoNotaFiscalModel55 = new TextBox { AcceptsReturn = true };
-        dgDocumentos = new DataGrid();
+        dgDocumentos = new DataGrid { CanUserAddRows = false };
         dgDocumentos.MouseUp += dgDocumentos_MouseUp;
         txtEmailContador = new TextBox();
         txtEmailCopiaEnvioDocumentos = new TextBox();
         dtpPeriodoInicial = new DatePicker();
         dtpPeriodoFinal = new DatePicker();
-        chkExportarNFCe = new CheckBox();
-        btnVisualizarDocumentos = new Button();
+        chkExportarNFCe = new CheckBox { Content = "Exportar NFC-e" };
+        btnVisualizarDocumentos = new Button { Content = "Visualizar Documentos" };
         btnVisualizarDocumentos.Click += btnVisualizarDocumentos_Click;
-        btnEnviarDocumentos = new Button();
+        btnEnviarDocumentos = new Button { Content = "Enviar Documentos" };
         btnEnviarDocumentos.Click += btnEnviarDocumentos_Click;
-        chkExportarXMLModelo55 = new CheckBox();
-        chkExportarNotasCanceladas = new CheckBox();
-        chkUsaEnvioAutomaticoContador = new CheckBox();
-        btnNovaCredenciadora = new Button();
+        chkExportarXMLModelo55 = new CheckBox { Content = "Exportar XML modelo 55" };
+        chkExportarNotasCanceladas = new CheckBox { Content = "Exportar notas canceladas" };
+        chkUsaEnvioAutomaticoContador = new CheckBox { Content = "Envio automático ao contador" };
+        btnNovaCredenciadora = new Button { Content = "Nova Credenciadora" };
         btnNovaCredenciadora.Click += btnNovaCredenciadora_Click;
         dgCredenciadoras = new DataGrid();
         dgCredenciadoras.MouseDoubleClick += dgCredenciadoras_MouseDoubleClick;
-        chkNt2015_2 = new CheckBox();
+        chkNt2015_2 = new CheckBox { Content = "NT 2015/002" };
         tiFiscal.Content = Painel(chkIsUtilizarNFCe, chkModoOffile, cboAmbiente, txtCSCToken, txtIDToken,
             cboOperacaoPadraoVenda, txtRegistroOperacaoPadraoVenda, cboOperacaoPadraoCompra,
             txtRegistroOperacaoPadraoCompra, txtUltimoNumeroNotaFiscal, txtNumeroCertificado,
@@ -366,11 +366,11 @@ public partial class ConfiguracoesWindow : MetroWindow
         tabControl.Items.Add(tiFiscal);
 
         // Frente de caixa
-        tiFrenteCaixa = new TabItem();
+        tiFrenteCaixa = new TabItem { Header = "Frente de Caixa", Tag = 5 };
         tabControlFrenteCaixa = new MetroAnimatedSingleRowTabControl();
-        btnNovaComanda = new Button();
+        btnNovaComanda = new Button { Content = "Nova Comanda" };
         btnNovaComanda.Click += btnNovaComanda_Click;
-        dgComandas = new DataGrid();
+        dgComandas = new DataGrid { CanUserAddRows = false };
         dgComandas.MouseDoubleClick += dgComandas_MouseDoubleClick;
         txtComandaInicial = new TextBox();
         txtComandaFinal = new TextBox();
@@ -379,21 +379,22 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtTaxaGarcom = new TextBox();
         txtTaxaGarcom.LostFocus += txtTaxaGarcom_LostFocus;
         txtTempoSoneca = new TextBox();
-        chkCopiarInfoItem = new CheckBox();
-        chkExibirOpcaoComandas = new CheckBox();
-        chkProcurarComandaLivre = new CheckBox();
-        chkSolicitarNomeClienteComanda = new CheckBox();
-        chkUtilizarNomeMesa = new CheckBox();
-        chkExibirInicialClienteBalcao = new CheckBox();
-        chkExibirSubTotalPedido = new CheckBox();
-        chkUtilizarDelivery = new CheckBox();
-        chkUtilizarAbatimentoDelivery = new CheckBox();
+        chkCopiarInfoItem = new CheckBox { Content = "Copiar informações do item" };
+        chkExibirOpcaoComandas = new CheckBox { Content = "Exibir opção de comandas" };
+        chkProcurarComandaLivre = new CheckBox { Content = "Procurar comanda livre" };
+        chkSolicitarNomeClienteComanda = new CheckBox { Content = "Solicitar nome do cliente na comanda" };
+        chkUtilizarNomeMesa = new CheckBox { Content = "Utilizar nome da mesa" };
+        chkExibirInicialClienteBalcao = new CheckBox { Content = "Exibir inicial do cliente no balcão" };
+        chkExibirSubTotalPedido = new CheckBox { Content = "Exibir subtotal do pedido" };
+        chkUtilizarDelivery = new CheckBox { Content = "Utilizar delivery" };
+        chkUtilizarAbatimentoDelivery = new CheckBox { Content = "Utilizar abatimento no delivery" };
         txtTaxaEntregaDelivery = new TextBox();
         txtTaxaEntregaDelivery.LostFocus += txtTaxaEntregaDelivery_LostFocus;
-        chkUtilizarPDV = new CheckBox();
-        chkUtilizarTickets = new CheckBox();
+        chkUtilizarPDV = new CheckBox { Content = "Utilizar PDV" };
+        chkUtilizarTickets = new CheckBox { Content = "Utilizar tickets" };
         tabControlFrenteCaixa.Items.Add(new TabItem
         {
+            Header = "Comandas",
             Content = Painel(btnNovaComanda, dgComandas, txtComandaInicial, txtComandaFinal, txtCouvertArtistico,
                 txtTaxaGarcom, txtTempoSoneca, chkCopiarInfoItem, chkExibirOpcaoComandas, chkProcurarComandaLivre,
                 chkSolicitarNomeClienteComanda, chkUtilizarNomeMesa, chkExibirInicialClienteBalcao,
@@ -401,36 +402,38 @@ public partial class ConfiguracoesWindow : MetroWindow
         });
         tabControlFrenteCaixa.Items.Add(new TabItem
         {
+            Header = "Delivery",
             Content = Painel(chkUtilizarDelivery, chkUtilizarAbatimentoDelivery, txtTaxaEntregaDelivery)
         });
         tabControlFrenteCaixa.Items.Add(new TabItem
         {
+            Header = "PDV e Tickets",
             Content = Painel(chkUtilizarPDV, chkUtilizarTickets)
         });
         tiFrenteCaixa.Content = tabControlFrenteCaixa;
         tabControl.Items.Add(tiFrenteCaixa);
 
         // VellaVik
-        tiVellaVik = new TabItem();
-        chkUtilizarVellaVik = new CheckBox();
+        tiVellaVik = new TabItem { Header = "VellaVik" };
+        chkUtilizarVellaVik = new CheckBox { Content = "Utilizar VellaVik" };
         txtValorMinimoCompraVellaVik = new TextBox();
-        chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik = new CheckBox();
+        chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik = new CheckBox { Content = "Utilizar opção de retirada no estabelecimento" };
         txtPrevisaoEntregaInicialVellaVik = new TextBox();
         txtPrevisaoEntregaFinalVellaVik = new TextBox();
         txtNovidadesVellaVik = new TextBox { AcceptsReturn = true };
-        btnAdicionarCapa = new Button();
+        btnAdicionarCapa = new Button { Content = "Adicionar Capa" };
         btnAdicionarCapa.Click += btnAdicionarCapa_Click;
-        btnRemoverCapa = new Button();
+        btnRemoverCapa = new Button { Content = "Remover Capa" };
         btnRemoverCapa.Click += btnRemoverCapa_Click;
         imgCapa = new Image();
         tiVellaVik.Content = Painel(chkUtilizarVellaVik, txtValorMinimoCompraVellaVik,
             chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik, txtPrevisaoEntregaInicialVellaVik,
             txtPrevisaoEntregaFinalVellaVik, txtNovidadesVellaVik, btnAdicionarCapa, btnRemoverCapa, imgCapa);
-        tabControl.Items.Add(tiVellaVik);
+        tabControlFrenteCaixa.Items.Add(tiVellaVik);
 
         // QR Code
-        tGerarQRCode = new TabItem();
-        chkSocial = new CheckBox();
+        tGerarQRCode = new TabItem { Header = "QR Code" };
+        chkSocial = new CheckBox { Content = "Redes sociais" };
         chkSocial.Unchecked += chkSocial_Unchecked;
         chkSocial.Checked += chkSocial_Checked;
         iconIg = new Image();
@@ -441,17 +444,17 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtFacebook = new TextBox();
         txtFacebook.TextChanged += txtFacebook_TextChanged;
         txtQrCodeDir = new TextBox();
-        btnDiretorioQRcode = new Button();
+        btnDiretorioQRcode = new Button { Content = "Selecionar Diretório" };
         btnDiretorioQRcode.Click += btnDiretorioQRcode_Click;
         numComandas = new NumericUpDown();
-        btnGerarQrCode = new Button();
+        btnGerarQrCode = new Button { Content = "Gerar QR Code" };
         btnGerarQrCode.Click += btnGerarQrCode_Click;
         tGerarQRCode.Content = Painel(chkSocial, iconIg, lbIg, txtInstagram, iconFb, lbFb, txtFacebook,
             txtQrCodeDir, btnDiretorioQRcode, numComandas, btnGerarQrCode);
-        tabControl.Items.Add(tGerarQRCode);
+        tabControlFrenteCaixa.Items.Add(tGerarQRCode);
 
         // Geral
-        tiGeral = new TabItem();
+        tiGeral = new TabItem { Header = "Geral", Tag = 6 };
         cboTabelaPrecoPadrao = new ComboBox();
         cboTabelaPrecoPadrao.SelectionChanged += cboTabelaPrecoPadrao_SelectionChanged;
         cboTabelaPrecoPadrao.LostFocus += cboTabelaPrecoPadrao_LostFocus;
@@ -476,17 +479,17 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtTelefone = new TextBox();
         txtNomeLicenciado = new TextBox();
         imgLogomarca = new Image();
-        btnSelecionarLogomarca = new Button();
+        btnSelecionarLogomarca = new Button { Content = "Selecionar Logomarca" };
         btnSelecionarLogomarca.Click += btnSelecionarLogomarca_Click;
-        btnRemoverLogomarca = new Button();
+        btnRemoverLogomarca = new Button { Content = "Remover Logomarca" };
         btnRemoverLogomarca.Click += btnRemoverLogomarca_Click;
-        chkUtilizarCodigoPesquisa = new CheckBox();
-        chkUtilizarBalcao = new CheckBox();
-        chkExibirHistoricoCaixaFrenteCaixa = new CheckBox();
-        chkExibirColunaComplementosObservacoesItensFrenteCaixa = new CheckBox();
-        chkDesconsiderarPrecoCusto = new CheckBox();
-        chkConsiderarGrupoCategoria = new CheckBox();
-        chkUtilizarCrendenciadora = new CheckBox();
+        chkUtilizarCodigoPesquisa = new CheckBox { Content = "Utilizar código de pesquisa" };
+        chkUtilizarBalcao = new CheckBox { Content = "Utilizar balcão" };
+        chkExibirHistoricoCaixaFrenteCaixa = new CheckBox { Content = "Exibir histórico do caixa no frente de caixa" };
+        chkExibirColunaComplementosObservacoesItensFrenteCaixa = new CheckBox { Content = "Exibir coluna de complementos e observações dos itens no frente de caixa" };
+        chkDesconsiderarPrecoCusto = new CheckBox { Content = "Desconsiderar preço de custo" };
+        chkConsiderarGrupoCategoria = new CheckBox { Content = "Considerar grupo da categoria" };
+        chkUtilizarCrendenciadora = new CheckBox { Content = "Utilizar credenciadora" };
         cboMercadoriaTaxaEntrega = new ComboBox();
         cboMercadoriaTaxaEntrega.SelectionChanged += cboMercadoriaTaxaEntrega_SelectionChanged;
         cboMercadoriaTaxaEntrega.LostFocus += cboMercadoriaTaxaEntrega_LostFocus;
@@ -500,10 +503,17 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboMercadoriaCouvertArtistico.LostFocus += cboMercadoriaCouvertArtistico_LostFocus;
         txtRegistroMercadoriaCouvertArtistico = new TextBox();
         tabControlHorariosFuncionamento = new MetroAnimatedSingleRowTabControl();
-        dgHorariosFuncionamento = new DataGrid();
-        dgHorariosFuncionamentoVellaVik = new DataGrid();
-        tabControlHorariosFuncionamento.Items.Add(new TabItem { Content = dgHorariosFuncionamento });
-        tabControlHorariosFuncionamento.Items.Add(new TabItem { Content = dgHorariosFuncionamentoVellaVik });
+        dgHorariosFuncionamento = new DataGrid { CanUserAddRows = false };
+        dgHorariosFuncionamentoVellaVik = new DataGrid { CanUserAddRows = false };
+        EventHandler<DataGridPreparingCellForEditEventArgs> celulaHora = (s, e) =>
+        {
+            if (e.Column.SortMemberPath.StartsWith("Hora") && e.EditingElement is TextBox txtHora)
+                txtHora.LostFocus += Hora_LostFocus;
+        };
+        dgHorariosFuncionamento.PreparingCellForEdit += celulaHora;
+        dgHorariosFuncionamentoVellaVik.PreparingCellForEdit += celulaHora;
+        tabControlHorariosFuncionamento.Items.Add(new TabItem { Header = "Horários de Funcionamento", Content = dgHorariosFuncionamento });
+        tabControlHorariosFuncionamento.Items.Add(new TabItem { Header = "Horários de Funcionamento VellaVik", Content = dgHorariosFuncionamentoVellaVik });
         tiGeral.Content = Painel(cboTabelaPrecoPadrao, txtRegistroTabelaPrecoPadrao, txtTempoExclusaoItemMobile,
             txtMarkupPadrao, cboUf, cboCidadePadrao, txtRegistroCidadePadrao, txtCPFCNPJ, txtNomeCliente,
             txtRazaoSocial, txtEndereco, txtNumero, txtBairro, txtCEP, txtComplemento, txtTelefone,
@@ -517,7 +527,7 @@ public partial class ConfiguracoesWindow : MetroWindow
 
         // Logs
         tabControlLogs = new MetroAnimatedSingleRowTabControl();
-        tiAlteracoesLogs = new TabItem();
+        tiAlteracoesLogs = new TabItem { Header = "Alterações" };
         dtpDataInicialLogsAlteracoes = new DatePicker();
         dtpDataFinalLogsAlteracoes = new DatePicker();
         cboTabelaLogsAlteracoes = new ComboBox();
@@ -525,7 +535,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboUsuarioLogsAlteracoes.SelectionChanged += cboUsuarioLogsAlteracoes_SelectionChanged;
         cboUsuarioLogsAlteracoes.LostFocus += cboUsuarioLogsAlteracoes_LostFocus;
         txtRegistroUsuarioLogsAlteracoes = new TextBox();
-        btnPesquisarLogsAlteracoes = new Button();
+        btnPesquisarLogsAlteracoes = new Button { Content = "Pesquisar" };
         btnPesquisarLogsAlteracoes.Click += btnPesquisarLogsAlteracoes_Click;
         dgLogsAlteracoes = new DataGrid();
         dgLogsAlteracoes.MouseDoubleClick += dgLogsAlteracoes_MouseDoubleClick;
@@ -533,30 +543,30 @@ public partial class ConfiguracoesWindow : MetroWindow
             cboTabelaLogsAlteracoes, cboUsuarioLogsAlteracoes, txtRegistroUsuarioLogsAlteracoes,
             btnPesquisarLogsAlteracoes, dgLogsAlteracoes);
         tabControlLogs.Items.Add(tiAlteracoesLogs);
-        btnExcluirLogErros = new Button();
+        btnExcluirLogErros = new Button { Content = "Excluir Logs de Erros" };
         btnExcluirLogErros.Click += btnExcluirLogErros_Click;
         dgLogsErros = new DataGrid();
         dgLogsErros.MouseDoubleClick += dgLogsErros_MouseDoubleClick;
-        tabControlLogs.Items.Add(new TabItem { Content = Painel(btnExcluirLogErros, dgLogsErros) });
-        btnExcluirLogErrosServidor = new Button();
+        tabControlLogs.Items.Add(new TabItem { Header = "Erros", Content = Painel(btnExcluirLogErros, dgLogsErros) });
+        btnExcluirLogErrosServidor = new Button { Content = "Excluir Logs de Erros do Servidor" };
         btnExcluirLogErrosServidor.Click += btnExcluirLogErrosServidor_Click;
         dgLogsErrosServidor = new DataGrid();
         dgLogsErrosServidor.MouseDoubleClick += dgLogsErrosServidor_MouseDoubleClick;
-        tabControlLogs.Items.Add(new TabItem { Content = Painel(btnExcluirLogErrosServidor, dgLogsErrosServidor) });
-        tabControl.Items.Add(new TabItem { Content = tabControlLogs });
+        tabControlLogs.Items.Add(new TabItem { Header = "Erros do Servidor", Content = Painel(btnExcluirLogErrosServidor, dgLogsErrosServidor) });
+        tabControl.Items.Add(new TabItem { Header = "Logs", Tag = 7, Content = tabControlLogs });
 
         // Servidor
-        tiServidor = new TabItem();
+        tiServidor = new TabItem { Header = "Servidor", Tag = 8 };
         lblStatusServidor = new Label();
-        btnIniciarServidor = new Button();
+        btnIniciarServidor = new Button { Content = "Iniciar Servidor" };
         btnIniciarServidor.Click += btnIniciarServidor_Click;
-        btnPararServidor = new Button();
+        btnPararServidor = new Button { Content = "Parar Servidor" };
         btnPararServidor.Click += btnPararServidor_Click;
-        btnAtualizarStatusServidor = new Button();
+        btnAtualizarStatusServidor = new Button { Content = "Atualizar Status" };
         btnAtualizarStatusServidor.Click += btnAtualizarStatusServidor_Click;
-        btnCriarServico = new Button();
+        btnCriarServico = new Button { Content = "Criar Serviço" };
         btnCriarServico.Click += btnCriarServico_Click;
-        btnExcluirServico = new Button();
+        btnExcluirServico = new Button { Content = "Excluir Serviço" };
         btnExcluirServico.Click += btnExcluirServico_Click;
         lblIPLocal = new Label();
         tiServidor.Content = Painel(lblStatusServidor, btnIniciarServidor, btnPararServidor,
@@ -564,24 +574,28 @@ public partial class ConfiguracoesWindow : MetroWindow
         tabControl.Items.Add(tiServidor);
 
         // Sistema
-        chkIniciarSistemaWindows = new CheckBox();
+        chkIniciarSistemaWindows = new CheckBox { Content = "Iniciar sistema com o Windows" };
         cboAbaPadraoFrenteCaixa = new ComboBox();
-        chkAbrirFrenteCaixaModoJanela = new CheckBox();
+        foreach (string aba in new[] { "Comandas", "Deliverys", "VellaVik", "Tickets", "PDV" })
+            cboAbaPadraoFrenteCaixa.Items.Add(new ComboBoxItem { Content = aba });
+        chkAbrirFrenteCaixaModoJanela = new CheckBox { Content = "Abrir frente de caixa em modo janela" };
         txtDiretorioExecutavelAnyDesk = new TextBox();
-        btnSelecionarDiretorioExecutavelAnyDesk = new Button();
+        btnSelecionarDiretorioExecutavelAnyDesk = new Button { Content = "Selecionar Executável do AnyDesk" };
         btnSelecionarDiretorioExecutavelAnyDesk.Click += btnSelecionarDiretorioExecutavelAnyDesk_Click;
         tabControl.Items.Add(new TabItem
         {
+            Header = "Sistema",
+            Tag = 9,
             Content = Painel(chkIniciarSistemaWindows, cboAbaPadraoFrenteCaixa, chkAbrirFrenteCaixaModoJanela,
                 txtDiretorioExecutavelAnyDesk, btnSelecionarDiretorioExecutavelAnyDesk)
         });
 
         // Rodapé
-        btnResetarConfiguracoes = new Button();
+        btnResetarConfiguracoes = new Button { Content = "Resetar Configurações (F2)" };
         btnResetarConfiguracoes.Click += btnResetarConfiguracoes_Click;
-        btnGravar = new Button();
+        btnGravar = new Button { Content = "Gravar (F3)" };
         btnGravar.Click += btnGravar_Click;
-        btnFechar = new Button();
+        btnFechar = new Button { Content = "Fechar (Esc)" };
         btnFechar.Click += btnFechar_Click;
 
         var rodape = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };

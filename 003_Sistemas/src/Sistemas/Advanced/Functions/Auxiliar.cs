@@ -172,9 +172,12 @@ namespace Advanced.Functions
                 [enumModulo.Financeiro] = new[] { "Caixas", "Histórico de Caixas", "Visualizar Movimentação", "Acerto de Contas", "Contas a Pagar", "Contas a Receber", "Formas de Pagamento", "Operadoras", "Planos de Contas", "Tabelas de Preço" },
                 [enumModulo.Estoque] = new[] { "Entradas", "Perda de Estoque de Produtos" },
                 [enumModulo.Fiscal] = new[] { "Notas Fiscais", "Operações", "Validações Fiscais", "Exportar Sintegra", "Exportação de XMLs", "Manifesto NFe" },
-                [enumModulo.Gerenciais] = new[] { "Categorias", "Clientes", "Financeiro", "Formas de Pagamento", "Mercadorias", "Usuários", "Vendas" },
+                [enumModulo.Gerenciais] = new[] { "Categorias", "Clientes", "Financeiro", "Formas de Pagamento", "Mercadorias", "Usuários", "Vendas", "Meu Negócio" },
                 [enumModulo.Especiais] = new[] { "Visualizar Informações do Caixa", "Finalizar Vendas no Frente de Caixa", "Transferir Item no Frente de Caixa", "Excluir Item no Frente de Caixa", "Imprimir Conferência no Frente de Caixa" },
                 [enumModulo.Outros] = new[] { "Geral", "Frente de Caixa", "Servidor", "Balanças", "Impressoras", "Banco de Dados", "Logs" },
+                [enumModulo.VellaVik] = new[] { "Avaliações VellaVik" },
+                [enumModulo.QRCode] = new[] { "QRCode" },
+                [enumModulo.Configuracoes] = new[] { "Configurações" },
             };
             return menus.SelectMany(m => m.Value.Select(nome => new PermissaoMenu { NomeModulo = m.Key, NomeMenu = nome })).ToList();
         }

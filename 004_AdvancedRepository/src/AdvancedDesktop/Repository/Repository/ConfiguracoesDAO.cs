@@ -177,7 +177,9 @@ namespace Advanced.Repository
 
                 if (dt.Rows.Count > 0)
                 {
+                    string versaoSistema = Parametros.Configuracao.VersaoSistema;
                     Parametros.Configuracao = Definir(dt.Rows[0]);
+                    Parametros.Configuracao.VersaoSistema = versaoSistema;
                     Parametros.Configuracao.DataExpiracaoLicenca = new Criptografia().Descriptografar(Parametros.Configuracao.DataExpiracaoLicenca);
                     Parametros.QuantidadeDiasLicenca = (int)((Auxiliar.IsDate(Parametros.Configuracao.DataExpiracaoLicenca) - DateTime.Now).TotalDays) + 1;
                     Parametros.Configuracao.DataHoraUltimoAcesso = new Criptografia().Descriptografar(Parametros.Configuracao.DataHoraUltimoAcesso);
