@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using System.Net.Http;
 using System.Windows;
+using System.Windows.Markup;
 
 namespace Advanced
 {
@@ -19,6 +20,8 @@ namespace Advanced
 
         public App()
         {
+            // as ligações (preços, taxas) leem e mostram números e datas como o usuário digita: pt-BR
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage("pt-BR")));
             AppHost = Host.CreateDefaultBuilder()
                 .ConfigureServices(services =>
                 {

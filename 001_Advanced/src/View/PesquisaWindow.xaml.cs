@@ -51,6 +51,10 @@ namespace Advanced.View
 
         private void btnConfirmar_Click(object sender, RoutedEventArgs e)
         {
+            if (!IsPesquisarMultiRegistros)
+            {
+                RegistroSelecionado = ObterItemSelecionado();
+            }
             Confirmar();
         }
 

@@ -54,7 +54,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboMercadoriaSelfService.ItemsSource = cboMercadoriaCouvertArtistico.ItemsSource = MercadoriasDAO.ListarMercadoriasTamanhos();
         cboOperacaoPadraoVenda.ItemsSource = cboOperacaoPadraoCompra.ItemsSource = OperacoesDAO.ListarMin();
         cboMercadoriaTaxaEntrega.ItemsSource = cboMercadoriaTaxaGarcom.ItemsSource = MercadoriasDAO.ListarMin();
-        dgCredenciadoras.ItemsSource = CredenciadorasDAO.Listar();
+        dgCredenciadoras.ItemsSource = CredenciadorasDAO.Listar(true);
         cboTabelaPrecoPadrao.ItemsSource = TabelasPrecoDAO.ListarMin();
         UFs = Enum.GetNames(typeof(Estados));
         cboUf.ItemsSource = UFs;

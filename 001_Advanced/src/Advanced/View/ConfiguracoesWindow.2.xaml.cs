@@ -220,7 +220,7 @@ public partial class ConfiguracoesWindow
 
     public void ListarCredenciadoras()
     {
-        dgCredenciadoras.ItemsSource = CredenciadorasDAO.Listar();
+        dgCredenciadoras.ItemsSource = CredenciadorasDAO.Listar(true);
     }
 
     public void ListarImpressoras()

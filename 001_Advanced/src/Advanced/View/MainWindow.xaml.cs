@@ -44,8 +44,8 @@ namespace Advanced.View
             [(enumModulo.Cadastros, "Complementos e Observações")] = p => Mostrar(() => new ComplementosObservacoesWindow()),
             [(enumModulo.Cadastros, "Promoções")] = p => MostrarRegistros(p, typeof(Promocao)),
             [(enumModulo.Cadastros, "Bairros")] = p => MostrarServico<BairrosWindow>(),
-            [(enumModulo.Outros, "Impressoras")] = p => Mostrar(() => new ConfiguracoesWindow()),
-            [(enumModulo.Cadastros, "Credenciadoras")] = p => Mostrar(() => new ConfiguracoesWindow()),
+            [(enumModulo.Outros, "Impressoras")] = p => Mostrar(() => AbrirConfiguracoes(c => c.tiImpressoras)),
+            [(enumModulo.Cadastros, "Credenciadoras")] = p => Mostrar(() => AbrirConfiguracoes(c => c.tiFiscal)),
             [(enumModulo.Vendas, "Frente de Caixa")] = p => MostrarServico<FrenteCaixaWindow>(),
             [(enumModulo.Vendas, "Histórico de Vendas")] = p => Mostrar(() => new HistoricoVendasWindow(p)),
             [(enumModulo.Vendas, "Senhas dos Tickets")] = p => Mostrar(() => new SenhasTicketsWindow()),
@@ -170,6 +170,14 @@ namespace Advanced.View
             if (!janela.IsVisible)
                 janela.Show();
             janela.Activate();
+        }
+
+        /// <summary>Configurações aberta na aba que guarda o cadastro do menu (impressoras, credenciadoras).</summary>
+        private static ConfiguracoesWindow AbrirConfiguracoes(Func<ConfiguracoesWindow, TabItem> aba)
+        {
+            ConfiguracoesWindow janela = new();
+            janela.tabControl.SelectedItem = aba(janela);
+            return janela;
         }
 
         /// <summary>As janelas que recebem serviços no construtor: a aberta é trazida à frente; senão, uma nova, com os serviços do AppHost.</summary>

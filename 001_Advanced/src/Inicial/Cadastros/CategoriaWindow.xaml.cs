@@ -296,7 +296,7 @@ namespace Advanced.View.Cadastros
         private void btnPesquisarNCMCESTUnidade_Click(object sender, RoutedEventArgs e)
         {
             List<NCMCESTUnidade> source = NCMsCESTsUnidadesDAO.Listar();
-            PesquisaWindow pesquisaWindow = new PesquisaWindow(typeof(NCMCESTUnidade), "NCMs, CESTs e Unidades", source);
+            PesquisaWindow pesquisaWindow = new PesquisaWindow(typeof(NCMCESTUnidade), "NCMs, CESTs e Unidades", source, false);
             pesquisaWindow.ShowDialog();
             if (!string.IsNullOrWhiteSpace(pesquisaWindow.RegistroSelecionado))
             {

@@ -50,6 +50,9 @@ namespace Advanced.Domain.Entities
         /// <summary>Serviço de consulta de CNPJ da Receita (GET {URL}/{cnpj}), usado por PesquisaCNPJReceita.</summary>
         public static string URL_RECEITA_CNPJ { get; set; } = "https://www.receita-cnpj.example/v1/cnpj";
 
+        /// <summary>Serviço de consulta de CEP (GET {URL}/{cep}/xml/, como o ViaCEP), usado pela EnderecoWindow.</summary>
+        public static string URL_CEP { get; set; } = "https://viacep.com.br/ws";
+
         public static string EMPRESA_IMPRESSAO { get; } = "Loja Exemplo";
 
         public static string CONTATO_IMPRESSAO { get; } = "www.loja.example";

@@ -347,6 +347,29 @@ namespace Advanced.Functions.Impressao
             Random r = new Random();
             int randomImpressao = r.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
 
+            try
+            {
+                StringBuilder stringBuilder = new StringBuilder();
+
+                // Sinal sonoro (BEL) quando pedido e habilitado na impressora
+                if (isConfigurarSinalSonoro && imp.isEmitirSinalSonoro)
+                    stringBuilder.Append(char.ConvertFromUtf32(7));
+
+                FormatarTexto(ref stringBuilder, new string('-', imp.QuantidadeColunas));
+                FormatarTexto(ref stringBuilder, "TESTE DE IMPRESSÃO", imp.QuantidadeColunas, TipoFormatacao.Center);
+                FormatarTexto(ref stringBuilder, $"Impressora: {imp.NomeImpressora}", imp.QuantidadeColunas);
+                FormatarTexto(ref stringBuilder, $"Porta: {imp.PortaImpressora}", imp.QuantidadeColunas);
+                FormatarTexto(ref stringBuilder, $"Número do teste: {randomImpressao}", imp.QuantidadeColunas);
+                FormatarTexto(ref stringBuilder, new string('-', imp.QuantidadeColunas));
+
+                ImprimirImpressora(imp, stringBuilder, guilhotina: 1);
+            }
+            catch (Exception ex)
+            {
+                erros = ex.Message;
+                Auxiliar.RecuperarErro(ex);
+            }
+
             return erros;
         }
 

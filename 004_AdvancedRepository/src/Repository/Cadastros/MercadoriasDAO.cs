@@ -228,9 +228,9 @@ namespace Advanced.Repository.Cadastros
             };
         }
 
-        public static List<MercadoriaMin> ListarMin(bool isIncluirInsumos = false, bool isOrdenarPorNome = false)
+        public static List<MercadoriaMin> ListarMin(bool isIncluirInsumos = false, bool isOrdenarPorNome = false, bool isIncluirExcluidas = false)
         {
-            return Listar($"SELECT CodigoMercadoria, NomeMercadoria FROM {NomeTabela} WHERE DataHoraExclusao is null" +
+            return Listar($"SELECT CodigoMercadoria, NomeMercadoria FROM {NomeTabela} WHERE " + (isIncluirExcluidas ? "1" : "DataHoraExclusao is null") +
                 (isIncluirInsumos ? string.Empty : " AND isInsumo = 0") +
                 (isOrdenarPorNome ? " ORDER BY NomeMercadoria" : " ORDER BY CodigoMercadoria DESC"), DefinirMin);
         }
@@ -351,7 +351,15 @@ namespace Advanced.Repository.Cadastros
             modelDados.Add("ExibirCardapio", tamanho.ExibirCardapio);
             modelDados.Add("ComercializavelDelivery", tamanho.ComercializavelDelivery);
 
-            return Connection.GravarRegistro("MercadoriasTamanhos", ChaveTamanho(mercadoria, tamanho), modelDados, isGravarLog);
+            bool retorno = Connection.GravarRegistro("MercadoriasTamanhos", ChaveTamanho(mercadoria, tamanho), modelDados, isGravarLog);
+
+            // o tamanho recebe sua linha em cada tabela de preço (a grade de preços da MercadoriaWindow), com o preço sem tamanho
+            Connection.ExecutarComando("INSERT IGNORE INTO TabelasPrecoMercadorias (RegistroTabelaPreco, RegistroMercadoria, RegistroTamanho, Preco, PrecoCusto, Markup)\r\n" +
+                $"                SELECT tp.CodigoTabelaPreco, {mercadoria.CodigoMercadoria}, {Connection.At(tamanho.CodigoTamanho)}, IFNULL(tpm.Preco, 0), IFNULL(tpm.PrecoCusto, 0), IFNULL(tpm.Markup, 0) FROM {TabelasPrecoDAO.NomeTabela} tp\r\n" +
+                $"                LEFT JOIN TabelasPrecoMercadorias tpm ON tpm.RegistroTabelaPreco = tp.CodigoTabelaPreco AND tpm.RegistroMercadoria = {mercadoria.CodigoMercadoria} AND tpm.RegistroTamanho = ''\r\n" +
+                "                WHERE tp.DataHoraExclusao is null", Connection.TipoComando.ExecuteNonQuery);
+
+            return retorno;
         }
 
         public static bool ExcluirMercadoriaTamanho(Mercadoria mercadoria, Mercadoria.Tamanho tamanho)

@@ -86,13 +86,13 @@ namespace Advanced.Repository.Fiscal
             return Connection.LiberarRegistro(NomeTabela, ParametrosWhere);
         }
 
-        public static List<Credenciadora> Listar()
+        public static List<Credenciadora> Listar(bool isListarTodas = false)
         {
             List<Credenciadora> lista = new();
 
-            string sql = $"SELECT {Campos} " +
+            string sql = $"SELECT {Campos} " + (isListarTodas ? string.Empty :
                         $"\r\n                             WHERE {NomeTabela}.{CredenciadoraExt.DataHoraExclusao} IS NULL " +
-                        $"\r\n                                AND {NomeTabela}.{CredenciadoraExt.Habilitado} = 1 " +
+                        $"\r\n                                AND {NomeTabela}.{CredenciadoraExt.Habilitado} = 1 ") +
                         $"\r\n                             ORDER BY {NomeTabela}.{CredenciadoraExt.CodigoCredenciadora} DESC";
 
             try

@@ -40,6 +40,11 @@ namespace Advanced.View.Cadastros
         private void btnAdicionar_Click(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrWhiteSpace(txtNomeBairro.Text)) return;
+            if (Parametros.Configuracao.CidadePadrao.CodigoCidade == 0)
+            {
+                Auxiliar.ExibirMensagem("Defina a cidade padrão em Configurações antes de adicionar bairros.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
+                return;
+            }
             var bairro = new Bairro(txtNomeBairro.Text.Trim(), Auxiliar.IsDecimal(txtValorTaxaEntregaDelivery.Text), true, Parametros.Configuracao.CidadePadrao);
             if (BairrosDAO.Gravar(bairro))
             {

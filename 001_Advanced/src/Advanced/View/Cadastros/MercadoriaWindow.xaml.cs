@@ -894,7 +894,7 @@ namespace Advanced.View.Cadastros
             Mercadoria.TipoMercadoria = Auxiliar.IsInt(cboTipoMercadoria.Text.Split('-')[0]);
             Mercadoria.NCM = txtNCM.Text;
             Mercadoria.CEST = txtCEST.Text;
-            Mercadoria.Unidade.CodigoUnidade = txtRegistroUnidadeMercadoria.Text;
+            Mercadoria.Unidade.CodigoUnidade = Parametros.Configuracao.isPodeUtilizarFiscal ? txtRegistroUnidade.Text : txtRegistroUnidadeMercadoria.Text;
             Mercadoria.GrupoFiscal.CodigoGrupoFiscal = Auxiliar.IsInt(txtRegistroGrupoFiscal.Text);
             Mercadoria.CFOPEntrada.CodigoCFOP = Auxiliar.IsInt(txtRegistroCFOPEntrada.Text);
             Mercadoria.isInsumo = Auxiliar.IsBool(chkInsumo.IsChecked.ToString());
@@ -1221,6 +1221,8 @@ namespace Advanced.View.Cadastros
             if (Mercadoria?.CodigoMercadoria > 0)
             {
                 Tamanho = Mercadoria?.TamanhoPadrao?.CodigoTamanho ?? string.Empty;
+                if (string.IsNullOrEmpty(Tamanho))
+                    Tamanho = MercadoriasDAO.ListarTamanhosPorMercadoria(Mercadoria.CodigoMercadoria).FirstOrDefault(t => !t.IsExcluido)?.CodigoTamanho ?? string.Empty;
 
                 if (string.IsNullOrEmpty(Tamanho))
                 {

@@ -53,7 +53,7 @@ namespace Advanced.View.Cadastros
 
         public void ListarRegistros()
         {
-            dgRegistros.ItemsSource = MercadoriasDAO.ListarMin(true, true);
+            dgRegistros.ItemsSource = MercadoriasDAO.ListarMin(true, true, true);
             PesquisarRegistros();
         }
 

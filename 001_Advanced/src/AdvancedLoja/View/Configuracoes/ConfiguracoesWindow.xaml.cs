@@ -29,7 +29,7 @@ namespace Advanced.View
                 CarregarTabControl();
                 ListarBalancas();
 
-                dgCredenciadoras.ItemsSource = CredenciadorasDAO.Listar();
+                dgCredenciadoras.ItemsSource = CredenciadorasDAO.Listar(true);
 
                 string codigoTamanho = Configuracao.MercadoriaSelfService.TamanhoPadrao.CodigoTamanho;
 

@@ -170,6 +170,7 @@ namespace Advanced.View
             Title = "Nova Máquina de Cartão";
             txtNomeEmpresa.Text = txtTaxaCredenciadoraDebito.Text = txtTaxaCredenciadora.Text = txtCodigoOperadora.Text = txtCnpj.Text = string.Empty;
             chkHabilitarCredenciadora.IsChecked = false;
+            Credenciadora = new Credenciadora();
 
             VerificarExclusaoLiberacao();
         }

@@ -161,7 +161,7 @@ namespace Advanced.View.Cadastros
 
                 // Leitura do XML por meio da internet para ser transformado em DataSet
                 DataSet ds = new DataSet();
-                ds.ReadXml("https://viacep.com.br/ws/" + this.txtCEP.Text + "/xml/");
+                ds.ReadXml(Parametros.URL_CEP.TrimEnd('/') + "/" + this.txtCEP.Text + "/xml/");
 
                 // Validar o retorno dos dados
                 if (ds != null && ds.Tables[0].Rows.Count > 0)

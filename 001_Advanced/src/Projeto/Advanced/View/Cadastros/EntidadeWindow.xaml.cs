@@ -252,7 +252,7 @@ public partial class EntidadeWindow : MetroWindow
         Entidade.Telefone = txtTelefone.Text;
         Entidade.Email = txtEmail.Text;
         Entidade.Observacao = txtObservacao.Text;
-        Entidade.TipoEntidade = (Entidade.Tipo)(cboTipoEntidade.SelectedIndex + 1);
+        Entidade.TipoEntidade = (Entidade.Tipo)Auxiliar.IsInt((cboTipoEntidade.SelectedItem as ComboBoxItem)?.Tag?.ToString());
         
         Endereco? enderecoPrincipal = dgEnderecos.Items.Cast<Endereco>().ToList().FirstOrDefault(e => e.isPrincipal);
         if (enderecoPrincipal is not null)
@@ -287,14 +287,14 @@ public partial class EntidadeWindow : MetroWindow
             {
                 Functions.Functions.ObterWindow<EntidadesWindow>().ListarRegistros();
             }
+
+            if (isExibirMensagem)
+            {
+                Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2, true);
+            }
         }
 
         VerificarExclusaoLiberacao();
-
-        if (isExibirMensagem)
-        {
-            Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, MessageBoxTipo.OK, MessageBoxImagem.Sucesso, 2, true);
-        }
     }
     private void ExcluirRegistro()
     {
@@ -360,7 +360,7 @@ public partial class EntidadeWindow : MetroWindow
             txtCelular.Text = Entidade.Celular;
             txtEmail.Text = Entidade.Email;
             txtObservacao.Text = Entidade.Observacao;
-            cboTipoEntidade.SelectedIndex = (int)Entidade.TipoEntidade - 1;
+            cboTipoEntidade.SelectedIndex = cboTipoEntidade.Items.Cast<ComboBoxItem>().ToList().FindIndex(t => Auxiliar.IsInt(t.Tag.ToString()).Equals((int)Entidade.TipoEntidade));
             ListarEnderecos();
 
             VerificarExclusaoLiberacao();
@@ -478,7 +478,7 @@ public partial class EntidadeWindow : MetroWindow
 
             if (tela.DialogResult.ToString().IsBool())
             {
-                if (!string.IsNullOrWhiteSpace(tela.Entidade.Endereco.Cidade.Estado) && tela.Entidade.Endereco.Cidade.Estado != Parametros.Configuracao.CidadePadrao.Estado)
+                if (!string.IsNullOrWhiteSpace(tela.EmpresaInfo.UF) && tela.EmpresaInfo.UF != Parametros.Configuracao.CidadePadrao.Estado)
                 {
                     Auxiliar.ExibirMensagem("O estado da empresa do CNPJ obtido é diferente do estado do estabelecimento. A nota fiscal para emissão neste caso é a modelo 55 (NFe - Nota Fiscal Eleterônica)", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao, 0, false, MessageBoxTamanho.Normal, true);
                     return;
@@ -511,7 +511,7 @@ public partial class EntidadeWindow : MetroWindow
                 enderecoPrincipal.Complemento = tela.EmpresaInfo.Complemento;
                 enderecoPrincipal.CEP = Auxiliar.RemoverPontos(tela.EmpresaInfo.Cep).Trim();
                 
-                Cidade cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(tela.EmpresaInfo.Municipio).ToLower());
+                Cidade cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(tela.EmpresaInfo.Municipio).ToLower() && i.Estado == tela.EmpresaInfo.UF);
                 enderecoPrincipal.Cidade = cidade;
 
                 enderecoPrincipal.isPrincipal = true;
