@@ -127,7 +127,7 @@ public class CadastrosTests
         Assert.Equal(lida.CodigoMercadoria, MercadoriasDAO.RecuperarPDV("7891000100103").CodigoMercadoria);
         Assert.Equal(lida.CodigoMercadoria, MercadoriasDAO.RecuperarPDVCodigoPesquisa("77").CodigoMercadoria);
         Assert.Equal("2L", Assert.Single(MercadoriasDAO.ListarTamanhosPorMercadoria(lida.CodigoMercadoria)).CodigoTamanho);
-        var preco = Assert.Single(MercadoriasDAO.ListarPrecosPorMercadoria(lida.CodigoMercadoria, false));
+        var preco = Assert.Single(MercadoriasDAO.ListarPrecosPorMercadoria(lida.CodigoMercadoria, false), p => p.TabelaPreco.CodigoTabelaPreco == 1);
         Assert.Equal(9.5m, preco.Preco);
         Assert.Equal("2L", preco.TamanhoPadrao.CodigoTamanho);
         Assert.Equal(0m, MercadoriasDAO.RecuperarEstoquePorMercadoria(lida.CodigoMercadoria, "2L"));

@@ -296,4 +296,127 @@ public class DesktopCadastrosTests
         Assert.True(CredenciadorasDAO.Liberar(credenciadora));
         Assert.Contains(CredenciadorasDAO.Listar(), c => c.CodigoCredenciadora == credenciadora.CodigoCredenciadora && !c.isExcluido);
     }
+
+    [Fact]
+    public void Tamanhos_novos_recebem_preco_em_cada_tabela_e_o_Gravar_da_MercadoriaWindow_os_mantem()
+    {
+        var tabela = new TabelaPreco { NomeTabelaPreco = Unico("Delivery") };
+        tabela.CodigoTabelaPreco = Novo(TabelasPrecoDAO.Gravar(tabela));
+        var tabelas = TabelasPrecoDAO.ListarMin();
+        var categoria = NovaCategoria();
+        var mercadoria = NovaMercadoria(categoria.CodigoCategoria);
+
+        // GravarRegistro de um registro novo, sem tamanhos: a grade tem a linha sem tamanho de cada tabela
+        foreach (var min in tabelas)
+            Assert.True(TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = min.CodigoTabelaPreco },
+                new Mercadoria { CodigoMercadoria = mercadoria.CodigoMercadoria, TabelaPreco = min, Preco = 12.5m }, true));
+
+        // btnCriarTamanho_Click (P e G) e CategoriaWindow: tamanho M gravado na categoria e levado às mercadorias
+        foreach (string codigo in new[] { "P", "G" })
+            Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, new Mercadoria.Tamanho { CodigoTamanho = codigo, Indice = 5 }));
+        Assert.True(CategoriasDAO.GravarCategoriaTamanho(categoria, new Mercadoria.Tamanho { CodigoTamanho = "M", Indice = 6 }));
+
+        // ListarPrecos e GravarRegistro do registro com tamanhos: exclui a linha sem tamanho e grava a grade dos tamanhos
+        var grade = MercadoriasDAO.ListarPrecosPorMercadoria(mercadoria.CodigoMercadoria);
+        foreach (var min in tabelas)
+            Assert.True(TabelasPrecoDAO.ExcluirMercadoria(new TabelaPreco { CodigoTabelaPreco = min.CodigoTabelaPreco }, new Mercadoria { CodigoMercadoria = mercadoria.CodigoMercadoria }));
+        foreach (var tamanho in MercadoriasDAO.ListarTamanhosPorMercadoria(mercadoria.CodigoMercadoria).Where(t => !t.IsExcluido))
+            Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, tamanho));
+        foreach (var preco in grade.Where(p => p.TamanhoPadrao.CodigoTamanho != string.Empty))
+        {
+            preco.CodigoMercadoria = mercadoria.CodigoMercadoria;
+            Assert.True(TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = preco.TabelaPreco.CodigoTabelaPreco }, preco, true));
+        }
+
+        var precos = MercadoriasDAO.ListarPrecosPorMercadoria(mercadoria.CodigoMercadoria);
+        Assert.Equal(tabelas.Count * 3, precos.Count);
+        Assert.All(precos, p => Assert.Equal(12.5m, p.Preco));
+        Assert.Equal(new[] { ("G", 12.5m), ("M", 12.5m), ("P", 12.5m) }, TabelasPrecoDAO.ListarMercadorias(tabela.CodigoTabelaPreco)
+            .Where(m => m.CodigoMercadoria == mercadoria.CodigoMercadoria).Select(m => (m.TamanhoPadrao.CodigoTamanho, m.Preco)).OrderBy(t => t.CodigoTamanho));
+    }
+
+    [Fact]
+    public void Mercadoria_fiscal_grava_a_unidade_da_pesquisa_de_NCM_e_complementos_do_tamanho_servem_a_venda()
+    {
+        // btnPesquisarNCMCESTUnidade_Click: a PesquisaWindow devolve "NCM|CEST|Unidade"; a unidade vai para txtRegistroUnidade
+        Assert.True(UnidadesDAO.Gravar(new Unidade { CodigoUnidade = "UN", NomeUnidade = "UNIDADE" }));
+        Assert.True(NCMsCESTsUnidadesDAO.Gravar(new NCMCESTUnidade { CodigoNCM = "22030000", CodigoCEST = "0302100", CodigoUnidade = "UN", Descricao = "Cerveja" }));
+        var ncm = NCMsCESTsUnidadesDAO.Listar().First(n => n.CodigoNCM == "22030000" && n.CodigoCEST == "0302100");
+        string[] selecionado = $"{ncm.CodigoNCM}|{ncm.CodigoCEST}|{ncm.CodigoUnidade}".Split('|');
+        var unidade = UnidadesDAO.Recuperar(selecionado[2].Trim());
+
+        // GravarRegistro no modo fiscal: a unidade lida de txtRegistroUnidade
+        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Cerveja"), NCM = selecionado[0].Trim(), CEST = selecionado[1].Trim() };
+        mercadoria.Unidade.CodigoUnidade = unidade.CodigoUnidade;
+        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
+        var lida = MercadoriasDAO.Recuperar(mercadoria.CodigoMercadoria.ToString());
+        Assert.Equal(("UN", "22030000", "0302100"), (lida.Unidade.CodigoUnidade, lida.NCM, lida.CEST));
+
+        // CarregarCompsObs: cboTamanhos começa no primeiro tamanho ativo; o complemento gravado para G serve a venda de G
+        Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, new Mercadoria.Tamanho { CodigoTamanho = "P", Indice = 5 }));
+        Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, new Mercadoria.Tamanho { CodigoTamanho = "G", Indice = 9 }));
+        Assert.Equal("P", MercadoriasDAO.ListarTamanhosPorMercadoria(mercadoria.CodigoMercadoria).FirstOrDefault(t => !t.IsExcluido)?.CodigoTamanho);
+        Assert.Equal(new[] { "P", "G" }, MercadoriasDAO.ListarMercadoriasTamanhos().Where(m => m.CodigoMercadoria == mercadoria.CodigoMercadoria).Select(m => m.CodigoTamanho));
+        var tipo = new TipoComplemento { NomeTipoComplemento = Unico("Adicionais") };
+        tipo.CodigoTipoComplemento = Novo(TiposComplementosDAO.Gravar(tipo));
+        var complemento = new Complemento { NomeComplemento = Unico("Limão"), ValorComplemento = 1m, TipoComplemento = tipo };
+        complemento.CodigoComplemento = Novo(ComplementosDAO.Gravar(complemento));
+        Assert.True(MercadoriasDAO.GravarComplemento(mercadoria.CodigoMercadoria, "G", tipo.CodigoTipoComplemento));
+        Assert.Contains(ComplementosDAO.ListarPorMercadoria(mercadoria.CodigoMercadoria, "G"), c => c.CodigoComplemento == complemento.CodigoComplemento);
+        Assert.Empty(ComplementosDAO.ListarPorMercadoria(mercadoria.CodigoMercadoria, string.Empty));
+    }
+
+    [Fact]
+    public void Mercadoria_inativada_continua_na_MercadoriasWindow_para_ser_liberada()
+    {
+        var mercadoria = NovaMercadoria();
+        Assert.True(MercadoriasDAO.Excluir(mercadoria));
+        Assert.DoesNotContain(MercadoriasDAO.ListarMin(true, true), m => m.CodigoMercadoria == mercadoria.CodigoMercadoria);
+        Assert.Contains(MercadoriasDAO.ListarMin(true, true, true), m => m.CodigoMercadoria == mercadoria.CodigoMercadoria);
+        Assert.True(MercadoriasDAO.Liberar(mercadoria));
+        Assert.Contains(MercadoriasDAO.ListarMin(true, true), m => m.CodigoMercadoria == mercadoria.CodigoMercadoria);
+    }
+
+    [Fact]
+    public void Cada_tipo_do_combo_da_EntidadeWindow_grava_e_volta_como_ele_mesmo_e_o_entregador_e_oferecido()
+    {
+        // cboTipoEntidade (EntidadeWindow.xaml): GravarRegistro grava o Tag do item; ExibirRegistro seleciona o item do tipo lido
+        string xaml = Path.Combine(Raiz(), "001_Advanced/src/Projeto/Advanced/View/Cadastros/EntidadeWindow.xaml");
+        var itens = System.Xml.Linq.XDocument.Load(xaml).Descendants().Single(e => (string)e.Attribute("{http://schemas.microsoft.com/winfx/2006/xaml}Name") == "cboTipoEntidade")
+            .Elements().Select(i => ((string)i.Attribute("Content"), Auxiliar.IsInt((string)i.Attribute("Tag")))).ToList();
+        Assert.Equal(Enum.GetNames<Entidade.Tipo>(), itens.Select(i => i.Item1));
+        foreach (var (nome, tag) in itens)
+        {
+            var entidade = new Entidade { NomeEntidade = Unico(nome), TipoEntidade = (Entidade.Tipo)tag };
+            entidade.CodigoEntidade = Novo(EntidadesDAO.Gravar(entidade, true, false));
+            Assert.Equal(nome, EntidadesDAO.Recuperar(entidade.CodigoEntidade).TipoEntidade.ToString());
+        }
+
+        // a venda oferece os entregadores (EntidadesDAO.Listar(5))
+        Assert.Contains(EntidadesDAO.Listar((int)Entidade.Tipo.Entregador), e => e.NomeEntidade.StartsWith("Entregador "));
+    }
+
+    internal static string Raiz([System.Runtime.CompilerServices.CallerFilePath] string arquivo = "")
+    {
+        string raiz = Path.GetDirectoryName(arquivo)!;
+        while (!File.Exists(Path.Combine(raiz, "Advanced.slnx"))) raiz = Path.GetDirectoryName(raiz)!;
+        return raiz;
+    }
+
+    [Fact]
+    public void Credenciadora_nova_fica_na_lista_das_Configuracoes_e_a_seguinte_nao_a_sobrescreve()
+    {
+        // CredenciadoraWindow: Gravar (nova começa desabilitada), Novo (objeto novo) e Gravar de novo
+        var stone = new Credenciadora { NomeEmpresa = Unico("STONE"), Cnpj = "16501555000157" };
+        stone.CodigoCredenciadora = Novo(CredenciadorasDAO.Gravar(stone, true));
+        var rede = new Credenciadora { NomeEmpresa = Unico("REDE"), Cnpj = "01425787000104" };
+        rede.CodigoCredenciadora = Novo(CredenciadorasDAO.Gravar(rede, true));
+
+        // ConfiguracoesWindow.ListarCredenciadoras: todas, desabilitadas e inativadas também
+        Assert.True(CredenciadorasDAO.Excluir(rede));
+        var lista = CredenciadorasDAO.Listar(true);
+        Assert.Equal(stone.NomeEmpresa, lista.Single(c => c.CodigoCredenciadora == stone.CodigoCredenciadora).NomeEmpresa);
+        Assert.Equal(rede.NomeEmpresa, lista.Single(c => c.CodigoCredenciadora == rede.CodigoCredenciadora).NomeEmpresa);
+        Assert.DoesNotContain(CredenciadorasDAO.Listar(), c => c.CodigoCredenciadora == stone.CodigoCredenciadora || c.CodigoCredenciadora == rede.CodigoCredenciadora);
+    }
 }

@@ -197,6 +197,21 @@ public class ImpressaoTests : IDisposable
     }
 
     [Fact]
+    public void Teste_da_ImpressoraWindow_imprime_a_pagina_de_teste_e_acusa_a_fila_que_falta()
+    {
+        // ImpressoraWindow.GravarRegistro testa a impressora antes de gravar
+        var impressora = new Impressora { NomeImpressora = "Caixa", PortaImpressora = "Caixa", QuantidadeColunas = 48, isEmitirSinalSonoro = true };
+        string erro = null;
+        string pagina = ImpressoraStandIn.Pagina("Caixa", () => erro = Impressao.TestarImpressora(impressora, true));
+        Assert.Equal(string.Empty, erro);
+        Assert.Contains("TESTE DE IMPRESSÃO", pagina);
+        Assert.Matches(@"NÚMERO DO TESTE: \d{4}", pagina);
+
+        Assert.Contains("FilaQueNaoExiste", Impressao.TestarImpressora(new Impressora { NomeImpressora = "Bar", PortaImpressora = "FilaQueNaoExiste", QuantidadeColunas = 48 }, true));
+        Assert.Empty(Impressao.FilaImpressao);
+    }
+
+    [Fact]
     public void Ticket_sai_uma_pagina_por_unidade_na_impressora_do_usuario()
     {
         int tickets = ImpressoraStandIn.NovaImpressora("Tickets");

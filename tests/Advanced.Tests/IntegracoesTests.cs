@@ -133,6 +133,52 @@ public class IntegracoesTests : IDisposable
     }
 
     [Fact]
+    public async Task Consultas_de_CNPJ_e_CEP_preenchem_o_cadastro_e_o_numero_errado_traz_a_resposta_do_servico()
+    {
+        string url = UrlLivre();
+        string dados = Path.Combine(Directory.CreateTempSubdirectory("consultas-").FullName, "dados.json");
+        File.WriteAllText(dados, """
+            {"empresas": [{"cnpj": "11.222.333/0001-81", "nome": "SERRA GAUCHA ALIMENTOS LTDA", "fantasia": "SERRA GAUCHA", "logradouro": "RUA DOS CAMPOS",
+              "numero": "100", "complemento": "", "cep": "95290-000", "bairro": "CENTRO", "municipio": "BOM JESUS", "uf": "RS", "email": "", "telefone": "(54) 3237-1000"}],
+             "enderecos": [{"cep": "95290000", "logradouro": "Rua dos Campos", "complemento": "", "bairro": "Centro", "localidade": "Bom Jesus", "uf": "RS", "ibge": "4302402"}]}
+            """);
+        using var consultas = new Consultas.Servidor.Servidor(url, dados);
+        var (urlCnpj, urlCep) = (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP);
+        (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP) = (url + "v1/cnpj", url + "ws");
+        try
+        {
+            Assert.True(CidadesDAO.Gravar(new Cidade { NomeCidade = "Bom Jesus", Estado = "PI", CodigoIBGE = 2201903 }));
+            Assert.True(CidadesDAO.Gravar(new Cidade { NomeCidade = "Bom Jesus", Estado = "RS", CodigoIBGE = 4302402 }));
+
+            // PesquisaCNPJReceita.ConsultarCnpj: GET {URL_RECEITA_CNPJ}/{números}; status ERROR traz a mensagem do serviço
+            using var http = new HttpClient();
+            async Task<JObject> Consultar(string cnpj) => JObject.Parse(await http.GetStringAsync($"{Parametros.URL_RECEITA_CNPJ.TrimEnd('/')}/{new string(cnpj.Where(char.IsDigit).ToArray())}"));
+            var empresa = (await Consultar("11.222.333/0001-81")).ToObject<EmpresaInfo>();
+            Assert.Equal(("SERRA GAUCHA", "SERRA GAUCHA ALIMENTOS LTDA", "RS"), (empresa.Fantasia, empresa.Nome, empresa.UF));
+            Assert.Equal("CNPJ inválido", (string)(await Consultar("11.222.333/0001-80"))["message"]);
+            Assert.Equal("CNPJ rejeitado pela Receita Federal", (string)(await Consultar("33.000.167/0001-01"))["message"]);
+
+            // EntidadeWindow.PesquisarCNPJ: a cidade pelo nome e pela UF da empresa
+            var cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(empresa.Municipio).ToLower() && i.Estado == empresa.UF);
+            Assert.Equal(4302402, cidade.CodigoIBGE);
+
+            // EnderecoWindow.btnPesquisarCEP_Click: DataSet.ReadXml({URL_CEP}/{cep}/xml/)
+            var ds = new System.Data.DataSet();
+            ds.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/95290000/xml/");
+            var linha = ds.Tables[0].Rows[0];
+            Assert.Equal(("Rua dos Campos", "Bom Jesus", "Centro", "RS"), (linha["logradouro"].ToString(), linha["localidade"].ToString(), linha["bairro"].ToString(), linha["uf"].ToString()));
+            var naoEncontrado = new System.Data.DataSet();
+            naoEncontrado.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/95290001/xml/");
+            Assert.Equal("true", naoEncontrado.Tables[0].Rows[0]["erro"].ToString());
+            Assert.Contains("400", Assert.ThrowsAny<Exception>(() => new System.Data.DataSet().ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/9529/xml/")).Message);
+        }
+        finally
+        {
+            (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP) = (urlCnpj, urlCep);
+        }
+    }
+
+    [Fact]
     public async Task Licenca_vencida_consulta_o_gerenciador_que_recusa_e_continua_vencida()
     {
         string url = UrlLivre();

@@ -71,23 +71,33 @@ public class SchemaTests
     }
 
     [Fact]
-    public void ImportarDados_le_os_arquivos_que_existem_e_ignora_os_que_faltam()
+    public void Primeira_execucao_importa_os_arquivos_que_acompanham_o_programa()
     {
+        // a instalação nova: os arquivos junto do programa (uma importação anterior desta execução apaga os fiscais) e sem CSTs, CFOPs e NCMs
         string pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloads");
-        Directory.CreateDirectory(pasta);
-        File.WriteAllText(Path.Combine(pasta, "cfops.json"), "[{\"CodigoCFOP\": 5102, \"NomeCFOP\": \"Venda de mercadoria adquirida\"}]",
-            System.Text.Encoding.Latin1);
-        try
-        {
-            Connection.ImportarDados();
+        Assert.True(File.Exists(Path.Combine(pasta, "cidades.json")));
+        foreach (string arquivo in Directory.GetFiles(Path.Combine(DesktopCadastrosTests.Raiz(), "004_AdvancedRepository/src/Repository/Downloads")))
+            File.Copy(arquivo, Path.Combine(pasta, Path.GetFileName(arquivo)), true);
+        foreach (string tabela in new[] { "CSTs", "CFOPs", "NCMsCESTsUnidades" })
+            DatabaseFixture.Scalar($"DELETE FROM {tabela}");
 
-            Assert.Equal("Venda de mercadoria adquirida", CFOPsDAO.Recuperar("5102").NomeCFOP);
-            Assert.Equal(0, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM CSTs")));
-            Assert.Equal(0, Convert.ToInt32(DatabaseFixture.Scalar("SELECT COUNT(*) FROM NCMsCESTsUnidades")));
-        }
-        finally
-        {
-            Directory.Delete(pasta, true);
-        }
+        Connection.ImportarDados();
+
+        Assert.Equal(27, CidadesDAO.MostrarQuantidadeCadastrada());
+        var vitoria = CidadesDAO.Recuperar(CidadesDAO.RecuperarMinPorCodigoIBGE(3205309).CodigoCidade);
+        Assert.Equal(("Vitória", "ES"), (vitoria.NomeCidade, vitoria.Estado));
+        Assert.Contains("substituído", CFOPsDAO.Recuperar("5405").NomeCFOP);
+        Assert.Equal("Compra para comercialização", CFOPsDAO.Recuperar("2102").NomeCFOP);
+        Assert.Subset(CSTsDAO.Listar(Domain.Entities.Fiscal.CST.Tipo.ICMS).Select(c => c.CodigoCST).ToHashSet(), new HashSet<string> { "00", "40", "60", "102", "300", "500" });
+        Assert.Contains(NCMsCESTsUnidadesDAO.Listar(), n => (n.CodigoNCM, n.CodigoCEST, n.CodigoUnidade) == ("22030000", "0302100", "UN"));
+
+        // EnderecoWindow e BairrosWindow: endereço e bairro na cidade importada
+        var entidade = new Domain.Entities.Cadastros.Entidade { NomeEntidade = "CLIENTE DA PRIMEIRA EXECUÇÃO" };
+        Assert.True(EntidadesDAO.Gravar(entidade));
+        entidade.CodigoEntidade = Connection.RecuperarAutoIncrement();
+        Assert.True(EnderecosDAO.Gravar(new Domain.Entities.Cadastros.Endereco { NomeEndereco = "Rua Sete de Setembro", Numero = "10", Bairro = "Centro", Cidade = vitoria, Entidade = entidade }));
+        Assert.Equal("Vitória", EnderecosDAO.Recuperar(Connection.RecuperarAutoIncrement()).Cidade.NomeCidade);
+        Assert.True(BairrosDAO.Gravar(new Domain.Entities.Cadastros.Bairro("JARDIM CAMBURI", 7.5m, true, vitoria)));
+        Assert.Equal((7.5m, vitoria.CodigoCidade), BairrosDAO.Listar().Where(b => b.NomeBairro == "JARDIM CAMBURI").Select(b => (b.ValorTaxaEntregaDelivery, b.Cidade.CodigoCidade)).Single());
     }
 }
