@@ -31,6 +31,15 @@ public class AuxiliarTests
     }
 
     [Fact]
+    public void RemoverPontos_tira_a_pontuacao_de_valores_e_documentos_do_Sintegra_e_deixa_o_texto()
+    {
+        Assert.Equal("0000000166159", Auxiliar.RemoverPontos(1661.59m.ToString("N2", new System.Globalization.CultureInfo("pt-BR"))).PadLeft(13, '0'));
+        Assert.Equal("11222333000181", Auxiliar.RemoverPontos("11.222.333/0001-81"));
+        Assert.Equal("2733334444", Auxiliar.RemoverPontos("(27) 3333-4444"));
+        Assert.Equal("CANTINA DA PRAIA LTDA", Auxiliar.RemoverPontos("CANTINA DA PRAIA LTDA"));
+    }
+
+    [Fact]
     public void Criptografia_volta_ao_texto_e_recusa_texto_que_nao_cifrou()
     {
         var criptografia = new Criptografia();

@@ -296,4 +296,26 @@ public class DesktopCadastrosTests
         Assert.True(CredenciadorasDAO.Liberar(credenciadora));
         Assert.Contains(CredenciadorasDAO.Listar(), c => c.CodigoCredenciadora == credenciadora.CodigoCredenciadora && !c.isExcluido);
     }
+
+    [Fact]
+    public void OperacaoWindow_grava_cada_tipo_e_a_lista_traz_a_excluida_para_liberar()
+    {
+        // cboTipoOperacao e cboFinalidadeNF: índice + 1 = valor do enum
+        var gravadas = new List<Operacao>();
+        for (int indice = 0; indice < 3; indice++)
+        {
+            var operacao = new Operacao { NomeOperacao = Unico("Operação"), TipoOperacao = (Operacao.Tipo)(indice + 1), FinalidadeNF = (Operacao.Finalidade)(indice + 2) };
+            operacao.CFOP.CodigoCFOP = 5102;
+            operacao.CodigoOperacao = Novo(OperacoesDAO.Gravar(operacao));
+            var recuperada = OperacoesDAO.Recuperar(operacao.CodigoOperacao.ToString());
+            Assert.Equal((indice, indice + 1), ((int)recuperada.TipoOperacao - 1, (int)recuperada.FinalidadeNF - 1));
+            gravadas.Add(recuperada);
+        }
+
+        Assert.True(OperacoesDAO.Excluir(gravadas[0]));
+        var excluida = Assert.Single(OperacoesDAO.Listar(), o => o.CodigoOperacao == gravadas[0].CodigoOperacao);
+        Assert.True(excluida.IsExcluido);
+        Assert.True(OperacoesDAO.Liberar(excluida));
+        Assert.False(OperacoesDAO.Recuperar(excluida.CodigoOperacao.ToString()).IsExcluido);
+    }
 }

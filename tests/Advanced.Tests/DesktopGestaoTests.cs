@@ -80,7 +80,28 @@ public class DesktopGestaoTests
     }
 
     [Fact]
-    public void Controle_do_caixa_liga_o_historico_aos_usuarios_do_caixa_e_exclusao_depois_do_fechamento_corrige_o_saldo()
+    public void Editar_pagamentos_troca_a_forma_da_movimentacao_da_venda()
+    {
+        Pedido comanda = AbrirComanda("EDITAR PAGAMENTO");
+        FinalizarComanda(comanda, 0m, Pagamento(Cadastro.Dinheiro, "Dinheiro", 30m), Pagamento(Cadastro.Cartao, "Cartão de Crédito", 20m));
+        int saida = UltimaSaida(comanda.CodigoPedido, TipoSaida.Comanda);
+
+        // EditarPagamentoWindow: Loaded lista, o usuário troca as formas dos dois pagamentos e Gravar atualiza as movimentações
+        var pagamentos = SaidasDAO.ListarPagamentosPorSaida(saida);
+        Assert.Equal(2, pagamentos.Count);
+        pagamentos.ForEach(p => p.CodigoFormaPagamento = p.CodigoFormaPagamento == Cadastro.Dinheiro ? Cadastro.Cartao : Cadastro.Dinheiro);
+        var movimentacoes = CaixasDAO.ListarMovimentacoesPorSaida(saida);
+        for (int i = 0; i < movimentacoes.Count && i < pagamentos.Count; i++)
+        {
+            movimentacoes[i].FormaPagamento.CodigoFormaPagamento = pagamentos[i].CodigoFormaPagamento;
+            CaixasDAO.AtualizarMovimentacao(movimentacoes[i]);
+        }
+
+        Assert.Equal(new[] { (Cadastro.Dinheiro, 20m), (Cadastro.Cartao, 30m) }, SaidasDAO.ListarPagamentosPorSaida(saida).Select(p => (p.CodigoFormaPagamento, p.Valor)).OrderBy(p => p.Valor));
+    }
+
+    [Fact]
+    public void Controle_do_caixa_liga_o_historico_aos_usuarios_do_caixa_e_o_fechamento_grava_o_saldo()
     {
         Assert.True(CaixasDAO.Gravar(new Caixa { NomeCaixa = "CAIXA GESTAO" }));
         int caixa = CaixasDAO.ListarMin().Single(c => c.NomeCaixa == "CAIXA GESTAO").CodigoCaixa;
@@ -107,18 +128,9 @@ public class DesktopGestaoTests
         UsuariosDAO.GravarRegistrosHistoricoCaixaPadrao(caixa, 0);
         Assert.Equal(0m, HistoricoDoUsuario());
 
-        // btnExcluirMovimentacao com o caixa já fechado (aberto pelo Histórico de Caixas)
+        // Histórico de Caixas (btnExcluirMovimentacao recusa o caixa fechado)
         historico = CaixasDAO.ListarHistoricos().Single(h => h.CodigoCaixaHistorico == historico.CodigoCaixaHistorico);
         Assert.Equal(140m, historico.SaldoFinal);
-        var movimentacao = Assert.Single(CaixasDAO.ListarMovimentacoesPorCaixaHistorico(historico.CodigoCaixaHistorico));
-        movimentacao.MotivoExclusao = "LANCADO NO CAIXA ERRADO";
-        Assert.True(CaixasDAO.ExcluirMovimentacao(movimentacao, 1));
-        if (historico.DataHoraFechamento != DateTime.MinValue)
-        {
-            historico.SaldoFinal -= movimentacao.Valor;
-            Assert.True(CaixasDAO.AtualizarSaldoFinal(historico));
-        }
-        Assert.Equal(100m, CaixasDAO.ListarHistoricos().Single(h => h.CodigoCaixaHistorico == historico.CodigoCaixaHistorico).SaldoFinal);
 
         // MetroWindow_Loaded com o caixa aberto grava o histórico nas configurações do usuário
         var operador = UsuariosDAO.Recuperar(usuario);

@@ -66,6 +66,31 @@ public class EstoqueTests
     }
 
     [Fact]
+    public void Entrada_importada_grava_o_custo_e_o_preco_pelo_markup()
+    {
+        var configuracao = Parametros.Configuracao;
+        (decimal markup, bool desconsiderar) = (configuracao.MarkupPadrao, configuracao.DesconsiderarPrecoCusto);
+        (configuracao.MarkupPadrao, configuracao.DesconsiderarPrecoCusto) = (50, false);
+        try
+        {
+            string produto = $"SUCO DE UVA {Guid.NewGuid().ToString("N")[..6]}";
+            int mercadoria = EntradasDAO.ListarItens(ImportarEntrada(9105, produto, 10, 10m).CodigoEntrada)[0].Mercadoria.CodigoMercadoria;
+            int tabela = TabelasPrecoDAO.ListarMin().First().CodigoTabelaPreco;
+            var preco = TabelasPrecoDAO.RecuperarMercadoria(tabela, mercadoria, string.Empty);
+            Assert.Equal((10m, 15m, 50m), (preco.PrecoCusto, preco.Preco, preco.Markup));
+
+            Assert.Equal(mercadoria, EntradasDAO.ListarItens(ImportarEntrada(9106, produto, 10, 12m).CodigoEntrada)[0].Mercadoria.CodigoMercadoria);
+            preco = TabelasPrecoDAO.RecuperarMercadoria(tabela, mercadoria, string.Empty);
+            Assert.Equal((12m, 18m), (preco.PrecoCusto, preco.Preco));
+            Assert.Equal(12m, MercadoriasDAO.Recuperar(mercadoria.ToString()).PrecoCusto);
+        }
+        finally
+        {
+            (configuracao.MarkupPadrao, configuracao.DesconsiderarPrecoCusto) = (markup, desconsiderar);
+        }
+    }
+
+    [Fact]
     public void Excluir_a_entrada_devolve_o_estoque_e_liberar_repoe()
     {
         Entrada entrada = ImportarEntrada(9102, "REFRIGERANTE LATA", 12, 2.5m);

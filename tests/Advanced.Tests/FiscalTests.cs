@@ -155,6 +155,25 @@ public class FiscalTests
     }
 
     [Fact]
+    public void NFCe_recarregada_guarda_o_destinatario_sem_cadastro_e_a_operacao()
+    {
+        var nota = new NotaFiscal { Modelo = 65, Serie = "1", Ambiente = Configuracao.Ambiente.Homologacao, DataHoraCadastro = DateTime.Now };
+        nota.Operacao = OperacoesDAO.Recuperar("Venda");
+        nota.Numero = NotasFiscaisDAO.IncrementarNumeroNfe(nota.Serie, nota.Modelo);
+        (nota.Entidade.CpfCnpj, nota.Entidade.NomeEntidade) = ("52998224725", "CONSUMIDOR DA NOTA");
+        nota.Entidade.Endereco.Cidade = new Cidade { CodigoIBGE = 3205309, NomeCidade = "VITORIA", Estado = "ES" };
+        Assert.True(NotasFiscaisDAO.Gravar(nota));
+        nota.CodigoNotaFiscal = Connection.RecuperarAutoIncrement();
+        NotasFiscaisDAO.GravarContingencia(nota.CodigoNotaFiscal, DateTime.Now, "Problema técnico");
+
+        // LoginWindow: reenvio das NFC-e em contingência
+        var recarregada = Assert.Single(NotasFiscaisDAO.ListarEmContingencia(), n => n.CodigoNotaFiscal == nota.CodigoNotaFiscal);
+        Assert.Equal(("52998224725", "CONSUMIDOR DA NOTA", "ES", 3205309), (recarregada.Entidade.CpfCnpj, recarregada.Entidade.NomeEntidade, recarregada.Entidade.Endereco.Cidade.Estado, recarregada.Entidade.Endereco.Cidade.CodigoIBGE));
+        Assert.Equal(("Venda", nota.Operacao.TipoOperacao), (recarregada.Operacao.NomeOperacao, recarregada.Operacao.TipoOperacao));
+        Assert.NotEqual(0, (int)recarregada.Operacao.TipoOperacao);
+    }
+
+    [Fact]
     public void Inutilizacao_grava_a_numeracao_pulada()
     {
         int numero = NotasFiscaisDAO.ObterUltimaNumeracao() + 5;

@@ -32,7 +32,7 @@ namespace Advanced.View
             [typeof(FormaPagamento)] = new(() => FormasPagamentoDAO.Listar(), "CodigoFormaPagamento", "NomeFormaPagamento", (p, r) => new FormaPagamentoWindow(p, (FormaPagamento)r)),
             [typeof(Operadora)] = new(OperadorasDAO.Listar, "CodigoOperadora", "NomeOperadora", (p, r) => new OperadoraWindow(p, (Operadora)r)),
             [typeof(TabelaPreco)] = new(TabelasPrecoDAO.Listar, "CodigoTabelaPreco", "NomeTabelaPreco", (p, r) => new TabelaPrecoWindow(p, (TabelaPreco)r)),
-            [typeof(Operacao)] = new(OperacoesDAO.ListarMin, "CodigoOperacao", "NomeOperacao",
+            [typeof(Operacao)] = new(OperacoesDAO.Listar, "CodigoOperacao", "NomeOperacao",
                 (p, r) => new OperacaoWindow(p, r is OperacaoMin min && r is not Operacao ? OperacoesDAO.Recuperar(min.CodigoOperacao.ToString()) : (Operacao)r)),
             [typeof(Unidade)] = new(UnidadesDAO.Listar, "CodigoUnidade", "NomeUnidade", (p, r) => new UnidadeWindow(p, (Unidade)r)),
         };

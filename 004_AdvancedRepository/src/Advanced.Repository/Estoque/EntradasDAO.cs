@@ -600,6 +600,7 @@ namespace Advanced.Repository.Estoque
                         if (item.Mercadoria.CodigoMercadoria.Equals(0))
                         {
                             item.Mercadoria.TamanhoPadrao.CodigoTamanho = item.RegistroTamanho;
+                            item.Mercadoria.PrecoCusto = item.Preco;
                             MercadoriasDAO.Gravar(item.Mercadoria);
                             item.Mercadoria.CodigoMercadoria = Connection.RecuperarAutoIncrement();
                             isMercadoriaNova = true;
@@ -611,6 +612,7 @@ namespace Advanced.Repository.Estoque
                             //Não atualizar o tipo de mercadoria, isso é feito somente na se recuperar as informações dos XML's
                             item.Mercadoria.Unidade.CodigoUnidade = unidade.CodigoUnidade;
                             item.Mercadoria.TipoMercadoria = tipoMercadoria;
+                            item.Mercadoria.PrecoCusto = item.Preco;
                             MercadoriasDAO.Gravar(item.Mercadoria);
                             item.Mercadoria.TamanhoPadrao.CodigoTamanho = item.RegistroTamanho;
                             if (item.Mercadoria.CFOPEntrada.CodigoCFOP > 0)
@@ -637,6 +639,7 @@ namespace Advanced.Repository.Estoque
                                 if (mercadoriaTabela.Markup > 0 && isIgnorarPrecoCompra)
                                     mercadoriaTabela.Preco = mercadoriaTabela.PrecoCusto + (mercadoriaTabela.PrecoCusto * mercadoriaTabela.Markup / 100);
                             }
+                            TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = tabela.CodigoTabelaPreco }, mercadoriaTabela);
                         }
 
                         //Gravar o item

@@ -12,7 +12,7 @@ namespace Advanced.Repository.Fiscal
         static public string NomeTabelaItens { get; } = "NotasFiscaisItens";
         static public string NomeTabelaPagamentos { get; } = "NotasFiscaisPagamentos";
 
-        static private string Campos { get; } = $@"{NomeTabela}.*, e.NomeEntidade, e.CpfCnpj, e.RGIE, o.NomeOperacao, o.TipoOperacao, o.FinalidadeNF
+        static private string Campos { get; } = $@"{NomeTabela}.*, e.NomeEntidade NomeEntidadeCadastro, e.CpfCnpj, e.RGIE, o.NomeOperacao NomeOperacaoCadastro, o.TipoOperacao TipoOperacaoCadastro, o.FinalidadeNF
             FROM {NomeTabela}
             LEFT JOIN Entidades e ON e.CodigoEntidade = {NomeTabela}.RegistroEntidade
             LEFT JOIN {OperacoesDAO.NomeTabela} o ON o.CodigoOperacao = {NomeTabela}.RegistroOperacao";
@@ -80,13 +80,27 @@ namespace Advanced.Repository.Fiscal
                 NumeracaoVolume = dr["NumeracaoVolume"].ToString()
             };
             model.Entidade.CodigoEntidade = Auxiliar.IsInt(dr["RegistroEntidade"].ToString());
-            model.Entidade.NomeEntidade = dr["NomeEntidade"].ToString();
-            model.Entidade.CpfCnpj = dr["CpfCnpj"].ToString();
-            model.Entidade.RGIE = dr["RGIE"].ToString();
+            string Ler(string coluna, string colunaCadastro) => string.IsNullOrEmpty(dr[coluna].ToString()) ? dr[colunaCadastro].ToString() : dr[coluna].ToString();
+            model.Entidade.NomeEntidade = Ler("NomeEntidade", "NomeEntidadeCadastro");
+            model.Entidade.CpfCnpj = Ler("CpfCnpjEntidade", "CpfCnpj");
+            model.Entidade.RGIE = Ler("IEEntidade", "RGIE");
+            model.Entidade.InscricaoMunicipal = dr["IMEntidade"].ToString();
+            model.Entidade.ISUF = dr["ISUFEntidade"].ToString();
+            model.Entidade.Telefone = dr["TelefoneEntidade"].ToString();
+            model.Entidade.Email = dr["EmailEntidade"].ToString();
+            model.Entidade.Endereco.NomeEndereco = dr["EnderecoEntidade"].ToString();
+            model.Entidade.Endereco.Numero = dr["NumeroEntidade"].ToString();
+            model.Entidade.Endereco.Complemento = dr["ComplementoEntidade"].ToString();
+            model.Entidade.Endereco.Bairro = dr["BairroEntidade"].ToString();
+            model.Entidade.Endereco.CEP = dr["CEPEntidade"].ToString();
+            model.Entidade.Endereco.Cidade.CodigoCidade = Auxiliar.IsInt(dr["RegistroCidadeEntidade"].ToString());
+            model.Entidade.Endereco.Cidade.NomeCidade = dr["NomeCidadeEntidade"].ToString();
+            model.Entidade.Endereco.Cidade.Estado = dr["EstadoEntidade"].ToString();
+            model.Entidade.Endereco.Cidade.CodigoIBGE = Auxiliar.IsInt(dr["IBGECidadeEntidade"].ToString());
             model.EntidadeTransportador.CodigoEntidade = Auxiliar.IsInt(dr["RegistroEntidadeTransportador"].ToString());
             model.Operacao.CodigoOperacao = Auxiliar.IsInt(dr["RegistroOperacao"].ToString());
-            model.Operacao.NomeOperacao = dr["NomeOperacao"].ToString();
-            model.Operacao.TipoOperacao = (Operacao.Tipo)Auxiliar.IsInt(dr["TipoOperacao"].ToString());
+            model.Operacao.NomeOperacao = dr["NomeOperacaoCadastro"].ToString();
+            model.Operacao.TipoOperacao = (Operacao.Tipo)Auxiliar.IsInt(dr["TipoOperacaoCadastro"].ToString());
             model.Operacao.FinalidadeNF = (Operacao.Finalidade)Auxiliar.IsInt(dr["FinalidadeNF"].ToString());
             model.UsuarioExclusao.CodigoUsuario = Auxiliar.IsInt(dr["RegistroUsuarioExclusao"].ToString());
             model.IsExcluido = !model.DataHoraExclusao.Equals(DateTime.MinValue);
@@ -135,6 +149,22 @@ namespace Advanced.Repository.Fiscal
                 { "Numero", model.Numero },
                 { "IndicadorPresenca", model.IndicadorPresenca },
                 { "RegistroEntidade", model.Entidade.CodigoEntidade },
+                { "CpfCnpjEntidade", model.Entidade.CpfCnpj },
+                { "NomeEntidade", model.Entidade.NomeEntidade },
+                { "EnderecoEntidade", model.Entidade.Endereco.NomeEndereco },
+                { "NumeroEntidade", model.Entidade.Endereco.Numero },
+                { "ComplementoEntidade", model.Entidade.Endereco.Complemento },
+                { "BairroEntidade", model.Entidade.Endereco.Bairro },
+                { "RegistroCidadeEntidade", model.Entidade.Endereco.Cidade.CodigoCidade },
+                { "NomeCidadeEntidade", model.Entidade.Endereco.Cidade.NomeCidade },
+                { "EstadoEntidade", model.Entidade.Endereco.Cidade.Estado },
+                { "IBGECidadeEntidade", model.Entidade.Endereco.Cidade.CodigoIBGE },
+                { "CEPEntidade", model.Entidade.Endereco.CEP },
+                { "TelefoneEntidade", model.Entidade.Telefone },
+                { "IEEntidade", model.Entidade.RGIE },
+                { "ISUFEntidade", model.Entidade.ISUF },
+                { "IMEntidade", model.Entidade.InscricaoMunicipal },
+                { "EmailEntidade", model.Entidade.Email },
                 { "RegistroOperacao", model.Operacao.CodigoOperacao },
                 { "ValorMercadorias", model.ValorMercadorias },
                 { "ValorICMSBaseCalculo", model.ValorICMSBaseCalculo },

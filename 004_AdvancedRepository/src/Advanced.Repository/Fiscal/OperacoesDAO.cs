@@ -77,6 +77,22 @@ namespace Advanced.Repository.Fiscal
             return model;
         }
 
+        public static List<Operacao> Listar()
+        {
+            List<Operacao> lista = new();
+            try
+            {
+                DataTable dTable = (DataTable)Connection.ExecutarComando($"SELECT {Campos} ORDER BY {NomeTabela}.NomeOperacao");
+                foreach (DataRow row in dTable.Rows)
+                    lista.Add(Definir(row));
+            }
+            catch (Exception ex)
+            {
+                Auxiliar.RecuperarErro(ex);
+            }
+            return lista;
+        }
+
         public static List<OperacaoMin> ListarMin()
         {
             List<OperacaoMin> lista = new();

@@ -96,9 +96,9 @@ namespace Advanced.Functions
             if (string.IsNullOrEmpty(texto))
                 return string.Empty;
 
-            foreach (string caractere in new[] { ".", "-", "/", "(", ")", " " })
+            foreach (string caractere in new[] { ".", ",", "-", "/", "(", ")" })
                 texto = texto.Replace(caractere, string.Empty);
-            return texto;
+            return texto.Replace(" ", string.Empty).All(char.IsDigit) ? texto.Replace(" ", string.Empty) : texto;
         }
 
         public static string RemoverCaracteresEspeciais(string texto) => Formatacao.RemoverCaracteresEspeciais(texto);
