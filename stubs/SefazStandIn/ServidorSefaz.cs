@@ -2,7 +2,10 @@
 // distribution), listening on 127.0.0.1. It checks what it receives the way SEFAZ does for the parts the program
 // fills: well-formed XML, the access key (44 digits, check digit, built from the ide/emit fields), the XML signature,
 // the required fields and, for NFC-e, the QR code; it answers with the manual's status codes. The authorisation
-// protocol is derived from the key. Run alone: dotnet SefazStandIn.dll [http://127.0.0.1:PORT/]
+// protocol is derived from the key. Events are answered only for keys it authorised (others: 217). The DF-e
+// distribution serves, as gzip+base64 docZip numbered by NSU, the NF-e (model 55) it authorised whose recipient (dest CNPJ/CPF)
+// is the asking CNPJ/CPF: the summary (resNFe) until the recipient registers Ciência or Confirmação, then the whole
+// nfeProc. Run alone: dotnet SefazStandIn.dll [http://127.0.0.1:PORT/]
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -18,6 +21,8 @@ namespace SefazStandIn
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, (string Protocolo, bool Cancelada)> _notas = new();
         private readonly ConcurrentDictionary<string, string> _lotes = new();
+        private readonly List<(string Chave, string Destinatario, XmlElement NFe)> _documentos = new();
+        private readonly ConcurrentDictionary<string, bool> _manifestadas = new();
 
         public string Url { get; }
 
@@ -63,6 +68,7 @@ namespace SefazStandIn
                         "consSitNFe" => Consultar(Texto(msg, "chNFe")),
                         "envEvento" => Ret("retEnvEvento", 128, "Lote de Evento Processado", string.Concat(msg.GetElementsByTagName("evento", Ns).Cast<XmlElement>().Select(Evento))),
                         "inutNFe" => Inutilizar(msg),
+                        "distDFeInt" => Distribuir(msg),
                         _ => Ret("retDistDFeInt", 137, "Nenhum documento localizado")
                     };
                 }
@@ -103,6 +109,12 @@ namespace SefazStandIn
                 string nProt = ProtocoloDe(chave);
                 if (!_notas.TryAdd(chave, (nProt, false)))
                     (cStat, motivo, nProt) = (204, $"Rejeicao: Duplicidade de NF-e [nProt:{_notas[chave].Protocolo}]", null);
+                else if (Texto(nfe, "mod") == "55")
+                    lock (_documentos)
+                    {
+                        var dest = nfe.GetElementsByTagName("dest", Ns).Cast<XmlElement>().FirstOrDefault();
+                        _documentos.Add((chave, dest == null ? string.Empty : Texto(dest, "CNPJ") + Texto(dest, "CPF"), nfe));
+                    }
                 prot = ProtNFe(chave, cStat, motivo, nProt);
             }
             else
@@ -196,10 +208,14 @@ namespace SefazStandIn
             (int cStat, string motivo, string nProt) r;
             if (!AssinaturaValida(evento, inf.GetAttribute("Id")))
                 r = (297, "Rejeicao: Assinatura difere do calculado", null);
-            else if (tipo != "110111")
-                r = (135, "Evento registrado e vinculado a NF-e", ProtocoloDe(chave + tipo, "9"));
             else if (!_notas.TryGetValue(chave, out var nota))
                 r = (217, "Rejeicao: NF-e nao consta na base de dados da SEFAZ", null);
+            else if (tipo != "110111")
+            {
+                if (tipo is "210200" or "210210")
+                    _manifestadas[chave] = true;
+                r = (135, "Evento registrado e vinculado a NF-e", ProtocoloDe(chave + tipo, "9"));
+            }
             else if (nota.Cancelada)
                 r = (573, "Rejeicao: Duplicidade de Evento", null);
             else if (Texto(inf, "nProt") != nota.Protocolo)
@@ -213,6 +229,42 @@ namespace SefazStandIn
             }
             return $"<retEvento versao=\"1.00\"><infEvento><tpAmb>2</tpAmb><verAplic>SEFAZ-STANDIN</verAplic><cStat>{r.cStat}</cStat><xMotivo>{r.motivo}</xMotivo><chNFe>{chave}</chNFe><tpEvento>{tipo}</tpEvento>" +
                    (r.nProt == null ? string.Empty : $"<nProt>{r.nProt}</nProt>") + "</infEvento></retEvento>";
+        }
+
+        private string Distribuir(XmlElement dist)
+        {
+            string interessado = Texto(dist, "CNPJ") + Texto(dist, "CPF");
+            long ultimo = long.TryParse(Texto(dist, "ultNSU"), out long u) ? u : 0, unico = long.TryParse(Texto(dist, "NSU"), out long n) ? n : 0;
+            var docs = new StringBuilder();
+            long maximo;
+            lock (_documentos)
+            {
+                maximo = _documentos.Count;
+                for (int i = 0; i < _documentos.Count; i++)
+                {
+                    long nsu = i + 1;
+                    var (chave, destinatario, nfe) = _documentos[i];
+                    if (destinatario != interessado || (unico > 0 ? nsu != unico : nsu <= ultimo))
+                        continue;
+                    var nota = _notas[chave];
+                    string V(string tag) => Texto(nfe, tag);
+                    var emit = (XmlElement)nfe.GetElementsByTagName("emit", Ns)[0];
+                    bool completo = _manifestadas.ContainsKey(chave);
+                    string xml = completo
+                        ? $"<nfeProc versao=\"4.00\" xmlns=\"{Ns}\">{nfe.OuterXml}{ProtNFe(chave, 100, "Autorizado o uso da NF-e", nota.Protocolo)}</nfeProc>"
+                        : $"<resNFe versao=\"1.01\" xmlns=\"{Ns}\"><chNFe>{chave}</chNFe><CNPJ>{Texto(emit, "CNPJ")}</CNPJ><xNome>{Texto(emit, "xNome")}</xNome><IE>{Texto(emit, "IE")}</IE>" +
+                          $"<dhEmi>{V("dhEmi")}</dhEmi><tpNF>{V("tpNF")}</tpNF><vNF>{V("vNF")}</vNF><digVal>{nfe.GetElementsByTagName("DigestValue", SignedXml.XmlDsigNamespaceUrl).Cast<XmlNode>().FirstOrDefault()?.InnerText}</digVal><dhRecbto>{DateTime.Now:yyyy-MM-ddTHH:mm:sszzz}</dhRecbto>" +
+                          $"<nProt>{nota.Protocolo}</nProt><cSitNFe>{(nota.Cancelada ? 3 : 1)}</cSitNFe></resNFe>";
+                    using var zip = new MemoryStream();
+                    using (var gz = new System.IO.Compression.GZipStream(zip, System.IO.Compression.CompressionLevel.Optimal))
+                        gz.Write(Encoding.UTF8.GetBytes(xml));
+                    docs.Append($"<docZip NSU=\"{nsu:000000000000000}\" schema=\"{(completo ? "procNFe_v4.00.xsd" : "resNFe_v1.01.xsd")}\">{Convert.ToBase64String(zip.ToArray())}</docZip>");
+                }
+            }
+            string nsus = $"<ultNSU>{maximo:000000000000000}</ultNSU><maxNSU>{maximo:000000000000000}</maxNSU>";
+            return docs.Length == 0
+                ? Ret("retDistDFeInt", 137, "Nenhum documento localizado", nsus)
+                : Ret("retDistDFeInt", 138, "Documento localizado", nsus + $"<loteDistDFeInt>{docs}</loteDistDFeInt>");
         }
 
         private static string Inutilizar(XmlElement inut)

@@ -173,6 +173,123 @@ public class FiscalTests
         Assert.NotEqual(0, (int)recarregada.Operacao.TipoOperacao);
     }
 
+    /// <summary>NotaFiscalWindow.Gravar: totais recalculados pelos itens e pagamentos, e o cabeçalho gravado (a nota nova recebe o número).</summary>
+    private static void GravarCabecalho(NotaFiscal nota)
+    {
+        var itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(nota.CodigoNotaFiscal);
+        nota.ValorMercadorias = itens.Sum(i => i.SubtotalBruto);
+        nota.ValorFrete = itens.Sum(i => i.Frete);
+        nota.ValorSeguro = itens.Sum(i => i.Seguro);
+        nota.ValorDesconto = itens.Sum(i => i.Desconto);
+        nota.ValorOutros = itens.Sum(i => i.Outro);
+        nota.ValorICMSBaseCalculo = itens.Sum(i => i.Imp.ICMSBaseValor);
+        nota.ValorICMS = itens.Sum(i => i.Imp.ICMSValor);
+        nota.ValorICMSSubstituicaoBaseCalculo = itens.Sum(i => i.Imp.ICMSSTBaseValor);
+        nota.ValorICMSSubstituicao = itens.Sum(i => i.Imp.ICMSSTValor);
+        nota.ValorIPI = itens.Sum(i => i.Imp.IPIValor);
+        nota.ValorPIS = itens.Sum(i => i.Imp.PISValor);
+        nota.ValorCOFINS = itens.Sum(i => i.Imp.COFINSValor);
+        nota.ValorTotal = itens.Sum(i => i.Subtotal);
+        nota.ValorPagamento = NotasFiscaisDAO.ListarPagamentosPorNotaFiscal(nota.CodigoNotaFiscal).Sum(p => p.Valor);
+        if (nota.Numero == 0)
+            nota.Numero = NotasFiscaisDAO.IncrementarNumeroNfe(nota.Serie, nota.Modelo);
+        Assert.True(NotasFiscaisDAO.Gravar(nota));
+        if (nota.CodigoNotaFiscal == 0)
+            nota.CodigoNotaFiscal = Connection.RecuperarAutoIncrement();
+    }
+
+    /// <summary>NF-e 55 feita como no NotasFiscaisWindow (Nova NF-e) e NotaFiscalWindow: destinatário, Gravar, dois itens e o pagamento.</summary>
+    private static NotaFiscal NFeDaNotaFiscalWindow(int numeroXml, params (string Produto, decimal Quantidade, decimal Preco)[] itens)
+    {
+        var nota = new NotaFiscal { Modelo = 55, Serie = "1", Ambiente = Parametros.Configuracao.AmbienteNF, DataHoraCadastro = DateTime.Now, Operacao = OperacoesDAO.Recuperar("Venda") };
+        (nota.Entidade.CpfCnpj, nota.Entidade.NomeEntidade, nota.Entidade.Endereco.Cidade) = ("52998224725", "CLIENTE DA NFE", new Cidade { CodigoIBGE = 3205309, NomeCidade = "VITORIA", Estado = "ES" });
+        GravarCabecalho(nota);
+
+        int grupo = GruposFiscaisDAO.ListarMin().First().CodigoGrupoFiscal;
+        foreach (var (produto, quantidade, preco) in itens)
+        {
+            // NotaFiscalItemWindow: mercadoria, imposto padrão pelo estado do destinatário e GravarItem
+            int mercadoria = EntradasDAO.ListarItens(EstoqueTests.ImportarEntrada(numeroXml++, produto, 50, 1).CodigoEntrada)[0].Mercadoria.CodigoMercadoria;
+            DatabaseFixture.Scalar($"UPDATE Mercadorias SET RegistroGrupoFiscal = {grupo} WHERE CodigoMercadoria = {mercadoria}");
+            var item = new NotaFiscal.Item { RegistroNotaFiscal = nota.CodigoNotaFiscal, Quantidade = quantidade, Preco = preco, Subtotal = quantidade * preco, SubtotalBruto = quantidade * preco };
+            item.Mercadoria.CodigoMercadoria = mercadoria;
+            item.Imp = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, nota.Entidade.Endereco.Cidade.Estado, nota.Operacao.CodigoOperacao);
+            item.CFOP = item.Imp.CFOP;
+            Assert.True(NotasFiscaisDAO.GravarItem(item));
+        }
+        if (FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento == 0)
+            FormasPagamentoDAO.Gravar(new FormaPagamento { NomeFormaPagamento = "Dinheiro", TipoFormaPagamentoNF = "01" }, false);
+        var pagamento = new NotaFiscal.Pagamento { RegistroNotaFiscal = nota.CodigoNotaFiscal, Valor = itens.Sum(i => i.Quantidade * i.Preco) };
+        pagamento.FormaPagamento.CodigoFormaPagamento = FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento;
+        Assert.True(NotasFiscaisDAO.GravarPagamento(pagamento));
+        GravarCabecalho(nota);
+        return nota;
+    }
+
+    [Fact]
+    public async Task NFe_da_NotaFiscalWindow_com_rateio_de_frete_grava_os_totais_e_e_enviada_cancelada_e_inutilizada()
+    {
+        NotaFiscal nota = NFeDaNotaFiscalWindow(9211, ("QUEIJO MINAS KG", 2, 100.25m), ("VINHO TINTO 750ML", 5, 50m));
+
+        // NotaFiscalRateioWindow (frete de 30,00) e, de volta ao NotaFiscalWindow, Gravar
+        var itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(nota.CodigoNotaFiscal);
+        foreach (var item in itens)
+        {
+            item.Frete = 15m;
+            item.Subtotal = item.Quantidade * item.Preco - item.Desconto + item.Outro + item.Seguro + item.Frete;
+            Assert.True(NotasFiscaisDAO.GravarItem(item));
+        }
+        GravarCabecalho(nota);
+        NotaFiscal gravada = NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero);
+        Assert.Equal((450.50m, 30m, 480.50m), (gravada.ValorMercadorias, gravada.ValorFrete, gravada.ValorTotal));
+
+        // Enviar
+        Assert.Equal(100, (await Enviar(nota)).Item1);
+        gravada = NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero);
+        Assert.Equal(100, gravada.Status);
+        Assert.Contains("<vFrete>30.00</vFrete>", gravada.XML);
+        Assert.Contains("<vNF>480.50</vNF>", gravada.XML);
+
+        // Cancelar
+        Assert.Equal(101, EnvioFiscal.Cancelar(gravada, "Cliente desistiu da compra da mercadoria").Item1);
+        Assert.Equal(101, NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero).Status);
+
+        // NotasFiscaisWindow: Inutilizar uma faixa
+        int inicial = NotasFiscaisDAO.ObterUltimaNumeracao(55, "1") + 1;
+        Assert.Equal(102, EnvioFiscal.Inutilizar(55, "1", inicial, inicial + 1, "Numeracao pulada por falha no sistema").Item1);
+        Assert.Equal((102, 102), (NotasFiscaisDAO.RecuperarPorNumero(55, "1", inicial).Status, NotasFiscaisDAO.RecuperarPorNumero(55, "1", inicial + 1).Status));
+    }
+
+    [Fact]
+    public async Task Manifesto_busca_a_NFe_autorizada_para_o_CNPJ_e_registra_ciencia_e_confirmacao()
+    {
+        NotaFiscal nota = NFeDaNotaFiscalWindow(9221, ("AZEITE EXTRA VIRGEM", 3, 32m), ("ARROZ ARBORIO KG", 2, 28m));
+        Assert.Equal(100, (await Enviar(nota)).Item1);
+        string chave = NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero).Chave;
+        Parametros.Configuracao.CpfCnpjCliente = "99999999000191"; // o destinatário das NF-e de homologação
+
+        // ManifestoNFeWindow: Buscar grava a consulta e ListarRegistros lê os docZip da última
+        List<(string Schema, string Xml)> Buscar()
+        {
+            Assert.True(ManifestosDestinatarioDAO.Gravar(new ManifestoDestinatario { Retorno = EnvioFiscal.BaixarNotasFiscais(), DataHoraConsulta = DateTime.Now }, false));
+            var documento = new System.Xml.XmlDocument();
+            documento.LoadXml(ManifestosDestinatarioDAO.Listar().OrderBy(m => m.CodigoManifestacao).Last().Retorno);
+            return documento.GetElementsByTagName("docZip").Cast<System.Xml.XmlNode>()
+                .Select(n => (n.Attributes[1].Value, EnvioFiscal.DescompactarNFs(Convert.FromBase64String(n.InnerText)))).ToList();
+        }
+        var resumo = Assert.Single(Buscar(), d => d.Xml.Contains($"<chNFe>{chave}</chNFe>"));
+        Assert.StartsWith("resNFe", resumo.Schema);
+        Assert.Contains("<cSitNFe>1</cSitNFe>", resumo.Xml);
+
+        // Ciência (chave desconhecida é recusada), depois a NF-e inteira para o Baixar, e Confirmação
+        Assert.Equal(217, EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = chave[..43] + (char)('0' + (chave[43] - '0' + 1) % 10), IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.CIEOP }).Item1);
+        Assert.Equal(135, EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = chave, IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.CIEOP }).Item1);
+        var completa = Assert.Single(Buscar(), d => d.Xml.Contains($"<chNFe>{chave}</chNFe>"));
+        Assert.StartsWith("procNFe", completa.Schema);
+        Assert.Contains($"<infNFe versao=\"4.00\" Id=\"NFe{chave}\"", completa.Xml);
+        Assert.Equal(135, EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = chave, IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.CONFIRMAÇÃO }).Item1);
+    }
+
     [Fact]
     public void Inutilizacao_grava_a_numeracao_pulada()
     {

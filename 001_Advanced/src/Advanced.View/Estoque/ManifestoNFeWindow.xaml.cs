@@ -3,6 +3,7 @@ using Advanced.Domain.Entities.Estoque;
 using Advanced.Domain.Entities.Utils.Extensions;
 using Advanced.Functions;
 using Advanced.Repository.Advanced.Fiscal;
+using Advanced.Repository.Estoque;
 using MahApps.Metro.Controls;
 using System;
 using System.Collections.Generic;
@@ -76,16 +77,15 @@ namespace Advanced.View.Estoque
 
         public void ListarRegistros()
         {
-            var caminhoXmlRetorno = @"C:\AlveTra\fiscal\manifestos\retorno.xml";
+            var consulta = ManifestosDestinatarioDAO.Listar().OrderBy(m => m.CodigoManifestacao).LastOrDefault();
 
-            if (!System.IO.File.Exists(caminhoXmlRetorno))
+            if (consulta == null)
             {
-                Auxiliar.ExibirMensagem("Arquivo não encontrado.", "Manifesto NFe", MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
             }
 
             var document = new XmlDocument();
-            document.Load(caminhoXmlRetorno);
+            document.LoadXml(consulta.Retorno);
 
             DefinirCabecalho();
 
@@ -110,13 +110,18 @@ namespace Advanced.View.Estoque
                 }
                 else if (node.Attributes?[1].OuterXml.Contains("procCTe") == true)
                 {
-                    ObterManifestoCTe(xmlg);
+                    var manifesto = ObterManifestoCTe(xmlg);
+                    manifesto.Nsu = nsu;
+                    manifesto.XML = xmlg;
+
+                    manifestos.Add(manifesto);
                 }
                 else if (node.Attributes?[1].OuterXml.Contains("procNFe") == true)
                 {
                     var manifesto = ObterManifestoEventoNfe(xmlg);
                     manifesto.Nsu = nsu;
                     manifesto.IsManifestado = true;
+                    manifesto.XML = xmlg;
 
                     manifestos.Add(manifesto);
                 }
@@ -130,7 +135,10 @@ namespace Advanced.View.Estoque
                 }
             }
 
-            var filtrado = FiltrarManifestos(manifestos);
+            var filtrado = FiltrarManifestos(manifestos).Cast<Manifesto>()
+                .Where(m => chkNFeDoc.IsChecked != true || m.Tipo == TipoNF.NFe)
+                .Where(m => chkCTeDoc.IsChecked != true || m.Tipo == TipoNF.CTe)
+                .ToList();
 
             dgManifesto.ItemsSource = filtrado;
         }
@@ -294,16 +302,28 @@ namespace Advanced.View.Estoque
 
         private void dgNFeExcluídas_MouseDoubleClick_1(object sender, MouseButtonEventArgs e)
         {
+            if (dgManifesto.SelectedItem is not Manifesto manifesto) return;
 
+            manifesto.IsMarcado = !manifesto.IsMarcado;
+            dgManifesto.Items.Refresh();
         }
 
         private void btnBuscarNFe_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                ManifestosDestinatarioDAO.Gravar(new ManifestoDestinatario { Retorno = EnvioFiscal.BaixarNotasFiscais(), DataHoraConsulta = DateTime.Now });
+                ListarRegistros();
+            }
+            catch (Exception ex)
+            {
+                Auxiliar.ExibirMensagem(ex.Message, Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
+            }
         }
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-
+            if (IsLoaded) ListarRegistros();
         }
 
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
@@ -311,37 +331,88 @@ namespace Advanced.View.Estoque
 
         }
 
+        private List<Manifesto> ObterMarcados()
+        {
+            var marcados = (dgManifesto.ItemsSource as IEnumerable<Manifesto>)?.Where(m => m.IsMarcado).ToList() ?? new List<Manifesto>();
+
+            if (!marcados.Any())
+                Auxiliar.ExibirMensagem("Marque ao menos um documento.", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
+
+            return marcados;
+        }
+
+        /// <summary>
+        /// Envia o evento do destinatário para cada documento marcado e mostra a resposta da SEFAZ
+        /// </summary>
+        private void Manifestar(TipoEvento tipoEvento, bool isExigirJustificativa = false)
+        {
+            var marcados = ObterMarcados();
+            if (!marcados.Any()) return;
+
+            var justificativa = string.Empty;
+            if (isExigirJustificativa)
+            {
+                var input = Functions.Functions.ExibirInput("Digite a justificativa:", Title);
+                if (!input.Confirmado) return;
+                justificativa = input.Valor;
+            }
+
+            var respostas = new List<string>();
+            foreach (var manifesto in marcados)
+            {
+                try
+                {
+                    var retorno = EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = manifesto.Chave, IdLote = 1, SequenciaEnvio = 1, TipoEvento = tipoEvento, Motivo = justificativa });
+                    respostas.Add($"{manifesto.NumeroNf}: {retorno.Item1} - {retorno.Item2}");
+                }
+                catch (Exception ex)
+                {
+                    respostas.Add($"{manifesto.NumeroNf}: {ex.Message}");
+                }
+            }
+
+            Auxiliar.ExibirMensagem(string.Join("\n", respostas), Title, MessageBoxTipo.OK);
+        }
+
         private void cboManifesto_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
         }
 
-        private void btnCiencia_Click(object sender, RoutedEventArgs e)
-        {
-        }
+        private void btnCiencia_Click(object sender, RoutedEventArgs e) => Manifestar(TipoEvento.CIEOP);
 
-        private void btnConfirmacao_Click(object sender, RoutedEventArgs e)
-        {
-        }
+        private void btnConfirmacao_Click(object sender, RoutedEventArgs e) => Manifestar(TipoEvento.CONFIRMAÇÃO);
 
-        private void btnDesconhecer_Click(object sender, RoutedEventArgs e)
-        {
+        private void btnDesconhecer_Click(object sender, RoutedEventArgs e) => Manifestar(TipoEvento.DESCONHECIMENTO);
 
-        }
+        private void btnOpCancelada_Click(object sender, RoutedEventArgs e) => Manifestar(TipoEvento.OPERACAONAOREALIZADA, true);
 
-        private void btnOpCancelada_Click(object sender, RoutedEventArgs e)
-        {
-
-        }
-
-        private void btnpDesacordo_Click(object sender, RoutedEventArgs e)
-        {
-
-        }
+        private void btnpDesacordo_Click(object sender, RoutedEventArgs e) => Manifestar(TipoEvento.DESACORDOCTE, true);
 
         private void btnBaixarNFe_Click(object sender, RoutedEventArgs e)
         {
+            var marcados = ObterMarcados();
+            if (!marcados.Any()) return;
 
+            var diretorio = @"C:\AlveTra\fiscal\manifestos";
+            System.IO.Directory.CreateDirectory(diretorio);
+
+            var respostas = new List<string>();
+            foreach (var manifesto in marcados)
+            {
+                if (manifesto is ManifestoNFe { XML.Length: > 0 } documento)
+                {
+                    var arquivo = System.IO.Path.Combine(diretorio, $"{documento.Chave}-{documento.TipoStr}.xml");
+                    System.IO.File.WriteAllText(arquivo, documento.XML);
+                    respostas.Add($"{documento.NumeroNf}: {arquivo}");
+                }
+                else
+                {
+                    respostas.Add($"{manifesto.NumeroNf}: XML ainda não disponível, manifeste a ciência e busque novamente.");
+                }
+            }
+
+            Auxiliar.ExibirMensagem(string.Join("\n", respostas), Title, MessageBoxTipo.OK);
         }
 
         private void BotaoFiltroHandler(object sender, RoutedEventArgs e)

@@ -559,6 +559,7 @@ public static class EnvioFiscal
             int codigoResposta = retornoInutilizacao.Retorno.infInut.cStat;
             string motivoRetorno = retornoInutilizacao.Retorno.infInut.xMotivo;
             string protocolo = retornoInutilizacao.Retorno.infInut.nProt;
+            retornoFuncao = new Tuple<int, string>(codigoResposta, motivoRetorno);
 
             switch (codigoResposta)
             {
@@ -647,20 +648,23 @@ public static class EnvioFiscal
     /// Realiza a ocorrência na NFE
     /// </summary>
     /// <param name="manifestoNFe"></param>
-    public static void ManifestarNFeEmitida(Manifestacao manifestoNFe)
+    /// <returns>O status e o motivo que a SEFAZ devolveu para o evento</returns>
+    public static Tuple<int, string> ManifestarNFeEmitida(Manifestacao manifestoNFe)
     {
         var servicosNFe = ConfigurarServicosNFe(55);
 
         var evento = ConverterTipoEvento(manifestoNFe.TipoEvento);
 
-        servicosNFe.RecepcaoEventoManifestacaoDestinatario(
+        var retorno = servicosNFe.RecepcaoEventoManifestacaoDestinatario(
             manifestoNFe.IdLote,
             manifestoNFe.SequenciaEnvio,
             manifestoNFe.Chave,
             evento,
             Parametros.Configuracao.CpfCnpjCliente,
             manifestoNFe.Motivo);
-             
+
+        var infEvento = retorno.Retorno.retEvento.FirstOrDefault()?.infEvento;
+        return new Tuple<int, string>(infEvento?.cStat ?? retorno.Retorno.cStat, infEvento?.xMotivo ?? retorno.Retorno.xMotivo);
     }
 
     #region => ConverterTipoEvento
@@ -687,6 +691,7 @@ public static class EnvioFiscal
             TipoEvento.COMPROVANTEENTREGACTE => NFeTipoEvento.TeNfeComprovanteDeEntregaCTe,
             TipoEvento.CANCELAMENTOCOMPROVANTEENTREGACTE => NFeTipoEvento.TeNfeCancComprovanteDeEntregaCTe,
             TipoEvento.AVERBACAOEXPORTACAO => NFeTipoEvento.TeNfeAverbacaoParaExportacao,
+            TipoEvento.DESACORDOCTE => NFeTipoEvento.TeCTePrestacaoServicoEmDesacordo,
             _ => throw new InvalidOperationException($"Tipo Envento Invalido ${tipoEvento}")
         };
     #endregion

@@ -1,7 +1,10 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Fiscal;
 using Advanced.Functions;
+using Advanced.Repository;
+using Advanced.Repository.Advanced.Fiscal;
 using Advanced.Repository.Fiscal;
+using Advanced.View.Vendas;
 using MahApps.Metro.Controls;
 using System.Windows;
 using System.Windows.Input;
@@ -10,19 +13,21 @@ namespace Advanced.View.Fiscal
 {
     /// <summary>
     /// Uma nota fiscal com os seus itens e pagamentos (NotasFiscaisDAO), aberta pelo NotasFiscaisWindow;
-    /// abre o item (NotaFiscalItemWindow), o pagamento (NotaFiscalPagamentoWindow) e o rateio (NotaFiscalRateioWindow).
+    /// abre o item (NotaFiscalItemWindow), o pagamento (NotaFiscalPagamentoWindow) e o rateio (NotaFiscalRateioWindow);
+    /// grava o cabeçalho com os totais dos itens e envia, cancela e imprime a nota (EnvioFiscal).
     /// </summary>
     public partial class NotaFiscalWindow : MetroWindow
     {
         private PermissaoMenu Permissao { get; }
-        private NotaFiscal NotaFiscal { get; }
+        private NotaFiscal NotaFiscal { get; set; }
 
         public NotaFiscalWindow(PermissaoMenu permissao, NotaFiscal notaFiscal)
         {
             InitializeComponent();
             Permissao = permissao;
             NotaFiscal = notaFiscal;
-            btnNovoItem.IsEnabled = btnNovoPagamento.IsEnabled = btnRatear.IsEnabled = Permissao.isAlterar;
+            btnNovoItem.IsEnabled = btnNovoPagamento.IsEnabled = btnRatear.IsEnabled = btnDestinatario.IsEnabled = btnGravar.IsEnabled = btnEnviar.IsEnabled = Permissao.isAlterar;
+            btnCancelar.IsEnabled = Permissao.isExcluir;
         }
 
         public void ListarItens()
@@ -79,7 +84,90 @@ namespace Advanced.View.Fiscal
         {
             var opcao = Functions.Functions.ExibirOpcoes("SELECIONE O VALOR A RATEAR", new Dictionary<int, string> { { 1, "Frete" }, { 2, "Seguro" }, { 3, "Desconto" }, { 4, "Outros" } });
             if (opcao.Item1 && new NotaFiscalRateioWindow(NotaFiscal, opcao.Item2).ShowDialog() == true)
+            {
                 ListarItens();
+                Gravar();
+            }
+        }
+
+        private void btnDestinatario_Click(object sender, RoutedEventArgs e)
+        {
+            var selecao = new SelecaoEntidadeWindow();
+            if (selecao.ShowDialog() == true && selecao.Entidade.CodigoEntidade > 0)
+            {
+                NotaFiscal.Entidade = selecao.Entidade;
+                Gravar();
+            }
+        }
+
+        /// <summary>Recalcula os totais da nota pelos seus itens e pagamentos e grava o cabeçalho (uma nota nova recebe o próximo número).</summary>
+        private bool Gravar()
+        {
+            var itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(NotaFiscal.CodigoNotaFiscal);
+            NotaFiscal.ValorMercadorias = itens.Sum(i => i.SubtotalBruto);
+            NotaFiscal.ValorFrete = itens.Sum(i => i.Frete);
+            NotaFiscal.ValorSeguro = itens.Sum(i => i.Seguro);
+            NotaFiscal.ValorDesconto = itens.Sum(i => i.Desconto);
+            NotaFiscal.ValorOutros = itens.Sum(i => i.Outro);
+            NotaFiscal.ValorICMSBaseCalculo = itens.Sum(i => i.Imp.ICMSBaseValor);
+            NotaFiscal.ValorICMS = itens.Sum(i => i.Imp.ICMSValor);
+            NotaFiscal.ValorICMSSubstituicaoBaseCalculo = itens.Sum(i => i.Imp.ICMSSTBaseValor);
+            NotaFiscal.ValorICMSSubstituicao = itens.Sum(i => i.Imp.ICMSSTValor);
+            NotaFiscal.ValorIPI = itens.Sum(i => i.Imp.IPIValor);
+            NotaFiscal.ValorPIS = itens.Sum(i => i.Imp.PISValor);
+            NotaFiscal.ValorCOFINS = itens.Sum(i => i.Imp.COFINSValor);
+            NotaFiscal.ValorTotal = itens.Sum(i => i.Subtotal);
+            NotaFiscal.ValorPagamento = NotasFiscaisDAO.ListarPagamentosPorNotaFiscal(NotaFiscal.CodigoNotaFiscal).Sum(p => p.Valor);
+            if (NotaFiscal.Numero == 0)
+                NotaFiscal.Numero = NotasFiscaisDAO.IncrementarNumeroNfe(NotaFiscal.Serie, NotaFiscal.Modelo);
+
+            if (!NotasFiscaisDAO.Gravar(NotaFiscal))
+                return false;
+            if (NotaFiscal.CodigoNotaFiscal == 0)
+                NotaFiscal.CodigoNotaFiscal = Connection.RecuperarAutoIncrement();
+            Title = $"Nota Fiscal #{NotaFiscal.CodigoNotaFiscal}";
+            lblNotaFiscal.Content = $"Modelo {NotaFiscal.Modelo} Série {NotaFiscal.Serie} Nº {NotaFiscal.Numero} - {NotaFiscal.Chave}";
+            return true;
+        }
+
+        private void btnGravar_Click(object sender, RoutedEventArgs e)
+        {
+            if (Gravar())
+                Auxiliar.ExibirMensagem("Registro gravado com sucesso.", Title, imagem: MessageBoxImagem.Sucesso);
+        }
+
+        private async void btnEnviar_Click(object sender, RoutedEventArgs e)
+        {
+            if (!Gravar())
+                return;
+
+            var retorno = await EnvioFiscal.EnviarAsync(new ParametrosEnvioNotaFiscal
+            {
+                NotaFiscal = NotaFiscal,
+                Itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(NotaFiscal.CodigoNotaFiscal),
+                Pagamentos = NotasFiscaisDAO.ListarPagamentosAgrupado(NotaFiscal.CodigoNotaFiscal)
+            });
+            NotaFiscal = NotasFiscaisDAO.RecuperarPorNumero(NotaFiscal.Modelo, NotaFiscal.Serie, NotaFiscal.Numero);
+            lblNotaFiscal.Content = $"Modelo {NotaFiscal.Modelo} Série {NotaFiscal.Serie} Nº {NotaFiscal.Numero} - {NotaFiscal.Chave}";
+            Auxiliar.ExibirMensagem($"{retorno.Item1} - {retorno.Item2}", Title);
+        }
+
+        private void btnCancelar_Click(object sender, RoutedEventArgs e)
+        {
+            var motivo = Functions.Functions.ExibirInput("Digite o motivo do cancelamento:", Title);
+            if (!motivo.Confirmado)
+                return;
+
+            var retorno = EnvioFiscal.Cancelar(NotaFiscal, motivo.Valor);
+            NotaFiscal = NotasFiscaisDAO.RecuperarPorNumero(NotaFiscal.Modelo, NotaFiscal.Serie, NotaFiscal.Numero);
+            Auxiliar.ExibirMensagem($"{retorno.Item1} - {retorno.Item2}", Title);
+        }
+
+        private void btnImprimirDanfe_Click(object sender, RoutedEventArgs e)
+        {
+            var retorno = EnvioFiscal.Imprimir(NotaFiscal);
+            if (retorno.Item1 != 0)
+                Auxiliar.ExibirMensagem(retorno.Item2, Title, imagem: MessageBoxImagem.Atencao);
         }
 
         private void MetroWindow_KeyDown(object sender, KeyEventArgs e)
