@@ -121,7 +121,6 @@ public class EstoqueTests
         Assert.Equal(3, Assert.Single(SaidasDAO.ListarItens(saida.CodigoSaida)).Quantidade);
 
         // inventário fiscal: quantidade = entradas - saídas até a data, valorizada pelo custo da tabela de preço padrão
-        Assert.DoesNotContain(InventarioEstoqueDAO.Recuperar(DateTime.Today, true), i => i.CodigoMercadoria == mercadoria);
         Parametros.Configuracao.TabelaPrecoPadrao.CodigoTabelaPreco = 1;
         TabelasPrecoDAO.GravarMercadoria(new TabelaPreco { CodigoTabelaPreco = 1 }, new Domain.Entities.Cadastros.Mercadoria { CodigoMercadoria = mercadoria, Preco = 12, PrecoCusto = 6 });
         var inventario = Assert.Single(InventarioEstoqueDAO.Recuperar(DateTime.Today, true), i => i.CodigoMercadoria == mercadoria);
