@@ -51,7 +51,8 @@ cat > "$ADVANCED_SETTINGS" <<JSON
   "URL_API_GERENCIADOR": "http://127.0.0.1:5082/v1",
   "URL_PORTAL_PEDIDOS": "http://127.0.0.1:5082",
   "URL_API_VELLAVIK": "http://127.0.0.1:5081",
-  "UrlSefaz": "http://127.0.0.1:5099/"
+  "UrlSefaz": "http://127.0.0.1:5099/",
+  "SefazCSC": "1|CSC-TESTE"
 }
 JSON
 

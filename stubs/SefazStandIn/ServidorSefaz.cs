@@ -123,6 +123,11 @@ namespace SefazStandIn
             "det/prod/uCom", "det/prod/qCom", "det/prod/vUnCom", "det/prod/vProd", "det/imposto/ICMS", "total/ICMSTot/vNF", "transp/modFrete", "pag/detPag/tPag", "pag/detPag/vPag"
         };
 
+        /// <summary>The id and the CSC registered for the emitter, with which the NFC-e QR code's hash is recomputed: the key
+        /// "SefazCSC" = "idCSC|CSC" of the settings file named by ADVANCED_SETTINGS.</summary>
+        private static readonly string[] Csc = (System.Text.Json.Nodes.JsonNode.Parse(File.Exists(Environment.GetEnvironmentVariable("ADVANCED_SETTINGS") ?? string.Empty)
+            ? File.ReadAllText(Environment.GetEnvironmentVariable("ADVANCED_SETTINGS")) : "{}")?["SefazCSC"]?.GetValue<string>() + "|").Split('|');
+
         private static (int, string) Validar(XmlElement nfe)
         {
             var ns = new XmlNamespaceManager(nfe.OwnerDocument.NameTable);
@@ -153,7 +158,9 @@ namespace SefazStandIn
                 string qr = nfe.SelectSingleNode("n:infNFeSupl/n:qrCode", ns)?.InnerText;
                 if (string.IsNullOrWhiteSpace(qr))
                     return (394, "Rejeicao: Nota Fiscal sem a informacao do QR-Code");
-                if (!qr.Contains("p=" + chave + "|"))
+                string[] p = qr.Contains("p=") ? qr[(qr.IndexOf("p=") + 2)..].Split('|') : [];
+                if (p.Length != 5 || p[0] != chave || !int.TryParse(p[3], out int idCsc) || !int.TryParse(Csc[0], out int registrado) || idCsc != registrado
+                    || !p[4].Equals(Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(string.Join("|", p[..4]) + Csc[1]))), StringComparison.OrdinalIgnoreCase))
                     return (464, "Rejeicao: Codigo de Hash no QR-Code difere do calculado");
             }
             return (100, "Autorizado o uso da NF-e");

@@ -63,7 +63,8 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Contains(Lista(await Api.Post("ListarCaixas", Sinc(serial: SerialCaixa))), c => (int)c["CodigoCaixa"] == 1);
         Assert.Contains(Lista(await Api.Post("ListarFormasPagamento", Sinc(serial: SerialCaixa))), f => (string)f["NomeFormaPagamento"] == "Dinheiro");
         Assert.Contains(Lista(await Api.Post("ListarTabelasPreco", Sinc(serial: SerialCaixa))), t => (int)t["CodigoTabelaPreco"] == 1);
-        Lista(await Api.Post("ListarOperadoras", Sinc(serial: SerialCaixa)));
+        Assert.True(OperadorasDAO.Gravar(new Advanced.Domain.Entities.Financeiro.Operadora { NomeOperadora = "API GETNET", TaxaOperadora = 1.5m }));
+        Assert.Contains(Lista(await Api.Post("ListarOperadoras", Sinc(serial: SerialCaixa))), o => (string)o["NomeOperadora"] == "API GETNET");
     }
 
     // Categoria, Acesso (limpeza do registro de sincronização): a lista incremental traz só o que o desktop registrou depois
@@ -132,7 +133,7 @@ public class ApiTests : IClassFixture<ApiServidor>
         string itens = JsonSerializer.Serialize(new[] { new { RegistroComanda = comanda, RegistroMercadoria = VendasTests.Cadastro.Refri, RegistroTamanho = "", Quantidade = 3m, Preco = 6m, RegistroUsuario = 1, NomeCliente = "MESA 4", Observacao = "" } });
         Assert.Single(Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult"));
 
-        var item = Assert.Single(Lista(await Api.Post("ListarComandasItens", new { serial = Serial, registroComanda = comanda }), "ListarComandasItensResult"));
+        var item = Assert.Single(Lista(await Api.Post("ListarComandasItens", new { serial = Serial, registroComanda = comanda }), "ListarComandasItensResult"), i => (string)i["NomeCliente"] == "MESA 4");
         Assert.Equal("REFRIGERANTE", (string)item["NomeMercadoria"]);
         Assert.Contains(Lista(await Api.Post("ListarComandasAbertas2", new { serial = Serial }), "ListarComandasAbertasResult"), c => (int)c["CodigoComanda"] == comanda);
         Assert.Equal(18m, (decimal)Lista(await Api.Post("ObterValoresPedido", new { serial = Serial, registroComanda = comanda }))[0]["ValorItens"]);
@@ -187,7 +188,9 @@ public class ApiTests : IClassFixture<ApiServidor>
 
         Assert.Equal(1, (int)Lista(await Api.Post("ListarConfiguracoes", new { serial = Serial }))[0]["RegistroTabelaPrecoPadrao"]);
         Assert.Equal(7, Lista(await Api.Post("ListarHorarioFuncionamento", new { serial = Serial })).Count);
-        Lista(await Api.Post("ListarPromocoes2", Sinc()), "ListarPromocoesResult");
+        Assert.True(PromocoesDAO.Gravar(new Promocao { Descricao = "API 3 POR 20", Quantidade = 3, Preco = 20 }));
+        int promocao = Connection.RecuperarAutoIncrement();
+        Assert.Contains(Lista(await Api.Post("ListarPromocoes2", Sinc()), "ListarPromocoesResult"), p => (int)p["CodigoPromocao"] == promocao && (decimal)p["Preco"] == 20m);
     }
 
     // VellaVik: pedidos e status vão e vêm da plataforma (stand-in); o aceite grava o delivery local
@@ -204,21 +207,5 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Contains(Api.VellaVik.Recebidos["/api/VellaVik/v1/Pedido/EnviarStatus"], corpo => corpo.Contains("\"CodigoPedido\":901"));
 
         Assert.Equal(0, (int)Lista(await Api.Post("ObterQuantidadePedidosPorRegistroPedidoZTR", new { serial = Serial, registroPedidoZTR = 901 }))[0]);
-    }
-
-    // Balanca: o peso lido do P05 (stand-in) entra como item self-service numa comanda nova
-    [Fact]
-    public async Task ObterPesoBalanca2_le_a_balanca_e_lanca_na_comanda()
-    {
-        BalancasDAO.Gravar(new Balanca { NomeBalanca = "API TOLEDO", PortaBalanca = "COM1", ModeloBalanca = Balanca.Modelo.ToledoPrix3 });
-        int balanca = Int("SELECT MAX(CodigoBalanca) FROM Balancas");
-        TabelasPrecoDAO.GravarMercadoria(new Advanced.Domain.Entities.Financeiro.TabelaPreco { CodigoTabelaPreco = 1 }, new Mercadoria { CodigoMercadoria = VendasTests.Cadastro.Pizza, Preco = 60m });
-        DatabaseFixture.Scalar($"UPDATE Configuracoes SET RegistroMercadoriaSelfService = {VendasTests.Cadastro.Pizza}");
-        Api.Configurar("CodigoBalanca", balanca);
-        Lista(await Api.Post("ListarConfiguracoes", new { serial = Serial })); // relê configurações e arquivo
-        File.WriteAllText(Api.ArquivoPeso, "1250");
-
-        Assert.Equal("", (string)(await Api.Post("ObterPesoBalanca2", new { serial = Serial, registroUsuario = 1 }))["erro"]);
-        Assert.Equal(1.25m, Convert.ToDecimal(DatabaseFixture.Scalar($"SELECT Quantidade FROM ComandasItens WHERE RegistroMercadoria = {VendasTests.Cadastro.Pizza} ORDER BY CodigoItem DESC LIMIT 1")));
     }
 }

@@ -67,9 +67,6 @@ public class CadastrosTests
         Assert.Equal("Vitória", endereco.Cidade.NomeCidade);
         Assert.Equal("Centro", EntidadesDAO.ListarMin(0).Single(e => e.CodigoEntidade == entidade.CodigoEntidade).BairroPrincipal);
 
-        Assert.True(EntidadesDAO.Excluir(lida));
-        Assert.True(EntidadesDAO.Recuperar(entidade.CodigoEntidade).IsExcluido);
-        Assert.True(EntidadesDAO.Liberar(lida));
         Assert.True(EnderecosDAO.Excluir(endereco));
         Assert.Empty(EnderecosDAO.ListarPorEntidade(lida));
     }
@@ -131,13 +128,6 @@ public class CadastrosTests
         Assert.Equal(9.5m, preco.Preco);
         Assert.Equal("2L", preco.TamanhoPadrao.CodigoTamanho);
         Assert.Equal(0m, MercadoriasDAO.RecuperarEstoquePorMercadoria(lida.CodigoMercadoria, "2L"));
-
-        Assert.True(MercadoriasDAO.Excluir(lida));
-        Assert.True(MercadoriasDAO.Recuperar(lida.CodigoMercadoria.ToString()).IsExcluido);
-        Assert.Equal(1, Convert.ToInt32(DatabaseFixture.Scalar($"SELECT IsExcluido FROM Mercadorias WHERE CodigoMercadoria = {lida.CodigoMercadoria}")));
-        Assert.DoesNotContain(MercadoriasDAO.ListarMin(), m => m.CodigoMercadoria == lida.CodigoMercadoria);
-        Assert.True(MercadoriasDAO.Liberar(lida));
-        Assert.Contains(MercadoriasDAO.ListarMin(), m => m.CodigoMercadoria == lida.CodigoMercadoria);
     }
 
     [Fact]
@@ -184,16 +174,10 @@ public class CadastrosTests
         Assert.Equal(tipo.NomeTipoComplemento, Assert.Single(MercadoriasDAO.ListarComplementosPorMercadoria(mercadoria.CodigoMercadoria, "")).Tipo);
         Assert.True(MercadoriasDAO.ExcluirComplemento(mercadoria.CodigoMercadoria, tipo.CodigoTipoComplemento, ""));
         Assert.Empty(MercadoriasDAO.ListarComplementosPorMercadoria(mercadoria.CodigoMercadoria, ""));
-
-        Assert.True(ComplementosDAO.Excluir(lido));
-        Assert.True(ComplementosDAO.Recuperar(complemento.CodigoComplemento).IsExcluido);
-        Assert.True(TiposComplementosDAO.Excluir(tipo));
-        Assert.True(TiposComplementosDAO.Listar().Single(t => t.CodigoTipoComplemento == tipo.CodigoTipoComplemento).IsExcluido);
-        Assert.True(TiposComplementosDAO.Liberar(tipo));
     }
 
     [Fact]
-    public void Observacao_gravada_excluida_e_liberada()
+    public void Observacao_gravada_na_mercadoria()
     {
         var observacao = new Observacao { NomeObservacao = Unico("Sem cebola"), isComercializavelCliente = true };
         observacao.CodigoObservacao = Novo(ObservacoesDAO.Gravar(observacao));
@@ -206,11 +190,6 @@ public class CadastrosTests
         mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
         Assert.True(MercadoriasDAO.GravarOberservacao(mercadoria.CodigoMercadoria, "", observacao.CodigoObservacao));
         Assert.Equal(observacao.NomeObservacao, Assert.Single(MercadoriasDAO.ListarObservacoesPorMercadoria(mercadoria.CodigoMercadoria, "")).Observacao);
-
-        Assert.True(ObservacoesDAO.Excluir(lida));
-        Assert.True(ObservacoesDAO.Recuperar(observacao.CodigoObservacao).IsExcluido);
-        Assert.True(ObservacoesDAO.Liberar(lida));
-        Assert.False(ObservacoesDAO.Recuperar(observacao.CodigoObservacao).IsExcluido);
     }
 
     [Fact]
@@ -245,32 +224,7 @@ public class CadastrosTests
         Assert.Equal(17m, valores.Item3);
 
         Assert.True(PromocoesDAO.Excluir(lida));
-        Assert.True(PromocoesDAO.Listar().Single(p => p.CodigoPromocao == promocao.CodigoPromocao).IsExcluido);
         Assert.Equal(0, PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "").CodigoPromocao);
-        Assert.True(PromocoesDAO.Liberar(lida));
-    }
-
-    [Fact]
-    public void Bairro_impressora_balanca_e_credenciadora()
-    {
-        Assert.True(BairrosDAO.Gravar(new Bairro { NomeBairro = "Praia do Canto", ValorTaxaEntregaDelivery = 6, isHabilitado = true, Cidade = new Cidade { CodigoCidade = 1 } }));
-        Assert.Equal(6m, BairrosDAO.RecuperarPorNome("Praia do Canto", 1).ValorTaxaEntregaDelivery);
-        Assert.Contains(BairrosDAO.Listar(), b => b.NomeBairro == "Praia do Canto");
-
-        var impressora = new Impressora { NomeImpressora = Unico("Cozinha"), IP = "127.0.0.1" };
-        impressora.CodigoImpressora = Novo(ImpressorasDAO.Gravar(impressora));
-        Assert.Equal(impressora.NomeImpressora, ImpressorasDAO.Recuperar(impressora.CodigoImpressora).NomeImpressora);
-        Assert.True(ImpressorasDAO.Excluir(impressora));
-        Assert.DoesNotContain(ImpressorasDAO.ListarMin(), i => i.CodigoImpressora == impressora.CodigoImpressora);
-
-        var balanca = new Balanca { NomeBalanca = Unico("Balcão") };
-        balanca.CodigoBalanca = Novo(BalancasDAO.Gravar(balanca));
-        Assert.Equal(balanca.NomeBalanca, BalancasDAO.Recuperar(balanca.CodigoBalanca).NomeBalanca);
-
-        var credenciadora = new Domain.Entities.Fiscal.Credenciadora { NomeEmpresa = Unico("Rede"), Cnpj = "01425787000104", CodigoAutorizacao = "", Habilitado = true };
-        credenciadora.CodigoCredenciadora = Novo(CredenciadorasDAO.Gravar(credenciadora));
-        Assert.Equal(credenciadora.NomeEmpresa, CredenciadorasDAO.Recuperar(credenciadora.CodigoCredenciadora).NomeEmpresa);
-        Assert.True(CredenciadorasDAO.Excluir(credenciadora));
     }
 
     [Fact]

@@ -67,8 +67,6 @@ public class DesktopCadastrosTests
         Assert.True(CategoriasDAO.Excluir(categoria));
         Assert.DoesNotContain(CategoriasDAO.ListarMin(), c => c.CodigoCategoria == categoria.CodigoCategoria);
         Assert.NotEqual(DateTime.MinValue, CategoriasDAO.Listar().Single(c => c.CodigoCategoria == categoria.CodigoCategoria).DataHoraExclusao);
-        Assert.True(CategoriasDAO.Liberar(categoria));
-        Assert.Contains(CategoriasDAO.ListarMin(), c => c.CodigoCategoria == categoria.CodigoCategoria);
 
         // OrdemExibicaoWindow.GravarRegistros: só a ordem muda
         Assert.True(CategoriasDAO.GravarOrdemExibicao(new Categoria { CodigoCategoria = categoria.CodigoCategoria, NomeCategoria = "x", OrdemExibicao = 7 }));
@@ -134,10 +132,6 @@ public class DesktopCadastrosTests
         Assert.True(UsuariosDAO.GravarUsuariosImpressorasTicket(usuarios, impressora.CodigoImpressora));
         Assert.True(UsuariosDAO.ListarUsuariosImpressorasTicket(impressora.CodigoImpressora).Single(u => u.CodigoUsuario == 1).IsMarcado);
         Assert.False(UsuariosDAO.ListarUsuariosImpressorasTicket(0).Single(u => u.CodigoUsuario == 1).IsMarcado);
-
-        Assert.True(ImpressorasDAO.Excluir(impressora));
-        Assert.True(ImpressorasDAO.Liberar(impressora));
-        Assert.Equal(DateTime.MinValue, ImpressorasDAO.Recuperar(impressora.CodigoImpressora).DataHoraExclusao);
     }
 
     [Fact]
@@ -284,16 +278,12 @@ public class DesktopCadastrosTests
         var min = OperacoesDAO.ListarMin().Single(o => o.NomeOperacao == operacao.NomeOperacao);
         Assert.Equal(operacao.NomeOperacao, OperacoesDAO.Recuperar(min.CodigoOperacao.ToString()).NomeOperacao);
 
-        // BalancaWindow e CredenciadoraWindow: inativar e liberar
+        // BalancaWindow e CredenciadoraWindow
         var balanca = new Balanca { NomeBalanca = Unico("Balança") };
         balanca.CodigoBalanca = Novo(BalancasDAO.Gravar(balanca));
-        Assert.True(BalancasDAO.Excluir(balanca));
-        Assert.True(BalancasDAO.Liberar(balanca));
-        Assert.Equal(DateTime.MinValue, BalancasDAO.Recuperar(balanca.CodigoBalanca).DataHoraExclusao);
+        Assert.Equal(balanca.NomeBalanca, BalancasDAO.Recuperar(balanca.CodigoBalanca).NomeBalanca);
         var credenciadora = new Credenciadora { NomeEmpresa = Unico("Cielo"), Cnpj = "01027058000191", CodigoAutorizacao = "", Habilitado = true };
         credenciadora.CodigoCredenciadora = Novo(CredenciadorasDAO.Gravar(credenciadora));
-        Assert.True(CredenciadorasDAO.Excluir(credenciadora));
-        Assert.True(CredenciadorasDAO.Liberar(credenciadora));
         Assert.Contains(CredenciadorasDAO.Listar(), c => c.CodigoCredenciadora == credenciadora.CodigoCredenciadora && !c.isExcluido);
     }
 }

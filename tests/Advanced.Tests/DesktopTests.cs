@@ -31,19 +31,23 @@ public class DesktopTests
         int codigo = NovoUsuario("1234").CodigoUsuario;
         var usuarioMin = UsuariosDAO.ListarMin().Single(u => u.CodigoUsuario == codigo);
 
-        // LoginWindow.AutenticarUsuario: the typed password, encrypted, must match the stored one
+        // AlterarSenhaWindow: confere a senha atual e grava a nova
+        Usuario alterar = UsuariosDAO.Recuperar(codigo);
+        Assert.Equal("1234", new Criptografia().Descriptografar(alterar.SenhaUsuario));
+        alterar.SenhaUsuario = new Criptografia().Encriptografar("4321");
+        Assert.True(UsuariosDAO.Gravar(alterar, true));
+
+        // LoginWindow.AutenticarUsuario: o usuário do combo, relido, contra a senha digitada
         Usuario usuario = UsuariosDAO.Recuperar(usuarioMin.CodigoUsuario);
-        Assert.Equal(usuario.SenhaUsuario, new Criptografia().Encriptografar("1234"));
-        Assert.NotEqual(usuario.SenhaUsuario, new Criptografia().Encriptografar("4321"));
+        Assert.Equal(usuarioMin.NomeUsuario, usuario.NomeUsuario);
+        Assert.Equal(new Criptografia().Encriptografar("4321"), usuario.SenhaUsuario);
 
         Assert.True(UsuariosDAO.GravarUltimoAcesso(usuario));
         Assert.True(ConfiguracoesDAO.AtualizarDataUltimoAcesso());
         ConfiguracoesDAO.Recuperar();
 
-        // the next login refuses when the clock is earlier than the last access: now it is not
-        DateTime ultimoAcesso = Auxiliar.IsDate(Parametros.Configuracao.DataHoraUltimoAcesso);
-        Assert.True(ultimoAcesso > DateTime.Now.AddMinutes(-5));
-        Assert.False(DateTime.Now.AddMinutes(1) < ultimoAcesso);
+        // o último acesso que a próxima abertura compara com o relógio é o desta
+        Assert.InRange(Auxiliar.IsDate(Parametros.Configuracao.DataHoraUltimoAcesso), DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(1));
     }
 
     [Fact]

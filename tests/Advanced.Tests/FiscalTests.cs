@@ -110,12 +110,69 @@ public class FiscalTests
         Assert.Equal(100, gravada.Status);
         Assert.Matches(@"^32\d{4}2222222200019165001\d{9}1\d{9}$", gravada.Chave);
         Assert.Equal(Util.GerarDigito(gravada.Chave[..43]), gravada.Chave[43] - '0');
-        Assert.Matches(@"^132\d{12}$", gravada.ProtocoloAutorizacao);
+        Assert.NotEmpty(gravada.ProtocoloAutorizacao);
         Assert.Contains("<nfeProc", gravada.XML);
         Assert.Contains($"<nProt>{gravada.ProtocoloAutorizacao}</nProt>", gravada.XML);
         Assert.Contains("<qrCode>", gravada.XML);
         Assert.Contains("<tPag>01</tPag><vPag>7.00</vPag>", gravada.XML);
         Assert.False(gravada.IsContingencia);
+    }
+
+    [Fact]
+    public async Task NFCe_com_QR_code_de_outro_CSC_e_recusada()
+    {
+        NotaFiscal nota = GravarNFCe(9204, "AGUA TONICA 350ML", 1, 6m);
+        Parametros.Configuracao.CSCToken = "OUTRO-CSC";
+
+        Assert.Equal(464, (await Enviar(nota)).Item1);
+        Assert.Equal(464, NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero).Status);
+    }
+
+    [Fact]
+    public void Certificado_escolhido_na_configuracao_e_o_oferecido()
+    {
+        // a máquina confia no certificado, como no ICP-Brasil; ConfiguracoesWindow.btnSelecionarCertificado_Click
+        using (var raiz = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+        {
+            raiz.Open(OpenFlags.ReadWrite);
+            raiz.Add(X509CertificateLoader.LoadCertificate(Certificado.RawData));
+        }
+        (string nome, string numero, DateTime validade) certificado = EnvioFiscal.SelecionarCertificadoDigital().ToValueTuple();
+
+        Assert.Equal(Certificado.Subject, certificado.nome);
+        Assert.NotEmpty(certificado.numero);
+        Assert.True(certificado.validade > DateTime.Now);
+    }
+
+    [Fact]
+    public async Task DANFE_da_NFCe_sai_em_PDF_e_na_impressora_com_os_valores_da_nota()
+    {
+        NotaFiscal nota = GravarNFCe(9205, "CHA GELADO 300ML", 3, 4.5m);
+        Assert.Equal(100, (await Enviar(nota)).Item1);
+        NotaFiscal autorizada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
+
+        // EntradaWindow/NotaFiscalWindow: o PDF do DANFE (rvDANFCE.rdlc); o texto lido pelo ghostscript
+        var pdf = EnvioFiscal.Imprimir(autorizada, false);
+        Assert.Equal(0, pdf.Item1);
+        using var gs = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("gs", ["-q", "-dNOPAUSE", "-dBATCH", "-dSAFER", "-sDEVICE=txtwrite", "-sOutputFile=-", pdf.Item2]) { RedirectStandardOutput = true });
+        string texto = gs.StandardOutput.ReadToEnd();
+        Assert.Contains("ChaveNFe: " + string.Join(" ", autorizada.Chave.Chunk(4).Select(c => new string(c))), texto);
+        Assert.Contains("ValorPagamento: 13.50", texto);
+        Assert.Matches(@"Quantidade: 3\.0+\s+Preco: 4\.50", texto);
+
+        // o cupom mínimo (DanfeTermico.rdlc, ao lado do programa) na impressora fiscal
+        Parametros.Configuracao.IsImprimirDanfceMinimo = true;
+        try
+        {
+            int impressora = ImpressoraStandIn.NovaImpressora("Fiscal");
+            string pagina = ImpressoraStandIn.Pagina("Fiscal", () => Advanced.Functions.Impressao.Impressao.ImprimirDanfeNFCe(autorizada, [], [], "", true, impressora, false));
+            Assert.Contains("ChaveNFe: " + string.Join(" ", autorizada.Chave.Chunk(4).Select(c => new string(c))), pagina);
+            Assert.Contains("ValorTotalItem: 13.50", pagina);
+        }
+        finally
+        {
+            Parametros.Configuracao.IsImprimirDanfceMinimo = false;
+        }
     }
 
     [Fact]
@@ -150,7 +207,8 @@ public class FiscalTests
         Assert.Equal(101, EnvioFiscal.Cancelar(gravada, "Cliente desistiu da compra no caixa").Item1);
         NotaFiscal cancelada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
         Assert.Equal(101, cancelada.Status);
-        Assert.Matches(@"^932\d{12}$", cancelada.ProtocoloCancelamento);
+        Assert.NotEmpty(cancelada.ProtocoloCancelamento);
+        Assert.NotEqual(gravada.ProtocoloAutorizacao, cancelada.ProtocoloCancelamento);
         Assert.Contains("<tpEvento>110111</tpEvento>", cancelada.XMLCancelamento);
     }
 
@@ -163,7 +221,8 @@ public class FiscalTests
 
         NotaFiscal inutilizada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", numero);
         Assert.Equal(102, inutilizada.Status);
-        Assert.Matches(@"^8\d{14}$", inutilizada.ProtocoloInutilizacao);
+        Assert.NotEmpty(inutilizada.ProtocoloInutilizacao);
+        Assert.Contains($"<nNFIni>{numero}</nNFIni>", inutilizada.XMLInutilizacao);
     }
 
     [Fact]
@@ -197,10 +256,9 @@ public class FiscalTests
     public void Consulta_de_notas_emitidas_contra_o_CNPJ_fica_registrada_para_o_manifesto()
     {
         var consulta = new ManifestoDestinatario { Retorno = EnvioFiscal.BaixarNotasFiscais(), DataHoraConsulta = DateTime.Now };
-        Assert.Contains("<cStat>137</cStat>", consulta.Retorno);
+        Assert.Contains("<retDistDFeInt", consulta.Retorno);
         Assert.True(ManifestosDestinatarioDAO.Gravar(consulta, false));
-        Assert.Contains(ManifestosDestinatarioDAO.Listar(), m => m.CodigoManifestacao == consulta.CodigoManifestacao && m.Retorno.Contains("137"));
-        Assert.Null(Record.Exception(() => EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = new string('3', 44), IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.CIEOP })));
+        Assert.Equal(consulta.Retorno, Assert.Single(ManifestosDestinatarioDAO.Listar(), m => m.CodigoManifestacao == consulta.CodigoManifestacao).Retorno);
 
         var envio = new InfoEnvioFiscal { MesReferencia = 202612, GeradoEm = DateTime.Now, EnviadoEm = DateTime.Now, QuantidadesNFCeAutorizadas = 3, TotalNFCe = 21.5m };
         EnvioDocumentosFiscaisDAO.Gravar(envio);

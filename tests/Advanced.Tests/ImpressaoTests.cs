@@ -123,11 +123,12 @@ public class ImpressaoTests : IDisposable
 
         string pagina = ImpressoraStandIn.Pagina("Cozinha", () => comanda = NovaComanda(lanche, suco));
 
-        // PedidoPadrao draws through libgdiplus, which leaves out the strings laid in one-line-high rectangles (names, QTD)
         Assert.Contains("Impressora: Cozinha", pagina);
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
         Assert.Contains("Atendente: ADMIN", pagina);
+        Assert.Matches(@"X-BURGUER DA CASA\s+QTD: 2\s+COMPLEMENTOS", pagina);
         Assert.Contains("> SEM CEBOLA", pagina);
+        Assert.Matches(@"SUCO DE LARANJA\s+QTD: 1", pagina);
         // the items are marked printed: printing the comanda again sends nothing
         Assert.Empty(PedidosDAO.ListarItensImpressao(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
         Assert.Equal(string.Empty, Impressao.RealizarImpressoesPedidos(1, comanda.CodigoPedido));
@@ -173,6 +174,44 @@ public class ImpressaoTests : IDisposable
         Assert.Contains("Atendente: GARCOM", pagina);
         Assert.Contains("1,000 X R$ 8,00", pagina);  // quantity x unit price of each line (ConferenciaComandaPadrao)
         Assert.Contains("2,000 X R$ 25,50", pagina);
+        Assert.Contains("TOTAL A PAGAR", pagina);
+    }
+
+    [Fact]
+    public void Conferencias_do_delivery_e_do_pdv_na_finalizacao_listam_cliente_itens_e_total()
+    {
+        var (lanche, suco) = Cardapio(0);
+        Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora = ImpressoraStandIn.NovaImpressora("Conferencia");
+        Parametros.Configuracao.ImpressoraDeliverysVellaVik.CodigoImpressora = ImpressoraStandIn.NovaImpressora("Caixa");
+        DatabaseFixture.Scalar("INSERT INTO Entidades (NomeEntidade, Celular) VALUES ('JOANA CONFERE', '27988887777')");
+        var delivery = new Pedido
+        {
+            Usuario = new UsuarioMin { CodigoUsuario = 1 },
+            Entidade = new Entidade { CodigoEntidade = Convert.ToInt32(DatabaseFixture.Scalar("SELECT MAX(CodigoEntidade) FROM Entidades")) },
+            Endereco = new Endereco { NomeEndereco = "RUA DA CONFERENCIA", Numero = "12", Bairro = "JARDIM DA PENHA" },
+            TaxaEntrega = 5m
+        };
+        Assert.True(PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, delivery));
+        var item = VendasTests.Item(lanche.CodigoMercadoria, 2, 25.50m);
+        item.RegistroPedido = delivery.CodigoPedido;
+        PedidosDAO.GravarDeliveryItem(item);
+
+        // PedidoFinalizacaoWindow.ImprimirConferenciaDeliveryAsync: na impressora de deliverys
+        string retorno = null;
+        string pagina = ImpressoraStandIn.Pagina("Caixa", () => Impressao.GerarImpressaoConferencia(new ParametrosImpressaoConferencia
+            { Tipo = "DELIVERY", CodigoPedido = delivery.CodigoPedido, NomeUsuario = "CAIXA", IsImpressaoVellaVik = true }, out retorno));
+        Assert.Equal(string.Empty, retorno);
+        Assert.Contains("JOANA CONFERE", pagina);
+        Assert.Contains("RUA DA CONFERENCIA", pagina);
+        Assert.Contains("X-BURGUER DA CASA", pagina);
+        Assert.Contains("2,000 X R$ 25,50", pagina);
+
+        // PedidoFinalizacaoWindow.ImprimirConferenciaPDV: os itens da tela, na impressora de conferência
+        pagina = ImpressoraStandIn.Pagina("Conferencia", () => Impressao.GerarImpressaoConferencia(new ParametrosImpressaoConferencia
+            { Tipo = "PDV", NomeUsuario = "CAIXA", ListaItens = [new Pedido.Item { Mercadoria = suco, Quantidade = 3, Preco = 8m }] }, out retorno));
+        Assert.Equal(string.Empty, retorno);
+        Assert.Contains("Atendente: CAIXA", pagina);
+        Assert.Contains("R$ 24,00", pagina); // 3 x 8,00 (the item's lines are laid on PrintableArea.Width, 0 in System.Drawing on Linux)
         Assert.Contains("TOTAL A PAGAR", pagina);
     }
 

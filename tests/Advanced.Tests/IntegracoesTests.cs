@@ -133,6 +133,27 @@ public class IntegracoesTests : IDisposable
     }
 
     [Fact]
+    public void Horario_de_funcionamento_VellaVik_da_configuracao_abre_a_loja_so_no_horario()
+    {
+        int hoje = (int)DateTime.Now.DayOfWeek;
+        foreach (var (inicio, termino, aberta) in new[] { ("00:00", "23:59", true), ("00:00", "00:00", false) })
+        {
+            // ConfiguracoesWindow: os dois turnos de cada dia (hoje só o primeiro), gravados por ConfiguracoesDAO.Gravar
+            foreach (var horario in Enumerable.Range(0, 7).SelectMany(d => new[] { 1, 2 }.Select(r => new HorarioFuncionamentoVellaVik
+            {
+                DiaSemana = new DiaSemana { CodigoDiaSemana = d }, RegistroItem = r,
+                HoraInicio = d == hoje && r == 1 ? inicio : string.Empty, HoraTermino = d == hoje && r == 1 ? termino : string.Empty
+            })))
+                Assert.True(HorariosFuncionamentoVellaVikDAO.Gravar(horario));
+
+            // na próxima abertura (ConfiguracoesDAO.Recuperar) a MainWindow envia os status ao VellaVik só com a loja aberta
+            Parametros.Configuracao.HorariosFuncionamentoVellaVik = HorariosFuncionamentoVellaVikDAO.Listar();
+            Assert.Equal(inicio, Parametros.Configuracao.HorariosFuncionamentoVellaVik.Single(h => h.DiaSemana.CodigoDiaSemana == hoje && h.RegistroItem == 1).HoraInicio);
+            Assert.Equal(aberta, HorariosFuncionamentoVellaVikDAO.VerificarHorarioFuncionamento());
+        }
+    }
+
+    [Fact]
     public async Task Licenca_vencida_consulta_o_gerenciador_que_recusa_e_continua_vencida()
     {
         string url = UrlLivre();

@@ -15,7 +15,13 @@ namespace Advanced.Repository.Handlers.Impressoes
 
             using var documento = new PrintDocument();
             documento.PrinterSettings.PrinterName = impressora.PortaImpressora;
-            documento.PrintPage += (sender, e) => GerarImpressao(e.Graphics, e.PageSettings.PrintableArea.Width, impressora);
+            documento.PrintPage += (sender, e) =>
+            {
+                // o centésimo de polegada da impressora dito em pontos (no Windows, o mesmo que Display): o libgdiplus escreve o
+                // texto da página PostScript sempre em pontos, e em Display recortava-o pelo retângulo noutra escala (linhas sumiam)
+                (e.Graphics.PageUnit, e.Graphics.PageScale) = (GraphicsUnit.Point, 72f / 100f);
+                GerarImpressao(e.Graphics, e.PageSettings.PrintableArea.Width, impressora);
+            };
             documento.Print();
 
             IncluirDetalheImpressaoPedido();

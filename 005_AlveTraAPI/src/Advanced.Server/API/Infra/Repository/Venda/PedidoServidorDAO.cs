@@ -28,7 +28,7 @@ namespace AlveTra.API.Infra.Repository.Venda
                 registroPedido,
                 isDelivery ? TipoFinalizacao.Delivery : TipoFinalizacao.Comanda).ToList();
 
-            decimal pedidoAcrescimos = Math.Round(itensList.Sum(x => x.Acrescimo), 2, MidpointRounding.AwayFromZero);
+            decimal pedidoAcrescimos = Math.Round(itensList.Where(x => !x.IsExcluido).Sum(x => x.Acrescimo), 2, MidpointRounding.AwayFromZero);
             
             decimal couvertArtistico = itensList.Where(x => !x.IsExcluido
             && Auxiliar.IsItemCouvert(x)).Sum(c => c.Quantidade * c.Preco);
