@@ -49,6 +49,7 @@ namespace Microsoft.Reporting.NETCore
                 (mimeType, fileNameExtension) = ("application/pdf", "pdf");
                 GlobalFontSettings.FontResolver ??= new Fontes();
                 using var pdf = new PdfSharp.Pdf.PdfDocument();
+                (pdf.Options.NoCompression, pdf.Options.CompressContentStreams) = (true, false); // plain streams: PDFsharp's deflate leaves no valid zlib trailer
                 var fonte = new XFont("Arial", 9);
                 XGraphics g = null;
                 double y = 0;
