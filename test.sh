@@ -53,7 +53,8 @@ cat > "$ADVANCED_SETTINGS" <<JSON
   "URL_API_VELLAVIK": "http://127.0.0.1:5081",
   "URL_RECEITA_CNPJ": "http://127.0.0.1:5083/v1/cnpj",
   "URL_CEP": "http://127.0.0.1:5083/ws",
-  "UrlSefaz": "http://127.0.0.1:5099/"
+    "UrlSefaz": "http://127.0.0.1:5099/",
+  "SefazCSC": "1|CSC-TESTE"
 }
 JSON
 
