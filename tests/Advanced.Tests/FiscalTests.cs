@@ -234,23 +234,7 @@ public class FiscalTests
     /// <summary>NotaFiscalWindow.Gravar: totais recalculados pelos itens e pagamentos, e o cabeçalho gravado (a nota nova recebe o número).</summary>
     private static void GravarCabecalho(NotaFiscal nota)
     {
-        var itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(nota.CodigoNotaFiscal);
-        nota.ValorMercadorias = itens.Sum(i => i.SubtotalBruto);
-        nota.ValorFrete = itens.Sum(i => i.Frete);
-        nota.ValorSeguro = itens.Sum(i => i.Seguro);
-        nota.ValorDesconto = itens.Sum(i => i.Desconto);
-        nota.ValorOutros = itens.Sum(i => i.Outro);
-        nota.ValorICMSBaseCalculo = itens.Sum(i => i.Imp.ICMSBaseValor);
-        nota.ValorICMS = itens.Sum(i => i.Imp.ICMSValor);
-        nota.ValorICMSSubstituicaoBaseCalculo = itens.Sum(i => i.Imp.ICMSSTBaseValor);
-        nota.ValorICMSSubstituicao = itens.Sum(i => i.Imp.ICMSSTValor);
-        nota.ValorIPI = itens.Sum(i => i.Imp.IPIValor);
-        nota.ValorPIS = itens.Sum(i => i.Imp.PISValor);
-        nota.ValorCOFINS = itens.Sum(i => i.Imp.COFINSValor);
-        nota.ValorTotal = itens.Sum(i => i.Subtotal);
-        nota.ValorPagamento = NotasFiscaisDAO.ListarPagamentosPorNotaFiscal(nota.CodigoNotaFiscal).Sum(p => p.Valor);
-        if (nota.Numero == 0)
-            nota.Numero = NotasFiscaisDAO.IncrementarNumeroNfe(nota.Serie, nota.Modelo);
+        NotasFiscaisDAO.RecalcularTotais(nota);
         Assert.True(NotasFiscaisDAO.Gravar(nota));
         if (nota.CodigoNotaFiscal == 0)
             nota.CodigoNotaFiscal = Connection.RecuperarAutoIncrement();

@@ -218,6 +218,28 @@ namespace Advanced.Repository.Fiscal
             }
         }
 
+        /// <summary>Recalcula os totais da nota pelos seus itens e pagamentos (NotaFiscalWindow.Gravar); uma nota nova recebe o próximo número.</summary>
+        public static void RecalcularTotais(NotaFiscal nota)
+        {
+            var itens = ListarItensPorNotaFiscal(nota.CodigoNotaFiscal);
+            nota.ValorMercadorias = itens.Sum(i => i.SubtotalBruto);
+            nota.ValorFrete = itens.Sum(i => i.Frete);
+            nota.ValorSeguro = itens.Sum(i => i.Seguro);
+            nota.ValorDesconto = itens.Sum(i => i.Desconto);
+            nota.ValorOutros = itens.Sum(i => i.Outro);
+            nota.ValorICMSBaseCalculo = itens.Sum(i => i.Imp.ICMSBaseValor);
+            nota.ValorICMS = itens.Sum(i => i.Imp.ICMSValor);
+            nota.ValorICMSSubstituicaoBaseCalculo = itens.Sum(i => i.Imp.ICMSSTBaseValor);
+            nota.ValorICMSSubstituicao = itens.Sum(i => i.Imp.ICMSSTValor);
+            nota.ValorIPI = itens.Sum(i => i.Imp.IPIValor);
+            nota.ValorPIS = itens.Sum(i => i.Imp.PISValor);
+            nota.ValorCOFINS = itens.Sum(i => i.Imp.COFINSValor);
+            nota.ValorTotal = itens.Sum(i => i.Subtotal);
+            nota.ValorPagamento = ListarPagamentosPorNotaFiscal(nota.CodigoNotaFiscal).Sum(p => p.Valor);
+            if (nota.Numero == 0)
+                nota.Numero = IncrementarNumeroNfe(nota.Serie, nota.Modelo);
+        }
+
         public static int IncrementarNumeroNfe(string serie, int modelo) => ObterUltimaNumeracao(modelo, serie) + 1;
 
         public static NotaFiscal RecuperarPorNumero(int modelo, string serie, int numero)

@@ -103,23 +103,7 @@ namespace Advanced.View.Fiscal
         /// <summary>Recalcula os totais da nota pelos seus itens e pagamentos e grava o cabeçalho (uma nota nova recebe o próximo número).</summary>
         private bool Gravar()
         {
-            var itens = NotasFiscaisDAO.ListarItensPorNotaFiscal(NotaFiscal.CodigoNotaFiscal);
-            NotaFiscal.ValorMercadorias = itens.Sum(i => i.SubtotalBruto);
-            NotaFiscal.ValorFrete = itens.Sum(i => i.Frete);
-            NotaFiscal.ValorSeguro = itens.Sum(i => i.Seguro);
-            NotaFiscal.ValorDesconto = itens.Sum(i => i.Desconto);
-            NotaFiscal.ValorOutros = itens.Sum(i => i.Outro);
-            NotaFiscal.ValorICMSBaseCalculo = itens.Sum(i => i.Imp.ICMSBaseValor);
-            NotaFiscal.ValorICMS = itens.Sum(i => i.Imp.ICMSValor);
-            NotaFiscal.ValorICMSSubstituicaoBaseCalculo = itens.Sum(i => i.Imp.ICMSSTBaseValor);
-            NotaFiscal.ValorICMSSubstituicao = itens.Sum(i => i.Imp.ICMSSTValor);
-            NotaFiscal.ValorIPI = itens.Sum(i => i.Imp.IPIValor);
-            NotaFiscal.ValorPIS = itens.Sum(i => i.Imp.PISValor);
-            NotaFiscal.ValorCOFINS = itens.Sum(i => i.Imp.COFINSValor);
-            NotaFiscal.ValorTotal = itens.Sum(i => i.Subtotal);
-            NotaFiscal.ValorPagamento = NotasFiscaisDAO.ListarPagamentosPorNotaFiscal(NotaFiscal.CodigoNotaFiscal).Sum(p => p.Valor);
-            if (NotaFiscal.Numero == 0)
-                NotaFiscal.Numero = NotasFiscaisDAO.IncrementarNumeroNfe(NotaFiscal.Serie, NotaFiscal.Modelo);
+            NotasFiscaisDAO.RecalcularTotais(NotaFiscal);
 
             if (!NotasFiscaisDAO.Gravar(NotaFiscal))
                 return false;
