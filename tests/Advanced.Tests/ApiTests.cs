@@ -1,6 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Advanced.Domain.Entities.Cadastros;
+using Advanced.Domain.Entities.Financeiro;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
 using Advanced.Repository.Financeiro;
@@ -66,6 +67,27 @@ public class ApiTests : IClassFixture<ApiServidor>
         Lista(await Api.Post("ListarOperadoras", Sinc(serial: SerialCaixa)));
     }
 
+    // FormaPagamento: a lista incremental traz os pares forma/operadora que o desktop ligou
+    [Fact]
+    public async Task Formas_da_operadora_na_sincronizacao_incremental()
+    {
+        Assert.True(OperadorasDAO.Gravar(new Operadora { NomeOperadora = "API CIELO" }));
+        int operadora = Int("SELECT CodigoOperadora FROM Operadoras WHERE NomeOperadora = 'API CIELO'");
+        Assert.True(FormasPagamentoDAO.GravarFormasPagamentoOperadoras([new FormaPagamento { CodigoFormaPagamento = VendasTests.Cadastro.Cartao }], operadora));
+
+        Assert.Contains(Lista(await Api.Post("ListarFormasPagamentoOperadora", Sinc(completa: 0, serial: SerialCaixa))),
+            f => (int)f["RegistroOperadora"] == operadora && (int)f["RegistroFormaPagamento"] == VendasTests.Cadastro.Cartao);
+    }
+
+    // Caixa: caixas abertos ao mesmo tempo recebem cada um o seu registro
+    [Fact]
+    public async Task Caixas_abertos_juntos_tem_cada_um_o_seu_historico()
+    {
+        var aberturas = await Task.WhenAll(Enumerable.Range(1, 4).Select(i => Api.Post("AbrirCaixa", new { serial = SerialCaixa, registroUsuario = 1, registroCaixa = 1, saldoInicial = 100m + i })));
+        for (int i = 0; i < aberturas.Length; i++)
+            Assert.Equal(101m + i, Convert.ToDecimal(DatabaseFixture.Scalar($"SELECT SaldoInicial FROM CaixasHistorico WHERE CodigoCaixaHistorico = {(int)Lista(aberturas[i])[0]}")));
+    }
+
     // Categoria, Acesso (limpeza do registro de sincronização): a lista incremental traz só o que o desktop registrou depois
     [Fact]
     public async Task Sincronizacao_incremental_traz_somente_os_registros_alterados()
@@ -100,6 +122,43 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Contains(Lista(await Api.Post("ListarObservacoes", Sinc())), o => (string)o["NomeObservacao"] == "SEM CEBOLA");
     }
 
+    // Mercadoria: cada tamanho com o seu estoque, a imagem como o desktop a grava (base64), a excluída fora da categoria
+    [Fact]
+    public async Task Mercadoria_tamanhos_imagem_e_excluida()
+    {
+        string imagem = Convert.ToBase64String("imagem da pizza"u8.ToArray());
+        var mercadoria = new Mercadoria { NomeMercadoria = "API PIZZA GRANDE", Categoria = new Categoria { CodigoCategoria = 1 }, ImagemMercadoria = imagem };
+        Assert.True(MercadoriasDAO.Gravar(mercadoria));
+        mercadoria.CodigoMercadoria = Connection.RecuperarAutoIncrement();
+        foreach (var (tamanho, estoque) in new[] { ("P", 3), ("M", 5), ("G", 7) })
+        {
+            Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, new Mercadoria.Tamanho { CodigoTamanho = tamanho }));
+            DatabaseFixture.Scalar($"UPDATE MercadoriasEstoque SET Estoque = {estoque} WHERE RegistroMercadoria = {mercadoria.CodigoMercadoria} AND RegistroTamanho = '{tamanho}'");
+        }
+
+        var tamanhos = Lista(await Api.Post("ListarMercadoriasTamanhos", Sinc())).Where(t => (int)t["RegistroMercadoria"] == mercadoria.CodigoMercadoria);
+        Assert.Equal(["G 7", "M 5", "P 3"], tamanhos.Select(t => $"{t["CodigoTamanho"]} {(int)(decimal)t["Estoque"]}").Order());
+        Assert.Equal(imagem, (string)Lista(await Api.Post("ObterImagemMercadoria", new { serial = Serial, registroMercadoria = mercadoria.CodigoMercadoria }))[0]);
+
+        TabelasPrecoDAO.GravarMercadoria(new Advanced.Domain.Entities.Financeiro.TabelaPreco { CodigoTabelaPreco = 1 }, new Mercadoria { CodigoMercadoria = mercadoria.CodigoMercadoria, Preco = 50m });
+        var categoria = new { serial = Serial, registroCategoria = 1 };
+        Assert.Contains(Lista(await Api.Post("ListarMercadoriasPorCategoria", categoria)), m => (int)m["CodigoMercadoria"] == mercadoria.CodigoMercadoria);
+        Assert.True(MercadoriasDAO.Excluir(mercadoria));
+        Assert.DoesNotContain(Lista(await Api.Post("ListarMercadoriasPorCategoria", categoria)), m => (int)m["CodigoMercadoria"] == mercadoria.CodigoMercadoria);
+    }
+
+    // Observacao: a excluída no desktop não é listada
+    [Fact]
+    public async Task Observacao_excluida_nao_e_listada()
+    {
+        var observacao = new Observacao { NomeObservacao = "API SEM SAL" };
+        Assert.True(ObservacoesDAO.Gravar(observacao));
+        observacao.CodigoObservacao = Connection.RecuperarAutoIncrement();
+        Assert.Contains(Lista(await Api.Post("ListarObservacoes", Sinc())), o => (int)o["CodigoObservacao"] == observacao.CodigoObservacao);
+        Assert.True(ObservacoesDAO.Excluir(observacao));
+        Assert.DoesNotContain(Lista(await Api.Post("ListarObservacoes", Sinc())), o => (int)o["CodigoObservacao"] == observacao.CodigoObservacao);
+    }
+
     // Cliente, Endereco, Usuario, Bairro (permissão Mobile/Deliverys)
     [Fact]
     public async Task Clientes_enderecos_e_permissao_de_bairros()
@@ -123,6 +182,23 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Contains(Lista(await Api.Post("ListarBairros", Sinc())), b => (string)b["NomeBairro"] == "API JARDIM");
     }
 
+    // Cliente: o mesmo CPF é a mesma entidade, com o CPF gravado; a edição (CodigoEntidade) altera a entidade
+    [Fact]
+    public async Task Cliente_com_CPF_e_um_so_e_a_edicao_altera_o_mesmo()
+    {
+        string cpf = Random.Shared.NextInt64(10_000_000_000, 99_999_999_999).ToString();
+        async Task<int> Gravar(object cliente) => (int)Lista(await Api.Post("GravarCliente", new { serial = Serial, cliente = JsonSerializer.Serialize(cliente) }))[0];
+
+        int entidade = await Gravar(new { NomeEntidade = "API JOSE", Celular = "11977770000", CpfCnpj = cpf });
+        Assert.Equal(entidade, await Gravar(new { NomeEntidade = "API JOSE", Celular = "11977770000", CpfCnpj = cpf }));
+        Assert.Equal(cpf, (string)DatabaseFixture.Scalar($"SELECT CpfCnpj FROM Entidades WHERE CodigoEntidade = {entidade}"));
+
+        int outra = await Gravar(new { NomeEntidade = "API ANA", Celular = "11966660000" });
+        Assert.Equal(outra, await Gravar(new { CodigoEntidade = outra, NomeEntidade = "API ANA LIMA", Celular = "11966660000" }));
+        Assert.Equal(outra, Int("SELECT CodigoEntidade FROM Entidades WHERE NomeEntidade LIKE 'API ANA%'"));
+        Assert.Equal("API ANA LIMA", (string)DatabaseFixture.Scalar($"SELECT NomeEntidade FROM Entidades WHERE CodigoEntidade = {outra}"));
+    }
+
     // Comanda (+ ObterValoresPedido), Impressao
     [Fact]
     public async Task Itens_inseridos_na_comanda_aparecem_e_somam_no_pedido()
@@ -137,11 +213,38 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Contains(Lista(await Api.Post("ListarComandasAbertas2", new { serial = Serial }), "ListarComandasAbertasResult"), c => (int)c["CodigoComanda"] == comanda);
         Assert.Equal(18m, (decimal)Lista(await Api.Post("ObterValoresPedido", new { serial = Serial, registroComanda = comanda }))[0]["ValorItens"]);
 
+        // a conferência sai na impressora (stand-in) e a comanda seguinte é criada e impressa logo depois
+        Api.Configurar("CodigoImpressoraConferencia", ImpressoraStandIn.NovaImpressora("Conferencia"));
+        Api.Configurar("CodigoImpressoraComandas", ImpressoraStandIn.NovaImpressora("Caixa"));
+        Task<JsonNode> conferencia = null, nova = null;
+        string pagina = ImpressoraStandIn.Pagina("Conferencia", () => conferencia = Api.Post("ImprimirConferencia2", new { serial = Serial, tipo = "COMANDA", registroPedido = comanda, registroUsuario = 1 }));
+        Assert.Equal("", (string)(await conferencia)["erro"]);
+        Assert.Contains($"COMANDA {comanda}", pagina);
+        Assert.Contains("REFRIGERANTE", pagina);
+        pagina = ImpressoraStandIn.Pagina("Caixa", () => nova = Api.Post("InserirNovaComanda", new { serial = Serial, registroUsuario = 1 }));
+        Assert.Contains($"COMANDA {(int)Lista(await nova, "InserirNovaComandaResult")[0]}", pagina);
+        Api.Configurar("CodigoImpressoraConferencia", 0);
+        Api.Configurar("CodigoImpressoraComandas", 0);
+
         var excluido = await Api.Post("ExcluirItemComanda", new { serial = Serial, registroComanda = comanda, codigoItem = (int)item["CodigoItem"], registroUsuario = 1 });
         Assert.Equal("Excluído com sucesso!", (string)Lista(excluido, "ExcluirItemComandaResult")[0]);
+    }
 
-        var conferencia = await Api.Post("ImprimirConferencia2", new { serial = Serial, tipo = "COMANDA", registroPedido = comanda, registroUsuario = 1 });
-        Assert.Equal("A impressora de conferência não foi configurada.", (string)conferencia["erro"]);
+    // Comanda: um item já excluído não é excluído de novo (a hora e o usuário da exclusão ficam)
+    [Fact]
+    public async Task Item_excluido_nao_e_excluido_de_novo()
+    {
+        int comanda = (int)Lista(await Api.Post("InserirNovaComanda", new { serial = Serial, registroUsuario = 1 }), "InserirNovaComandaResult")[0];
+        string cabecalho = JsonSerializer.Serialize(new { CodigoComanda = comanda, RegistroUsuario = 1, NomeCliente = "MESA 7" });
+        string itens = JsonSerializer.Serialize(new[] { new { RegistroComanda = comanda, RegistroMercadoria = VendasTests.Cadastro.Refri, RegistroTamanho = "", Quantidade = 1m, Preco = 6m, RegistroUsuario = 1, NomeCliente = "MESA 7", Observacao = "" } });
+        int item = (int)Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult")[0]["CodigoItem"];
+        Lista(await Api.Post("ExcluirItemComanda", new { serial = Serial, registroComanda = comanda, codigoItem = item, registroUsuario = 1 }), "ExcluirItemComandaResult");
+        string exclusao = $"SELECT CONCAT(DataHoraExclusao, '|', RegistroUsuarioExclusao) FROM ComandasItens WHERE RegistroComanda = {comanda} AND CodigoItem = {item}";
+        string excluido = (string)DatabaseFixture.Scalar(exclusao);
+
+        var denovo = await Api.Post("ExcluirItemComanda", new { serial = Serial, registroComanda = comanda, codigoItem = item, registroUsuario = 2 });
+        Assert.Equal("Erro ao excluir item", (string)denovo["ExcluirItemComandaResult"]!["erro"]);
+        Assert.Equal(excluido, (string)DatabaseFixture.Scalar(exclusao));
     }
 
     // Delivery
@@ -188,6 +291,14 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Equal(1, (int)Lista(await Api.Post("ListarConfiguracoes", new { serial = Serial }))[0]["RegistroTabelaPrecoPadrao"]);
         Assert.Equal(7, Lista(await Api.Post("ListarHorarioFuncionamento", new { serial = Serial })).Count);
         Lista(await Api.Post("ListarPromocoes2", Sinc()), "ListarPromocoesResult");
+    }
+
+    // Acesso: a senha nova vazia é recusada e a vazia não autentica
+    [Fact]
+    public async Task Senha_vazia_e_recusada()
+    {
+        Assert.Equal("Senha não informada.", (string)(await Api.Post("AlterarSenha", new { serial = Serial, registroUsuario = 1, senhaUsuario = "" }))["erro"]);
+        Assert.Equal("Usuário ou senha inválidos!", (string)(await Api.Post("AutenticarCliente", new { serial = Serial, nomeUsuario = "ADMIN", senhaUsuario = "" }))["erro"]);
     }
 
     // VellaVik: pedidos e status vão e vêm da plataforma (stand-in); o aceite grava o delivery local

@@ -208,7 +208,7 @@ namespace AlveTra.API.Infra.Repository.Venda.Comandas
                 #endregion
 
                 var rowsAffected = await _session.Connection.ExecuteAsync(@"UPDATE ComandasItens SET DataHoraExclusao = @dataExclusao, RegistroUsuarioExclusao = @registroUsuario
-                                        WHERE RegistroComanda = @codigoComanda AND CodigoItem = @codigoItem ",
+                                        WHERE RegistroComanda = @codigoComanda AND CodigoItem = @codigoItem AND DataHoraExclusao IS NULL",
                     new { codigoComanda, codigoItem, registroUsuario, dataExclusao = DateTime.Now });
 
                 return rowsAffected > 0;

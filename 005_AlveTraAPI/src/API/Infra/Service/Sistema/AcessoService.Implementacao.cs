@@ -17,6 +17,7 @@ public class AcessoService(IUsuarioRepository usuarioRepo, IConfiguracaoReposito
     {
         var retorno = new Retorno<int>();
         if (Parametros.SERIAL_SERVIDOR != request.serial) { retorno.erro = "Autenticação inválida!"; return retorno; }
+        if (string.IsNullOrWhiteSpace(request.senhaUsuario)) { retorno.erro = "Senha não informada."; return retorno; }
         try
         {
             if (await _usuarioRepo.AlterarSenha(request.registroUsuario, request.senhaUsuario)) retorno.lista.Add(1);

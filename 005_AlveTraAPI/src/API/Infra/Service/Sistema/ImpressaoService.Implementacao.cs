@@ -15,7 +15,6 @@ public class ImpressaoService(IComandaRepository comandaRepo) : IImpressaoServic
     {
         var retorno = new Retorno<string>();
         if (Parametros.SERIAL_SERVIDOR != request.serial) { retorno.erro = "Autenticação inválida!"; return retorno; }
-        var numeroFila = Advanced.Servidor.Utils.FilaImpressao.DefinirFilaImpressao();
         try
         {
             var isComanda = string.Equals(request.tipo, "COMANDA", StringComparison.OrdinalIgnoreCase);
@@ -32,7 +31,6 @@ public class ImpressaoService(IComandaRepository comandaRepo) : IImpressaoServic
                 await _comandaRepo.GravarImpressaoConferenciaComandaAsync(request.registroPedido, request.registroUsuario);
         }
         catch (Exception ex) { Auxiliar.RecuperarErroServidor(ex); retorno.erro = ex.Message; }
-        finally { Impressao.FilaImpressao.Remove(numeroFila); Impressao.IsImprimindo = false; }
         return retorno;
     }
 }

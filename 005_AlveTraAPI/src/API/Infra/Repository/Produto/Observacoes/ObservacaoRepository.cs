@@ -19,7 +19,7 @@ namespace AlveTra.API.Infra.Repository.Produto.Observacoes
         {
             using(_session)
             {
-                var querySql = @"SELECT CodigoObservacao, NomeObservacao FROM Observacoes";
+                var querySql = @"SELECT CodigoObservacao, NomeObservacao FROM Observacoes WHERE DataHoraExclusao IS NULL";
                 var lista = await _session.Connection.QueryAsync<Observacao>(querySql);
                 return lista;
             }

@@ -68,7 +68,7 @@ namespace AlveTra.API.Infra.Service.Financeiro.Pagamentos
             {
                 if (request.isSincronizacaoCompleta == 0)
                 {
-                    var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "FormasPagamento");
+                    var registros = await _registroRepo.ListarRegistrosAsync(request.registroUsuario, "FormasPagamentoOperadoras");
                     if (string.IsNullOrEmpty(registros?.Registro))
                         return retorno;
                     retorno.lista.AddRange(registros.Registros.Select(c => new FormaPagamentoOperadora

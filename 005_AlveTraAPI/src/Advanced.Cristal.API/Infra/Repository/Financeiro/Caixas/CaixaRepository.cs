@@ -20,7 +20,7 @@ namespace AlveTra.API.Infra.Repository.Financeiro.Caixas
         {
             using (_session)
             {
-                int id = await _session.Connection.ExecuteAsync(
+                int id = await _session.Connection.ExecuteScalarAsync<int>(
                     @"INSERT INTO CaixasHistorico 
                                                     (
                                                           RegistroCaixa
@@ -42,10 +42,7 @@ namespace AlveTra.API.Infra.Repository.Financeiro.Caixas
                 );
                 if (id <= 0) throw new InvalidOperationException("Não foi possivel salvar registroCaixa");
 
-                int res = await _session.Connection.QuerySingleAsync<int>(
-                    @"SELECT CodigoCaixaHistorico FROM CaixasHistorico 
-                                                       WHERE DataHoraFechamento IS NULL ORDER BY DataHoraAbertura DESC LIMIT 1");
-                return res;
+                return id;
             }
         }
 

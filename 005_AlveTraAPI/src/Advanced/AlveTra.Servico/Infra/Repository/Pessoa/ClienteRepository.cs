@@ -97,14 +97,14 @@ namespace AlveTra.API.Infra.Repository.Pessoa
         {
             int consulta = await _session.Connection.QueryFirstOrDefaultAsync<int>("SELECT CodigoEntidade FROM Entidades WHERE CpfCnpj = @CpfCnpj AND CpfCnpj != ''", cliente);
 
-            if (consulta == 0)
+            if (consulta == 0 && cliente.CodigoEntidade == 0)
             {
                 _logger.LogInformation("Criando cliente {@cliente}", cliente);
-                cliente.CodigoEntidade = await _session.Connection.QuerySingleAsync<int>("INSERT INTO Entidades \r\n                                        (\r\n                                              NomeEntidade\r\n                                            , Telefone\r\n                                            , Celular\r\n                                            , Email\r\n                                            , RegistroClienteZTR\r\n                                            , TipoEntidade\r\n                                            , DataCadastro\r\n\r\n                                        )\r\n                                        VALUES\r\n                                        (\r\n                                              @NomeEndereco\r\n                                            , @Telefone\r\n                                            , @Celular\r\n                                            , @Email\r\n                                            , @RegistroClienteZTR\r\n                                            , 1\r\n                                            , NOW()\r\n                                        ); SELECT LAST_INSERT_ID();".Replace("@NomeEndereco", "@NomeEntidade"), cliente);
+                cliente.CodigoEntidade = await _session.Connection.QuerySingleAsync<int>("INSERT INTO Entidades \r\n                                        (\r\n                                              NomeEntidade\r\n                                            , Telefone\r\n                                            , Celular\r\n                                            , Email\r\n                                            , RegistroClienteZTR\r\n                                            , TipoEntidade\r\n                                            , DataCadastro\r\n                                            , CpfCnpj\r\n\r\n                                        )\r\n                                        VALUES\r\n                                        (\r\n                                              @NomeEndereco\r\n                                            , @Telefone\r\n                                            , @Celular\r\n                                            , @Email\r\n                                            , @RegistroClienteZTR\r\n                                            , 1\r\n                                            , NOW()\r\n                                            , @CpfCnpj\r\n                                        ); SELECT LAST_INSERT_ID();".Replace("@NomeEndereco", "@NomeEntidade"), cliente);
                 return;
             }
 
-            cliente.CodigoEntidade = consulta;
+            if (consulta > 0) cliente.CodigoEntidade = consulta;
 
             int atulizacao = await _session.Connection.ExecuteAsync("UPDATE Entidades SET CpfCnpj = @CpfCnpj WHERE CodigoEntidade = @CodigoEntidade", cliente);
             if (atulizacao == 0)

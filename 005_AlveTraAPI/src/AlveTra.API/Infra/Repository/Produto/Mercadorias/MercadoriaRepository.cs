@@ -64,7 +64,7 @@ namespace AlveTra.API.Infra.Repository.Produto.Mercadorias
 			        left JOIN MercadoriasEstoque as e on e.RegistroMercadoria = tpm.RegistroMercadoria and tpm.RegistroTamanho = e.RegistroTamanho
                     INNER JOIN TabelasPreco AS tp on tpm.RegistroTabelaPreco = tp.CodigoTabelaPreco
                     WHERE  m.RegistroCategoria = @registroCategoria 
-                    and tp.DataHoraExclusao is null"; 
+                    and tp.DataHoraExclusao is null and m.DataHoraExclusao is null"; 
                     
                var mercadoria = await _session.Connection.QueryAsync<Mercadoria>(sql, new {registroCategoria });
 
@@ -105,7 +105,7 @@ namespace AlveTra.API.Infra.Repository.Produto.Mercadorias
                 var sql = @"SELECT t.*, e.Estoque, m.isControlarEstoque
                                                 FROM MercadoriasTamanhos as t
                                                 INNER JOIN mercadorias m on m.CodigoMercadoria = t.RegistroMercadoria
-                                                INNER JOIN MercadoriasEstoque AS e ON t.RegistroMercadoria = e.RegistroMercadoria Where t.DataHoraExclusao is null";
+                                                INNER JOIN MercadoriasEstoque AS e ON t.RegistroMercadoria = e.RegistroMercadoria AND t.CodigoTamanho = e.RegistroTamanho Where t.DataHoraExclusao is null";
 
                 return await _session.Connection.QueryAsync<MercadoriaTamanho>(sql);
 
@@ -209,14 +209,14 @@ namespace AlveTra.API.Infra.Repository.Produto.Mercadorias
             {
                 var sql = @"SELECT ImagemMercadoria FROM Mercadorias WHERE CodigoMercadoria = @registroMercadoria LIMIT 1";
 
-                var imagem = await _session.Connection.QueryFirstOrDefaultAsync<byte[]>(sql, new { registroMercadoria });
+                var imagem = await _session.Connection.QueryFirstOrDefaultAsync<string>(sql, new { registroMercadoria });
 
                 if (imagem == null)
                 {
                     return string.Empty;
                 }
 
-              return Encoding.UTF8.GetString(imagem);
+              return imagem;
             }
         }
 
