@@ -171,9 +171,8 @@ public class DesktopTests
 
             // MainWindow.Window_Closing, duas vezes: só a primeira faz o backup
             string backupHoje = Path.Combine(Parametros.Configuracao.DiretorioBackup, $"{Conexao.GetInstance().BancoDados}_{DateTime.Now:yyyy-MM-dd}");
-            for (int i = 0; i < 2; i++)
-                if (Parametros.Configuracao.isRealizarBackupDiario && !File.Exists($"{backupHoje}.sql") && !File.Exists($"{backupHoje}.zip"))
-                    Assert.True(Connection.RealizarBackup(Parametros.Configuracao.DiretorioBackup));
+            Assert.True(Connection.RealizarBackupDiario());
+            Assert.False(Connection.RealizarBackupDiario());
             Assert.Equal($"{backupHoje}.sql", Assert.Single(Directory.GetFiles(pasta)));
             Assert.Contains("CREATE TABLE", File.ReadAllText($"{backupHoje}.sql"));
         }

@@ -58,6 +58,16 @@ namespace Advanced.Repository
         }
 
         /// <summary>
+        /// O backup diário das Configurações: feito na pasta de backup quando marcado e a pasta ainda não tem o de hoje
+        /// </summary>
+        public static bool RealizarBackupDiario()
+        {
+            string backupHoje = Path.Combine(Parametros.Configuracao.DiretorioBackup, $"{Conexao.GetInstance().BancoDados}_{DateTime.Now:yyyy-MM-dd}");
+            return Parametros.Configuracao.isRealizarBackupDiario && !File.Exists($"{backupHoje}.sql") && !File.Exists($"{backupHoje}.zip")
+                && RealizarBackup(Parametros.Configuracao.DiretorioBackup);
+        }
+
+        /// <summary>
         /// Importa Backup em Banco de Dados que o Usuário informar
         /// </summary>
         public static bool ImportarBackup(string arquivo)

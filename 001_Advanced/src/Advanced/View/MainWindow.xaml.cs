@@ -13,7 +13,6 @@ using Advanced.View.Fiscal;
 using Advanced.View.VellaVikOnline;
 using Advanced.View.Vendas;
 using Microsoft.Extensions.DependencyInjection;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -87,9 +86,7 @@ namespace Advanced.View
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             _timerVellaVik.Stop();
-            string backupHoje = Path.Combine(Parametros.Configuracao.DiretorioBackup, $"{Conexao.GetInstance().BancoDados}_{DateTime.Now:yyyy-MM-dd}");
-            if (Parametros.Configuracao.isRealizarBackupDiario && !File.Exists($"{backupHoje}.sql") && !File.Exists($"{backupHoje}.zip"))
-                Connection.RealizarBackup(Parametros.Configuracao.DiretorioBackup);
+            Connection.RealizarBackupDiario();
             foreach (var janela in Application.Current.Windows.OfType<Window>().Where(w => w != this && w.Owner is null && !(w is LoginWindow)).ToList())
                 janela.Close();
         }

@@ -98,7 +98,8 @@ namespace Advanced.Functions
 
             foreach (string caractere in new[] { ".", ",", "-", "/", "(", ")" })
                 texto = texto.Replace(caractere, string.Empty);
-            return texto.Replace(" ", string.Empty).All(char.IsDigit) ? texto.Replace(" ", string.Empty) : texto;
+            string semEspacos = texto.Replace(" ", string.Empty);
+            return semEspacos.All(char.IsDigit) ? semEspacos : texto;
         }
 
         public static string RemoverCaracteresEspeciais(string texto) => Formatacao.RemoverCaracteresEspeciais(texto);
