@@ -1,10 +1,12 @@
 // Stand-in for the licence/manager server (setting URL_API_GERENCIADOR) and the store portal (setting URL_PORTAL_PEDIDOS).
 // It ALWAYS refuses: ChecarLicenca grants 0 days, the portal configuration answers 403. It never makes a key.
+// The portal's Comandas/Finalizar answers the string its caller reads, naming the comanda posted as closed.
 // It keeps every body POSTed (licence requests, error logs of /Geral/EnviarLogErro) and serves them back on GET of the same path.
 // Run: dotnet run --project stubs/Gerenciador.Servidor -- http://127.0.0.1:5082/
 using System.Collections.Concurrent;
 using System.Net;
 using System.Text;
+using System.Text.Json;
 
 namespace Gerenciador.Servidor;
 
@@ -31,9 +33,12 @@ public class Servidor : IDisposable
             if (ctx.Request.HttpMethod == "POST")
             {
                 using var leitor = new StreamReader(ctx.Request.InputStream, Encoding.UTF8);
-                Recebidos.GetOrAdd(caminho, _ => new()).Enqueue(await leitor.ReadToEndAsync());
+                var corpo = await leitor.ReadToEndAsync();
+                Recebidos.GetOrAdd(caminho, _ => new()).Enqueue(corpo);
                 resposta = caminho.EndsWith("/ChecarLicenca", StringComparison.OrdinalIgnoreCase)
                     ? "{\"mensagemRetorno\":\"Licença recusada\",\"quantidadeDiasLiberados\":0}"
+                    : caminho.EndsWith("/Comandas/Finalizar", StringComparison.OrdinalIgnoreCase)
+                    ? JsonSerializer.Serialize($"Comanda {JsonDocument.Parse(corpo).RootElement.GetProperty("CodigoComanda")} finalizada")
                     : "{\"Retorno\":\"OK\"}";
             }
             else if (caminho.Contains("/Portal/", StringComparison.OrdinalIgnoreCase))

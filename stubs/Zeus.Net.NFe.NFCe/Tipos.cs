@@ -41,8 +41,7 @@ namespace NFe.Classes.Servicos.Tipos
         TeNfeCartaCorrecao = 110110, TeNfeCancelamento = 110111, TeNfeCancelamentoSubstituicao = 110112, TeNfeEpec = 110140,
         TeNfeInsucessoNaEntregadaNFe = 110192, TeNfeCancInsucessoNaEntregadaNFe = 110193, TeNfeConfirmacaoDaOperacao = 210200,
         TeNfeCienciaDaOperacao = 210210, TeNfeDesconhecimentoDaOperacao = 210220, TeNfeOperacaoNaoRealizada = 210240,
-        TeNfeComprovanteDeEntregaCTe = 610130, TeNfeCancComprovanteDeEntregaCTe = 610131, TeNfeAverbacaoParaExportacao = 790700,
-        TeCTePrestacaoServicoEmDesacordo = 610110
+        TeNfeComprovanteDeEntregaCTe = 610130, TeNfeCancComprovanteDeEntregaCTe = 610131, TeNfeAverbacaoParaExportacao = 790700
     }
 }
 

@@ -247,4 +247,26 @@ public class DesktopGestaoTests
         Assert.True(TabelasPrecoDAO.ExcluirMercadoria(tabela, zerada));
         Assert.Equal(0m, TabelasPrecoDAO.RecuperarMercadoria(tabela.CodigoTabelaPreco, Cadastro.Refri, "").Preco);
     }
+
+    // EditarPagamentoWindow: só o pagamento trocado muda, na movimentação dele (linhas e movimentações na ordem das movimentações)
+    [Fact]
+    public void Editar_pagamentos_troca_so_a_forma_da_movimentacao_do_pagamento_trocado()
+    {
+        FormasPagamentoDAO.Gravar(new FormaPagamento { NomeFormaPagamento = "PIX EDITAR", TipoFormaPagamentoNF = "17" });
+        int pix = FormasPagamentoDAO.Listar().Single(f => f.NomeFormaPagamento == "PIX EDITAR").CodigoFormaPagamento;
+        Pedido comanda = AbrirComanda("EDITAR UM PAGAMENTO");
+        FinalizarComanda(comanda, 0m, Pagamento(Cadastro.Cartao, "Cartão de Crédito", 20m), Pagamento(Cadastro.Dinheiro, "Dinheiro", 40m));
+        int saida = UltimaSaida(comanda.CodigoPedido, TipoSaida.Comanda);
+
+        var pagamentos = SaidasDAO.ListarPagamentosPorSaida(saida);
+        pagamentos.Single(p => p.CodigoFormaPagamento == Cadastro.Cartao).CodigoFormaPagamento = pix;
+        var movimentacoes = CaixasDAO.ListarMovimentacoesPorSaida(saida);
+        for (int i = 0; i < movimentacoes.Count && i < pagamentos.Count; i++)
+        {
+            movimentacoes[i].FormaPagamento.CodigoFormaPagamento = pagamentos[i].CodigoFormaPagamento;
+            CaixasDAO.AtualizarMovimentacao(movimentacoes[i]);
+        }
+
+        Assert.Equal(new[] { (pix, 20m), (Cadastro.Dinheiro, 40m) }, SaidasDAO.ListarPagamentosPorSaida(saida).Select(p => (p.CodigoFormaPagamento, p.Valor)).OrderBy(p => p.Valor));
+    }
 }

@@ -398,4 +398,35 @@ public class FiscalTests
         Assert.Contains("CSC Token não configurado", configuracao.Descricao);
         Assert.DoesNotContain("Estado não configurado", configuracao.Descricao);
     }
+
+    // ManifestoNFeWindow: Desacordo (evento de CT-e) não é evento de NF-e; a resposta da nota é a do EnvioFiscal, nada vai à SEFAZ
+    [Fact]
+    public void Desacordo_no_manifesto_da_NFe_e_tipo_de_evento_invalido()
+    {
+        var erro = Assert.Throws<InvalidOperationException>(() => EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = new string('3', 44), IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.DESACORDOCTE, Motivo = "Servico prestado em desacordo" }));
+        Assert.StartsWith("Tipo Envento Invalido", erro.Message);
+    }
+
+    // OperacaoWindow: a operação excluída (e relida da lista) diz quem a excluiu
+    [Fact]
+    public void Operacao_excluida_traz_o_nome_de_quem_excluiu()
+    {
+        var usuario = Parametros.Usuario;
+        Parametros.Usuario = Advanced.Repository.Cadastros.UsuariosDAO.Recuperar(1); // o usuário do login
+        try
+        {
+            var operacao = new Operacao { NomeOperacao = "OPERACAO EXCLUIDA " + DateTime.Now.Ticks, TipoOperacao = Operacao.Tipo.Saida, FinalidadeNF = Operacao.Finalidade.Normal };
+            Assert.True(OperacoesDAO.Gravar(operacao));
+            operacao.CodigoOperacao = Connection.RecuperarAutoIncrement();
+
+            Assert.True(OperacoesDAO.Excluir(operacao));
+            var excluida = Assert.Single(OperacoesDAO.Listar(), o => o.CodigoOperacao == operacao.CodigoOperacao);
+            Assert.NotEmpty(excluida.UsuarioExclusao.NomeUsuario);
+            Assert.Equal(Parametros.Usuario.NomeUsuario, excluida.UsuarioExclusao.NomeUsuario);
+        }
+        finally
+        {
+            Parametros.Usuario = usuario;
+        }
+    }
 }

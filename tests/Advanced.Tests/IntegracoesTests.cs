@@ -379,4 +379,26 @@ public class IntegracoesTests : IDisposable
         Assert.Equal("VALE BACKUP", DatabaseFixture.Scalar($"SELECT NomeFormaPagamento FROM FormasPagamento WHERE CodigoFormaPagamento = {codigo}"));
         Assert.Equal(1L, Convert.ToInt64(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_SCHEMA = DATABASE() AND TRIGGER_NAME = 'Mercadorias_Insert'")));
     }
+
+    // PedidoFinalizacaoWindow: a comanda com o pedido de mesa do VellaVik (itens online) é fechada no portal antes de finalizar
+    [Fact]
+    public async Task Comanda_com_pedido_de_mesa_VellaVik_e_fechada_no_portal_e_finalizada()
+    {
+        VendasTests.Cadastro.Garantir();
+        string url = UrlLivre();
+        using var gerenciador = new Gerenciador.Servidor.Servidor(url);
+        Parametros.URL_PORTAL_PEDIDOS = url.TrimEnd('/');
+        int mesa = PedidosDAO.RecuperarCodigoComandaLivre();
+        PedidosDAO.AceitarDeliveryVellaVik(new Pedido { Mesa = mesa, IsVellaVik = true, Entidade = new Entidade { NomeEntidade = "MESA VELLAVIK" } }, [VendasTests.Item(VendasTests.Cadastro.Pizza, 1, 40m)], false);
+        var comanda = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, mesa);
+        Assert.True(Assert.Single(VendasTests.Abertos(PedidosDAO.NomeTabelaComandas, mesa)).Online);
+
+        var retorno = await Cliente().PostAsync<string>($"{Parametros.URL_PORTAL_PEDIDOS}/api/Pedidos/v1/Comandas/Finalizar", new { CodigoEmpresa = Parametros.Configuracao.CodigoEmpresaAlimentare, CodigoComanda = comanda.CodigoPedido });
+        Assert.Null(retorno.Mensagem);
+        Assert.Equal($"Comanda {mesa} finalizada", retorno.Retorno);
+
+        VendasTests.FinalizarComanda(comanda, 0m, VendasTests.Pagamento(VendasTests.Cadastro.Dinheiro, "Dinheiro", 40m));
+        Assert.Equal(0, PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, mesa).CodigoPedido);
+        Assert.Empty(VendasTests.Abertos(PedidosDAO.NomeTabelaComandas, mesa));
+    }
 }

@@ -343,4 +343,23 @@ public class VendasTests
         Assert.Equal(12m, Soma($"SELECT SUM(Quantidade * Preco) FROM SaidasItens WHERE RegistroSaida = {saida}"));
         Assert.Equal(12m, Assert.Single(CaixasDAO.ListarMovimentacoesPorCaixaHistorico(Cadastro.Historico), m => m.Saida.CodigoSaida == saida).Valor);
     }
+
+    // comanda e delivery com o mesmo número, cada um com o seu pagamento parcial: finalizar a comanda apaga só o da comanda
+    [Fact]
+    public void Finalizar_a_comanda_guarda_o_abatimento_do_delivery_de_mesmo_numero()
+    {
+        Pedido comanda = AbrirComanda("ABATIMENTOS");
+        foreach (var tipo in new[] { TipoFinalizacao.Comanda, TipoFinalizacao.Delivery })
+            Assert.True(AbatimentosDAO.Gravar(new Abatimento
+            {
+                RegistroFinalizacao = comanda.CodigoPedido, DataHoraAbatimento = DateTime.Now, NomeCliente = "ABATIMENTOS", ValorAbatido = 4m, ValorTotalPedido = 60m,
+                FormaPagamento = new() { CodigoFormaPagamento = Cadastro.Dinheiro }, Usuario = new() { CodigoUsuario = 1 }, TipoFinalizacao = tipo
+            }));
+
+        FinalizarComanda(comanda, 0m, Pagamento(Cadastro.Dinheiro, "Dinheiro", 56m));
+
+        Assert.Empty(AbatimentosDAO.ListaAbatimentos(comanda.CodigoPedido, TipoFinalizacao.Comanda));
+        Assert.Equal(4m, Assert.Single(AbatimentosDAO.ListaAbatimentos(comanda.CodigoPedido, TipoFinalizacao.Delivery)).ValorAbatido);
+        AbatimentosDAO.Excluir(comanda.CodigoPedido, (int)TipoFinalizacao.Delivery);
+    }
 }

@@ -10,8 +10,9 @@ namespace Advanced.Repository.Fiscal
     {
         static public string NomeTabela { get; } = "Operacoes";
 
-        static private string Campos { get; } = $"{NomeTabela}.*, {CFOPsDAO.NomeTabela}.NomeCFOP FROM {NomeTabela} " +
-                                                $"LEFT JOIN {CFOPsDAO.NomeTabela} ON {CFOPsDAO.NomeTabela}.CodigoCFOP = {NomeTabela}.RegistroCFOP";
+        static private string Campos { get; } = $"{NomeTabela}.*, {CFOPsDAO.NomeTabela}.NomeCFOP, UsuarioExclusao.NomeUsuario NomeUsuarioExclusao FROM {NomeTabela} " +
+                                                $"LEFT JOIN {CFOPsDAO.NomeTabela} ON {CFOPsDAO.NomeTabela}.CodigoCFOP = {NomeTabela}.RegistroCFOP " +
+                                                $"LEFT JOIN Usuarios UsuarioExclusao ON UsuarioExclusao.CodigoUsuario = {NomeTabela}.RegistroUsuarioExclusao";
 
         private static Operacao Definir(DataRow dr)
         {
@@ -25,6 +26,7 @@ namespace Advanced.Repository.Fiscal
                 DataHoraExclusao = Auxiliar.IsDate(dr["DataHoraExclusao"].ToString())
             };
             model.UsuarioExclusao.CodigoUsuario = Auxiliar.IsInt(dr["RegistroUsuarioExclusao"].ToString());
+            model.UsuarioExclusao.NomeUsuario = dr["NomeUsuarioExclusao"].ToString();
             model.IsExcluido = !model.DataHoraExclusao.Equals(DateTime.MinValue);
             return model;
         }
@@ -46,6 +48,7 @@ namespace Advanced.Repository.Fiscal
         public static bool Excluir(Operacao model)
         {
             model.DataHoraExclusao = DateTime.Now;
+            model.UsuarioExclusao.NomeUsuario = Domain.Entities.Parametros.Usuario.NomeUsuario;
             model.IsExcluido = true;
             return Connection.ExcluirRegistro(NomeTabela, new Dictionary<string, object> { { "CodigoOperacao", model.CodigoOperacao } });
         }

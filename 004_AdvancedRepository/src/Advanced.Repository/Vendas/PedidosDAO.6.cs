@@ -478,7 +478,7 @@ namespace Advanced.Repository.Vendas
                     }
 
                     if (param.Texto.ToLower().Contains("comanda") && AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.Comanda).Count > 0)
-                        AbatimentosDAO.ExcluirPorPedido(param.Pedido.CodigoPedido);
+                        AbatimentosDAO.Excluir(param.Pedido.CodigoPedido, (int)TipoFinalizacao.Comanda);
                 }
                 #endregion
             }
@@ -702,7 +702,7 @@ namespace Advanced.Repository.Vendas
             #endregion
             //Excluir venda convenio do abatimento depois de finalizado
             if ((ultimoAbatimento?.CodigoAbatimento > 0 && param.Texto.ToLower().Contains("comanda")) || abatimentos.Any(x => x.isConcluido))
-                AbatimentosDAO.ExcluirPorPedido(param.Pedido.CodigoPedido);
+                AbatimentosDAO.Excluir(param.Pedido.CodigoPedido, (int)(param.TipoPedido == TipoPedido.Deliverys ? TipoFinalizacao.Delivery : TipoFinalizacao.Comanda));
             #endregion
             return retorno;
         }

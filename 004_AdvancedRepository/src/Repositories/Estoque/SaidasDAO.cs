@@ -395,7 +395,7 @@ namespace Advanced.Repository.Estoque
             string sql = $@"SELECT c.RegistroSaida, c.RegistroFormaPagamento, f.NomeFormaPagamento, c.Valor 
                                 FROM caixasmovimentacoes as c
                             INNER JOIN formaspagamento as f on f.CodigoFormaPagamento =  c.RegistroFormaPagamento
-                            WHERE c.RegistroSaida = {codigoSaida}";
+                            WHERE c.RegistroSaida = {codigoSaida} ORDER BY c.CodigoCaixaMovimentacao";
 
             try
             {

@@ -429,7 +429,7 @@ WHERE m.{Movimentacao._CodigoCaixaMovimentacao} = {movimentacao.CodigoCaixaMovim
         public static List<Movimentacao> ListarMovimentacoesPorSaida(int registroSaida)
         {
             List<Movimentacao> movimentacoes = new List<Movimentacao>();
-            string sql = $@"SELECT {Movimentacao._CodigoCaixaMovimentacao} FROM CaixasMovimentacoes WHERE {Movimentacao._RegistroSaida} = {registroSaida}";
+            string sql = $@"SELECT {Movimentacao._CodigoCaixaMovimentacao} FROM CaixasMovimentacoes WHERE {Movimentacao._RegistroSaida} = {registroSaida} ORDER BY {Movimentacao._CodigoCaixaMovimentacao}";
             try
             {
                 DataTable dt = (DataTable)Connection.ExecutarComando(sql, Connection.TipoComando.ExecuteDataTable, false);

@@ -691,7 +691,6 @@ public static class EnvioFiscal
             TipoEvento.COMPROVANTEENTREGACTE => NFeTipoEvento.TeNfeComprovanteDeEntregaCTe,
             TipoEvento.CANCELAMENTOCOMPROVANTEENTREGACTE => NFeTipoEvento.TeNfeCancComprovanteDeEntregaCTe,
             TipoEvento.AVERBACAOEXPORTACAO => NFeTipoEvento.TeNfeAverbacaoParaExportacao,
-            TipoEvento.DESACORDOCTE => NFeTipoEvento.TeCTePrestacaoServicoEmDesacordo,
             _ => throw new InvalidOperationException($"Tipo Envento Invalido ${tipoEvento}")
         };
     #endregion

@@ -75,13 +75,22 @@ namespace Advanced.View.Fiscal
                 AbrirPagamento(pagamento);
         }
 
-        private void btnNovoItem_Click(object sender, RoutedEventArgs e) => AbrirItem(new NotaFiscal.Item { RegistroNotaFiscal = NotaFiscal.CodigoNotaFiscal });
+        private void btnNovoItem_Click(object sender, RoutedEventArgs e)
+        {
+            if (NotaFiscal.CodigoNotaFiscal == 0 && !Gravar()) return;
+            AbrirItem(new NotaFiscal.Item { RegistroNotaFiscal = NotaFiscal.CodigoNotaFiscal });
+        }
 
-        private void btnNovoPagamento_Click(object sender, RoutedEventArgs e) => AbrirPagamento(new NotaFiscal.Pagamento { RegistroNotaFiscal = NotaFiscal.CodigoNotaFiscal });
+        private void btnNovoPagamento_Click(object sender, RoutedEventArgs e)
+        {
+            if (NotaFiscal.CodigoNotaFiscal == 0 && !Gravar()) return;
+            AbrirPagamento(new NotaFiscal.Pagamento { RegistroNotaFiscal = NotaFiscal.CodigoNotaFiscal });
+        }
 
         /// <summary>Rateia frete (1), seguro (2), desconto (3) ou outros (4) entre os itens.</summary>
         private void btnRatear_Click(object sender, RoutedEventArgs e)
         {
+            if (NotaFiscal.CodigoNotaFiscal == 0 && !Gravar()) return;
             var opcao = Functions.Functions.ExibirOpcoes("SELECIONE O VALOR A RATEAR", new Dictionary<int, string> { { 1, "Frete" }, { 2, "Seguro" }, { 3, "Desconto" }, { 4, "Outros" } });
             if (opcao.Item1 && new NotaFiscalRateioWindow(NotaFiscal, opcao.Item2).ShowDialog() == true)
             {
