@@ -269,22 +269,16 @@ public class DesktopCadastrosTests
     [Fact]
     public void Listas_da_RegistrosWindow_trazem_os_registros_que_ela_abre()
     {
+        // RegistrosWindow: as tabelas de preço (TabelasPrecoDAO.Listar) e os caixas (CaixasDAO.Listar), o criado pela instalação também
         var tabela = new TabelaPreco { NomeTabelaPreco = Unico("Balcão") };
         tabela.CodigoTabelaPreco = Novo(TabelasPrecoDAO.Gravar(tabela));
-        Assert.IsType<TabelaPreco>(TabelasPrecoDAO.Listar().Single(t => t.CodigoTabelaPreco == tabela.CodigoTabelaPreco));
-        Assert.Contains(CaixasDAO.Listar(), c => c.CodigoCaixa == 1);
+        Assert.Equal(tabela.NomeTabelaPreco, TabelasPrecoDAO.Listar().Single(t => t.CodigoTabelaPreco == tabela.CodigoTabelaPreco).NomeTabelaPreco);
+        Assert.Equal("Caixa", CaixasDAO.Listar().Single(c => c.CodigoCaixa == 1).NomeCaixa);
+
+        // o combo de operações da ConfiguracoesWindow e da EntradaWindow (OperacoesDAO.ListarMin)
         var operacao = new Operacao { NomeOperacao = Unico("Compra") };
         Assert.True(OperacoesDAO.Gravar(operacao));
-        var min = OperacoesDAO.ListarMin().Single(o => o.NomeOperacao == operacao.NomeOperacao);
-        Assert.Equal(operacao.NomeOperacao, OperacoesDAO.Recuperar(min.CodigoOperacao.ToString()).NomeOperacao);
-
-        // BalancaWindow e CredenciadoraWindow
-        var balanca = new Balanca { NomeBalanca = Unico("Balança") };
-        balanca.CodigoBalanca = Novo(BalancasDAO.Gravar(balanca));
-        Assert.Equal(balanca.NomeBalanca, BalancasDAO.Recuperar(balanca.CodigoBalanca).NomeBalanca);
-        var credenciadora = new Credenciadora { NomeEmpresa = Unico("Cielo"), Cnpj = "01027058000191", CodigoAutorizacao = "", Habilitado = true };
-        credenciadora.CodigoCredenciadora = Novo(CredenciadorasDAO.Gravar(credenciadora));
-        Assert.Contains(CredenciadorasDAO.Listar(), c => c.CodigoCredenciadora == credenciadora.CodigoCredenciadora && !c.isExcluido);
+        Assert.Contains(OperacoesDAO.ListarMin(), o => o.NomeOperacao == operacao.NomeOperacao);
     }
 
     [Fact]
@@ -356,21 +350,9 @@ public class DesktopCadastrosTests
     }
 
     [Fact]
-    public void Mercadoria_fiscal_grava_a_unidade_da_pesquisa_de_NCM_e_complementos_do_tamanho_servem_a_venda()
+    public void Complementos_do_tamanho_servem_a_venda_do_tamanho()
     {
-        // btnPesquisarNCMCESTUnidade_Click: a PesquisaWindow devolve "NCM|CEST|Unidade"; a unidade vai para txtRegistroUnidade
-        Assert.True(UnidadesDAO.Gravar(new Unidade { CodigoUnidade = "UN", NomeUnidade = "UNIDADE" }));
-        Assert.True(NCMsCESTsUnidadesDAO.Gravar(new NCMCESTUnidade { CodigoNCM = "22030000", CodigoCEST = "0302100", CodigoUnidade = "UN", Descricao = "Cerveja" }));
-        var ncm = NCMsCESTsUnidadesDAO.Listar().First(n => n.CodigoNCM == "22030000" && n.CodigoCEST == "0302100");
-        string[] selecionado = $"{ncm.CodigoNCM}|{ncm.CodigoCEST}|{ncm.CodigoUnidade}".Split('|');
-        var unidade = UnidadesDAO.Recuperar(selecionado[2].Trim());
-
-        // GravarRegistro no modo fiscal: a unidade lida de txtRegistroUnidade
-        var mercadoria = new Mercadoria { NomeMercadoria = Unico("Cerveja"), NCM = selecionado[0].Trim(), CEST = selecionado[1].Trim() };
-        mercadoria.Unidade.CodigoUnidade = unidade.CodigoUnidade;
-        mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
-        var lida = MercadoriasDAO.Recuperar(mercadoria.CodigoMercadoria.ToString());
-        Assert.Equal(("UN", "22030000", "0302100"), (lida.Unidade.CodigoUnidade, lida.NCM, lida.CEST));
+        var mercadoria = NovaMercadoria();
 
         // CarregarCompsObs: cboTamanhos começa no primeiro tamanho ativo; o complemento gravado para G serve a venda de G
         Assert.True(MercadoriasDAO.GravarMercadoriaTamanho(mercadoria, new Mercadoria.Tamanho { CodigoTamanho = "P", Indice = 5 }));

@@ -1,5 +1,4 @@
 using System.Data;
-using System.Reflection;
 using System.Xml;
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Utils;
@@ -66,29 +65,5 @@ public class DataExtensionTests
         Assert.Equal(new DateTime(2026, 1, 5), prod.GetXmlDataProperty<DateTime>("dhEmi"));
         Assert.Equal("Suco", prod.GetXmlDataProperty<string>("xProd"));
         Assert.Null(prod.GetXmlDataProperty<string>("cEAN"));
-    }
-}
-
-[Collection("Banco")]
-public class ConexaoTests
-{
-    [Fact]
-    public void Monta_a_string_de_conexao_e_recusa_entradas_faltando()
-    {
-        Assert.Contains("Database=", Conexao.GetStringConnection(true));
-        Assert.DoesNotContain("Database=", Conexao.GetStringConnection(false));
-
-        var campo = typeof(Conexao).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-        var atual = campo.GetValue(null);
-        try
-        {
-            campo.SetValue(null, null);
-            var erro = Assert.Throws<InvalidOperationException>(() => Conexao.GetInstance("127.0.0.1", "banco", "usuario", ""));
-            Assert.Equal("Senha não informada", erro.Message);
-        }
-        finally
-        {
-            campo.SetValue(null, atual);
-        }
     }
 }

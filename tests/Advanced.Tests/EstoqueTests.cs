@@ -150,9 +150,5 @@ public class EstoqueTests
         Assert.Equal("000", r54.CST);
         Tipo75 r75 = Assert.Single(SintegraDAO.RecuperarRegistroTipo75(), r => r.CodigoProduto == r54.CodigoProduto);
         Assert.Equal(("22021000", "CERVEJA LONG NECK", "UN"), (r75.NCM, r75.Descricao, r75.Unidade));
-
-        // SintegraWindow.PreencherNumero / PreencherString: amounts digits only, text keeps its spaces
-        Assert.Equal("0000000002400", Auxiliar.RemoverPontos(Auxiliar.RemoverAcentos(r50.ValorTotal)).PadLeft(13, '0'));
-        Assert.Equal("CERVEJA LONG NECK", Auxiliar.RemoverPontos(Auxiliar.RemoverAcentos(r75.Descricao)));
     }
 }

@@ -398,4 +398,46 @@ public class FiscalTests
         Assert.Contains("CSC Token não configurado", configuracao.Descricao);
         Assert.DoesNotContain("Estado não configurado", configuracao.Descricao);
     }
+
+    /// <summary>NotaFiscalWindow.btnImprimirDanfe_Click: EnvioFiscal.Imprimir da nota aberta (o PDF gravado, sem abri-lo); o texto do PDF lido pelo ghostscript.</summary>
+    private static string DanfeDaNotaFiscalWindow(NotaFiscal nota)
+    {
+        var pdf = EnvioFiscal.Imprimir(NotasFiscaisDAO.RecuperarPorNumero(nota.Modelo, nota.Serie, nota.Numero), false);
+        Assert.Equal(0, pdf.Item1);
+        using var gs = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("gs", ["-q", "-dNOPAUSE", "-dBATCH", "-dSAFER", "-sDEVICE=txtwrite", "-sOutputFile=-", pdf.Item2]) { RedirectStandardOutput = true });
+        return gs.StandardOutput.ReadToEnd();
+    }
+
+    [Fact]
+    public async Task DANFE_da_NFe_autorizada_traz_chave_protocolo_destinatario_item_e_total()
+    {
+        NotaFiscal nota = NFeDaNotaFiscalWindow(9281, ("PRESUNTO PARMA KG", 2, 120.40m));
+        Assert.Equal(100, (await Enviar(nota)).Item1);
+        NotaFiscal autorizada = NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero);
+
+        string texto = DanfeDaNotaFiscalWindow(autorizada);
+
+        Assert.Contains("DANFE - Documento Auxiliar da Nota Fiscal Eletrônica", texto);
+        Assert.Contains("ChaveNFe: " + string.Join(" ", autorizada.Chave.Chunk(4).Select(c => new string(c))), texto);
+        Assert.Contains("ProtocoloAut: " + autorizada.ProtocoloAutorizacao, texto);
+        Assert.Contains("DestNome: NF-E EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL", texto); // o destinatário da nota em homologação
+        Assert.Matches(@"ItemQuantidade: 2[.,]0+\s+ItemPreco: 120[.,]40\s+ItemDesconto: 0[.,]00\s+ItemValorTotal: 240[.,]80", texto);
+        Assert.Matches(@"TotalValorLiquido: 240[.,]80", texto);
+    }
+
+    [Fact]
+    public async Task DANFE_da_NFe_cancelada_sai_no_modelo_de_cancelamento()
+    {
+        NotaFiscal nota = NFeDaNotaFiscalWindow(9291, ("SALAME ITALIANO KG", 1, 89.90m));
+        Assert.Equal(100, (await Enviar(nota)).Item1);
+        NotaFiscal autorizada = NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero);
+        Assert.Equal(101, EnvioFiscal.Cancelar(autorizada, "Cliente desistiu da compra da mercadoria").Item1);
+
+        string texto = DanfeDaNotaFiscalWindow(autorizada);
+
+        Assert.Contains("DANFE - NF-e CANCELADA", texto);
+        Assert.Contains("StatusNFe: 101", texto);
+        Assert.Contains("ChaveNFe: " + string.Join(" ", autorizada.Chave.Chunk(4).Select(c => new string(c))), texto);
+        Assert.Matches(@"TotalValorLiquido: 89[.,]90", texto);
+    }
 }

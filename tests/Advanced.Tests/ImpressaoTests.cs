@@ -103,8 +103,13 @@ public class ImpressaoTests : IDisposable
     {
         var comanda = new Pedido { CodigoPedido = Interlocked.Increment(ref _comanda) };
         comanda.Usuario.CodigoUsuario = 1;
-        var bacon = new Complemento { CodigoComplemento = 0, NomeComplemento = "BACON EXTRA", ValorComplemento = 3m, Quantidade = 1 };
-        bacon.TipoComplemento = new TipoComplementoMin { NomeTipoComplemento = "ADICIONAIS" };
+        // TipoComplementoWindow e ComplementoWindow: o complemento cadastrado que o garçom escolhe
+        var tipo = new TipoComplemento { NomeTipoComplemento = "ADICIONAIS" };
+        Assert.True(TiposComplementosDAO.Gravar(tipo));
+        tipo.CodigoTipoComplemento = Connection.RecuperarAutoIncrement();
+        var bacon = new Complemento { NomeComplemento = "BACON EXTRA", ValorComplemento = 3m, TipoComplemento = tipo };
+        Assert.True(ComplementosDAO.Gravar(bacon));
+        (bacon.CodigoComplemento, bacon.Quantidade) = (Connection.RecuperarAutoIncrement(), 1);
         var itens = new List<Pedido.Item>
         {
             new() { Mercadoria = lanche, Quantidade = 2, Preco = 25.50m, Complementos = [bacon], Observacao = "SEM CEBOLA" },
@@ -126,7 +131,7 @@ public class ImpressaoTests : IDisposable
         Assert.Contains("Impressora: Cozinha", pagina);
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
         Assert.Contains("Atendente: ADMIN", pagina);
-        Assert.Matches(@"X-BURGUER DA CASA\s+QTD: 2\s+COMPLEMENTOS", pagina);
+        Assert.Matches(@"X-BURGUER DA CASA\s+QTD: 2\s+COMPLEMENTOS\s+ADICIONAIS\s+\S* ?1 BACON EXTRA", pagina);
         Assert.Contains("> SEM CEBOLA", pagina);
         Assert.Matches(@"SUCO DE LARANJA\s+QTD: 1", pagina);
         // the items are marked printed: printing the comanda again sends nothing

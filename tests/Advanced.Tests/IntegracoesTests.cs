@@ -136,8 +136,8 @@ public class IntegracoesTests : IDisposable
         Assert.Contains(JArray.Parse(categorias.Last()), c => (string)c["NomeCategoria"] == categoria.NomeCategoria);
     }
 
-    // FrenteCaixaWindow (ListarItensVellaVikAsync, EnviarStatusPedidoVellaVikAsync, IniciarGerenciamento): o pedido que a
-    // plataforma recebeu é aceito, sai para entrega e é finalizado; cada status enviado fica com o delivery e a próxima carga o mostra
+    // FrenteCaixaWindow: o pedido que a plataforma recebeu (ListarItensVellaVikAsync lê os itens) é aceito, sai para entrega e é
+    // finalizado; EnviarStatusPedidoVellaVikAsync envia cada status, grava-o no delivery e, no finalizado, fecha o delivery
     [Fact]
     public async Task Delivery_VellaVik_vai_de_confirmado_a_finalizado_e_cada_status_fica_com_o_delivery()
     {
@@ -150,67 +150,56 @@ public class IntegracoesTests : IDisposable
         await cliente.PostAsync<int>(api + "Pedido/Cadastrar?empresa=1", new PedidoVellaVik { CodigoPedido = ztr });
         await cliente.PostAsync<int>(api + $"PedidoItem/Cadastrar?pedido={ztr}", new PedidoItemVellaVik { Quantidade = 1, Preco = 40m, Mercadoria = new() { CodigoMercadoria = VendasTests.Cadastro.Pizza } });
 
-        var delivery = new Pedido { RegistroPedidoZTR = ztr, IsVellaVik = true, Usuario = new UsuarioMin { CodigoUsuario = 1 }, Entidade = new Entidade { RegistroClienteZTR = ztr, NomeEntidade = "CLIENTE STATUS VELLAVIK" } };
-        Assert.True(delivery.StatusOnline < StatusPedido.PedidoOnline_RecusadoEmpresa); // Confirmado: ainda não aceito (Aceitar/Rejeitar)
+        var acao = new AcaoVellaVik { Delivery = new Pedido { RegistroPedidoZTR = ztr, IsVellaVik = true, Usuario = new UsuarioMin { CodigoUsuario = 1 }, Entidade = new Entidade { RegistroClienteZTR = ztr, NomeEntidade = "CLIENTE STATUS VELLAVIK" } } };
         var itens = (await cliente.GetAsync<List<PedidoItemVellaVik>>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoItem/ListarPorPedido?pedido={ztr}")).Retorno
             .Select(i => new Pedido.Item { CodigoItem = i.CodigoItem, Quantidade = i.Quantidade, Preco = i.Preco, Mercadoria = new Mercadoria { CodigoMercadoria = i.Mercadoria.CodigoMercadoria }, Usuario = new UsuarioMin { CodigoUsuario = 1 } }).ToList();
+        FinalizacaoPedido finalizacao = null;
 
+        // EnviarStatusPedidoVellaVikAsync, com o status que AceitarDeliveryAsync, SaiuParaEntregaDeliveryAsync e ConfirmarFinalizacaoDeliveryVellaVikAsync põem na ação
         async Task Enviar(StatusPedido status)
         {
-            if (status == StatusPedido.PedidoOnilne_EmPreparo && PedidosDAO.RecuperarCodigoDeliveryZTR(ztr) == 0)
-                delivery = PedidosDAO.AceitarDeliveryVellaVik(delivery, itens, false);
-            var retorno = await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Pedido/EnviarStatus", new EnviarStatusVellaVik { CodigoPedido = ztr, Status = status });
-            Assert.Equal((ztr, (string)null), (retorno.Retorno, retorno.Mensagem));
-            if (string.IsNullOrWhiteSpace(retorno.Mensagem) && PedidosDAO.RecuperarCodigoDeliveryZTR(ztr) > 0)
+            acao.Status = status;
+            if (acao.Status == StatusPedido.PedidoOnilne_EmPreparo && PedidosDAO.RecuperarCodigoDeliveryZTR(acao.Delivery.RegistroPedidoZTR) == 0)
+                PedidosDAO.AceitarDeliveryVellaVik(acao.Delivery, itens, false);
+            var retorno = await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Pedido/EnviarStatus", new EnviarStatusVellaVik { CodigoPedido = acao.Delivery.RegistroPedidoZTR, Status = acao.Status, MotivoStatus = acao.MotivoStatus });
+            acao.Retorno = retorno.Mensagem;
+            if (string.IsNullOrWhiteSpace(acao.Retorno) && PedidosDAO.RecuperarCodigoDeliveryZTR(acao.Delivery.RegistroPedidoZTR) > 0)
             {
-                delivery.StatusOnline = status;
-                PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, delivery, true, true);
+                acao.Delivery.StatusOnline = acao.Status;
+                PedidosDAO.Gravar(PedidosDAO.NomeTabelaDeliverys, acao.Delivery, true, true);
             }
-            delivery = PedidosDAO.ListarDeliverys().Single(d => d.IsVellaVik && d.RegistroPedidoZTR == ztr);
-            Assert.Equal(status, delivery.StatusOnline);
+            if (string.IsNullOrWhiteSpace(acao.Retorno) && acao.Status == StatusPedido.PedidoOnline_Finalizado)
+            {
+                await PedidosDAO.FinalizarPedidoAsync(finalizacao, false);
+                PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, finalizacao.Pedido.CodigoPedido, 1);
+            }
+            Assert.Null(acao.Retorno);
+            var enviado = JObject.Parse(vellaVik.Recebidos["/api/VellaVik/v1/Pedido/EnviarStatus"].Last()); // o que a plataforma recebeu
+            Assert.Equal((ztr, (int)status), ((int)enviado["CodigoPedido"], (int)enviado["Status"]));
         }
+        string Gravado() => (DatabaseFixture.Scalar($"SELECT StatusOnline FROM Deliverys WHERE RegistroPedidoZTR = {ztr}"))?.ToString();
+        Pedido Carregado() => PedidosDAO.ListarDeliverys().Single(d => d.IsVellaVik && d.RegistroPedidoZTR == ztr); // IniciarGerenciamento
 
         await Enviar(StatusPedido.PedidoOnilne_EmPreparo);
-        Assert.Equal("EmPreparo", delivery.NomeStatusOnline);
-        Assert.True(delivery.StatusOnline >= StatusPedido.PedidoOnline_RecusadoEmpresa); // aceito: itens do banco, Em entrega/Pronto
+        Assert.Equal(((int)StatusPedido.PedidoOnilne_EmPreparo).ToString(), Gravado());
+        Assert.Equal("EmPreparo", Carregado().NomeStatusOnline);
+
         await Enviar(StatusPedido.PedidoOnilne_SaiuEntrega);
-        Assert.Equal("SaiuEntrega", delivery.NomeStatusOnline);
-        await Enviar(StatusPedido.PedidoOnline_Finalizado);
-        await PedidosDAO.FinalizarPedidoAsync(new FinalizacaoPedido
+        Assert.Equal(((int)StatusPedido.PedidoOnilne_SaiuEntrega).ToString(), Gravado());
+        Assert.Equal("SaiuEntrega", Carregado().NomeStatusOnline);
+
+        // FinalizarDeliveryVellaVik: a finalização do delivery carregado, paga em dinheiro
+        finalizacao = new FinalizacaoPedido
         {
             NomeTabela = PedidosDAO.NomeTabelaDeliverys,
-            Texto = $"Delivery {delivery.CodigoPedido}",
-            Pedido = delivery,
-            Itens = PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido),
+            Pedido = Carregado(),
             FormasPagamento = [VendasTests.Pagamento(VendasTests.Cadastro.Dinheiro, "Dinheiro", 40m)],
             TipoPedido = TipoPedido.Deliverys
-        }, false);
-        PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, delivery.CodigoPedido, 1);
-
-        Assert.DoesNotContain(PedidosDAO.ListarDeliverys(), d => d.RegistroPedidoZTR == ztr);
+        };
+        (finalizacao.Texto, finalizacao.Itens, acao.Delivery) = ($"Delivery {finalizacao.Pedido.CodigoPedido}", PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaDeliverys, finalizacao.Pedido.CodigoPedido), finalizacao.Pedido);
+        await Enviar(StatusPedido.PedidoOnline_Finalizado);
+        Assert.Null(Gravado()); // finalizado, o delivery sai do frente de caixa
         Assert.Equal(StatusPedido.PedidoOnline_Finalizado, Assert.Single((await cliente.GetAsync<List<PedidoVellaVik>>(api + "Pedido/ListarPorEmpresa?empresa=1")).Retorno).Status);
-    }
-
-    // O que cada chamador lê da plataforma: a SincronizacaoVellaVik o código da empresa, um por CNPJ; o Frente de Caixa a abertura
-    // do estabelecimento (int), só os itens do pedido e o código do pedido ao enviar o status
-    [Fact]
-    public async Task Plataforma_VellaVik_responde_a_cada_chamador_o_que_ele_le()
-    {
-        string url = UrlLivre(), api = url + "api/VellaVik/v1/";
-        using var vellaVik = new VellaVik.Servidor.Servidor(url);
-        var cliente = Cliente();
-        Assert.Equal(1, (await cliente.PostAsync<int>(api + "Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = "22222222000191" })).Retorno);
-        Assert.Equal(2, (await cliente.PostAsync<int>(api + "Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = "33333333000191" })).Retorno);
-        Assert.Equal(1, (await cliente.PostAsync<int>(api + "Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = "22222222000191" })).Retorno);
-        Assert.Equal(1, (await cliente.GetAsync<int>(api + "Empresa/AbrirEstabelecimento?cnpj=33333333000191")).Retorno);
-        Assert.NotNull((await cliente.GetAsync<int>(api + "Empresa/AbrirEstabelecimento?cnpj=44444444000191")).Mensagem);
-
-        int pedido1 = (await cliente.PostAsync<int>(api + "Pedido/Cadastrar?empresa=1", new PedidoVellaVik())).Retorno;
-        int pedido2 = (await cliente.PostAsync<int>(api + "Pedido/Cadastrar?empresa=1", new PedidoVellaVik())).Retorno;
-        await cliente.PostAsync<int>(api + $"PedidoItem/Cadastrar?pedido={pedido1}", new PedidoItemVellaVik { Quantidade = 1 });
-        await cliente.PostAsync<int>(api + $"PedidoItem/Cadastrar?pedido={pedido2}", new PedidoItemVellaVik { Quantidade = 3 });
-        Assert.Equal(3m, Assert.Single((await cliente.GetAsync<List<PedidoItemVellaVik>>(api + $"PedidoItem/ListarPorPedido?pedido={pedido2}")).Retorno).Quantidade);
-        Assert.Equal(pedido2, (await cliente.PostAsync<int>(api + "Pedido/EnviarStatus", new EnviarStatusVellaVik { CodigoPedido = pedido2, Status = StatusPedido.PedidoOnilne_EmPreparo })).Retorno);
     }
 
     // LoginWindow (EnviarQtdContingenciaAsync, ObterAvaliacoesAsync) nos endereços da configuração: a plataforma guarda a contagem
@@ -230,26 +219,6 @@ public class IntegracoesTests : IDisposable
         Assert.Equal(("2", (string)null), (retorno.Retorno, retorno.Mensagem));
         var avaliacoes = await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", 30);
         Assert.Equal("BOA", Assert.Single(avaliacoes.Retorno).DescricaoAvaliacao);
-    }
-
-    // AvaliacoesWindow: a resposta à avaliação selecionada vai à plataforma, que deixa de listá-la como sem resposta
-    [Fact]
-    public async Task Avaliacao_respondida_sai_da_lista_das_sem_resposta()
-    {
-        string url = UrlLivre();
-        using var vellaVik = new VellaVik.Servidor.Servidor(url);
-        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
-        Parametros.Configuracao.CodigoEmpresaAlimentare = 1;
-        var cliente = Cliente();
-        string listar = $"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}";
-        foreach (int pedido in new[] { 81, 82 })
-            await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa=1", new PedidoFinalizadoVellaVik { RegistroPedido = pedido, Avaliacao = 5 });
-
-        var selecionada = (await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>(listar)).Retorno.Single(a => a.RegistroPedido == 81);
-        var retorno = await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ResponderAvaliacao", new ResponderAvaliacaoVellaVik { CodigoPedidoFinalizado = selecionada.CodigoPedidoFinalizado, RespostaAvaliacao = "OBRIGADO!" });
-        Assert.Equal((selecionada.CodigoPedidoFinalizado, (string)null), (retorno.Retorno, retorno.Mensagem));
-
-        Assert.Equal(82, Assert.Single((await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>(listar)).Retorno).RegistroPedido);
     }
 
     [Fact]

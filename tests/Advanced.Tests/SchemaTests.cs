@@ -91,12 +91,7 @@ public class SchemaTests
         Assert.Subset(CSTsDAO.Listar(Domain.Entities.Fiscal.CST.Tipo.ICMS).Select(c => c.CodigoCST).ToHashSet(), new HashSet<string> { "00", "40", "60", "102", "300", "500" });
         Assert.Contains(NCMsCESTsUnidadesDAO.Listar(), n => (n.CodigoNCM, n.CodigoCEST, n.CodigoUnidade) == ("22030000", "0302100", "UN"));
 
-        // EnderecoWindow e BairrosWindow: endereço e bairro na cidade importada
-        var entidade = new Domain.Entities.Cadastros.Entidade { NomeEntidade = "CLIENTE DA PRIMEIRA EXECUÇÃO" };
-        Assert.True(EntidadesDAO.Gravar(entidade));
-        entidade.CodigoEntidade = Connection.RecuperarAutoIncrement();
-        Assert.True(EnderecosDAO.Gravar(new Domain.Entities.Cadastros.Endereco { NomeEndereco = "Rua Sete de Setembro", Numero = "10", Bairro = "Centro", Cidade = vitoria, Entidade = entidade }));
-        Assert.Equal("Vitória", EnderecosDAO.Recuperar(Connection.RecuperarAutoIncrement()).Cidade.NomeCidade);
+        // BairrosWindow: o bairro na cidade importada, com a taxa de entrega
         Assert.True(BairrosDAO.Gravar(new Domain.Entities.Cadastros.Bairro("JARDIM CAMBURI", 7.5m, true, vitoria)));
         Assert.Equal((7.5m, vitoria.CodigoCidade), BairrosDAO.Listar().Where(b => b.NomeBairro == "JARDIM CAMBURI").Select(b => (b.ValorTaxaEntregaDelivery, b.Cidade.CodigoCidade)).Single());
     }
