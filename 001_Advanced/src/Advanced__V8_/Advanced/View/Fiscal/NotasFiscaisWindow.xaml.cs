@@ -56,7 +56,7 @@ namespace Advanced.View.Fiscal
 
             new NotaFiscalWindow(Permissao, new NotaFiscal
             {
-                Modelo = 55, Serie = "1", Ambiente = Parametros.Configuracao.AmbienteNF, DataHoraCadastro = DateTime.Now,
+                Modelo = 55, Serie = "1", Ambiente = Parametros.Configuracao.AmbienteNF, DataHoraCadastro = DateTime.Now, DataMovimentacao = DateTime.Now,
                 Operacao = OperacoesDAO.Recuperar(Parametros.Configuracao.OperacaoPadraoVenda.CodigoOperacao.ToString())
             }).Show();
         }
