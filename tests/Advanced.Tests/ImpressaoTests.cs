@@ -243,6 +243,7 @@ public class ImpressaoTests : IDisposable
         string erro = null;
         string pagina = ImpressoraStandIn.Pagina("Caixa", () => erro = Impressao.TestarImpressora(impressora, true));
         Assert.Equal(string.Empty, erro);
+        Assert.StartsWith(new string('-', 48), pagina.TrimStart()); // nothing drawn before the first line (a BEL was a box glyph)
         Assert.Contains("TESTE DE IMPRESSÃO", pagina);
         Assert.Matches(@"NÚMERO DO TESTE: \d{4}", pagina);
 

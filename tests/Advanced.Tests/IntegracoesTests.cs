@@ -213,8 +213,9 @@ public class IntegracoesTests : IDisposable
         Assert.Equal(pedido2, (await cliente.PostAsync<int>(api + "Pedido/EnviarStatus", new EnviarStatusVellaVik { CodigoPedido = pedido2, Status = StatusPedido.PedidoOnilne_EmPreparo })).Retorno);
     }
 
-    // LoginWindow (EnviarQtdContingenciaAsync, ObterAvaliacoesAsync) nos endereços da configuração: a plataforma guarda a contagem
-    // de contingência da empresa e lista só as avaliações dela
+    // LoginWindow.btnEntrar_Click: as permissões de quem entra (PermissoesMenuDAO.Listar) decidem o aviso das avaliações;
+    // EnviarQtdContingenciaAsync e ObterAvaliacoesAsync nos endereços da configuração: a plataforma guarda a contagem de
+    // contingência da empresa e lista só as avaliações dela
     [Fact]
     public async Task Login_envia_a_contingencia_e_le_as_avaliacoes_da_empresa_na_plataforma()
     {
@@ -226,10 +227,25 @@ public class IntegracoesTests : IDisposable
         await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", new PedidoFinalizadoVellaVik { RegistroPedido = 71, Avaliacao = 4, DescricaoAvaliacao = "BOA" });
         await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare + 1}", new PedidoFinalizadoVellaVik { RegistroPedido = 72 });
 
-        var retorno = await cliente.PostAsync<string>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/AtualizarQuantidadeNFContingencia", new { cnpjEmpresa = Parametros.Configuracao.CpfCnpjCliente, qtd = 2 }, false, 25);
-        Assert.Equal(("2", (string)null), (retorno.Retorno, retorno.Mensagem));
+        // o ADMIN da primeira execução tem o menu "Avaliações VellaVik"; um usuário novo (UsuarioWindow: os menus, sem permissão), não
+        bool PerguntaAvaliacoes(Usuario usuario)
+        {
+            Parametros.PermissoesMenu = PermissoesMenuDAO.Listar(usuario);
+            return (Parametros.PermissoesMenu.FirstOrDefault(p => p.NomeMenu == "Avaliações VellaVik" && p.NomeModulo == enumModulo.VellaVik) ?? new PermissaoMenu()).isVisualizar;
+        }
+        var novo = new Usuario { NomeUsuario = $"SEM AVALIACOES {Guid.NewGuid().ToString("N")[..6]}", SenhaUsuario = "x", CaixaPadrao = new CaixaMin { CodigoCaixa = 1 } };
+        Assert.True(UsuariosDAO.Gravar(novo));
+        novo.CodigoUsuario = Connection.RecuperarAutoIncrement();
+        Assert.True(PermissoesMenuDAO.GravarSemAlterar(Auxiliar.RecuperarMenus(), novo));
+        Assert.False(PerguntaAvaliacoes(novo));
+        Assert.True(PerguntaAvaliacoes(UsuariosDAO.Recuperar(1)));
+
+        int qtdNF = Repository.Fiscal.NotasFiscaisDAO.RecuperarQuantidadeContingencia();
+        var retorno = await cliente.PostAsync<string>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/AtualizarQuantidadeNFContingencia", new { cnpjEmpresa = Parametros.Configuracao.CpfCnpjCliente, qtd = qtdNF }, false, 25);
+        Assert.Equal((qtdNF.ToString(), (string)null), (retorno.Retorno, retorno.Mensagem));
         var avaliacoes = await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", 30);
-        Assert.Equal("BOA", Assert.Single(avaliacoes.Retorno).DescricaoAvaliacao);
+        Assert.Null(avaliacoes.Mensagem);
+        Assert.Equal("BOA", Assert.Single(avaliacoes.Retorno).DescricaoAvaliacao); // "1 avaliação não respondida"
     }
 
     // AvaliacoesWindow: a resposta à avaliação selecionada vai à plataforma, que deixa de listá-la como sem resposta
@@ -252,49 +268,71 @@ public class IntegracoesTests : IDisposable
         Assert.Equal(82, Assert.Single((await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>(listar)).Retorno).RegistroPedido);
     }
 
+    // PesquisaCNPJWindow (PesquisaCNPJReceita.ConsultarCnpj), EntidadeWindow.PesquisarCNPJ e GravarRegistro: a empresa de um
+    // município que não é capital, gravada com o endereço na cidade dela; EnderecoWindow.btnPesquisarCEP_Click: a cidade do CEP
     [Fact]
     public async Task Consultas_de_CNPJ_e_CEP_preenchem_o_cadastro_e_o_numero_errado_traz_a_resposta_do_servico()
     {
         string url = UrlLivre();
         string dados = Path.Combine(Directory.CreateTempSubdirectory("consultas-").FullName, "dados.json");
         File.WriteAllText(dados, """
-            {"empresas": [{"cnpj": "11.222.333/0001-81", "nome": "SERRA GAUCHA ALIMENTOS LTDA", "fantasia": "SERRA GAUCHA", "logradouro": "RUA DOS CAMPOS",
-              "numero": "100", "complemento": "", "cep": "95290-000", "bairro": "CENTRO", "municipio": "BOM JESUS", "uf": "RS", "email": "", "telefone": "(54) 3237-1000"}],
-             "enderecos": [{"cep": "95290000", "logradouro": "Rua dos Campos", "complemento": "", "bairro": "Centro", "localidade": "Bom Jesus", "uf": "RS", "ibge": "4302402"}]}
+            {"empresas": [{"cnpj": "45.997.418/0001-53", "nome": "PRAIA DA COSTA ALIMENTOS LTDA", "fantasia": "PRAIA DA COSTA", "logradouro": "AVENIDA CHAMPAGNAT",
+              "numero": "100", "complemento": "LOJA 2", "cep": "29101-010", "bairro": "PRAIA DA COSTA", "municipio": "VILA VELHA", "uf": "ES", "email": "", "telefone": "(27) 3229-1000"}],
+             "enderecos": [{"cep": "29101010", "logradouro": "Avenida Champagnat", "complemento": "", "bairro": "Praia da Costa", "localidade": "Vila Velha", "uf": "ES", "ibge": "3205200"}]}
             """);
         using var consultas = new Consultas.Servidor.Servidor(url, dados);
-        var (urlCnpj, urlCep) = (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP);
+        var (urlCnpj, urlCep, cidadePadrao) = (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP, Parametros.Configuracao.CidadePadrao);
         (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP) = (url + "v1/cnpj", url + "ws");
+        using var mensagens = new StringWriter();
+        using var ouvinte = new System.Diagnostics.TextWriterTraceListener(mensagens);
+        System.Diagnostics.Trace.Listeners.Add(ouvinte);
         try
         {
-            Assert.True(CidadesDAO.Gravar(new Cidade { NomeCidade = "Bom Jesus", Estado = "PI", CodigoIBGE = 2201903 }));
-            Assert.True(CidadesDAO.Gravar(new Cidade { NomeCidade = "Bom Jesus", Estado = "RS", CodigoIBGE = 4302402 }));
+            Connection.ImportarDados(); // a primeira execução (AutenticacaoLicencaWindow): os municípios de Downloads/cidades.json
+            // o estabelecimento em Vitória/ES (ConfiguracoesWindow: a cidade padrão da UF)
+            Parametros.Configuracao.CidadePadrao = CidadesDAO.Recuperar(CidadesDAO.RecuperarMinPorCodigoIBGE(3205309).CodigoCidade);
+            var empresa = await PesquisaCNPJReceita.ConsultarCnpj("45.997.418/0001-53");
+            Assert.Equal(("PRAIA DA COSTA", "PRAIA DA COSTA ALIMENTOS LTDA", Parametros.Configuracao.CidadePadrao.Estado), (empresa.Fantasia, empresa.Nome, empresa.UF));
+            Assert.Null(await PesquisaCNPJReceita.ConsultarCnpj("45.997.418/0001-50"));
+            Assert.Null(await PesquisaCNPJReceita.ConsultarCnpj("33.000.167/0001-01"));
+            System.Diagnostics.Trace.Flush();
+            Assert.Contains("CNPJ inválido", mensagens.ToString());
+            Assert.Contains("CNPJ rejeitado pela Receita Federal", mensagens.ToString());
 
-            // PesquisaCNPJReceita.ConsultarCnpj: GET {URL_RECEITA_CNPJ}/{números}; status ERROR traz a mensagem do serviço
-            using var http = new HttpClient();
-            async Task<JObject> Consultar(string cnpj) => JObject.Parse(await http.GetStringAsync($"{Parametros.URL_RECEITA_CNPJ.TrimEnd('/')}/{new string(cnpj.Where(char.IsDigit).ToArray())}"));
-            var empresa = (await Consultar("11.222.333/0001-81")).ToObject<EmpresaInfo>();
-            Assert.Equal(("SERRA GAUCHA", "SERRA GAUCHA ALIMENTOS LTDA", "RS"), (empresa.Fantasia, empresa.Nome, empresa.UF));
-            Assert.Equal("CNPJ inválido", (string)(await Consultar("11.222.333/0001-80"))["message"]);
-            Assert.Equal("CNPJ rejeitado pela Receita Federal", (string)(await Consultar("33.000.167/0001-01"))["message"]);
+            // EntidadeWindow.PesquisarCNPJ: a cidade pelo nome e pela UF da empresa; GravarRegistro: a entidade, o endereço, o principal
+            var entidade = new Entidade { NomeEntidade = empresa.Fantasia, RazaoSocial = empresa.Nome, CpfCnpj = "45997418000153", Telefone = Auxiliar.RemoverPontos(empresa.Telefone).Replace(" ", "").Trim() };
+            entidade.Endereco = new Endereco
+            {
+                NomeEndereco = empresa.Logradouro, Bairro = empresa.Bairro, Numero = empresa.Numero, Complemento = empresa.Complemento, CEP = Auxiliar.RemoverPontos(empresa.Cep).Trim(), isPrincipal = true,
+                Cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(empresa.Municipio).ToLower() && i.Estado == empresa.UF)
+            };
+            Assert.True(EntidadesDAO.Gravar(entidade, true, false));
+            entidade.CodigoEntidade = Connection.RecuperarAutoIncrement();
+            entidade.Endereco.Entidade = entidade;
+            Assert.True(EnderecosDAO.Gravar(entidade.Endereco));
+            entidade.Endereco.CodigoEndereco = Connection.RecuperarAutoIncrement();
+            EntidadesDAO.Gravar(entidade, true, false);
+            EntidadesDAO.DefinirEnderecoPrincipalEntidade(entidade);
+            var endereco = Assert.Single(EnderecosDAO.ListarPorEntidade(entidade));
+            Assert.Equal(("AVENIDA CHAMPAGNAT", "29101010"), (endereco.NomeEndereco, endereco.CEP));
+            var cidade = EnderecosDAO.Recuperar(endereco.CodigoEndereco).Cidade;
+            Assert.Equal(("Vila Velha", "ES", 3205200), (cidade.NomeCidade, cidade.Estado, cidade.CodigoIBGE));
 
-            // EntidadeWindow.PesquisarCNPJ: a cidade pelo nome e pela UF da empresa
-            var cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(empresa.Municipio).ToLower() && i.Estado == empresa.UF);
-            Assert.Equal(4302402, cidade.CodigoIBGE);
-
-            // EnderecoWindow.btnPesquisarCEP_Click: DataSet.ReadXml({URL_CEP}/{cep}/xml/)
+            // EnderecoWindow.btnPesquisarCEP_Click: DataSet.ReadXml({URL_CEP}/{cep}/xml/); a UF lista as cidades e a localidade escolhe a dela
             var ds = new System.Data.DataSet();
-            ds.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/95290000/xml/");
+            ds.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/29101010/xml/");
             var linha = ds.Tables[0].Rows[0];
-            Assert.Equal(("Rua dos Campos", "Bom Jesus", "Centro", "RS"), (linha["logradouro"].ToString(), linha["localidade"].ToString(), linha["bairro"].ToString(), linha["uf"].ToString()));
+            Assert.Equal(("Avenida Champagnat", "Praia da Costa"), (linha["logradouro"].ToString(), linha["bairro"].ToString()));
+            Assert.Equal(3205200, CidadesDAO.Listar(linha["uf"].ToString()).Single(c => c.NomeCidade == linha["localidade"].ToString().Trim()).CodigoIBGE);
             var naoEncontrado = new System.Data.DataSet();
-            naoEncontrado.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/95290001/xml/");
+            naoEncontrado.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/29101011/xml/");
             Assert.Equal("true", naoEncontrado.Tables[0].Rows[0]["erro"].ToString());
-            Assert.Contains("400", Assert.ThrowsAny<Exception>(() => new System.Data.DataSet().ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/9529/xml/")).Message);
+            Assert.Contains("400", Assert.ThrowsAny<Exception>(() => new System.Data.DataSet().ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/2910/xml/")).Message);
         }
         finally
         {
-            (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP) = (urlCnpj, urlCep);
+            System.Diagnostics.Trace.Listeners.Remove(ouvinte);
+            (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP, Parametros.Configuracao.CidadePadrao) = (urlCnpj, urlCep, cidadePadrao);
         }
     }
 

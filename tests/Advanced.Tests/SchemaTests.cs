@@ -83,7 +83,7 @@ public class SchemaTests
 
         Connection.ImportarDados();
 
-        Assert.Equal(27, CidadesDAO.MostrarQuantidadeCadastrada());
+        Assert.Equal(5570, CidadesDAO.MostrarQuantidadeCadastrada()); // every IBGE municipality
         var vitoria = CidadesDAO.Recuperar(CidadesDAO.RecuperarMinPorCodigoIBGE(3205309).CodigoCidade);
         Assert.Equal(("Vitória", "ES"), (vitoria.NomeCidade, vitoria.Estado));
         Assert.Contains("substituído", CFOPsDAO.Recuperar("5405").NomeCFOP);

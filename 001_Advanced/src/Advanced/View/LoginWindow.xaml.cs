@@ -171,6 +171,7 @@ namespace Advanced.View
                 Parametros.Usuario = usuario;
                 UsuariosDAO.GravarUltimoAcesso(usuario);
                 ConfiguracoesDAO.AtualizarDataUltimoAcesso();
+                Parametros.PermissoesMenu = PermissoesMenuDAO.Listar(usuario);
                 PermissaoMenu permissaoMenuVellaVik = Parametros.PermissoesMenu.FirstOrDefault(p => p.NomeMenu == "Avaliações VellaVik" && p.NomeModulo == enumModulo.VellaVik) ?? new PermissaoMenu();
                 if (Parametros.Configuracao.isUtilizarClienteDelivery && Parametros.Configuracao.IsPodeUtilizarVellaVik && permissaoMenuVellaVik.isVisualizar)
                     await ObterAvaliacoesAsync();

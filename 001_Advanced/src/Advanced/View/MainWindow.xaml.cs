@@ -177,7 +177,7 @@ namespace Advanced.View
         private static ConfiguracoesWindow AbrirConfiguracoes(Func<ConfiguracoesWindow, TabItem> aba)
         {
             ConfiguracoesWindow janela = new();
-            janela.tabControl.SelectedItem = aba(janela);
+            janela.Loaded += (s, e) => janela.tabControl.SelectedItem = aba(janela);
             return janela;
         }
 

@@ -351,10 +351,6 @@ namespace Advanced.Functions.Impressao
             {
                 StringBuilder stringBuilder = new StringBuilder();
 
-                // Sinal sonoro (BEL) quando pedido e habilitado na impressora
-                if (isConfigurarSinalSonoro && imp.isEmitirSinalSonoro)
-                    stringBuilder.Append(char.ConvertFromUtf32(7));
-
                 FormatarTexto(ref stringBuilder, new string('-', imp.QuantidadeColunas));
                 FormatarTexto(ref stringBuilder, "TESTE DE IMPRESSÃO", imp.QuantidadeColunas, TipoFormatacao.Center);
                 FormatarTexto(ref stringBuilder, $"Impressora: {imp.NomeImpressora}", imp.QuantidadeColunas);

@@ -765,7 +765,7 @@ namespace Advanced.View.Financeiro
 
             relatorio.Params = new string[] { entidade };
 
-            await relatorio.GenerateAsync();
+            await relatorio.GenerateAsync(true);
 
             Auxiliar.FinalizarLoading();
         }
@@ -867,7 +867,7 @@ namespace Advanced.View.Financeiro
                 "Histórico de Acerto de Contas Agrupado",
                 tableDetailsBaixa);
 
-            await relatorio.GenerateAsync();
+            await relatorio.GenerateAsync(true);
         }
 
         private (List<ContaRelatorio> contasPagar, List<ContaRelatorio> contasReceber) FormatHistoricoAcerto(uint codigoEntidade = 0)

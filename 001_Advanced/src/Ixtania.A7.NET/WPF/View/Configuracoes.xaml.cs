@@ -227,19 +227,19 @@ public partial class ConfiguracoesWindow : MetroWindow
         btnNovaBalanca.Click += btnNovaBalanca_Click;
         dgBalancas = new DataGrid();
         dgBalancas.MouseDoubleClick += dgBalancas_MouseDoubleClick;
-        cboBalanca = new ComboBox();
+        cboBalanca = new ComboBox { DisplayMemberPath = "NomeBalanca", IsEditable = true };
         cboBalanca.SelectionChanged += cboBalanca_SelectionChanged;
         cboBalanca.LostFocus += cboBalanca_LostFocus;
         txtRegistroBalanca = new TextBox();
         chkExibirMensagemTemporariaComanda = new CheckBox { Content = "Exibir mensagem temporária nas comandas" };
-        cboMercadoriaSelfService = new ComboBox();
+        cboMercadoriaSelfService = new ComboBox { DisplayMemberPath = "NomeMercadoria", IsEditable = true };
         cboMercadoriaSelfService.SelectionChanged += cboMercadoriaSelfService_SelectionChanged;
         cboMercadoriaSelfService.LostFocus += cboMercadoriaSelfService_LostFocus;
         txtRegistroMercadoriaSelfService = new TextBox();
         chkSolicitarComandaBalanca = new CheckBox { Content = "Solicitar comanda na balança" };
-        tiBalancas.Content = Painel(btnNovaBalanca, dgBalancas, cboBalanca, txtRegistroBalanca,
-            chkExibirMensagemTemporariaComanda, cboMercadoriaSelfService, txtRegistroMercadoriaSelfService,
-            chkSolicitarComandaBalanca);
+        tiBalancas.Content = Painel(btnNovaBalanca, dgBalancas, "Balança", cboBalanca, "Código da balança", txtRegistroBalanca,
+            chkExibirMensagemTemporariaComanda, "Mercadoria do self-service", cboMercadoriaSelfService,
+            "Código da mercadoria do self-service", txtRegistroMercadoriaSelfService, chkSolicitarComandaBalanca);
         tabControl.Items.Add(tiBalancas);
 
         // Banco de dados
@@ -256,7 +256,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         btnImportarBackupBancoDados.Click += btnImportarBackupBancoDados_Click;
         btnExportarBackupBancoDados = new Button { Content = "Exportar Backup" };
         btnExportarBackupBancoDados.Click += btnExportarBackupBancoDados_Click;
-        tiBancoDados.Content = Painel(btnAtualizarBancoDados, btnEditorBancoDados, txtDiretorioBackupBancoDados,
+        tiBancoDados.Content = Painel(btnAtualizarBancoDados, btnEditorBancoDados, "Diretório do backup", txtDiretorioBackupBancoDados,
             btnSelecionarDiretorioBackupBancoDados, chkRealizarBackupDiario, btnImportarBackupBancoDados,
             btnExportarBackupBancoDados);
         tabControl.Items.Add(tiBancoDados);
@@ -267,15 +267,15 @@ public partial class ConfiguracoesWindow : MetroWindow
         btnNovaImpressora.Click += btnNovaImpressora_Click;
         dgImpressoras = new DataGrid();
         dgImpressoras.MouseDoubleClick += dgImpressoras_MouseDoubleClick;
-        cboImpressoraConferencia = new ComboBox();
+        cboImpressoraConferencia = new ComboBox { DisplayMemberPath = "NomeImpressora", IsEditable = true };
         cboImpressoraConferencia.SelectionChanged += cboImpressoraConferencia_SelectionChanged;
         cboImpressoraConferencia.LostFocus += cboImpressoraConferencia_LostFocus;
         txtRegistroImpressoraConferencia = new TextBox();
-        cboImpressoraComandas = new ComboBox();
+        cboImpressoraComandas = new ComboBox { DisplayMemberPath = "NomeImpressora", IsEditable = true };
         cboImpressoraComandas.SelectionChanged += cboImpressoraComandas_SelectionChanged;
         cboImpressoraComandas.LostFocus += cboImpressoraComandas_LostFocus;
         txtRegistroImpressoraComandas = new TextBox();
-        cboImpressoraDeliverys = new ComboBox();
+        cboImpressoraDeliverys = new ComboBox { DisplayMemberPath = "NomeImpressora", IsEditable = true };
         cboImpressoraDeliverys.SelectionChanged += cboImpressoraDeliverys_SelectionChanged;
         cboImpressoraDeliverys.LostFocus += cboImpressoraDeliverys_LostFocus;
         txtRegistroImpressoraDeliverys = new TextBox();
@@ -293,14 +293,16 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtRodapeImpressaoConferencia = new TextBox { AcceptsReturn = true };
         dgFavoritos = new DataGrid { CanUserAddRows = false };
         dgFavoritos.MouseUp += dgFavoritos_MouseUp;
-        tiImpressoras.Content = Painel(btnNovaImpressora, dgImpressoras, cboImpressoraConferencia,
-            txtRegistroImpressoraConferencia, cboImpressoraComandas, txtRegistroImpressoraComandas,
-            cboImpressoraDeliverys, txtRegistroImpressoraDeliverys, spCheckboxes,
+        tiImpressoras.Content = Painel(btnNovaImpressora, dgImpressoras, "Impressora de conferência", cboImpressoraConferencia,
+            "Código da impressora de conferência", txtRegistroImpressoraConferencia, "Impressora de comandas",
+            cboImpressoraComandas, "Código da impressora de comandas", txtRegistroImpressoraComandas,
+            "Impressora de deliverys", cboImpressoraDeliverys, "Código da impressora de deliverys",
+            txtRegistroImpressoraDeliverys, spCheckboxes,
             chkExibirOpcaoConferenciaFinalizacao, chkImprimirDescricaoAcrescimoConferencia,
             chkNaoImprimirValorTotalAcrescimoConferencia,
             chkBloquearComandaImpressaoConferencia, chkImprimirDanfceMinimo,
             chkImprimirConferenciaDeliveryAutomaticamente, chkMarcarTaxaOpcioal, chkAgruparImpressao,
-            txtRodapeImpressaoConferencia, dgFavoritos);
+            "Rodapé da impressão da conferência", txtRodapeImpressaoConferencia, dgFavoritos);
         tabControl.Items.Add(tiImpressoras);
 
         // Fiscal
@@ -310,11 +312,11 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboAmbiente = new ComboBox { ItemsSource = new[] { "Produção", "Homologação" } };
         txtCSCToken = new TextBox();
         txtIDToken = new TextBox();
-        cboOperacaoPadraoVenda = new ComboBox();
+        cboOperacaoPadraoVenda = new ComboBox { DisplayMemberPath = "NomeOperacao", IsEditable = true };
         cboOperacaoPadraoVenda.SelectionChanged += cboOperacaoPadraoVenda_SelectionChanged;
         cboOperacaoPadraoVenda.LostFocus += cboOperacaoPadraoVenda_LostFocus;
         txtRegistroOperacaoPadraoVenda = new TextBox();
-        cboOperacaoPadraoCompra = new ComboBox();
+        cboOperacaoPadraoCompra = new ComboBox { DisplayMemberPath = "NomeOperacao", IsEditable = true };
         cboOperacaoPadraoCompra.SelectionChanged += cboOperacaoPadraoCompra_SelectionChanged;
         cboOperacaoPadraoCompra.LostFocus += cboOperacaoPadraoCompra_LostFocus;
         txtRegistroOperacaoPadraoCompra = new TextBox();
@@ -353,13 +355,20 @@ public partial class ConfiguracoesWindow : MetroWindow
         dgCredenciadoras = new DataGrid();
         dgCredenciadoras.MouseDoubleClick += dgCredenciadoras_MouseDoubleClick;
         chkNt2015_2 = new CheckBox { Content = "NT 2015/002" };
-        tiFiscal.Content = Painel(chkIsUtilizarNFCe, chkModoOffile, cboAmbiente, txtCSCToken, txtIDToken,
-            cboOperacaoPadraoVenda, txtRegistroOperacaoPadraoVenda, cboOperacaoPadraoCompra,
-            txtRegistroOperacaoPadraoCompra, txtUltimoNumeroNotaFiscal, txtNumeroCertificado,
-            btnSelecionarCertificado, txtNomeCertificado, txtValidadeCertificado, txtDiretorioEsquemasValidacao,
-            btnSelecionarDiretorioEsquemasValidacao, cboCRT, txtInscricaoEstadual, txtInscricaoMunicipal, txtCNAE,
-            txtTextoPadraoInutilizar, txtTextoPadraoCancelar, txtInformacaoComplementarPadraoNotaFiscalModel55,
-            dgDocumentos, txtEmailContador, txtEmailCopiaEnvioDocumentos, dtpPeriodoInicial, dtpPeriodoFinal,
+        tiFiscal.Content = Painel(chkIsUtilizarNFCe, chkModoOffile, "Ambiente", cboAmbiente, "CSC (token)", txtCSCToken,
+            "ID do token", txtIDToken, "Operação padrão de venda", cboOperacaoPadraoVenda,
+            "Código da operação padrão de venda", txtRegistroOperacaoPadraoVenda, "Operação padrão de compra",
+            cboOperacaoPadraoCompra, "Código da operação padrão de compra", txtRegistroOperacaoPadraoCompra,
+            "Último número de nota fiscal", txtUltimoNumeroNotaFiscal, "Número do certificado", txtNumeroCertificado,
+            btnSelecionarCertificado, "Nome do certificado", txtNomeCertificado, "Validade do certificado",
+            txtValidadeCertificado, "Diretório dos esquemas de validação", txtDiretorioEsquemasValidacao,
+            btnSelecionarDiretorioEsquemasValidacao, "CRT (regime tributário)", cboCRT, "Inscrição estadual",
+            txtInscricaoEstadual, "Inscrição municipal", txtInscricaoMunicipal, "CNAE", txtCNAE,
+            "Texto padrão para inutilizar", txtTextoPadraoInutilizar, "Texto padrão para cancelar",
+            txtTextoPadraoCancelar, "Informação complementar padrão da NF-e (modelo 55)",
+            txtInformacaoComplementarPadraoNotaFiscalModel55, dgDocumentos, "E-mail do contador", txtEmailContador,
+            "E-mail de cópia do envio de documentos", txtEmailCopiaEnvioDocumentos, "Período inicial",
+            dtpPeriodoInicial, "Período final", dtpPeriodoFinal,
             chkExportarNFCe, btnVisualizarDocumentos, btnEnviarDocumentos, chkExportarXMLModelo55,
             chkExportarNotasCanceladas, chkUsaEnvioAutomaticoContador, btnNovaCredenciadora, dgCredenciadoras,
             chkNt2015_2);
@@ -395,15 +404,16 @@ public partial class ConfiguracoesWindow : MetroWindow
         tabControlFrenteCaixa.Items.Add(new TabItem
         {
             Header = "Comandas",
-            Content = Painel(btnNovaComanda, dgComandas, txtComandaInicial, txtComandaFinal, txtCouvertArtistico,
-                txtTaxaGarcom, txtTempoSoneca, chkCopiarInfoItem, chkExibirOpcaoComandas, chkProcurarComandaLivre,
+            Content = Painel(btnNovaComanda, dgComandas, "Comanda inicial", txtComandaInicial, "Comanda final",
+                txtComandaFinal, "Couvert artístico", txtCouvertArtistico, "Taxa do garçom", txtTaxaGarcom,
+                "Tempo da soneca", txtTempoSoneca, chkCopiarInfoItem, chkExibirOpcaoComandas, chkProcurarComandaLivre,
                 chkSolicitarNomeClienteComanda, chkUtilizarNomeMesa, chkExibirInicialClienteBalcao,
                 chkExibirSubTotalPedido)
         });
         tabControlFrenteCaixa.Items.Add(new TabItem
         {
             Header = "Delivery",
-            Content = Painel(chkUtilizarDelivery, chkUtilizarAbatimentoDelivery, txtTaxaEntregaDelivery)
+            Content = Painel(chkUtilizarDelivery, chkUtilizarAbatimentoDelivery, "Taxa de entrega", txtTaxaEntregaDelivery)
         });
         tabControlFrenteCaixa.Items.Add(new TabItem
         {
@@ -426,9 +436,10 @@ public partial class ConfiguracoesWindow : MetroWindow
         btnRemoverCapa = new Button { Content = "Remover Capa" };
         btnRemoverCapa.Click += btnRemoverCapa_Click;
         imgCapa = new Image();
-        tiVellaVik.Content = Painel(chkUtilizarVellaVik, txtValorMinimoCompraVellaVik,
-            chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik, txtPrevisaoEntregaInicialVellaVik,
-            txtPrevisaoEntregaFinalVellaVik, txtNovidadesVellaVik, btnAdicionarCapa, btnRemoverCapa, imgCapa);
+        tiVellaVik.Content = Painel(chkUtilizarVellaVik, "Valor mínimo de compra", txtValorMinimoCompraVellaVik,
+            chkUtilizarOpcaoRetiradaEstabelecimentoVellaVik, "Previsão de entrega inicial",
+            txtPrevisaoEntregaInicialVellaVik, "Previsão de entrega final", txtPrevisaoEntregaFinalVellaVik,
+            "Novidades", txtNovidadesVellaVik, btnAdicionarCapa, btnRemoverCapa, imgCapa);
         tabControlFrenteCaixa.Items.Add(tiVellaVik);
 
         // QR Code
@@ -437,10 +448,10 @@ public partial class ConfiguracoesWindow : MetroWindow
         chkSocial.Unchecked += chkSocial_Unchecked;
         chkSocial.Checked += chkSocial_Checked;
         iconIg = new Image();
-        lbIg = new Label();
+        lbIg = new Label { Content = "Instagram" };
         txtInstagram = new TextBox();
         iconFb = new Image();
-        lbFb = new Label();
+        lbFb = new Label { Content = "Facebook" };
         txtFacebook = new TextBox();
         txtFacebook.TextChanged += txtFacebook_TextChanged;
         txtQrCodeDir = new TextBox();
@@ -450,12 +461,13 @@ public partial class ConfiguracoesWindow : MetroWindow
         btnGerarQrCode = new Button { Content = "Gerar QR Code" };
         btnGerarQrCode.Click += btnGerarQrCode_Click;
         tGerarQRCode.Content = Painel(chkSocial, iconIg, lbIg, txtInstagram, iconFb, lbFb, txtFacebook,
-            txtQrCodeDir, btnDiretorioQRcode, numComandas, btnGerarQrCode);
+            "Diretório dos QR Codes", txtQrCodeDir, btnDiretorioQRcode, "Quantidade de comandas", numComandas,
+            btnGerarQrCode);
         tabControlFrenteCaixa.Items.Add(tGerarQRCode);
 
         // Geral
         tiGeral = new TabItem { Header = "Geral", Tag = 6 };
-        cboTabelaPrecoPadrao = new ComboBox();
+        cboTabelaPrecoPadrao = new ComboBox { DisplayMemberPath = "NomeTabelaPreco", IsEditable = true };
         cboTabelaPrecoPadrao.SelectionChanged += cboTabelaPrecoPadrao_SelectionChanged;
         cboTabelaPrecoPadrao.LostFocus += cboTabelaPrecoPadrao_LostFocus;
         txtRegistroTabelaPrecoPadrao = new TextBox();
@@ -464,7 +476,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         txtMarkupPadrao.LostFocus += txtMarkupPadrao_LostFocus;
         cboUf = new ComboBox();
         cboUf.SelectionChanged += cboUf_SelectionChanged;
-        cboCidadePadrao = new ComboBox();
+        cboCidadePadrao = new ComboBox { DisplayMemberPath = "NomeCidade", IsEditable = true };
         cboCidadePadrao.SelectionChanged += cboCidadePadrao_SelectionChanged;
         cboCidadePadrao.LostFocus += cboCidadePadrao_LostFocus;
         txtRegistroCidadePadrao = new TextBox();
@@ -490,15 +502,15 @@ public partial class ConfiguracoesWindow : MetroWindow
         chkDesconsiderarPrecoCusto = new CheckBox { Content = "Desconsiderar preço de custo" };
         chkConsiderarGrupoCategoria = new CheckBox { Content = "Considerar grupo da categoria" };
         chkUtilizarCrendenciadora = new CheckBox { Content = "Utilizar credenciadora" };
-        cboMercadoriaTaxaEntrega = new ComboBox();
+        cboMercadoriaTaxaEntrega = new ComboBox { DisplayMemberPath = "NomeMercadoria", IsEditable = true };
         cboMercadoriaTaxaEntrega.SelectionChanged += cboMercadoriaTaxaEntrega_SelectionChanged;
         cboMercadoriaTaxaEntrega.LostFocus += cboMercadoriaTaxaEntrega_LostFocus;
         txtRegistroMercadoriaTaxaEntrega = new TextBox();
-        cboMercadoriaTaxaGarcom = new ComboBox();
+        cboMercadoriaTaxaGarcom = new ComboBox { DisplayMemberPath = "NomeMercadoria", IsEditable = true };
         cboMercadoriaTaxaGarcom.SelectionChanged += cboMercadoriaTaxaGarcom_SelectionChanged;
         cboMercadoriaTaxaGarcom.LostFocus += cboMercadoriaTaxaGarcom_LostFocus;
         txtRegistroMercadoriaTaxaGarcom = new TextBox();
-        cboMercadoriaCouvertArtistico = new ComboBox();
+        cboMercadoriaCouvertArtistico = new ComboBox { DisplayMemberPath = "NomeMercadoria", IsEditable = true };
         cboMercadoriaCouvertArtistico.SelectionChanged += cboMercadoriaCouvertArtistico_SelectionChanged;
         cboMercadoriaCouvertArtistico.LostFocus += cboMercadoriaCouvertArtistico_LostFocus;
         txtRegistroMercadoriaCouvertArtistico = new TextBox();
@@ -514,15 +526,21 @@ public partial class ConfiguracoesWindow : MetroWindow
         dgHorariosFuncionamentoVellaVik.PreparingCellForEdit += celulaHora;
         tabControlHorariosFuncionamento.Items.Add(new TabItem { Header = "Horários de Funcionamento", Content = dgHorariosFuncionamento });
         tabControlHorariosFuncionamento.Items.Add(new TabItem { Header = "Horários de Funcionamento VellaVik", Content = dgHorariosFuncionamentoVellaVik });
-        tiGeral.Content = Painel(cboTabelaPrecoPadrao, txtRegistroTabelaPrecoPadrao, txtTempoExclusaoItemMobile,
-            txtMarkupPadrao, cboUf, cboCidadePadrao, txtRegistroCidadePadrao, txtCPFCNPJ, txtNomeCliente,
-            txtRazaoSocial, txtEndereco, txtNumero, txtBairro, txtCEP, txtComplemento, txtTelefone,
+        tiGeral.Content = Painel("Tabela de preço padrão", cboTabelaPrecoPadrao, "Código da tabela de preço padrão",
+            txtRegistroTabelaPrecoPadrao, "Tempo de exclusão de item no mobile", txtTempoExclusaoItemMobile,
+            "Markup padrão", txtMarkupPadrao, "UF da cidade padrão", cboUf, "Cidade padrão", cboCidadePadrao,
+            "Código da cidade padrão", txtRegistroCidadePadrao, "CPF/CNPJ", txtCPFCNPJ, "Nome do cliente",
+            txtNomeCliente, "Razão social", txtRazaoSocial, "Endereço", txtEndereco, "Número", txtNumero, "Bairro",
+            txtBairro, "CEP", txtCEP, "Complemento", txtComplemento, "Telefone", txtTelefone, "Nome do licenciado",
             txtNomeLicenciado, imgLogomarca, btnSelecionarLogomarca, btnRemoverLogomarca, chkUtilizarCodigoPesquisa,
             chkUtilizarBalcao, chkExibirHistoricoCaixaFrenteCaixa,
             chkExibirColunaComplementosObservacoesItensFrenteCaixa, chkDesconsiderarPrecoCusto,
-            chkConsiderarGrupoCategoria, chkUtilizarCrendenciadora, cboMercadoriaTaxaEntrega,
-            txtRegistroMercadoriaTaxaEntrega, cboMercadoriaTaxaGarcom, txtRegistroMercadoriaTaxaGarcom,
-            cboMercadoriaCouvertArtistico, txtRegistroMercadoriaCouvertArtistico, tabControlHorariosFuncionamento);
+            chkConsiderarGrupoCategoria, chkUtilizarCrendenciadora, "Mercadoria da taxa de entrega",
+            cboMercadoriaTaxaEntrega, "Código da mercadoria da taxa de entrega", txtRegistroMercadoriaTaxaEntrega,
+            "Mercadoria da taxa do garçom", cboMercadoriaTaxaGarcom, "Código da mercadoria da taxa do garçom",
+            txtRegistroMercadoriaTaxaGarcom, "Mercadoria do couvert artístico", cboMercadoriaCouvertArtistico,
+            "Código da mercadoria do couvert artístico", txtRegistroMercadoriaCouvertArtistico,
+            tabControlHorariosFuncionamento);
         tabControl.Items.Add(tiGeral);
 
         // Logs
@@ -531,7 +549,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         dtpDataInicialLogsAlteracoes = new DatePicker();
         dtpDataFinalLogsAlteracoes = new DatePicker();
         cboTabelaLogsAlteracoes = new ComboBox();
-        cboUsuarioLogsAlteracoes = new ComboBox();
+        cboUsuarioLogsAlteracoes = new ComboBox { DisplayMemberPath = "NomeUsuario", IsEditable = true };
         cboUsuarioLogsAlteracoes.SelectionChanged += cboUsuarioLogsAlteracoes_SelectionChanged;
         cboUsuarioLogsAlteracoes.LostFocus += cboUsuarioLogsAlteracoes_LostFocus;
         txtRegistroUsuarioLogsAlteracoes = new TextBox();
@@ -539,8 +557,9 @@ public partial class ConfiguracoesWindow : MetroWindow
         btnPesquisarLogsAlteracoes.Click += btnPesquisarLogsAlteracoes_Click;
         dgLogsAlteracoes = new DataGrid();
         dgLogsAlteracoes.MouseDoubleClick += dgLogsAlteracoes_MouseDoubleClick;
-        tiAlteracoesLogs.Content = Painel(dtpDataInicialLogsAlteracoes, dtpDataFinalLogsAlteracoes,
-            cboTabelaLogsAlteracoes, cboUsuarioLogsAlteracoes, txtRegistroUsuarioLogsAlteracoes,
+        tiAlteracoesLogs.Content = Painel("Data inicial", dtpDataInicialLogsAlteracoes, "Data final",
+            dtpDataFinalLogsAlteracoes, "Tabela", cboTabelaLogsAlteracoes, "Usuário", cboUsuarioLogsAlteracoes,
+            "Código do usuário", txtRegistroUsuarioLogsAlteracoes,
             btnPesquisarLogsAlteracoes, dgLogsAlteracoes);
         tabControlLogs.Items.Add(tiAlteracoesLogs);
         btnExcluirLogErros = new Button { Content = "Excluir Logs de Erros" };
@@ -586,8 +605,9 @@ public partial class ConfiguracoesWindow : MetroWindow
         {
             Header = "Sistema",
             Tag = 9,
-            Content = Painel(chkIniciarSistemaWindows, cboAbaPadraoFrenteCaixa, chkAbrirFrenteCaixaModoJanela,
-                txtDiretorioExecutavelAnyDesk, btnSelecionarDiretorioExecutavelAnyDesk)
+            Content = Painel(chkIniciarSistemaWindows, "Aba padrão do frente de caixa", cboAbaPadraoFrenteCaixa,
+                chkAbrirFrenteCaixaModoJanela, "Executável do AnyDesk", txtDiretorioExecutavelAnyDesk,
+                btnSelecionarDiretorioExecutavelAnyDesk)
         });
 
         // Rodapé
@@ -610,11 +630,12 @@ public partial class ConfiguracoesWindow : MetroWindow
         Content = raiz;
     }
 
-    private static ScrollViewer Painel(params UIElement[] elementos)
+    /// <summary>Empilha os controles; cada texto vira o rótulo do campo que o segue.</summary>
+    private static ScrollViewer Painel(params object[] elementos)
     {
         var painel = new StackPanel();
         foreach (var elemento in elementos)
-            painel.Children.Add(elemento);
+            painel.Children.Add(elemento as UIElement ?? new Label { Content = elemento });
 
         return new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = painel };
     }

@@ -14,7 +14,7 @@ namespace Advanced.DepencyInjection
             services.AddSingleton<MainWindow>();
             services.AddTransient<LoginWindow>();
             services.AddTransient<AutenticacaoLicencaWindow>();
-            services.AddScoped<LicencaEmergenciaWindow>();
+            services.AddTransient<LicencaEmergenciaWindow>();
             services.AddTransient<AvaliacoesWindow>();
             services.AddTransient<BairrosWindow>();
             services.AddTransient<PedidoFinalizacaoWindow>();

@@ -98,7 +98,7 @@ public partial class MeuNegocioWindow : MetroWindow
         }
 
         var report = new ReportManager("Advanced.Reporting.Vendas.rEntregasDelivery.rdlc", "dsEntregas", periodo, dtDelivery, "dsEntregasVellaVik", "Historico de Entregas", dtDeliveryVellaVik);
-        await report.GenerateAsync();
+        await report.GenerateAsync(true);
     }
 
     private void btnPagamentos_Click(object sender, RoutedEventArgs e)
@@ -130,7 +130,7 @@ public partial class MeuNegocioWindow : MetroWindow
             }
 
             var report = new ReportManager("Advanced.Reporting.Financeiro.rFormaPagamento.rdlc", "dsFormaPagamento", periodo, dtFormaPagamento, "", "");
-            await report.GenerateAsync();
+            await report.GenerateAsync(true);
         }
     }
 
