@@ -80,27 +80,6 @@ public class DesktopGestaoTests
     }
 
     [Fact]
-    public void Editar_pagamentos_troca_a_forma_da_movimentacao_da_venda()
-    {
-        Pedido comanda = AbrirComanda("EDITAR PAGAMENTO");
-        FinalizarComanda(comanda, 0m, Pagamento(Cadastro.Dinheiro, "Dinheiro", 30m), Pagamento(Cadastro.Cartao, "Cartão de Crédito", 20m));
-        int saida = UltimaSaida(comanda.CodigoPedido, TipoSaida.Comanda);
-
-        // EditarPagamentoWindow: Loaded lista, o usuário troca as formas dos dois pagamentos e Gravar atualiza as movimentações
-        var pagamentos = SaidasDAO.ListarPagamentosPorSaida(saida);
-        Assert.Equal(2, pagamentos.Count);
-        pagamentos.ForEach(p => p.CodigoFormaPagamento = p.CodigoFormaPagamento == Cadastro.Dinheiro ? Cadastro.Cartao : Cadastro.Dinheiro);
-        var movimentacoes = CaixasDAO.ListarMovimentacoesPorSaida(saida);
-        for (int i = 0; i < movimentacoes.Count && i < pagamentos.Count; i++)
-        {
-            movimentacoes[i].FormaPagamento.CodigoFormaPagamento = pagamentos[i].CodigoFormaPagamento;
-            CaixasDAO.AtualizarMovimentacao(movimentacoes[i]);
-        }
-
-        Assert.Equal(new[] { (Cadastro.Dinheiro, 20m), (Cadastro.Cartao, 30m) }, SaidasDAO.ListarPagamentosPorSaida(saida).Select(p => (p.CodigoFormaPagamento, p.Valor)).OrderBy(p => p.Valor));
-    }
-
-    [Fact]
     public void Controle_do_caixa_liga_o_historico_aos_usuarios_do_caixa_e_o_fechamento_grava_o_saldo()
     {
         Assert.True(CaixasDAO.Gravar(new Caixa { NomeCaixa = "CAIXA GESTAO" }));

@@ -83,8 +83,7 @@ public class FiscalTests
         item.Imp = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "ES", nota.Operacao.CodigoOperacao);
         item.CFOP = item.Imp.CFOP;
         Assert.True(NotasFiscaisDAO.GravarItem(item));
-        if (FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento == 0)
-            FormasPagamentoDAO.Gravar(new FormaPagamento { NomeFormaPagamento = "Dinheiro", TipoFormaPagamentoNF = "01" }, false);
+        VendasTests.Cadastro.Garantir(); // a forma "Dinheiro" (01) do pagamento
         var pagamento = new NotaFiscal.Pagamento { RegistroNotaFiscal = nota.CodigoNotaFiscal, Valor = nota.ValorTotal };
         pagamento.FormaPagamento.CodigoFormaPagamento = FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento;
         Assert.True(NotasFiscaisDAO.GravarPagamento(pagamento));
@@ -152,10 +151,7 @@ public class FiscalTests
         NotaFiscal autorizada = NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero);
 
         // EntradaWindow/NotaFiscalWindow: o PDF do DANFE (rvDANFCE.rdlc); o texto lido pelo ghostscript
-        var pdf = EnvioFiscal.Imprimir(autorizada, false);
-        Assert.Equal(0, pdf.Item1);
-        using var gs = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("gs", ["-q", "-dNOPAUSE", "-dBATCH", "-dSAFER", "-sDEVICE=txtwrite", "-sOutputFile=-", pdf.Item2]) { RedirectStandardOutput = true });
-        string texto = gs.StandardOutput.ReadToEnd();
+        string texto = DanfeDaNotaFiscalWindow(autorizada);
         Assert.Contains("ChaveNFe: " + string.Join(" ", autorizada.Chave.Chunk(4).Select(c => new string(c))), texto);
         Assert.Contains("ValorPagamento: 13.50", texto);
         Assert.Matches(@"Quantidade: 3\.0+\s+Preco: 4\.50", texto);
@@ -259,8 +255,7 @@ public class FiscalTests
             item.CFOP = item.Imp.CFOP;
             Assert.True(NotasFiscaisDAO.GravarItem(item));
         }
-        if (FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento == 0)
-            FormasPagamentoDAO.Gravar(new FormaPagamento { NomeFormaPagamento = "Dinheiro", TipoFormaPagamentoNF = "01" }, false);
+        VendasTests.Cadastro.Garantir(); // a forma "Dinheiro" (01) do pagamento
         var pagamento = new NotaFiscal.Pagamento { RegistroNotaFiscal = nota.CodigoNotaFiscal, Valor = itens.Sum(i => i.Quantidade * i.Preco) };
         pagamento.FormaPagamento.CodigoFormaPagamento = FormasPagamentoDAO.RecuperarMin("01").CodigoFormaPagamento;
         Assert.True(NotasFiscaisDAO.GravarPagamento(pagamento));
