@@ -53,6 +53,7 @@ cat > "$ADVANCED_SETTINGS" <<JSON
   "URL_API_VELLAVIK": "http://127.0.0.1:5081",
   "URL_RECEITA_CNPJ": "http://127.0.0.1:5083/v1/cnpj",
   "URL_CEP": "http://127.0.0.1:5083/ws",
+  "URL_CEP_REPUBLICA_VIRTUAL": "http://127.0.0.1:5083/web_cep.php",
     "UrlSefaz": "http://127.0.0.1:5099/",
   "SefazCSC": "1|CSC-TESTE"
 }

@@ -1,5 +1,6 @@
 // Stand-in for the CNPJ lookup of the Receita (setting URL_RECEITA_CNPJ, GET {URL}/{cnpj}, answered as ReceitaWS does)
-// and the CEP lookup (setting URL_CEP, GET {URL}/{cep}/xml/, answered as ViaCEP does).
+// and the CEP lookups (setting URL_CEP, GET {URL}/{cep}/xml/, answered as ViaCEP does; setting URL_CEP_REPUBLICA_VIRTUAL,
+// GET {URL}?cep={cep}&formato=xml, answered as the República Virtual does, from the same "enderecos").
 // It answers from the data file it is given (default dados.json beside it): {"empresas": [...], "enderecos": [...]}.
 // A CNPJ without 14 digits or with wrong check digits gets {"status":"ERROR","message":"CNPJ inválido"}, one not in the
 // file {"status":"ERROR","message":"CNPJ rejeitado pela Receita Federal"}; a CEP without 8 digits gets 400 Bad Request,
@@ -50,7 +51,24 @@ public class Servidor : IDisposable
             try { ctx = await _listener.GetContextAsync(); } catch { return; }
             string[] partes = ctx.Request.Url!.AbsolutePath.Trim('/').Split('/');
             string resposta, tipo = "application/json; charset=utf-8";
-            if (partes.Length >= 2 && partes[^1].Equals("xml", StringComparison.OrdinalIgnoreCase))
+            if (partes[^1].Equals("web_cep.php", StringComparison.OrdinalIgnoreCase))
+            {
+                // República Virtual: resultado 1 (endereço), 2 (CEP único da cidade) ou 0 (CEP que não tem)
+                tipo = "application/xml; charset=utf-8";
+                var xml = new XElement("webservicecep");
+                if (Procurar("enderecos", "cep", Digitos(ctx.Request.QueryString["cep"] ?? "")) is JsonObject endereco)
+                {
+                    string[] logradouro = ((string)endereco["logradouro"] ?? "").Split(' ', 2);
+                    xml.Add(new XElement("uf", (string)endereco["uf"]), new XElement("cidade", (string)endereco["localidade"]),
+                        new XElement("bairro", (string)endereco["bairro"]), new XElement("tipo_logradouro", logradouro[0]),
+                        new XElement("logradouro", logradouro.Length > 1 ? logradouro[1] : ""),
+                        new XElement("resultado", logradouro[0].Length > 0 ? "1" : "2"));
+                }
+                else
+                    xml.Add(new XElement("resultado", "0"));
+                resposta = new XDocument(new XDeclaration("1.0", "UTF-8", null), xml).Declaration + "\n" + xml;
+            }
+            else if (partes.Length >= 2 && partes[^1].Equals("xml", StringComparison.OrdinalIgnoreCase))
             {
                 string cep = partes[^2];
                 tipo = "application/xml; charset=utf-8";

@@ -102,7 +102,7 @@ namespace Advanced.View.Vendas
                     if (Itens.All(Auxiliar.IsItemCouvert))
                         PedidosDAO.ExcluirCouvertArtistico(comanda.CodigoPedido);
 
-                    AbatimentosDAO.ExcluirPorPedido(comanda.CodigoPedido);
+                    AbatimentosDAO.Excluir(comanda.CodigoPedido, (int)TipoFinalizacao.Comanda);
                 }
 
                 if (Itens.All(Auxiliar.IsItemCouvert))

@@ -53,6 +53,9 @@ namespace Advanced.Domain.Entities
         /// <summary>Serviço de consulta de CEP (GET {URL}/{cep}/xml/, como o ViaCEP), usado pela EnderecoWindow.</summary>
         public static string URL_CEP { get; set; } = "https://viacep.com.br/ws";
 
+        /// <summary>Serviço de consulta de CEP da República Virtual (GET {URL}?cep={cep}&amp;formato=xml), usado pela SelecaoEntidadeWindow.</summary>
+        public static string URL_CEP_REPUBLICA_VIRTUAL { get; set; } = "http://cep.republicavirtual.com.br/web_cep.php";
+
         public static string EMPRESA_IMPRESSAO { get; } = "Loja Exemplo";
 
         public static string CONTATO_IMPRESSAO { get; } = "www.loja.example";

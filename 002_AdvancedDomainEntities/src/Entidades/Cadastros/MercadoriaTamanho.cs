@@ -9,5 +9,7 @@ namespace Advanced.Domain.Entities.Cadastros
 
         public int CodigoMercadoria { get => RegistroMercadoria; set => RegistroMercadoria = value; }
         public string NomeMercadoria { get; set; } = string.Empty;
+
+        public override string ToString() => string.IsNullOrEmpty(CodigoTamanho) ? NomeMercadoria : $"{NomeMercadoria} ({CodigoTamanho})";
     }
 }

@@ -232,7 +232,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboBalanca.LostFocus += cboBalanca_LostFocus;
         txtRegistroBalanca = new TextBox();
         chkExibirMensagemTemporariaComanda = new CheckBox { Content = "Exibir mensagem temporária nas comandas" };
-        cboMercadoriaSelfService = new ComboBox { DisplayMemberPath = "NomeMercadoria", IsEditable = true };
+        cboMercadoriaSelfService = new ComboBox { IsEditable = true };
         cboMercadoriaSelfService.SelectionChanged += cboMercadoriaSelfService_SelectionChanged;
         cboMercadoriaSelfService.LostFocus += cboMercadoriaSelfService_LostFocus;
         txtRegistroMercadoriaSelfService = new TextBox();
@@ -510,7 +510,7 @@ public partial class ConfiguracoesWindow : MetroWindow
         cboMercadoriaTaxaGarcom.SelectionChanged += cboMercadoriaTaxaGarcom_SelectionChanged;
         cboMercadoriaTaxaGarcom.LostFocus += cboMercadoriaTaxaGarcom_LostFocus;
         txtRegistroMercadoriaTaxaGarcom = new TextBox();
-        cboMercadoriaCouvertArtistico = new ComboBox { DisplayMemberPath = "NomeMercadoria", IsEditable = true };
+        cboMercadoriaCouvertArtistico = new ComboBox { IsEditable = true };
         cboMercadoriaCouvertArtistico.SelectionChanged += cboMercadoriaCouvertArtistico_SelectionChanged;
         cboMercadoriaCouvertArtistico.LostFocus += cboMercadoriaCouvertArtistico_LostFocus;
         txtRegistroMercadoriaCouvertArtistico = new TextBox();

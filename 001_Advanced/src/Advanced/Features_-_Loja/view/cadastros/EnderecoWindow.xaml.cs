@@ -167,7 +167,7 @@ namespace Advanced.View.Cadastros
                 if (ds != null && ds.Tables[0].Rows.Count > 0)
                 {
                     acbLogradouro.Text = ds.Tables[0].Rows[0]["logradouro"].ToString().Trim();
-                    cboCidade.Text = ds.Tables[0].Rows[0]["localidade"].ToString().Trim();
+                    cboCidade.Text = ds.Tables[0].Rows[0]["localidade"].ToString().Replace("'", string.Empty).Trim();
                     cboBairro.Text = ds.Tables[0].Rows[0]["bairro"].ToString().Trim();
 
                     // Selecionar a UF correspondente do CEP informado

@@ -511,7 +511,7 @@ public partial class EntidadeWindow : MetroWindow
                 enderecoPrincipal.Complemento = tela.EmpresaInfo.Complemento;
                 enderecoPrincipal.CEP = Auxiliar.RemoverPontos(tela.EmpresaInfo.Cep).Trim();
                 
-                Cidade cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(tela.EmpresaInfo.Municipio).ToLower() && i.Estado == tela.EmpresaInfo.UF);
+                Cidade cidade = CidadesDAO.Listar().SingleOrDefault(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(tela.EmpresaInfo.Municipio).Replace("'", string.Empty).ToLower() && i.Estado == tela.EmpresaInfo.UF);
                 enderecoPrincipal.Cidade = cidade;
 
                 enderecoPrincipal.isPrincipal = true;

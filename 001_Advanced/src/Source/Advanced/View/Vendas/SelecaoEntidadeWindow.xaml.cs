@@ -157,7 +157,7 @@ namespace Advanced.View.Vendas
                 DataSet dados = new DataSet();
 
                 var configuracoesXml = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-                using (var leitor = XmlReader.Create("http://cep.republicavirtual.com.br/web_cep.php?cep=" + this.txtCEP.Text + "&formato=xml", configuracoesXml))
+                using (var leitor = XmlReader.Create(Parametros.URL_CEP_REPUBLICA_VIRTUAL + "?cep=" + this.txtCEP.Text + "&formato=xml", configuracoesXml))
                     dados.ReadXml(leitor);
 
                 if (dados != null && dados.Tables[0].Rows.Count > 0)
@@ -167,13 +167,13 @@ namespace Advanced.View.Vendas
                         case "1":
                             {
                                 this.txtNomeEndereco.Text = dados.Tables[0].Rows[0]["logradouro"].ToString().Trim();
-                                this.cboCidade.Text = dados.Tables[0].Rows[0]["cidade"].ToString().Trim();
+                                this.cboCidade.Text = dados.Tables[0].Rows[0]["cidade"].ToString().Replace("'", string.Empty).Trim();
                                 this.txtBairro.Text = dados.Tables[0].Rows[0]["bairro"].ToString().Trim();
                                 break;
                             }
                         case "2":
                             {
-                                this.cboCidade.Text = dados.Tables[0].Rows[0]["cidade"].ToString().Trim();
+                                this.cboCidade.Text = dados.Tables[0].Rows[0]["cidade"].ToString().Replace("'", string.Empty).Trim();
                                 break;
                             }
                         default:
@@ -358,7 +358,7 @@ namespace Advanced.View.Vendas
                     this.txtCPFCNPJ.Text = pesquisa.txtCNPJ.Text;
 
                 var cidades = this.cboCidade.Items.Cast<Cidade>().ToList();
-                this.cboCidade.SelectedIndex = cidades.FindIndex(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(pesquisa.EmpresaInfo.Municipio).ToLower());
+                this.cboCidade.SelectedIndex = cidades.FindIndex(i => Auxiliar.RemoverAcentos(i.NomeCidade.ToLower()) == Auxiliar.RemoverAcentos(pesquisa.EmpresaInfo.Municipio).Replace("'", string.Empty).ToLower());
             }
         }
         private void DesselecionarCliente()

@@ -440,7 +440,7 @@ namespace Advanced.View.Estoque
                 Functions.Functions.ObterWindow<HistoricoVendasWindow>().ListarRegistros();
             }
 
-            AbatimentosDAO.ExcluirPorPedido(Saida.RegistroPedido);
+            AbatimentosDAO.Excluir(Saida.RegistroPedido, (int)(delivery ? Enums.Vendas.TipoFinalizacao.Delivery : Enums.Vendas.TipoFinalizacao.Comanda));
 
             Auxiliar.ExibirMensagem($"O pedido foi reaberto com sucesso. Tipo: {tabelaPedido} Código: {pedido_r.CodigoPedido}",
                 Title, MessageBoxTipo.OK, MessageBoxImagem.Informacao, isUtilizarLog: true);

@@ -150,7 +150,7 @@ namespace Advanced.View.Vendas
 
             List<Pedido.Item> itensMarcados = dgItens.Items.Cast<Pedido.Item>().Where(i => i.IsMarcado).ToList();
             decimal totalPedido = dgItens.Items.Cast<Pedido.Item>().Where(x => !x.IsExcluido).Sum(x => x.Subtotal) - itensMarcados.Sum(x => x.Subtotal);
-            decimal totalAbatidoPedido = AbatimentosDAO.ListarAbatimentos().Where(x => x.RegistroFinalizacao == Comanda.CodigoPedido).Sum(x => x.ValorAbatido);
+            decimal totalAbatidoPedido = AbatimentosDAO.ListaAbatimentos(Comanda.CodigoPedido, TipoFinalizacao.Comanda).Sum(x => x.ValorAbatido);
             bool bAbatidoMaiorQueTotal = totalPedido - totalAbatidoPedido < 0;
 
             if (bAbatidoMaiorQueTotal)
