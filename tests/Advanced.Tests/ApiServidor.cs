@@ -7,8 +7,7 @@ namespace Advanced.Tests;
 
 /// <summary>
 /// The built AlveTra.API (005), started once as its own process on 127.0.0.1 with the test settings plus the
-/// VellaVik stand-in URL; the Toledo P05 stand-in is compiled for it and reads its weight from <see cref="ArquivoPeso"/>.
-/// A class fixture of ApiTests: stopped when those tests end.
+/// VellaVik stand-in URL. A class fixture of ApiTests: stopped when those tests end.
 /// </summary>
 public sealed class ApiServidor : IDisposable
 {
@@ -21,7 +20,6 @@ public sealed class ApiServidor : IDisposable
     readonly string arquivoConfiguracoes;
     public VellaVik.Servidor.Servidor VellaVik { get; }
     public string UrlVellaVik { get; }
-    public string ArquivoPeso { get; }
 
     static int PortaLivre()
     {
@@ -56,10 +54,6 @@ public sealed class ApiServidor : IDisposable
         arquivoConfiguracoes = Path.Combine(pasta, "Advanced.settings.json");
         File.WriteAllText(arquivoConfiguracoes, configuracoes.ToJsonString());
 
-        ArquivoPeso = Path.Combine(pasta, "peso.txt");
-        try { Process.Start("cc", $"-shared -fPIC -o \"{Path.Combine(pasta, "P05.dll")}\" \"{Path.Combine(raiz, "stubs", "P05", "P05.c")}\"")!.WaitForExit(); }
-        catch (System.ComponentModel.Win32Exception) { } // sem compilador C: só o teste da balança falha
-
         int porta = PortaLivre();
         var inicio = new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{porta}")
         {
@@ -68,8 +62,6 @@ public sealed class ApiServidor : IDisposable
             RedirectStandardError = true,
         };
         inicio.Environment["ADVANCED_SETTINGS"] = arquivoConfiguracoes;
-        inicio.Environment["LD_LIBRARY_PATH"] = pasta;
-        inicio.Environment["P05_PESO"] = ArquivoPeso;
         processo = Process.Start(inicio)!;
         processo.OutputDataReceived += (_, e) => Guardar(e.Data);
         processo.ErrorDataReceived += (_, e) => Guardar(e.Data);

@@ -222,6 +222,8 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Equal("", (string)(await conferencia)["erro"]);
         Assert.Contains($"COMANDA {comanda}", pagina);
         Assert.Contains("REFRIGERANTE", pagina);
+        Assert.Matches(@"3 X R\$ 6[,.]000? R\$ 18[,.]000?", pagina); // quantidade x preço e a linha; "N" na cultura do servidor
+        Assert.Matches(@"TOTAL A PAGAR R\$ 18[,.]000?", pagina);
         pagina = ImpressoraStandIn.Pagina("Caixa", () => nova = Api.Post("InserirNovaComanda", new { serial = Serial, registroUsuario = 1 }));
         Assert.Contains($"COMANDA {(int)Lista(await nova, "InserirNovaComandaResult")[0]}", pagina);
         Api.Configurar("CodigoImpressoraConferencia", 0);
@@ -265,17 +267,19 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Contains(Lista(await Api.Post("ListarDeliverys", new { serial = Serial }), "ListarDeliverysResult"), d => (int)d["CodigoDelivery"] == novo);
     }
 
-    // Ticket: a venda de balcão é finalizada (Saídas) pelo próprio PedidosDAO
+    // Ticket: a venda de balcão é finalizada (Saídas) pelo próprio PedidosDAO; 20,00 em dinheiro com 8,00 de troco
     [Fact]
-    public async Task ImprimirTickets_finaliza_a_venda()
+    public async Task ImprimirTickets_finaliza_a_venda_e_o_caixa_recebe_sem_o_troco()
     {
         int saidas = Int("SELECT COUNT(*) FROM Saidas");
         string itens = JsonSerializer.Serialize(new[] { new { Mercadoria = new { CodigoMercadoria = VendasTests.Cadastro.Refri, NomeMercadoria = "REFRIGERANTE" }, Quantidade = 2m, Preco = 6m, Usuario = new { CodigoUsuario = 1 } } });
-        string formasPagamento = JsonSerializer.Serialize(new[] { new { CodigoFormaPagamento = VendasTests.Cadastro.Dinheiro, NomeFormaPagamento = "Dinheiro", Valor = 12m } });
+        string formasPagamento = JsonSerializer.Serialize(new[] { new { CodigoFormaPagamento = VendasTests.Cadastro.Dinheiro, NomeFormaPagamento = "Dinheiro", Valor = 20m } });
 
-        var resposta = await Api.Post("ImprimirTickets", new { serial = SerialCaixa, itens, formasPagamento, registroCaixaHistoricoPadrao = VendasTests.Cadastro.Historico });
+        var resposta = await Api.Post("ImprimirTickets", new { serial = SerialCaixa, itens, formasPagamento, valorTroco = 8m, registroCaixaHistoricoPadrao = VendasTests.Cadastro.Historico });
         Assert.Equal("", (string)resposta["erro"]);
         Assert.Equal(saidas + 1, Int("SELECT COUNT(*) FROM Saidas"));
+        int saida = VendasTests.UltimaSaida(0, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Outros);
+        Assert.Equal(12m, Assert.Single(CaixasDAO.ListarMovimentacoesPorCaixaHistorico(VendasTests.Cadastro.Historico), m => m.Saida.CodigoSaida == saida).Valor);
     }
 
     // Acesso, Configuracao

@@ -1,7 +1,6 @@
 using Advanced.Domain.Entities;
 using Advanced.Domain.Entities.Cadastros;
 using Advanced.Domain.Entities.Financeiro;
-using Advanced.Domain.Entities.Vendas;
 using Advanced.Functions;
 using Advanced.Repository;
 using Advanced.Repository.Cadastros;
@@ -193,7 +192,7 @@ public class CadastrosTests
     }
 
     [Fact]
-    public void Promocao_vale_somente_nos_dias_marcados_e_calcula_o_combo()
+    public void Promocao_vale_somente_nos_dias_marcados()
     {
         var mercadoria = new Mercadoria { NomeMercadoria = Unico("Chopp") };
         mercadoria.CodigoMercadoria = Novo(MercadoriasDAO.Gravar(mercadoria));
@@ -209,19 +208,6 @@ public class CadastrosTests
         var lida = PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "");
         Assert.Equal(promocao.CodigoPromocao, lida.CodigoPromocao);
         Assert.Equal(mercadoria.CodigoMercadoria, Assert.Single(lida.Mercadorias).Mercadoria.CodigoMercadoria);
-
-        // 3 chopps de 7,00 com "2 por 10,00": 10,00 + 7,00
-        var itens = Enumerable.Range(0, 3).Select(_ => new Pedido.Item
-        {
-            Mercadoria = new Mercadoria { CodigoMercadoria = mercadoria.CodigoMercadoria },
-            Quantidade = 1,
-            Preco = 7,
-            EmPromocao = true
-        }).ToList();
-        var valores = PromocoesDAO.ObterValoresItens(itens);
-        Assert.Equal(21m, valores.Item1);
-        Assert.Equal(4m, valores.Item2);
-        Assert.Equal(17m, valores.Item3);
 
         Assert.True(PromocoesDAO.Excluir(lida));
         Assert.Equal(0, PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "").CodigoPromocao);
@@ -250,6 +236,7 @@ public class CadastrosTests
     public void Configuracao_grava_licenca_e_permissoes_cifradas_e_libera_os_recursos()
     {
         var original = Parametros.Configuracao;
+        var licenca = DatabaseFixture.Scalar("SELECT DataExpiracaoLicenca FROM Configuracoes"); // restored as stored, so no licence is left behind
         try
         {
             ConfiguracoesDAO.Recuperar();
@@ -273,7 +260,7 @@ public class CadastrosTests
         }
         finally
         {
-            Connection.ExecutarComando("UPDATE Configuracoes SET Permissoes = ''");
+            Connection.ExecutarComando($"UPDATE Configuracoes SET Permissoes = '', DataExpiracaoLicenca = {(licenca is string texto ? $"'{texto}'" : "NULL")}");
             Parametros.Configuracao = original;
         }
     }

@@ -423,7 +423,7 @@ public class DesktopCadastrosTests
     }
 
     [Fact]
-    public void OperacaoWindow_grava_cada_tipo_e_a_lista_traz_a_excluida_para_liberar()
+    public void OperacaoWindow_grava_cada_tipo_e_a_lista_traz_a_excluida_com_quem_a_excluiu_para_liberar()
     {
         // cboTipoOperacao e cboFinalidadeNF: índice + 1 = valor do enum
         var gravadas = new List<Operacao>();
@@ -440,6 +440,7 @@ public class DesktopCadastrosTests
         Assert.True(OperacoesDAO.Excluir(gravadas[0]));
         var excluida = Assert.Single(OperacoesDAO.Listar(), o => o.CodigoOperacao == gravadas[0].CodigoOperacao);
         Assert.True(excluida.IsExcluido);
+        Assert.Equal(Parametros.Usuario.NomeUsuario, excluida.UsuarioExclusao.NomeUsuario); // quem excluiu, o usuário do login
         Assert.True(OperacoesDAO.Liberar(excluida));
         Assert.False(OperacoesDAO.Recuperar(excluida.CodigoOperacao.ToString()).IsExcluido);
     }

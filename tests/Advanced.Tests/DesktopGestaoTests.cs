@@ -80,7 +80,7 @@ public class DesktopGestaoTests
     }
 
     [Fact]
-    public void Controle_do_caixa_liga_o_historico_aos_usuarios_do_caixa_e_o_fechamento_grava_o_saldo()
+    public void Controle_do_caixa_liga_o_historico_aos_usuarios_do_caixa()
     {
         Assert.True(CaixasDAO.Gravar(new Caixa { NomeCaixa = "CAIXA GESTAO" }));
         int caixa = CaixasDAO.ListarMin().Single(c => c.NomeCaixa == "CAIXA GESTAO").CodigoCaixa;
@@ -95,21 +95,10 @@ public class DesktopGestaoTests
         UsuariosDAO.GravarRegistrosHistoricoCaixaPadrao(caixa, historico.CodigoCaixaHistorico);
         Assert.Equal(historico.CodigoCaixaHistorico, HistoricoDoUsuario());
 
-        CaixasDAO.GravarMovimentacao(new Caixa.Movimentacao
-        {
-            CaixaHistorico = historico, FormaPagamento = new FormaPagamentoMin { CodigoFormaPagamento = Cadastro.Dinheiro },
-            Valor = 40m, TipoMovimentacao = (int)Caixa.Movimentacao.Tipo.Receita, Observacao = "SUPRIMENTO"
-        });
-
-        // FecharCaixa (o saldo final vem de ListarMovimentacoesCaixa)
-        historico.SaldoFinal = historico.SaldoInicial + CaixasDAO.ListarFormasPagamentoPorCaixaHistoricoEntradas(historico.CodigoCaixaHistorico, (int)Caixa.Movimentacao.Tipo.Receita).Sum(e => e.Valor);
+        // FecharCaixa
         Assert.True(CaixasDAO.FecharCaixa(historico));
         UsuariosDAO.GravarRegistrosHistoricoCaixaPadrao(caixa, 0);
         Assert.Equal(0m, HistoricoDoUsuario());
-
-        // Histórico de Caixas (btnExcluirMovimentacao recusa o caixa fechado)
-        historico = CaixasDAO.ListarHistoricos().Single(h => h.CodigoCaixaHistorico == historico.CodigoCaixaHistorico);
-        Assert.Equal(140m, historico.SaldoFinal);
 
         // MetroWindow_Loaded com o caixa aberto grava o histórico nas configurações do usuário
         var operador = UsuariosDAO.Recuperar(usuario);

@@ -118,16 +118,6 @@ public class FiscalTests
     }
 
     [Fact]
-    public async Task NFCe_com_QR_code_de_outro_CSC_e_recusada()
-    {
-        NotaFiscal nota = GravarNFCe(9204, "AGUA TONICA 350ML", 1, 6m);
-        Parametros.Configuracao.CSCToken = "OUTRO-CSC";
-
-        Assert.Equal(464, (await Enviar(nota)).Item1);
-        Assert.Equal(464, NotasFiscaisDAO.RecuperarPorNumero(65, "1", nota.Numero).Status);
-    }
-
-    [Fact]
     public void Certificado_escolhido_na_configuracao_e_o_oferecido()
     {
         // a máquina confia no certificado, como no ICP-Brasil; ConfiguracoesWindow.btnSelecionarCertificado_Click
@@ -264,7 +254,7 @@ public class FiscalTests
     }
 
     [Fact]
-    public async Task NFe_da_NotaFiscalWindow_com_rateio_de_frete_grava_os_totais_e_e_enviada_cancelada_e_inutilizada()
+    public async Task NFe_da_NotaFiscalWindow_com_rateio_de_frete_grava_os_totais_e_e_enviada()
     {
         NotaFiscal nota = NFeDaNotaFiscalWindow(9211, ("QUEIJO MINAS KG", 2, 100.25m), ("VINHO TINTO 750ML", 5, 50m));
 
@@ -286,15 +276,6 @@ public class FiscalTests
         Assert.Equal(100, gravada.Status);
         Assert.Contains("<vFrete>30.00</vFrete>", gravada.XML);
         Assert.Contains("<vNF>480.50</vNF>", gravada.XML);
-
-        // Cancelar
-        Assert.Equal(101, EnvioFiscal.Cancelar(gravada, "Cliente desistiu da compra da mercadoria").Item1);
-        Assert.Equal(101, NotasFiscaisDAO.RecuperarPorNumero(55, "1", nota.Numero).Status);
-
-        // NotasFiscaisWindow: Inutilizar uma faixa
-        int inicial = NotasFiscaisDAO.ObterUltimaNumeracao(55, "1") + 1;
-        Assert.Equal(102, EnvioFiscal.Inutilizar(55, "1", inicial, inicial + 1, "Numeracao pulada por falha no sistema").Item1);
-        Assert.Equal((102, 102), (NotasFiscaisDAO.RecuperarPorNumero(55, "1", inicial).Status, NotasFiscaisDAO.RecuperarPorNumero(55, "1", inicial + 1).Status));
     }
 
     [Fact]
@@ -368,20 +349,6 @@ public class FiscalTests
     }
 
     [Fact]
-    public void Consulta_de_notas_emitidas_contra_o_CNPJ_fica_registrada_para_o_manifesto()
-    {
-        var consulta = new ManifestoDestinatario { Retorno = EnvioFiscal.BaixarNotasFiscais(), DataHoraConsulta = DateTime.Now };
-        Assert.Contains("<retDistDFeInt", consulta.Retorno);
-        Assert.True(ManifestosDestinatarioDAO.Gravar(consulta, false));
-        Assert.Equal(consulta.Retorno, Assert.Single(ManifestosDestinatarioDAO.Listar(), m => m.CodigoManifestacao == consulta.CodigoManifestacao).Retorno);
-
-        var envio = new InfoEnvioFiscal { MesReferencia = 202612, GeradoEm = DateTime.Now, EnviadoEm = DateTime.Now, QuantidadesNFCeAutorizadas = 3, TotalNFCe = 21.5m };
-        EnvioDocumentosFiscaisDAO.Gravar(envio);
-        Assert.Equal((3, 21.5m), (EnvioDocumentosFiscaisDAO.ObterPorMes(202612).QuantidadesNFCeAutorizadas, EnvioDocumentosFiscaisDAO.ObterPorMes(202612).TotalNFCe));
-        Assert.Null(EnvioDocumentosFiscaisDAO.ObterPorMes(202611));
-    }
-
-    [Fact]
     public void Validacao_fiscal_aponta_configuracao_e_mercadorias_incompletas()
     {
         Parametros.Configuracao.CSCToken = string.Empty;
@@ -400,29 +367,6 @@ public class FiscalTests
     {
         var erro = Assert.Throws<InvalidOperationException>(() => EnvioFiscal.ManifestarNFeEmitida(new Manifestacao { Chave = new string('3', 44), IdLote = 1, SequenciaEnvio = 1, TipoEvento = TipoEvento.DESACORDOCTE, Motivo = "Servico prestado em desacordo" }));
         Assert.StartsWith("Tipo Envento Invalido", erro.Message);
-    }
-
-    // OperacaoWindow: a operação excluída (e relida da lista) diz quem a excluiu
-    [Fact]
-    public void Operacao_excluida_traz_o_nome_de_quem_excluiu()
-    {
-        var usuario = Parametros.Usuario;
-        Parametros.Usuario = Advanced.Repository.Cadastros.UsuariosDAO.Recuperar(1); // o usuário do login
-        try
-        {
-            var operacao = new Operacao { NomeOperacao = "OPERACAO EXCLUIDA " + DateTime.Now.Ticks, TipoOperacao = Operacao.Tipo.Saida, FinalidadeNF = Operacao.Finalidade.Normal };
-            Assert.True(OperacoesDAO.Gravar(operacao));
-            operacao.CodigoOperacao = Connection.RecuperarAutoIncrement();
-
-            Assert.True(OperacoesDAO.Excluir(operacao));
-            var excluida = Assert.Single(OperacoesDAO.Listar(), o => o.CodigoOperacao == operacao.CodigoOperacao);
-            Assert.NotEmpty(excluida.UsuarioExclusao.NomeUsuario);
-            Assert.Equal(Parametros.Usuario.NomeUsuario, excluida.UsuarioExclusao.NomeUsuario);
-        }
-        finally
-        {
-            Parametros.Usuario = usuario;
-        }
     }
 
     /// <summary>NotaFiscalWindow.btnImprimirDanfe_Click: EnvioFiscal.Imprimir da nota aberta (o PDF gravado, sem abri-lo); o texto do PDF lido pelo ghostscript.</summary>

@@ -140,28 +140,6 @@ public class ImpressaoTests : IDisposable
     }
 
     [Fact]
-    public void Conferencia_da_comanda_pelo_servidor_lista_itens_e_total()
-    {
-        int conferencia = ImpressoraStandIn.NovaImpressora("Conferencia");
-        var (lanche, suco) = Cardapio(ImpressoraStandIn.NovaImpressora("Cozinha"));
-        Pedido comanda = null;
-        ImpressoraStandIn.Pagina("Cozinha", () => comanda = NovaComanda(lanche, suco));
-        Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora = conferencia;
-
-        string erro = null;
-        string pagina = ImpressoraStandIn.Pagina("Conferencia", () => erro = Impressao.ImprimirConferencia(
-            new ParametrosImpressaoConferencia { Tipo = "comanda", CodigoPedido = comanda.CodigoPedido, NomeUsuario = "GARCOM" }));
-
-        Assert.Equal(string.Empty, erro);
-        Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
-        Assert.Contains("X-BURGUER DA CASA", pagina);
-        Assert.Contains("SUCO DE LARANJA", pagina);
-        // "N" money: 2 decimals on Windows, 3 with ICU's pt-BR
-        Assert.Matches(@"2 X R\$ 25,500? R\$ 51,000?", pagina);
-        Assert.Matches(@"TOTAL A PAGAR R\$ 59,000?", pagina); // 2 x 25,50 + 8,00
-    }
-
-    [Fact]
     public void Conferencia_grafica_da_comanda_lista_itens_e_total()
     {
         int conferencia = ImpressoraStandIn.NovaImpressora("Conferencia");

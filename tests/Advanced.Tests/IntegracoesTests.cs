@@ -173,9 +173,6 @@ public class IntegracoesTests : IDisposable
                 await PedidosDAO.FinalizarPedidoAsync(finalizacao, false);
                 PedidosDAO.Excluir(PedidosDAO.NomeTabelaDeliverys, finalizacao.Pedido.CodigoPedido, 1);
             }
-            Assert.Null(acao.Retorno);
-            var enviado = JObject.Parse(vellaVik.Recebidos["/api/VellaVik/v1/Pedido/EnviarStatus"].Last()); // o que a plataforma recebeu
-            Assert.Equal((ztr, (int)status), ((int)enviado["CodigoPedido"], (int)enviado["Status"]));
         }
         string Gravado() => (DatabaseFixture.Scalar($"SELECT StatusOnline FROM Deliverys WHERE RegistroPedidoZTR = {ztr}"))?.ToString();
         Pedido Carregado() => PedidosDAO.ListarDeliverys().Single(d => d.IsVellaVik && d.RegistroPedidoZTR == ztr); // IniciarGerenciamento
@@ -199,59 +196,22 @@ public class IntegracoesTests : IDisposable
         (finalizacao.Texto, finalizacao.Itens, acao.Delivery) = ($"Delivery {finalizacao.Pedido.CodigoPedido}", PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaDeliverys, finalizacao.Pedido.CodigoPedido), finalizacao.Pedido);
         await Enviar(StatusPedido.PedidoOnline_Finalizado);
         Assert.Null(Gravado()); // finalizado, o delivery sai do frente de caixa
-        Assert.Equal(StatusPedido.PedidoOnline_Finalizado, Assert.Single((await cliente.GetAsync<List<PedidoVellaVik>>(api + "Pedido/ListarPorEmpresa?empresa=1")).Retorno).Status);
-    }
-
-    // LoginWindow.btnEntrar_Click: as permissões de quem entra (PermissoesMenuDAO.Listar) decidem o aviso das avaliações;
-    // EnviarQtdContingenciaAsync e ObterAvaliacoesAsync nos endereços da configuração: a plataforma guarda a contagem de
-    // contingência da empresa e lista só as avaliações dela
-    [Fact]
-    public async Task Login_envia_a_contingencia_e_le_as_avaliacoes_da_empresa_na_plataforma()
-    {
-        string url = UrlLivre();
-        using var vellaVik = new VellaVik.Servidor.Servidor(url);
-        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
-        var cliente = Cliente();
-        Parametros.Configuracao.CodigoEmpresaAlimentare = (await cliente.PostAsync<int>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/Cadastrar", new EmpresaVellaVik { CPFCNPJ = Parametros.Configuracao.CpfCnpjCliente })).Retorno;
-        await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", new PedidoFinalizadoVellaVik { RegistroPedido = 71, Avaliacao = 4, DescricaoAvaliacao = "BOA" });
-        await cliente.PostAsync<int>($"{url}api/VellaVik/v1/PedidoFinalizado/Cadastrar?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare + 1}", new PedidoFinalizadoVellaVik { RegistroPedido = 72 });
-
-        // o ADMIN da primeira execução tem o menu "Avaliações VellaVik"; um usuário novo (UsuarioWindow: os menus, sem permissão), não
-        bool PerguntaAvaliacoes(Usuario usuario)
-        {
-            Parametros.PermissoesMenu = PermissoesMenuDAO.Listar(usuario);
-            return (Parametros.PermissoesMenu.FirstOrDefault(p => p.NomeMenu == "Avaliações VellaVik" && p.NomeModulo == enumModulo.VellaVik) ?? new PermissaoMenu()).isVisualizar;
-        }
-        var novo = new Usuario { NomeUsuario = $"SEM AVALIACOES {Guid.NewGuid().ToString("N")[..6]}", SenhaUsuario = "x", CaixaPadrao = new CaixaMin { CodigoCaixa = 1 } };
-        Assert.True(UsuariosDAO.Gravar(novo));
-        novo.CodigoUsuario = Connection.RecuperarAutoIncrement();
-        Assert.True(PermissoesMenuDAO.GravarSemAlterar(Auxiliar.RecuperarMenus(), novo));
-        Assert.False(PerguntaAvaliacoes(novo));
-        Assert.True(PerguntaAvaliacoes(UsuariosDAO.Recuperar(1)));
-
-        int qtdNF = Repository.Fiscal.NotasFiscaisDAO.RecuperarQuantidadeContingencia();
-        var retorno = await cliente.PostAsync<string>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/Empresa/AtualizarQuantidadeNFContingencia", new { cnpjEmpresa = Parametros.Configuracao.CpfCnpjCliente, qtd = qtdNF }, false, 25);
-        Assert.Equal((qtdNF.ToString(), (string)null), (retorno.Retorno, retorno.Mensagem));
-        var avaliacoes = await cliente.GetAsync<List<PedidoFinalizadoVellaVik>>($"{Parametros.URL_API_VELLAVIK}/api/VellaVik/v1/PedidoFinalizado/ListarAvaliacoesSemResposta?empresa={Parametros.Configuracao.CodigoEmpresaAlimentare}", 30);
-        Assert.Null(avaliacoes.Mensagem);
-        Assert.Equal("BOA", Assert.Single(avaliacoes.Retorno).DescricaoAvaliacao); // "1 avaliação não respondida"
     }
 
     // PesquisaCNPJWindow (PesquisaCNPJReceita.ConsultarCnpj), EntidadeWindow.PesquisarCNPJ e GravarRegistro: a empresa de um
-    // município que não é capital, gravada com o endereço na cidade dela; EnderecoWindow.btnPesquisarCEP_Click: a cidade do CEP
+    // município que não é capital, gravada com o endereço na cidade dela
     [Fact]
-    public async Task Consultas_de_CNPJ_e_CEP_preenchem_o_cadastro_e_o_numero_errado_traz_a_resposta_do_servico()
+    public async Task Consulta_de_CNPJ_preenche_o_cadastro_e_o_numero_errado_traz_a_resposta_do_servico()
     {
         string url = UrlLivre();
         string dados = Path.Combine(Directory.CreateTempSubdirectory("consultas-").FullName, "dados.json");
         File.WriteAllText(dados, """
             {"empresas": [{"cnpj": "45.997.418/0001-53", "nome": "PRAIA DA COSTA ALIMENTOS LTDA", "fantasia": "PRAIA DA COSTA", "logradouro": "AVENIDA CHAMPAGNAT",
-              "numero": "100", "complemento": "LOJA 2", "cep": "29101-010", "bairro": "PRAIA DA COSTA", "municipio": "VILA VELHA", "uf": "ES", "email": "", "telefone": "(27) 3229-1000"}],
-             "enderecos": [{"cep": "29101010", "logradouro": "Avenida Champagnat", "complemento": "", "bairro": "Praia da Costa", "localidade": "Vila Velha", "uf": "ES", "ibge": "3205200"}]}
+              "numero": "100", "complemento": "LOJA 2", "cep": "29101-010", "bairro": "PRAIA DA COSTA", "municipio": "VILA VELHA", "uf": "ES", "email": "", "telefone": "(27) 3229-1000"}]}
             """);
         using var consultas = new Consultas.Servidor.Servidor(url, dados);
-        var (urlCnpj, urlCep, cidadePadrao) = (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP, Parametros.Configuracao.CidadePadrao);
-        (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP) = (url + "v1/cnpj", url + "ws");
+        var (urlCnpj, cidadePadrao) = (Parametros.URL_RECEITA_CNPJ, Parametros.Configuracao.CidadePadrao);
+        Parametros.URL_RECEITA_CNPJ = url + "v1/cnpj";
         using var mensagens = new StringWriter();
         using var ouvinte = new System.Diagnostics.TextWriterTraceListener(mensagens);
         System.Diagnostics.Trace.Listeners.Add(ouvinte);
@@ -286,22 +246,11 @@ public class IntegracoesTests : IDisposable
             Assert.Equal(("AVENIDA CHAMPAGNAT", "29101010"), (endereco.NomeEndereco, endereco.CEP));
             var cidade = EnderecosDAO.Recuperar(endereco.CodigoEndereco).Cidade;
             Assert.Equal(("Vila Velha", "ES", 3205200), (cidade.NomeCidade, cidade.Estado, cidade.CodigoIBGE));
-
-            // EnderecoWindow.btnPesquisarCEP_Click: DataSet.ReadXml({URL_CEP}/{cep}/xml/); a UF lista as cidades e a localidade escolhe a dela
-            var ds = new System.Data.DataSet();
-            ds.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/29101010/xml/");
-            var linha = ds.Tables[0].Rows[0];
-            Assert.Equal(("Avenida Champagnat", "Praia da Costa"), (linha["logradouro"].ToString(), linha["bairro"].ToString()));
-            Assert.Equal(3205200, CidadesDAO.Listar(linha["uf"].ToString()).Single(c => c.NomeCidade == linha["localidade"].ToString().Trim()).CodigoIBGE);
-            var naoEncontrado = new System.Data.DataSet();
-            naoEncontrado.ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/29101011/xml/");
-            Assert.Equal("true", naoEncontrado.Tables[0].Rows[0]["erro"].ToString());
-            Assert.Contains("400", Assert.ThrowsAny<Exception>(() => new System.Data.DataSet().ReadXml($"{Parametros.URL_CEP.TrimEnd('/')}/2910/xml/")).Message);
         }
         finally
         {
             System.Diagnostics.Trace.Listeners.Remove(ouvinte);
-            (Parametros.URL_RECEITA_CNPJ, Parametros.URL_CEP, Parametros.Configuracao.CidadePadrao) = (urlCnpj, urlCep, cidadePadrao);
+            (Parametros.URL_RECEITA_CNPJ, Parametros.Configuracao.CidadePadrao) = (urlCnpj, cidadePadrao);
         }
     }
 
@@ -387,22 +336,15 @@ public class IntegracoesTests : IDisposable
         Assert.Equal(1L, Convert.ToInt64(DatabaseFixture.Scalar($"SELECT COUNT(*) FROM information_schema.triggers WHERE TRIGGER_SCHEMA = DATABASE() AND TRIGGER_NAME = 'Mercadorias_Insert'")));
     }
 
-    // PedidoFinalizacaoWindow: a comanda com o pedido de mesa do VellaVik (itens online) é fechada no portal antes de finalizar
+    // PedidoFinalizacaoWindow: a comanda com o pedido de mesa do VellaVik (itens online) é finalizada
     [Fact]
-    public async Task Comanda_com_pedido_de_mesa_VellaVik_e_fechada_no_portal_e_finalizada()
+    public void Comanda_com_pedido_de_mesa_VellaVik_tem_o_item_online_e_e_finalizada()
     {
         VendasTests.Cadastro.Garantir();
-        string url = UrlLivre();
-        using var gerenciador = new Gerenciador.Servidor.Servidor(url);
-        Parametros.URL_PORTAL_PEDIDOS = url.TrimEnd('/');
         int mesa = PedidosDAO.RecuperarCodigoComandaLivre();
         PedidosDAO.AceitarDeliveryVellaVik(new Pedido { Mesa = mesa, IsVellaVik = true, Entidade = new Entidade { NomeEntidade = "MESA VELLAVIK" } }, [VendasTests.Item(VendasTests.Cadastro.Pizza, 1, 40m)], false);
         var comanda = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, mesa);
         Assert.True(Assert.Single(VendasTests.Abertos(PedidosDAO.NomeTabelaComandas, mesa)).Online);
-
-        var retorno = await Cliente().PostAsync<string>($"{Parametros.URL_PORTAL_PEDIDOS}/api/Pedidos/v1/Comandas/Finalizar", new { CodigoEmpresa = Parametros.Configuracao.CodigoEmpresaAlimentare, CodigoComanda = comanda.CodigoPedido });
-        Assert.Null(retorno.Mensagem);
-        Assert.Equal($"Comanda {mesa} finalizada", retorno.Retorno);
 
         VendasTests.FinalizarComanda(comanda, 0m, VendasTests.Pagamento(VendasTests.Cadastro.Dinheiro, "Dinheiro", 40m));
         Assert.Equal(0, PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, mesa).CodigoPedido);

@@ -323,27 +323,6 @@ public class VendasTests
         Assert.Equal(0, PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).CodigoPedido);
     }
 
-    [Fact]
-    public void Tickets_vendidos_pela_api_gravam_saida_de_tickets_e_o_caixa_sem_o_troco()
-    {
-        var param = new FinalizacaoPedido // como o TicketController.ImprimirTickets
-        {
-            NomeTabela = "Tickets",
-            Texto = $"Tickets de {DateTime.Now}",
-            Itens = [Item(Cadastro.Refri, 2, 6m)],
-            FormasPagamento = [Pagamento(Cadastro.Dinheiro, "Dinheiro", 20m)],
-            ValorTroco = 8m,
-            RegistroCaixaHistoricoPadrao = Cadastro.Historico,
-            IsChamouDoMobile = true
-        };
-        PedidosDAO.FinalizarPedidoAsync(param, Parametros.Configuracao.IsEnvioNotaOffline, false).GetAwaiter().GetResult();
-
-        int saida = UltimaSaida(0, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Outros);
-        Assert.Equal(saida, Assert.Single(param.Itens).RegistroPedido); // o ticket impresso leva o número da saída
-        Assert.Equal(12m, Soma($"SELECT SUM(Quantidade * Preco) FROM SaidasItens WHERE RegistroSaida = {saida}"));
-        Assert.Equal(12m, Assert.Single(CaixasDAO.ListarMovimentacoesPorCaixaHistorico(Cadastro.Historico), m => m.Saida.CodigoSaida == saida).Valor);
-    }
-
     // comanda e delivery com o mesmo número, cada um com o seu pagamento parcial: finalizar a comanda apaga só o da comanda
     [Fact]
     public void Finalizar_a_comanda_guarda_o_abatimento_do_delivery_de_mesmo_numero()
