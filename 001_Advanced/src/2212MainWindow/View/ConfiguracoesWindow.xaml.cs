@@ -303,7 +303,7 @@ public partial class ConfiguracoesWindow : MetroWindow
             process.Start();
             process.WaitForExit();
 
-            if (File.Exists($"{caminho}.sql"))
+            if (process.ExitCode == 0 && File.Exists($"{caminho}.sql"))
                 File.Delete($"{caminho}.sql");
             
             Auxiliar.ExibirMensagem("Backup realizado com sucesso.", Title, MessageBoxTipo.YesNo, MessageBoxImagem.Sucesso);
