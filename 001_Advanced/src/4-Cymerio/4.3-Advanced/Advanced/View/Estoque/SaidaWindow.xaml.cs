@@ -290,6 +290,11 @@ namespace Advanced.View.Estoque
 
         private void ReabrirRegistro()
         {
+            if (!btnReabrir.IsEnabled)
+            {
+                return;
+            }
+
             if (Saida.RegistroPedido == 0)
             {
                 Auxiliar.ExibirMensagem($"A saída {Saida.CodigoSaida} não possui um pedido vinculado, não é possível reabrí-la.",
