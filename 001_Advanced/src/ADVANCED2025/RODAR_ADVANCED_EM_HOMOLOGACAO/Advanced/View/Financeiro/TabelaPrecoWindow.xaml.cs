@@ -212,7 +212,7 @@ public partial class TabelaPrecoWindow : MetroWindow
             else
             {
                 var itens =
-                    dgMercadorias.Items.Cast<Mercadoria>().ToList();
+                    (List<Mercadoria>)e.Argument!;
 
                 Auxiliar.AtualizarLoading($"Gravando Tabela de Preço... (0/{itens.Count})");
 
@@ -229,15 +229,22 @@ public partial class TabelaPrecoWindow : MetroWindow
                     TabelasPrecoDAO.GravarMercadoria(TabelaPreco, item);
                 }
             }
-        }
 
-        IsGravou = true;
+            IsGravou = true;
+        }
     }
 
     private void BackgroundWorkerGravar_RunWorkerCompleted(object? sender,
         RunWorkerCompletedEventArgs e)
     {
         Auxiliar.FinalizarLoading();
+
+        if (e.Error != null)
+        {
+            Auxiliar.ExibirMensagem(e.Error.Message, Title, MessageBoxTipo.OK,
+                MessageBoxImagem.Erro);
+            return;
+        }
 
         if (!IsGravou)
         {
@@ -349,7 +356,7 @@ public partial class TabelaPrecoWindow : MetroWindow
 
         if (!BackgroundWorkerGravar.IsBusy)
         {
-            BackgroundWorkerGravar.RunWorkerAsync();
+            BackgroundWorkerGravar.RunWorkerAsync(dgMercadorias.Items.Cast<Mercadoria>().ToList());
         }
     }
 
@@ -494,7 +501,10 @@ public partial class TabelaPrecoWindow : MetroWindow
             NomeTabelaPreco = txtNomeTabelaPreco.Text,
         };
 
-        TabelasPrecoDAO.Gravar(novaTabelaPreco);
+        if (!TabelasPrecoDAO.Gravar(novaTabelaPreco))
+        {
+            return;
+        }
 
         novaTabelaPreco.CodigoTabelaPreco = Connection.RecuperarAutoIncrement();
 
