@@ -234,9 +234,9 @@ public partial class CaixaWindow : MetroWindow
 
 
         Caixa.NomeCaixa = txtNomeCaixa.Text;
-        if (txtRegistroImpressoraComandas.Text.ToInteger() > 0) { Caixa.ImpressoraComanda = ImpressorasDAO.Recuperar(txtRegistroImpressoraComandas.Text.IsInt()); }
-        if (txtRegistroImpressoraDeliverys.Text.ToInteger() > 0) { Caixa.ImpressoraDelivery = ImpressorasDAO.Recuperar(txtRegistroImpressoraDeliverys.Text.IsInt()); }
-        if (txtRegistroImpressoraConferencia.Text.ToInteger() > 0) { Caixa.Impressora = ImpressorasDAO.Recuperar(txtRegistroImpressoraConferencia.Text.IsInt()); }
+        Caixa.ImpressoraComanda = txtRegistroImpressoraComandas.Text.ToInteger() > 0 ? ImpressorasDAO.Recuperar(txtRegistroImpressoraComandas.Text.IsInt()) : null;
+        Caixa.ImpressoraDelivery = txtRegistroImpressoraDeliverys.Text.ToInteger() > 0 ? ImpressorasDAO.Recuperar(txtRegistroImpressoraDeliverys.Text.IsInt()) : null;
+        Caixa.Impressora = txtRegistroImpressoraConferencia.Text.ToInteger() > 0 ? ImpressorasDAO.Recuperar(txtRegistroImpressoraConferencia.Text.IsInt()) : null;
 
         if (!CaixasDAO.Gravar(Caixa, true)) { return; }
         else
