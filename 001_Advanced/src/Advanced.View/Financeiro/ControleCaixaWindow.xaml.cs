@@ -30,6 +30,7 @@ namespace Advanced.View.Financeiro
             if (PermissaoMov == null || !PermissaoMov.isVisualizar)
             {
                 btnImprimir.Visibility = Visibility.Collapsed;
+                btnImprimir.IsEnabled = false;
             }
         }
 
