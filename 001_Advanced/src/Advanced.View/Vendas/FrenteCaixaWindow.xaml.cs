@@ -104,7 +104,7 @@ namespace Advanced.View.Vendas
                 }
             }
 
-            if (itensTransferidos.Count == dgItens.Items.Cast<Item>().Where(x => !x.IsExcluido).Count() && vlrAbatido > 0)
+            if (itensTransferidos.Count(x => !x.IsExcluido) == dgItens.Items.Cast<Item>().Where(x => !x.IsExcluido).Count() && vlrAbatido > 0)
                 AbatimentosDAO.TransferirAbatimento(Comanda.CodigoPedido, novaComanda);
 
             ExibirItensComanda();
