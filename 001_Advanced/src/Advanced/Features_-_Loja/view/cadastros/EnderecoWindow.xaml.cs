@@ -501,7 +501,7 @@ namespace Advanced.View.Cadastros
 
             validarTelaDelivery(out validacao);
 
-            if (string.IsNullOrWhiteSpace(cboEstado.SelectedItem.ToString()))
+            if (string.IsNullOrWhiteSpace(cboEstado.SelectedItem?.ToString()))
             {
                 validacao += "\n• Estado";
             }
