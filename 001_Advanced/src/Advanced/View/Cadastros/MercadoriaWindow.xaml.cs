@@ -685,6 +685,8 @@ namespace Advanced.View.Cadastros
         {
             string tamanho = cboTamanhos.Text;
             MercadoriaComps merComplemento = dgTiposComplementos.SelectedValue as MercadoriaComps;
+            if (merComplemento == null)
+                return;
 
             var lstTiposComplemento = TiposComplementosDAO.Listar();
             var complemento = ComplementosDAO.Listar().FirstOrDefault(x => x.TipoComplemento.CodigoTipoComplemento == merComplemento.CodigoTipo);
@@ -701,6 +703,8 @@ namespace Advanced.View.Cadastros
         {
             string tamanho = cboTamanhos.Text;
             MercadoriaObs merComplemento = dgObservacoes.SelectedValue as MercadoriaObs;
+            if (merComplemento == null)
+                return;
 
             var lstObs = ObservacoesDAO.Listar();
             var obs = lstObs.FirstOrDefault(obs => obs.NomeObservacao == merComplemento.Observacao);
@@ -728,12 +732,13 @@ namespace Advanced.View.Cadastros
             Title = "Nova Mercadoria";
             txtCodigoMercadoria.Text = txtNomeMercadoria.Text = txtCodigoPesquisa.Text = txtDescricao.Text = txtCodigoBarras.Text = txtNCM.Text = txtCEST.Text = StrImagem = string.Empty;
             cboOrigemMercadoria.SelectedIndex = cboTipoMercadoria.SelectedIndex = 0;
-            cboCategoria.SelectedIndex = cboUnidade.SelectedIndex = cboGrupoFiscal.SelectedIndex = -1;
+            cboCategoria.SelectedIndex = cboUnidade.SelectedIndex = cboGrupoFiscal.SelectedIndex = cboCFOPEntrada.SelectedIndex = -1;
             chkAlterarPrecoManualmente.IsChecked = chkInsumo.IsChecked = chkBebidaAlcoolica.IsChecked = chkProdutoMonofasico.IsChecked = chkPesavel.IsChecked = false;
             chkControlarEstoque.IsChecked = true;
             dgTamanhos.ItemsSource = dgPrecos.ItemsSource = cboTamanhoFichaTecnica.ItemsSource = dgFichaTecnica.ItemsSource = null;
             imgImagem.Source = null;
             Mercadoria = new Mercadoria();
+            chkFavorita.IsChecked = chkBloquearEmissaoNFCe.IsChecked = chkComercializavelDelivery.IsChecked = chkExibirCardapio.IsChecked = chkConsiderarComplementoMerc.IsChecked = false;
 
             VerificarExclusaoLiberacao();
         }
@@ -819,7 +824,7 @@ namespace Advanced.View.Cadastros
 
         private void ExcluirRegistro()
         {
-            if (Mercadoria.CodigoMercadoria == 0)
+            if (Mercadoria.CodigoMercadoria == 0 || !btnExcluir.IsEnabled)
                 return;
 
             string acao = btnExcluir.Tag.ToString() ?? string.Empty;
@@ -851,22 +856,22 @@ namespace Advanced.View.Cadastros
                 Mercadoria.TipoMercadoria = Auxiliar.IsInt(cboTipoMercadoria.Text.Split('-')[0]);
                 if (configFiscal.GrupoFiscal.CodigoGrupoFiscal > 0)
                 {
-                    if (Mercadoria.GrupoFiscal.CodigoGrupoFiscal.Equals(0))
+                    if (Auxiliar.IsInt(txtRegistroGrupoFiscal.Text).Equals(0))
                     {
                         Mercadoria.GrupoFiscal.CodigoGrupoFiscal = configFiscal.GrupoFiscal.CodigoGrupoFiscal;
                         cboGrupoFiscal.Text = configFiscal.GrupoFiscal.NomeGrupoFiscal;
                         txtRegistroGrupoFiscal.Text = configFiscal.GrupoFiscal.CodigoGrupoFiscal.ToString();
                     }
                 }
-                if (!configFiscal.Unidade.CodigoUnidade.Equals(string.Empty) && Mercadoria.Unidade.CodigoUnidade.Equals(string.Empty))
+                if (!configFiscal.Unidade.CodigoUnidade.Equals(string.Empty) && (txtRegistroUnidade.Text.Trim().Equals(string.Empty) || txtRegistroUnidade.Text.Equals("0")))
                 {
                     Mercadoria.Unidade.CodigoUnidade = configFiscal.Unidade.CodigoUnidade;
                     cboUnidade.Text = configFiscal.Unidade.NomeUnidade;
                     txtRegistroUnidade.Text = configFiscal.Unidade.CodigoUnidade;
                 }
-                if (!configFiscal.NCM.Equals(string.Empty) && Mercadoria.NCM.Equals(string.Empty))
+                if (!configFiscal.NCM.Equals(string.Empty) && txtNCM.Text.Trim().Equals(string.Empty))
                     Mercadoria.NCM = txtNCM.Text = configFiscal.NCM;
-                if (!configFiscal.CEST.Equals(string.Empty) && Mercadoria.CEST.Equals(string.Empty))
+                if (!configFiscal.CEST.Equals(string.Empty) && txtCEST.Text.Trim().Equals(string.Empty))
                     Mercadoria.CEST = txtCEST.Text = configFiscal.CEST;
             }
 
