@@ -212,6 +212,7 @@ namespace Advanced.View.Cadastros
         }
         private void AlterarSenha()
         {
+            if (!btnAlterarSenha.IsEnabled) return;
             if (Auxiliar.IsAbertoWindow<AlterarSenhaWindow>())
                 Functions.Functions.ObterWindow<AlterarSenhaWindow>().Close();
             new AlterarSenhaWindow(Usuario).Show();
