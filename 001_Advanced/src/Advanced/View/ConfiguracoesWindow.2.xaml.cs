@@ -286,7 +286,7 @@ public partial class ConfiguracoesWindow
                 var rectangle6 = new Rectangle(0, 0, qrcodeImagem.Width, qrcodeImagem.Height);
 
                 //Montar layout
-                if (Logomarca != null)
+                if (Logomarca != null && !ReferenceEquals(Logomarca, imagemQrcode))
                     graphicsQrCode.DrawImage(Logomarca, rectangle5, rectangle4, GraphicsUnit.Pixel);
 
                 graphicsQrCode.FillRectangle(Brushes.White, new Rectangle(1640, 1190, 380, 220));
