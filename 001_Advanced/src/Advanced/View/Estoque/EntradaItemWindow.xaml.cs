@@ -941,6 +941,7 @@ namespace Advanced.View.Estoque
         {
             this.Title = "Novo Item";
             txtCodigoItem.Text = txtQuantidade.Text = txtPreco.Text = txtSubtotal.Text = txtSeguro.Text = txtFrete.Text = txtICMSBaseValor.Text = txtICMSAliquota.Text = txtICMSValor.Text = txtICMSSTBaseValor.Text = txtICMSSTAliquota.Text = txtICMSSTValor.Text = txtPISBaseValor.Text = txtPISAliquota.Text = txtPISValor.Text = txtCOFINSBaseValor.Text = txtCOFINSAliquota.Text = txtCOFINSValor.Text = string.Empty;
+            txtDesconto.Text = txtAcrescimo.Text = txtICMSBaseCalculo.Text = txtICMSSTBaseCalculo.Text = txtPISBaseCalculo.Text = txtCOFINSBaseCalculo.Text = txtIPIBaseCalculo.Text = txtIPIBaseValor.Text = txtIPIAliquota.Text = txtIPIValor.Text = string.Empty;
             cboMercadoria.SelectedIndex = cboCFOP.SelectedIndex = cboICMSCST.SelectedIndex = cboCOFINSCST.SelectedIndex = cboPISCST.SelectedIndex = cboIPICST.SelectedIndex = -1;
             if (Operacao.CFOP.CodigoCFOP > 0)
             {
