@@ -374,7 +374,7 @@ namespace Advanced.View.Financeiro
                     {
                         conta.ValorMovimento = valor;
                         conta.ValorRestante = conta.Valor - conta.ValorMovimento;
-                        break;
+                        valor = 0;
                     }
                 }
 
@@ -685,6 +685,7 @@ namespace Advanced.View.Financeiro
             if (contas.contasPagar.Count == 0 && contas.contasReceber.Count == 0)
             {
                 Auxiliar.ExibirMensagem("Não existe entidade com esse registro.", "entidade nao encontrada");
+                Auxiliar.FinalizarLoading();
                 return;
             }
 
