@@ -139,7 +139,7 @@ namespace Advanced.View.Fiscal
                     string diretorioOrigem = AppDomain.CurrentDomain.BaseDirectory.ToString();
                     string diretorio = diretorioOrigem.Remove(diretorioOrigem.LastIndexOf("\\"));
 
-                    Directory.CreateDirectory(Diretorio.Remove(diretorio.LastIndexOf("\\") + 1) + "fiscal\\Sintegra");
+                    Directory.CreateDirectory(Path.GetDirectoryName(Diretorio)!);
                     File.Create(Diretorio).Close();
                 }
 
@@ -530,7 +530,7 @@ namespace Advanced.View.Fiscal
                 }
 
                 tipo74.CodigoPosseMercadorias = "1";
-                tipo74.UFPossuidorProprietario = "ES";
+                tipo74.UFPossuidorProprietario = Parametros.Configuracao.CidadePadrao.Estado;
 
                 string registroTipo74 = "74";
                 registroTipo74 += PreencherNumero(tipo74.DataInventario, 8);
