@@ -83,8 +83,10 @@ namespace Advanced.View
 
 			if (entidade.CodigoEntidade > 0)
 			{
-				EmpresaInfo = new EmpresaInfo { CNPJ = entidade.CpfCnpj, Nome = entidade.RazaoSocial };
+				EmpresaInfo = new EmpresaInfo { CNPJ = entidade.CpfCnpj, Nome = entidade.RazaoSocial, Fantasia = entidade.NomeEntidade, Telefone = entidade.Telefone, Email = entidade.Email };
 				Entidade = entidade;
+				DialogResult = true;
+				Close();
 				return;
 			}
 
