@@ -88,7 +88,7 @@ namespace Advanced.View.Vendas
                     // Definir a quantidade inicial do item selecionado (1)
                     Item item = new()
                     {
-                        CodigoItem = itensTicket.Count + 10,
+                        CodigoItem = itensTicket.Select(i => i.CodigoItem).DefaultIfEmpty(9).Max() + 1,
                         NomeMercadoriaAgrupamento = mercadoria.NomeMercadoria,
                         Mercadoria = mercadoria,
                         Quantidade = 1,

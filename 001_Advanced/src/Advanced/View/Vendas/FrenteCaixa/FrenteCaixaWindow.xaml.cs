@@ -71,7 +71,7 @@ namespace Advanced.View.Vendas
                 }
 
                 decimal qtdSomar = dgPDVItens.Items.Cast<Item>().ToList().Where(i => i.Mercadoria.CodigoMercadoria == MercadoriaPDV.CodigoMercadoria)
-                    .Sum(i => i.Quantidade) + 1;
+                    .Sum(i => i.Quantidade) + Auxiliar.IsDecimal(txtPDVQuantidade.Text);
 
                 if (MercadoriaPDV.Categoria.isPrevisaoEstoque)
                 {
@@ -88,7 +88,7 @@ namespace Advanced.View.Vendas
 
                 Item itemLista = new Item
                 {
-                    CodigoItem = lst.Count + 1,
+                    CodigoItem = lst.Select(i => i.CodigoItem).DefaultIfEmpty(0).Max() + 1,
                     Mercadoria = MercadoriaPDV,
                     NomeMercadoriaAgrupamento = MercadoriaPDV.NomeMercadoria,
                     Quantidade = Auxiliar.IsDecimal(txtPDVQuantidade.Text),
