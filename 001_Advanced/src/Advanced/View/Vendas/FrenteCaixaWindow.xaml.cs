@@ -171,6 +171,7 @@ namespace Advanced.View.Vendas
                         NomeMercadoria = bFor.NomeMercadoria,
                         TamanhoPadrao = bFor.TamanhoPadrao,
                         Categoria = bFor.Categoria,
+                        ImagemMercadoria = Repository.Cadastros.MercadoriasDAO.RecuperarImagem(bFor.CodigoMercadoria),
                         Imagem = new BitmapImage()
                     };
 
