@@ -19,7 +19,7 @@ public partial class PedidoFinalizacaoTaxaGarcomWindow : MetroWindow
     {
         InitializeComponent();
         ValorTotal = valorTotal;
-        TaxaGarcom = Configuracao.TaxaGarcom;
+        TaxaGarcom = taxaGarcom;
         if (Auxiliar.IsAbertoWindow<PedidoFinalizacaoWindow>())
         {
             Functions.Functions.ObterWindow<PedidoFinalizacaoWindow>().Opacity = 0.5;
