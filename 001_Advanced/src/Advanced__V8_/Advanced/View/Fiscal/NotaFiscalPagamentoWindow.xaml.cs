@@ -266,12 +266,12 @@ namespace Advanced.View.Fiscal
                 return;
             }
 
-            if (cboBandeiras.SelectedItem is Bandeira Bandeira)
+            if (cboBandeiras.IsEnabled && cboBandeiras.SelectedItem is Bandeira Bandeira)
             {
                 codigoBandeiraNF = Bandeira.CodigoBandeira < 9 ? Bandeira.CodigoBandeira.ToString().PadLeft(2, '0') : Bandeira.CodigoBandeira.ToString();
             }
 
-            if (cboCredenciadoras.SelectedItem is Credenciadora Credenciadora)
+            if (cboCredenciadoras.IsEnabled && cboCredenciadoras.SelectedItem is Credenciadora Credenciadora)
             {
                 cnpjCredenciadora = Credenciadora.Cnpj.RemoverCaracteresEspeciais();
             }
@@ -330,6 +330,7 @@ namespace Advanced.View.Fiscal
             Title = "Novo Pagamento";
 
             cboFormaPagamento.SelectedIndex = -1;
+            cboBandeiras.SelectedIndex = cboCredenciadoras.SelectedIndex = -1;
 
             txtValorPagamento.Text = string.Empty;
         }
