@@ -693,7 +693,10 @@ namespace Advanced.View.Cadastros
             if (grupoWindow.DialogResult.GetValueOrDefault())
             {
                 Categoria.RegistroGrupo = grupoWindow.Grupo.CodigoGrupo;
-                CategoriasDAO.Gravar(Categoria);
+                if (Categoria.CodigoCategoria != 0)
+                {
+                    CategoriasDAO.Gravar(Categoria);
+                }
                 List<CategoriaGrupo> itemsSource = CategoriasDAO.ListarGrupos();
                 cboGrupo.ItemsSource = itemsSource;
                 cboGrupo.SelectedValue = itemsSource.FirstOrDefault((CategoriaGrupo x) => x.CodigoGrupo == Categoria.RegistroGrupo);
