@@ -837,7 +837,9 @@ namespace Advanced.View.Fiscal
                     = txtICMSSTBaseCalculo.Text = txtICMSSTBaseValor.Text = txtICMSSTAliquota.Text = txtICMSSTValor.Text
                         = txtPISBaseCalculo.Text = txtPISBaseValor.Text = txtPISAliquota.Text = txtPISValor.Text
                             = txtCOFINSBaseCalculo.Text = txtCOFINSBaseValor.Text = txtCOFINSAliquota.Text = txtCOFINSValor.Text
-                                = txtIPIBaseCalculo.Text = txtIPIBaseValor.Text = txtIPIAliquota.Text = txtIPIValor.Text = txtIPIDevolucaoValor.Text = txtIPIDevolucaoPercentual.Text = string.Empty;
+                                = txtIPIBaseCalculo.Text = txtIPIBaseValor.Text = txtIPIAliquota.Text = txtIPIValor.Text = txtIPIDevolucaoValor.Text = txtIPIDevolucaoPercentual.Text
+                                    = txtDesconto.Text = txtFrete.Text = txtSeguro.Text = txtOutros.Text = txtICMSBaseCalculoReducao.Text = txtICMSAliquotaCredito.Text
+                                        = txtICMSDiferimento.Text = txtICMSSTBaseCalculoReducao.Text = txtICMSSTMVA.Text = txtICMSSTBaseCalculoRetido.Text = string.Empty;
             cboMercadoria.SelectedIndex = cboCFOP.SelectedIndex = cboICMSCST.SelectedIndex = cboPISCST.SelectedIndex
                 = cboCOFINSCST.SelectedIndex = cboIPICST.SelectedIndex = -1;
 
@@ -1031,7 +1033,7 @@ namespace Advanced.View.Fiscal
             txtICMSBaseCalculoReducao.Text = Item.Imp.ICMSBaseCalculoReducao.ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR"));
 
             txtICMSSTBaseCalculo.Text = Item.Imp.ICMSSTBaseCalculo.ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR"));
-            txtICMSSTBaseValor.Text = Item.Imp.ICMSSTBaseCalculo.ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR"));
+            txtICMSSTBaseValor.Text = (Item.Subtotal * Item.Imp.ICMSSTBaseCalculo / 100).ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR"));
             txtICMSSTAliquota.Text = Item.Imp.ICMSSTAliquota.ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR"));
             txtICMSSTValor.Text = Item.Imp.ICMSSTValor.ToString("N", System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR"));
             cboICMSSTModalidade.SelectedIndex = Item.Imp.ICMSSTModalidade;
