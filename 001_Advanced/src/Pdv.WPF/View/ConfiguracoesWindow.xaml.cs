@@ -164,7 +164,7 @@ namespace Advanced.View
                         dhEmissao = dtAutorizacao.ToString("yyyy-MM-dd") + "T" + dtAutorizacao.ToString("HH:mm:ss") + (TimeZoneInfo.Local.IsDaylightSavingTime(dtAutorizacao) ? "-02:00" : "-03:00");
 
                         // Validar se a data não for igual a de autorização.
-                        if (nNF > 0 || dtEmissao.ToString("MM-dd") != dtAutorizacao.ToString("MM-dd"))
+                        if (nNF > 0 && dtEmissao.ToString("MM-dd") != dtAutorizacao.ToString("MM-dd"))
                         {
                             // Alterar datas no XML.
                             NotasFiscaisDAO.AjustarDataEmissao(notaFiscal, dhEmissaoXML, dhEmissao);
