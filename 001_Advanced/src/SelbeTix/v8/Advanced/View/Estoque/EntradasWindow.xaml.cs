@@ -231,7 +231,7 @@ namespace Advanced.View.Estoque
 
                         return (dataInicial.Equals(DateTime.MinValue) || entrada.DataHoraEntrada >= dataInicial) &&
                         (dataFinal.Equals(DateTime.MinValue) || entrada.DataHoraEntrada <= dataFinal) &&
-                        (Convert.ToBoolean(chkMostrarEntradasAjusteEstoque.IsChecked) ? entrada.Observacao != null : !entrada.Observacao.Contains("Ajuste de Estoque."));
+                        (Convert.ToBoolean(chkMostrarEntradasAjusteEstoque.IsChecked) ? entrada.Observacao != null : !(entrada.Observacao?.Contains("Ajuste de Estoque.") ?? false));
 
                     };
             else
@@ -239,14 +239,14 @@ namespace Advanced.View.Estoque
                 {
                     var entrada = o as Entrada;
 
-                    return ((Auxiliar.RemoverAcentos(entrada.Observacao.ToLower()).Contains(pesquisa) ||
+                    return ((Auxiliar.RemoverAcentos((entrada.Observacao ?? string.Empty).ToLower()).Contains(pesquisa) ||
                     entrada.CodigoEntrada.ToString().Contains(pesquisa) ||
                     entrada.NF.Numero.ToString().Contains(pesquisa) ||
                     entrada.Entidade.NomeEntidade.ToLower().Contains(pesquisa) ||
                     entrada.NF.ValorTotal.ToString().Contains(pesquisa) ||
                     entrada.DataHoraEntrada.ToString().Contains(pesquisa) ||
                     entrada.NF.DataHoraEmissao.ToString().Contains(pesquisa))) &&
-                    (Convert.ToBoolean(chkMostrarEntradasAjusteEstoque.IsChecked) ? entrada.Observacao != null : !entrada.Observacao.Contains("Ajuste de Estoque.")) &&
+                    (Convert.ToBoolean(chkMostrarEntradasAjusteEstoque.IsChecked) ? entrada.Observacao != null : !(entrada.Observacao?.Contains("Ajuste de Estoque.") ?? false)) &&
                     (dataInicial.Equals(DateTime.MinValue) || entrada.DataHoraEntrada >= dataInicial) &&
                         (dataFinal.Equals(DateTime.MinValue) || entrada.DataHoraEntrada <= dataFinal);
                 };
