@@ -39,7 +39,7 @@ namespace Advanced.View.Vendas
         private void MetroWindow_Loaded(object sender, RoutedEventArgs e)
         {
             int ib = Auxiliar.IsInt(Bandeira);
-            txtNomePagamento.Text = FormaPagamento.NomeFormaPagamento.Split("R$".ToCharArray())[0];
+            txtNomePagamento.Text = FormaPagamento.NomeFormaPagamento.Split("R$")[0];
             txtValorPagamento.Text = FormaPagamento.Valor.ToString("C2");
             cboBandeira.Items.Clear();
             cboCredenciadora.Items.Clear();
@@ -65,7 +65,7 @@ namespace Advanced.View.Vendas
             if (ip != 0)
             {
                 var codigoPagamentos = cboBandeira.Items.Cast<KeyValuePair<int, string>>().ToDictionary(x => x.Key, y => y.Value);
-                cboBandeira.SelectedIndex = ip;
+                cboBandeira.SelectedIndex = codigoPagamentos.Keys.ToList().IndexOf(ip);
             }
 
             if (cboBandeira.SelectedIndex == -1)
@@ -108,7 +108,7 @@ namespace Advanced.View.Vendas
             int ip = Auxiliar.IsInt(cboCredenciadora.Text);
             if (ip != 0)
             {
-                cboCredenciadora.SelectedIndex = ip;
+                cboCredenciadora.SelectedIndex = cboCredenciadora.Items.Cast<Credenciadora>().Select(x => x.CodigoCredenciadora).ToList().IndexOf(ip);
             }
 
             if (cboCredenciadora.SelectedIndex == -1)
