@@ -253,6 +253,8 @@ namespace Advanced.View.Vendas
                 Email = this.txtEmail.Text,
                 TipoEntidade = Entidade.Tipo.Cliente
             };
+            if (this.Entidade.CodigoEntidade == 0)
+                this.Endereco = new Endereco();
             if (!string.IsNullOrWhiteSpace(this.acbEntidade.Text) && EntidadesDAO.Gravar(this.Entidade, true))
             {
                 if (this.Entidade.CodigoEntidade == 0) this.Entidade.CodigoEntidade = Connection.RecuperarAutoIncrement();
