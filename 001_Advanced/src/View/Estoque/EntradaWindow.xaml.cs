@@ -27,6 +27,7 @@ namespace Advanced.View.Estoque
 	{
 		private PermissaoMenu Permissao { get; set; } = new PermissaoMenu();
 		private Entrada Entrada { get; set; } = new Entrada();
+		private bool isGravado;
 
 		public EntradaWindow(PermissaoMenu permissao, Entrada entrada)
 		{
@@ -199,7 +200,7 @@ namespace Advanced.View.Estoque
 			Entrada.NF.ValorICMSSubstituicao = Auxiliar.IsDecimal(txtValorICMSSubstituicao.Text);
 
 			GravarRegistro(false);
-			ExibirRegistro();
+			if (isGravado) ExibirRegistro();
 		}
 
 		private void btnImprimir_Click(object sender, RoutedEventArgs e)
@@ -239,6 +240,7 @@ namespace Advanced.View.Estoque
 		}
 		private void GravarRegistro(bool isExibirMensagem = true)
 		{
+			isGravado = false;
 			if (!btnGravar.IsEnabled) return;
 			if (!ValidarCampos()) return;
 			DateTime dataEntrada = Auxiliar.IsDate(dtpDataEntrada.SelectedDate?.ToString());
@@ -272,6 +274,7 @@ namespace Advanced.View.Estoque
 
 			if (EntradasDAO.Gravar(Entrada, true))
 			{
+				isGravado = true;
 				if (Entrada.CodigoEntrada.Equals(0))
 				{
 					Entrada.CodigoEntrada = Connection.RecuperarAutoIncrement();
