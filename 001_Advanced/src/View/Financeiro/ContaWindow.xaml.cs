@@ -107,7 +107,8 @@ namespace Advanced.View.Financeiro
                                 Observacao = observacao,
                                 Valor = txtValor.Text.IsDecimal(),
                                 DataConta = DateTime.Now,
-                                PlanoConta = Conta.PlanoConta
+                                PlanoConta = Conta.PlanoConta,
+                                NomeRecebedor = Conta.NomeRecebedor
                             };
                             if (!entry.Observacao.Equals(string.Empty))
                                 entry.Observacao += $" {i}/{repeticoes}";
@@ -240,6 +241,8 @@ namespace Advanced.View.Financeiro
             if (Conta.DataHoraExclusao.Equals(DateTime.MinValue))
             {
                 AlterarBloqueioCampos(true);
+                if (!Conta.CodigoConta.Equals(0) && !Conta.isPodeEditar)
+                    cboFormaPagamento.IsEnabled = dtpDataVencimento.IsEnabled = txtDocumento.IsEnabled = txtObservacao.IsEnabled = txtValor.IsEnabled = cboPlanoConta.IsEnabled = txtNomeRecebedor.IsEnabled = false;
                 if (leftCommands.Items.Contains(btnRegistroExcluido))
                     leftCommands.Items.Remove(btnRegistroExcluido);
                 btnExcluir.Style = (Style)FindResource("BotaoExcluir");
