@@ -284,7 +284,8 @@ public partial class FormaPagamentoWindow
 
     private void AlterarBloqueioCampos(bool isLiberado)
     {
-        txtNomeFormaPagamento.IsEnabled = cboTipoFormaPagamentoNF.IsEnabled = chkConvenio.IsEnabled = txtAtalho.IsEnabled = isLiberado;
+        txtNomeFormaPagamento.IsEnabled = chkConvenio.IsEnabled = txtAtalho.IsEnabled = isLiberado;
+        cboTipoFormaPagamentoNF.IsEnabled = isLiberado && lblExisteNFe.Visibility != Visibility.Visible;
     }
 
     private void LimparCampos()
@@ -292,7 +293,7 @@ public partial class FormaPagamentoWindow
         Title = "Nova Forma de Pagamento";
 
         txtCodigoFormaPagamento.Text = txtNomeFormaPagamento.Text = txtAtalho.Text = string.Empty;
-        chkConvenio.IsChecked = false;
+        chkConvenio.IsChecked = chkOcultarNaFrenteCaixa.IsChecked = chkNaoExportarVellavik.IsChecked = false;
         cboTipoFormaPagamentoNF.SelectedIndex = 0;
         lblExisteNFe.Visibility = Visibility.Hidden;
 
