@@ -381,7 +381,10 @@ namespace Advanced.View
                     }
                     else if (e.Key.Equals(Key.Down))
                     {
-                        dgPesquisa.SelectedIndex++;
+                        if (dgPesquisa.SelectedIndex < dgPesquisa.Items.Count - 1)
+                        {
+                            dgPesquisa.SelectedIndex++;
+                        }
                     }
                     dgPesquisa.UpdateLayout();
                     if (dgPesquisa.Items.Count > 0)
@@ -458,9 +461,9 @@ namespace Advanced.View
                         collectionView.Filter = o => Auxiliar.RemoverAcentos((o as MercadoriaMin).NomeMercadoria.ToLower()).Contains(pesquisa) ||
                                                      (o as MercadoriaMin).CodigoMercadoria.ToString().Contains(pesquisa);
                     }
-                    else if (collectionView.SourceCollection.AsQueryable().ElementType.Equals(typeof(MercadoriaTamanho)))
+                    else if (collectionView.SourceCollection.AsQueryable().ElementType.Equals(typeof(Mercadoria.Tamanho)))
                     {
-                        collectionView.Filter = o => Auxiliar.RemoverAcentos((o as MercadoriaTamanho).CodigoTamanho.ToLower()).Contains(pesquisa);
+                        collectionView.Filter = o => Auxiliar.RemoverAcentos((o as Mercadoria.Tamanho).CodigoTamanho.ToString().ToLower()).Contains(pesquisa);
                     }
                     else if (collectionView.SourceCollection.AsQueryable().ElementType.Equals(typeof(Unidade)))
                     {
