@@ -207,7 +207,7 @@ namespace Advanced.View.Vendas
         {
             IsClicado = true;
 
-            CalcularTroco(_valorDelivery);
+            CalcularTroco(txtTotalDelivery.Text.ToDecimal());
         }
 
         private void cboOperadora_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -535,7 +535,7 @@ namespace Advanced.View.Vendas
                         return;
                 }
 
-                decimal x = Configuracao.TaxaEntregaDelivery != bairro.ValorTaxaEntregaDelivery ? bairro.ValorTaxaEntregaDelivery : txtTaxaDelivery.Text.ToDecimal();
+                decimal x = Configuracao.TaxaEntregaDelivery != bairro.ValorTaxaEntregaDelivery ? bairro.ValorTaxaEntregaDelivery : Configuracao.TaxaEntregaDelivery;
 
                 txtTaxaDelivery.Text = x == 0 ? "GRÁTIS" : x.ToString("C2");
 
