@@ -53,6 +53,14 @@ namespace Advanced.View.Vendas
                 var retorno = await _client.GetAsync<List<PedidoItemVellaVik>>(UrlPedidoItemListarPorPedido);
                 if (!string.IsNullOrWhiteSpace(retorno.Mensagem))
                 {
+                    Advanced.Functions.Auxiliar.FinalizarLoading();
+
+                    await Application.Current.Dispatcher.InvokeAsync(() =>
+                    {
+                        dgItens.ItemsSource = ItensVellaVik;
+                    });
+
+                    await ExibirItensDeliveryInfosVellaVikAsync();
                     return;
                 }
 
