@@ -52,6 +52,8 @@ public partial class PedidoFinalizacaoDescontoWindow : MetroWindow
 
     private void Gravar()
     {
+        if (txtPorcentagemDesconto.IsKeyboardFocusWithin)
+            txtPorcentagemDesconto_LostFocus(null, null);
         ValorDesconto = Auxiliar.IsDecimal(txtValorDesconto.Text);
         DialogResult = true;
     }
