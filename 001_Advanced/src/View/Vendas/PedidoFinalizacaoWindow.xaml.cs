@@ -164,7 +164,7 @@ namespace Advanced.View.Vendas
                     {
                         Troco = Pedido.Troco,
                         ValorPago = Pedido.ValorPago,
-                        ValorTroco = Pedido.ValorTotal
+                        ValorTotal = Pedido.ValorTotal
                     },
                     FormasPagamento = FormasPagamentoFinalizacao,
                     ValorDesconto = ValorDesconto + ValorDescontoPromocional,
@@ -603,7 +603,7 @@ namespace Advanced.View.Vendas
                 PedidosDAO.AtualizarCondicaoPagamento(Pedido.CodigoPedido, Bandeira, Credenciadora, isCredito);
 
                 // Remove o item com a mesma condicao
-                FormasPagamentoFinalizacao = dgFormasPagamento.Items.Cast<FormaPagamento>().Where(p => p.CodigoFormaPagamento != formaPagamento.CodigoFormaPagamento).ToList();
+                FormasPagamentoFinalizacao = dgFormasPagamento.Items.Cast<FormaPagamento>().Where(p => !ReferenceEquals(p, formaPagamento)).ToList();
                 // Faz a formatacao dos valores necerssarios para passar a condicao em forma de pagamento
                 FormaPagamento pagamentoAdd = formaPagamento;
                 pagamentoAdd.BandeiraNF = Bandeira;
@@ -1079,7 +1079,7 @@ namespace Advanced.View.Vendas
                     TextoFinalizacao += $"\nDesconto Promocional de {ValorDescontoPromocional:C}";
                 }
 
-                await Application.Current.Dispatcher.InvokeAsync<Task>(
+                await await Application.Current.Dispatcher.InvokeAsync<Task>(
                 async () => {
                     Auxiliar.IniciarLoading("Finalizando Itens...", true);
                     await FinalizarPedidoAsync();
