@@ -386,9 +386,9 @@ namespace Advanced.View.Vendas
                         {
                             valorTotal = Auxiliar.IsDecimal($"{(valorAplicar / lstCompTipo.Count):N2}");
                         }
-                        comp.ValorComplemento += valorTotal;
+                        comp.ValorComplemento += valorTotal / Math.Max(comp.Quantidade, 1);
                         comp.isCobrado = true;
-                        comp.Subtotal = comp.ValorComplemento * comp.Quantidade;
+                        comp.Subtotal = comp.ValorComplementoOriginal * comp.Quantidade + valorTotal;
                         Item.Acrescimo += comp.Subtotal;
                         valorAplicado += valorTotal;
                         cont++;
@@ -647,7 +647,7 @@ namespace Advanced.View.Vendas
             if (MercadoriasAdicionais.Count == 0 || IsBloquearEdicao) return;
 
             List<Mercadoria> lstMercadorias = dgMercadoriasAdicionais.Items.Cast<Mercadoria>().ToList();
-            if (lstMercadorias.Count == Categoria.QuantidadeMaximaMercadoriasAdicionais)
+            if (Categoria.QuantidadeMaximaMercadoriasAdicionais > 0 && lstMercadorias.Count >= Categoria.QuantidadeMaximaMercadoriasAdicionais)
             {
                 Auxiliar.ExibirMensagem($"A quantidade máxima de mercadorias adicionais da categoria foi atingida. ({Categoria.QuantidadeMaximaMercadoriasAdicionais})", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                 return;
@@ -668,7 +668,7 @@ namespace Advanced.View.Vendas
 
             if (pesquisa.RegistrosSelecionados.Count > 0)
             {
-                if (lstMercadorias.Count + pesquisa.RegistrosSelecionados.Count > Categoria.QuantidadeMaximaMercadoriasAdicionais)
+                if (Categoria.QuantidadeMaximaMercadoriasAdicionais > 0 && lstMercadorias.Count + pesquisa.RegistrosSelecionados.Count > Categoria.QuantidadeMaximaMercadoriasAdicionais)
                 {
                     Auxiliar.ExibirMensagem($"A quantidade máxima de mercadorias adicionais da categoria foi atingida. ({Categoria.QuantidadeMaximaMercadoriasAdicionais})", Title, MessageBoxTipo.OK, MessageBoxImagem.Atencao);
                     return;
