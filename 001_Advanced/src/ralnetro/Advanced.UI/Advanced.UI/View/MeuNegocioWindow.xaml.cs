@@ -37,6 +37,8 @@ public partial class MeuNegocioWindow : MetroWindow
 
     private async Task GerarRelatorioEntregasAsync()
     {
+        PeriodoInicial = Auxiliar.IsDate(dtpDataVendaInicial.SelectedDate.ToString());
+        PeriodoFinal = Auxiliar.IsDate(dtpDataVendaFinal.SelectedDate.ToString());
         var periodo = ExibirPeriodo();
 
         var entregas = PedidosDAO.ListarEntregas(dtpDataVendaInicial.SelectedDate, dtpDataVendaFinal.SelectedDate);
