@@ -51,7 +51,7 @@ namespace Advanced.View
 
         private void Completed(object? sender, AsyncCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
                 DialogResult = false;
                 return;
