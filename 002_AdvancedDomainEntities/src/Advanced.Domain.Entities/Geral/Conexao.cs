@@ -30,7 +30,15 @@ namespace Advanced.Domain.Entities
                     {
                         _instance = new Conexao(server, database, user, password);
 
-                        ValidateEntries();
+                        try
+                        {
+                            ValidateEntries();
+                        }
+                        catch
+                        {
+                            _instance = null;
+                            throw;
+                        }
                     }
                 }
             }
