@@ -28,17 +28,17 @@ public static class DataExtension
             switch ((Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)).Name)
             {
                 case "Int32":
-                    return (T)Convert.ChangeType(value.ToInteger(), typeof(T));
+                    return (T)(object)value.ToInteger();
                 case "Int64":
-                    return (T)Convert.ChangeType(value.ToLong(), typeof(T));
+                    return (T)(object)value.ToLong();
                 case "String":
                     return (T)Convert.ChangeType(value.ToString() ?? string.Empty, typeof(T));
                 case "DateTime":
                     return (T)(object)value.ToDate();
                 case "Boolean":
-                    return (T)Convert.ChangeType(value.ToBool(), typeof(T));
+                    return (T)(object)value.ToBool();
                 case "Decimal":
-                    return (T)Convert.ChangeType(value.ToDecimal(), typeof(T));
+                    return (T)(object)value.ToDecimal();
                 case "Byte[]":
                     return (T)Convert.ChangeType(value, typeof(Byte[]));
                 default:
