@@ -61,7 +61,7 @@ namespace Advanced.Domain.Entities.Impressoes.Conferencia;
         var totalBebidas = this.ItensBebidas.Sum(x => x.PrecoUnitario * x.Quantidade + x.Acrescimo);
         total = totalProdutos + totalBebidas + (TaxaServico ?? 0) + (CouvertArtistico ?? 0);
       }
-      else total = Itens.Sum(x => x.Quantidade * x.PrecoUnitario + x.Acrescimo) + TaxaServico!.Value + CouvertArtistico!.Value;
+      else total = Itens.Sum(x => x.Quantidade * x.PrecoUnitario + x.Acrescimo) + (TaxaServico ?? 0) + (CouvertArtistico ?? 0);
 
       desconto = Desconto + (Abatimentos?.Sum(a => a.Valor) ?? 0);
 
@@ -81,13 +81,13 @@ namespace Advanced.Domain.Entities.Impressoes.Conferencia;
           var totalBebidas = ItensBebidas?.Sum(x => x.PrecoUnitario * x.Quantidade + x.Acrescimo);
           var subtotal = totalProdutos + totalBebidas;
 
-          TaxaServico = subtotal / PercentualServico;
+          TaxaServico = subtotal * PercentualServico / 100;
 
           return;
         }
 
         var subTotal2 = Itens.Sum(x => x.Quantidade * x.PrecoUnitario + x.Acrescimo);
-        TaxaServico = subTotal2 / PercentualServico;
+        TaxaServico = subTotal2 * PercentualServico / 100;
       }
       else
       {
