@@ -170,7 +170,7 @@ public class ImpressaoItem
   /// </summary>
   public void DefinirTotal()
   {
-    Total = Acrescimo + Subtotal;
+    Total = Subtotal;
   }
 
   private string FormatarQuantidade()
