@@ -14,19 +14,19 @@ namespace Advanced.Domain.Entities.Fiscal
         public bool TipoOperacao { get; set; }
 
         [CampoBD("FinalidadeNFOperacao", TipoCampo.Int)]
-        public bool FinalidadeNFOperacao { get; set; }
+        public int FinalidadeNFOperacao { get; set; }
 
         [CampoBD("IndicadorPresenca", TipoCampo.Int)]
         public int IndicadorPresenca { get; set; }
 
         [CampoBD("CpfCnpjEntidade", TipoCampo.String, "14")]
-        public bool CpfCnpjEntidade { get; set; }
+        public string CpfCnpjEntidade { get; set; } = string.Empty;
 
         [CampoBD("NomeEntidade", TipoCampo.String, "200")]
-        public bool NomeEntidade { get; set; }
+        public string NomeEntidade { get; set; } = string.Empty;
 
         [CampoBD("EnderecoEntidade", TipoCampo.String, "60")]
-        public bool EnderecoEntidade { get; set; }
+        public string EnderecoEntidade { get; set; } = string.Empty;
 
         [CampoBD("ComplementoEntidade", TipoCampo.String, "60")]
         public bool ComplementoEntidade { get; set; }
@@ -44,7 +44,7 @@ namespace Advanced.Domain.Entities.Fiscal
         public bool EstadoEntidade { get; set; }
 
         [CampoBD("IBGECidadeEntidade", TipoCampo.Int, "7")]
-        public bool IBGECidadeEntidade { get; set; }
+        public int IBGECidadeEntidade { get; set; }
 
         [CampoBD("CEPEntidade", TipoCampo.String, "8")]
         public bool CEPEntidade { get; set; }
@@ -62,7 +62,7 @@ namespace Advanced.Domain.Entities.Fiscal
         public bool IMEntidade { get; set; }
 
         [CampoBD("EmailEntidade", TipoCampo.String, "60")]
-        public bool EmailEntidade { get; set; }
+        public string EmailEntidade { get; set; } = string.Empty;
 
         [CampoBD("NumeroEntidade", TipoCampo.String, "10")]
         public bool NumeroEntidade { get; set; }
@@ -71,7 +71,7 @@ namespace Advanced.Domain.Entities.Fiscal
         public bool NomeOperacao { get; set; }
 
         [CampoBD("CpfCnpjEntidadeTransportador", TipoCampo.String, "14")]
-        public bool CpfCnpjEntidadeTransportador { get; set; }
+        public string CpfCnpjEntidadeTransportador { get; set; } = string.Empty;
 
         [CampoBD("NomeEntidadeTransportador", TipoCampo.String, "60")]
         public bool NomeEntidadeTransportador { get; set; }
@@ -294,19 +294,19 @@ namespace Advanced.Domain.Entities.Fiscal
 
 
             [CampoBD("RegistroICMSCST", TipoCampo.String, "4")]
-            public bool RegistroICMSCST { get; set; }
+            public string RegistroICMSCST { get; set; } = string.Empty;
 
             [CampoBD("ICMSModalidade", TipoCampo.Int)]
             public bool ICMSModalidade { get; set; }
 
             [CampoBD("ICMSAliquota", TipoCampo.Decimal)]
-            public bool ICMSAliquota { get; set; }
+            public decimal ICMSAliquota { get; set; }
 
             [CampoBD("ICMSAliquotaCredito", TipoCampo.Decimal)]
             public bool ICMSAliquotaCredito { get; set; }
 
             [CampoBD("ICMSBaseCalculo", TipoCampo.Decimal)]
-            public bool ICMSBaseCalculo { get; set; }
+            public decimal ICMSBaseCalculo { get; set; }
 
             [CampoBD("ICMSBaseCalculoReducao", TipoCampo.Decimal)]
             public bool ICMSBaseCalculoReducao { get; set; }
@@ -324,7 +324,7 @@ namespace Advanced.Domain.Entities.Fiscal
             public bool ICMSValorCredito { get; set; }
 
             [CampoBD("ICMSValor", TipoCampo.Decimal)]
-            public bool ICMSValor { get; set; }
+            public decimal ICMSValor { get; set; }
 
             [CampoBD("ICMSSTModalidade", TipoCampo.Int)]
             public bool ICMSSTModalidade { get; set; }
@@ -342,7 +342,7 @@ namespace Advanced.Domain.Entities.Fiscal
             public bool ICMSSTMVA { get; set; }
 
             [CampoBD("ICMSSTValor", TipoCampo.Decimal)]
-            public bool ICMSSTValor { get; set; }
+            public decimal ICMSSTValor { get; set; }
 
             [CampoBD("ICMSSTBaseCalculoRetido", TipoCampo.Decimal)]
             public bool ICMSSTBaseCalculoRetido { get; set; }
@@ -360,7 +360,7 @@ namespace Advanced.Domain.Entities.Fiscal
             public bool IPIBaseCalculo { get; set; }
 
             [CampoBD("IPIValor", TipoCampo.Decimal)]
-            public bool IPIValor { get; set; }
+            public decimal IPIValor { get; set; }
 
             [CampoBD("IPIDevolucaoPercentual", TipoCampo.Decimal)]
             public decimal IPIDevolucaoPercentual { get; set; }
@@ -378,7 +378,7 @@ namespace Advanced.Domain.Entities.Fiscal
             public bool PISBaseCalculo { get; set; }
 
             [CampoBD("PISValor", TipoCampo.Decimal)]
-            public bool PISValor { get; set; }
+            public decimal PISValor { get; set; }
 
             [CampoBD("RegistroCOFINSCST", TipoCampo.String, "2")]
             public bool RegistroCOFINSCST { get; set; }
@@ -390,7 +390,7 @@ namespace Advanced.Domain.Entities.Fiscal
             public bool COFINSBaseCalculo { get; set; }
 
             [CampoBD("COFINSValor", TipoCampo.Decimal)]
-            public bool COFINSValor { get; set; }
+            public decimal COFINSValor { get; set; }
 
             [CampoBD("ICMSBaseValor", TipoCampo.Decimal)]
             public bool ICMSBaseValor { get; set; }
