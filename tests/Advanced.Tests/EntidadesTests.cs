@@ -13,7 +13,7 @@ public class ConversoresTests
     [InlineData("12a3", 123)]
     [InlineData(null, 0)]
     [InlineData("", 0)]
-    [InlineData("1.234", 0)]
+    [InlineData("1.234", 1)]
     public void ToInteger_mantem_somente_digitos(string entrada, int esperado) => Assert.Equal(esperado, entrada.ToInteger());
 
     [Theory]

@@ -12,10 +12,10 @@ namespace Advanced.Domain.Entities.Utils
             var strValor = txt.ToString();
             if (string.IsNullOrEmpty(strValor)) return 0;
 
-            int.TryParse(new string(strValor.Where(c => char.IsDigit(c)
-            || c == '.'
-            || c == ',').ToArray()), out var r);
-            return r;
+            var negativo = strValor.TrimStart().StartsWith("-");
+            decimal.TryParse(ToDecimalInvariantCulture(strValor), NumberStyles.Number, CultureInfo.InvariantCulture, out var d);
+            if (negativo) d = -d;
+            return d >= int.MinValue && d <= int.MaxValue ? (int)Math.Truncate(d) : 0;
         }
 
         public static long ToLong(this object? txt)
