@@ -89,7 +89,7 @@ public class HttpClientService
         if (isGerenciador)
         {
             var retorno = Auxiliar.Deserializar<RetornoWS>(dados.Replace("\\", string.Empty));
-            return isStatusSuccess
+            return !isStatusSuccess
                 ? new RetornoAPI<T>()
                 : new RetornoAPI<T> { Retorno = Auxiliar.Deserializar<T>(((object)retorno.Retorno).ToString() ?? string.Empty) };
         }
