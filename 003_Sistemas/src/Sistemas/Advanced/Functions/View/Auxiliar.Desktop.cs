@@ -59,7 +59,7 @@ namespace Advanced.Functions
 
         /// <summary>Cria o serviço do servidor (o executável junto do programa), com início automático.</summary>
         public static void CriarServico() =>
-            ExecutarComandoSistema("sc.exe", $"create \"{Parametros.NOME_SERVICO}\" binPath= \"{ExecutavelServico}\" start= auto");
+            ExecutarComandoSistema("sc.exe", $"create \"{Parametros.NOME_SERVICO}\" binPath= \"\\\"{ExecutavelServico}\\\"\" start= auto");
 
         public static void ExcluirServico() => ExecutarComandoSistema("sc.exe", $"delete \"{Parametros.NOME_SERVICO}\"");
 
