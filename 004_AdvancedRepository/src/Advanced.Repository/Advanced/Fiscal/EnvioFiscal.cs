@@ -315,8 +315,11 @@ public static class EnvioFiscal
 
                 await ConsultarAsync(NotaFiscal);
             }
-
-            await ConsultarAsync(NotaFiscal);
+            else if (codigoResposta == 204)
+            {
+                // Duplicidade: a nota já foi autorizada, a consulta recupera o protocolo
+                await ConsultarAsync(NotaFiscal);
+            }
 
             ImprimirDanfe(qrCodeNFCe, param);
 
@@ -914,7 +917,7 @@ public static class EnvioFiscal
 
                     if (xn["dhEmi"]?.InnerText != null)
                     {
-                        if (xn["dhSaiEnt"]?.InnerText != string.Empty && modelo.Equals(55))
+                        if (!string.IsNullOrEmpty(xn["dhSaiEnt"]?.InnerText) && modelo.Equals(55))
                         {
                             dr["DataSaida"] = DateTime.Parse(xn["dhSaiEnt"]?.InnerText).ToShortDateString();
                             dr["HoraSaida"] = DateTime.Parse(xn["dhSaiEnt"]?.InnerText).ToShortTimeString();
@@ -1188,13 +1191,13 @@ public static class EnvioFiscal
                                         cst = icms.InnerText;
 
                                     if (icms.Name.Equals("vBC"))
-                                        cst = $"{(icms?.InnerText.Replace(".", ",")).IsDecimal():N}";
+                                        dr["ItemBCIcms"] = $"{(icms?.InnerText.Replace(".", ",")).IsDecimal():N}";
 
                                     if (icms.Name.Equals("vICMS"))
-                                        cst = $"{(icms?.InnerText.Replace(".", ",")).IsDecimal():N}";
+                                        dr["ItemValorIcms"] = $"{(icms?.InnerText.Replace(".", ",")).IsDecimal():N}";
 
                                     if (icms.Name.Equals("pICMS"))
-                                        cst = $"{(icms?.InnerText.Replace(".", ",")).IsDecimal():N}";
+                                        dr["ItemAliquotaIcms"] = $"{(icms?.InnerText.Replace(".", ",")).IsDecimal():N}";
                                 }
 
                                 dr["ItemCST"] = orig + cst;
