@@ -286,11 +286,6 @@ namespace Advanced.Repository.Estoque
                 }
                 entrada.NF.ValorTotal = entrada.NF.ValorMercadorias + entrada.NF.ValorICMSSubstituicao + entrada.NF.ValorFrete +
                                         entrada.NF.ValorSeguro + entrada.NF.ValorOutros - entrada.NF.ValorDesconto + entrada.NF.ValorIPI;
-
-                if (Configuracao.CRT != 1)
-                {
-                    entrada.NF.ValorTotal += entrada.NF.ValorICMS;
-                }
             }
 
             return entrada;
