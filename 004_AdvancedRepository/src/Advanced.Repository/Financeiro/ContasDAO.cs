@@ -329,13 +329,13 @@ namespace Advanced.Repository.Financeiro
                                     ifnull({NomeTabela}.Valor,0) - ifnull(SUM(ContasDocumentos.Valor),0) as Saldo
                                 FROM {NomeTabela} 
                                 LEFT JOIN Entidades ON Entidades.CodigoEntidade = {NomeTabela}.RegistroEntidade
-                                LEFT JOIN ContasDocumentos ON ContasDocumentos.RegistroConta = {NomeTabela}.CodigoConta
+                                LEFT JOIN ContasDocumentos ON ContasDocumentos.RegistroConta = {NomeTabela}.CodigoConta AND ContasDocumentos.DataHoraExclusao IS NULL
                                 WHERE {NomeTabela}.DataHoraExclusao is Null";
 
             if (!registroCliente.Equals(0))
                 sql += $" AND {NomeTabela}.RegistroEntidade = {registroCliente}";
 
-            if (tipoConta.Equals(0) || tipoConta.Equals(1))
+            if (!tipoConta.Equals(0))
                 sql += $" AND {NomeTabela}.TipoConta = {tipoConta}";
 
             if (!dataInicial.Equals(DateTime.MinValue) && !dataFinal.Equals(DateTime.MinValue))
