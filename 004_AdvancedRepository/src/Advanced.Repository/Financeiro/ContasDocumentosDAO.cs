@@ -41,6 +41,7 @@ namespace Advanced.Repository.Financeiro
                 Desconto = Auxiliar.IsDecimal(dr["Desconto"].ToString()),
                 Acrescimo = Auxiliar.IsDecimal(dr["Acrescimo"].ToString()),
                 Valor = Auxiliar.IsDecimal(dr["Valor"].ToString()),
+                isCobrado = !(dr["isCobrado"] is DBNull) && Convert.ToBoolean(dr["isCobrado"]),
                 DataHoraExclusao = Auxiliar.IsDate(dr["DataHoraExclusao"].ToString()),
                 UsuarioExclusao = new Domain.Entities.Cadastros.UsuarioMin()
                 {
