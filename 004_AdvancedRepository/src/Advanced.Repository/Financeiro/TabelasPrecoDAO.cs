@@ -253,7 +253,7 @@ public static class TabelasPrecoDAO
         if (isAgrupar)
         {
             comando = @" SELECT Mercadorias.CodigoMercadoria, Mercadorias.CodigoPesquisa, TabelasPrecoMercadorias.RegistroTamanho, TabelasPrecoMercadorias.Preco, 
-                Mercadorias.NomeMercadoria, Mercadorias.RegistroCategoria, Categorias.NomeCategoria, MercadoriasTamanhos.Indice, TabelasPrecoMercadorias.Markup 
+                Mercadorias.NomeMercadoria, Mercadorias.RegistroCategoria, Categorias.NomeCategoria, MercadoriasTamanhos.Indice, TabelasPrecoMercadorias.PrecoCusto, TabelasPrecoMercadorias.Markup 
                 FROM Mercadorias
                 LEFT JOIN TabelasPrecoMercadorias ON TabelasPrecoMercadorias.RegistroMercadoria = Mercadorias.CodigoMercadoria
                 INNER JOIN Categorias ON Categorias.CodigoCategoria = Mercadorias.RegistroCategoria AND Categorias.DataHoraExclusao is null";
