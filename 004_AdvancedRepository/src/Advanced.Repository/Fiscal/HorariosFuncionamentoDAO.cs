@@ -88,7 +88,7 @@ public class HorariosFuncionamentoDAO
                 if (!string.IsNullOrWhiteSpace(horarioHojeFuncionamento?.HoraTermino))
                 {
                     horaInicioHoje = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Auxiliar.IsInt(horarioHojeFuncionamento.HoraInicio.Split(':')[0]), Auxiliar.IsInt(horarioHojeFuncionamento.HoraInicio.Split(':')[1]), 0);
-                    if (Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Replace(":", "")) < Auxiliar.IsInt(horarioHojeFuncionamento.HoraInicio.Replace(":", "")) && Auxiliar.IsInt($"{DateTime.Now.Hour}{DateTime.Now.Minute}") > Auxiliar.IsInt(horarioHojeFuncionamento.HoraInicio.Replace(":", "")))
+                    if (Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Replace(":", "")) < Auxiliar.IsInt(horarioHojeFuncionamento.HoraInicio.Replace(":", "")) && Auxiliar.IsInt($"{DateTime.Now.Hour:00}{DateTime.Now.Minute:00}") > Auxiliar.IsInt(horarioHojeFuncionamento.HoraInicio.Replace(":", "")))
                     {
                         var dataBase = DateTime.Now.AddDays(1);
                         _ = new DateTime(dataBase.Year, dataBase.Month, dataBase.Day, Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[0]), Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[1]), 0);
