@@ -30,7 +30,7 @@ namespace Advanced.Repository.Fiscal
 
             string consultaSaida = $@"SELECT Entidades.NomeEntidade, Entidades.CpfCnpj, Entidades.RGIE, Cidades.Estado, NotasFiscais.DataHoraEmissao, NotasFiscais.Modelo, 
                             NotasFiscais.Serie, NotasFiscais.Numero, NotasFiscaisItens.RegistroCFOP, SUM(NotasFiscaisItens.SubTotal) ValorMercadorias, 
-                            NotasFiscais.ValorICMSBaseCalculo, NotasFiscais.ValorICMS, NotasFiscaisItens.ICMSAliquota 
+                            SUM(NotasFiscaisItens.ICMSBaseValor) ValorICMSBaseCalculo, SUM(NotasFiscaisItens.ICMSValor) ValorICMS, NotasFiscaisItens.ICMSAliquota 
                             FROM
                             NotasFiscais
                             LEFT JOIN Entidades ON Entidades.CodigoEntidade = NotasFiscais.RegistroEntidade
@@ -243,7 +243,8 @@ namespace Advanced.Repository.Fiscal
                             WHERE {Connection.DataHoraParaDataSQL("Entradas.DataHoraEntrada")} >= {Connection.Adt(SintegraDAO.PeriodoInicial.IsDate())} AND {Connection.DataHoraParaDataSQL("Entradas.DataHoraEntrada")} <= {Connection.Adt(SintegraDAO.PeriodoFinal.IsDate())}
                             AND (Entradas.Modelo = 1 OR Entradas.Modelo = 6 OR Entradas.Modelo = 21 OR 
                             Entradas.Modelo = 22 OR Entradas.Modelo = 55) AND Entradas.Numero != '' AND Entradas.ValorICMSSubstituicao > 0
-                            AND Entradas.DataHoraExclusao is null";
+                            AND Entradas.DataHoraExclusao is null
+                            GROUP BY Entradas.CodigoEntrada, EntradasItens.RegistroCFOP";
 
             try
             {
@@ -409,7 +410,7 @@ namespace Advanced.Repository.Fiscal
             List<Tipo61> model = new List<Tipo61>();
 
             string consultaNFCe = $@"SELECT DATE_FORMAT(NotasFiscais.DataHoraEmissao, '%Y-%m-%d') DataHoraEmissao, NotasFiscais.Modelo, NotasFiscais.Serie, MIN(notasfiscais.Numero) as NumeroInicial, MAX(NotasFiscais.Numero) as NumeroFinal, 
-                            sum(NotasFiscaisItens.Quantidade * NotasFiscaisItens.Preco - NotasFiscaisItens.Desconto + NotasFiscaisItens.Outro + NotasFiscaisItens.Frete + NotasFiscaisItens.Seguro) ValorTotal, sum(NotasFiscaisItens.ICMSBaseCalculo) ValorICMSBaseCalculo, SUM(NotasFiscaisItens.ICMSValor) ValorICMS, NotasFiscaisItens.ICMSAliquota
+                            sum(NotasFiscaisItens.Quantidade * NotasFiscaisItens.Preco - NotasFiscaisItens.Desconto + NotasFiscaisItens.Outro + NotasFiscaisItens.Frete + NotasFiscaisItens.Seguro) ValorTotal, sum(NotasFiscaisItens.ICMSBaseValor) ValorICMSBaseCalculo, SUM(NotasFiscaisItens.ICMSValor) ValorICMS, NotasFiscaisItens.ICMSAliquota
                             FROM
                             NotasFiscais
                             LEFT JOIN NotasFiscaisItens ON NotasFiscaisItens.RegistroNotaFiscal = NotasFiscais.CodigoNotaFiscal
@@ -448,7 +449,7 @@ namespace Advanced.Repository.Fiscal
                             BaseCalculoICMS = $"{linhaNFCX["ValorICMSBaseCalculo"].ToString().IsDecimal():N2}",
                             ValorICMS = $"{linhaNFCX["ValorICMS"].ToString().IsDecimal():N2}",
                             Aliquota = $"{linhaNFCX["ICMSAliquota"].ToString().IsDecimal():N2}",
-                            ValorOutras = $"{linhaNFCX["ValorICMS"].ToString().IsDecimal() - linhaNFCX["ValorTotal"].ToString().IsDecimal():N2}"
+                            ValorOutras = $"{linhaNFCX["ValorTotal"].ToString().IsDecimal() - linhaNFCX["ValorICMSBaseCalculo"].ToString().IsDecimal():N2}"
                         };
                         model.Add(nfcx);
                     }
@@ -482,25 +483,25 @@ namespace Advanced.Repository.Fiscal
         {
             List<Tipo61R> model = new List<Tipo61R>();
 
-            string consultaNFCe = $@"SELECT NotasFiscais.DataHoraEmissao, NotasFiscaisItens.RegistroMercadoria, SUM(NotasFiscaisItens.Quantidade) as Quantidade, SUM(NotasFiscaisItens.SubTotalBruto) as ValorTotalBruto, 
-                            SUM(NotasFiscaisItens.ICMSBaseCalculo) as ICMSBaseCalculo, NotasFiscaisItens.ICMSAliquota
+            string consultaNFCe = $@"SELECT DATE_FORMAT(NotasFiscais.DataHoraEmissao, '%m%Y') DataHoraEmissao, NotasFiscaisItens.RegistroMercadoria, SUM(NotasFiscaisItens.Quantidade) as Quantidade, SUM(NotasFiscaisItens.SubTotalBruto) as ValorTotalBruto, 
+                            SUM(NotasFiscaisItens.ICMSBaseValor) as ICMSBaseCalculo, NotasFiscaisItens.ICMSAliquota
                             FROM
                             NotasFiscais
                             LEFT JOIN NotasFiscaisItens ON NotasFiscaisItens.RegistroNotaFiscal = NotasFiscais.CodigoNotaFiscal
                             WHERE {Connection.DataHoraParaDataSQL("NotasFiscais.DataHoraEmissao")} >= {Connection.Adt(SintegraDAO.PeriodoInicial.IsDate())} AND {Connection.DataHoraParaDataSQL("NotasFiscais.DataHoraEmissao")} <= {Connection.Adt(SintegraDAO.PeriodoFinal.IsDate())}
                             AND NotasFiscais.Modelo = 65 AND NotasFiscais.Status = 100 AND IFNULL(NotasFiscaisItens.RegistroMercadoria, 0) != 0
                             GROUP BY 
-                            NotasFiscaisItens.RegistroMercadoria, NotasFiscaisItens.ICMSAliquota, NotasFiscais.DataHoraEmissao";
+                            NotasFiscaisItens.RegistroMercadoria, NotasFiscaisItens.ICMSAliquota, DATE_FORMAT(NotasFiscais.DataHoraEmissao, '%m%Y')";
 
-            string consultaNFCE = $@"SELECT NotasFiscais.DataMovimentacao, NotasFiscaisItens.RegistroMercadoria, SUM(NotasFiscaisItens.Quantidade) as Quantidade, SUM(NotasFiscaisItens.SubTotalBruto) as ValorTotalBruto, 
-                            SUM(NotasFiscaisItens.ICMSBaseCalculo) as ICMSBaseCalculo, NotasFiscaisItens.ICMSAliquota
+            string consultaNFCE = $@"SELECT DATE_FORMAT(NotasFiscais.DataMovimentacao, '%m%Y') DataMovimentacao, NotasFiscaisItens.RegistroMercadoria, SUM(NotasFiscaisItens.Quantidade) as Quantidade, SUM(NotasFiscaisItens.SubTotalBruto) as ValorTotalBruto, 
+                            SUM(NotasFiscaisItens.ICMSBaseValor) as ICMSBaseCalculo, NotasFiscaisItens.ICMSAliquota
                             FROM
                             NotasFiscais
                             LEFT JOIN NotasFiscaisItens ON NotasFiscaisItens.RegistroNotaFiscal = NotasFiscais.CodigoNotaFiscal
                             WHERE {Connection.DataHoraParaDataSQL("NotasFiscais.DataMovimentacao")} >= {Connection.Adt(SintegraDAO.PeriodoInicial.IsDate())} AND {Connection.DataHoraParaDataSQL("NotasFiscais.DataMovimentacao")} <= {Connection.Adt(SintegraDAO.PeriodoFinal.IsDate())}
                             AND NotasFiscais.Modelo = 2 AND NotasFiscais.Serie = 'D' AND IFNULL(NotasFiscaisItens.RegistroMercadoria, 0) != 0 AND NotasFiscais.DataHoraExclusao is null
                             GROUP BY 
-                            NotasFiscaisItens.RegistroMercadoria, NotasFiscaisItens.ICMSAliquota, NotasFiscais.DataMovimentacao";
+                            NotasFiscaisItens.RegistroMercadoria, NotasFiscaisItens.ICMSAliquota, DATE_FORMAT(NotasFiscais.DataMovimentacao, '%m%Y')";
 
             try
             {
