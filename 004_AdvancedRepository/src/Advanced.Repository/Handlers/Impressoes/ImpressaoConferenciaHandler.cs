@@ -21,10 +21,10 @@ namespace Advanced.Repository.Handlers.Impressoes
         private readonly bool _isDelivery;
         private readonly bool _printDeleted;
         private readonly Impressora _impressora;
-        private static Pedido? _pedido;
+        private Pedido? _pedido;
         private string LabelConferencia { get; set; }
         public object ImpressaoConfencia { get; private set; }
-        private static IEnumerable<Pedido.Item> _itens = Array.Empty<Pedido.Item>();
+        private IEnumerable<Pedido.Item> _itens = Array.Empty<Pedido.Item>();
 
         public ImpressaoConferenciaHandler(ParametrosImpressaoConferencia param, bool printDeleted = false)
         {
@@ -422,7 +422,7 @@ namespace Advanced.Repository.Handlers.Impressoes
             return Enumerable.Empty<ImpressaoPagamento>();
         }
 
-        private static IEnumerable<ImpressaoAbatimento> ListarAbatimentos()
+        private IEnumerable<ImpressaoAbatimento> ListarAbatimentos()
         {
             if (_pedido is null)
                 return Array.Empty<ImpressaoAbatimento>();
