@@ -239,12 +239,12 @@ namespace Advanced.Repository.PrinterService.Fiscal
                 if (linhaendereco.Length > 0)
                 {
                     linhaendereco = linhaendereco[..^2];
-                    graphics.DrawString(linhaendereco, bold, Brushes.Black, 0, AddOffsetY(15), formartCenter);
+                    graphics.DrawString(linhaendereco, bold, Brushes.Black, new RectangleF(0, AddOffsetY(15), pageWidth, bold.Height), formartCenter);
                 }
 
                 if (!string.IsNullOrWhiteSpace(notaFiscal.Entidade.Endereco.Cidade.NomeCidade) && !string.IsNullOrWhiteSpace(notaFiscal.Entidade.Endereco.Cidade.Estado))
                 {
-                    graphics.DrawString(notaFiscal.Entidade.Endereco.Cidade.NomeCidade ?? "", bold, Brushes.Black, 0, AddOffsetY(15), formartCenter);
+                    graphics.DrawString(notaFiscal.Entidade.Endereco.Cidade.NomeCidade ?? "", bold, Brushes.Black, new RectangleF(0, AddOffsetY(15), pageWidth, bold.Height), formartCenter);
                 }
             }
 
