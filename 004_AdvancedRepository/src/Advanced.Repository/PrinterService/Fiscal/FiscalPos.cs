@@ -214,7 +214,7 @@ public class FiscalPos : ImpressaoBase
         {
             graphics.DrawString(notaFiscal.Entidade.NomeEntidade, bold, Brushes.Black, 0, AddOffsetY(15));
 
-            graphics.DrawString("CPF/CNPJ: " + Formatacao.FormatarCpfCnpj(notaFiscal.Entidade.CpfCnpj), bold, Brushes.Black, 0, AddOffsetY(15), formartCenter);
+            graphics.DrawString("CPF/CNPJ: " + Formatacao.FormatarCpfCnpj(notaFiscal.Entidade.CpfCnpj), bold, Brushes.Black, new RectangleF(0, AddOffsetY(15), pageWidth, bold.Height), formartCenter);
 
             string end = "";
 
@@ -230,12 +230,12 @@ public class FiscalPos : ImpressaoBase
             if (end.Length > 0)
             {
                 end = end[..^2];
-                graphics.DrawString(end, bold, Brushes.Black, 0, AddOffsetY(15), formartCenter);
+                graphics.DrawString(end, bold, Brushes.Black, new RectangleF(0, AddOffsetY(15), pageWidth, bold.Height), formartCenter);
             }
 
 
             if (!string.IsNullOrWhiteSpace(notaFiscal.Entidade.Endereco.Cidade.NomeCidade) && !string.IsNullOrWhiteSpace(notaFiscal.Entidade.Endereco.Cidade.Estado))
-                graphics.DrawString(notaFiscal.Entidade.Endereco.Cidade.NomeCidade ?? "", bold, Brushes.Black, 0, AddOffsetY(15), formartCenter);
+                graphics.DrawString(notaFiscal.Entidade.Endereco.Cidade.NomeCidade ?? "", bold, Brushes.Black, new RectangleF(0, AddOffsetY(15), pageWidth, bold.Height), formartCenter);
         }
 
         AddOffsetY(10);
@@ -276,7 +276,7 @@ public class FiscalPos : ImpressaoBase
         // creating a bitmap from the raw pixel data; if only black and white colors are used it makes no difference
         // that the pixel data ist BGRA oriented and the bitmap is initialized with RGB
         using var bitmap = new Bitmap(pixelData.Width, pixelData.Height, PixelFormat.Format32bppRgb);
-        using MemoryStream ms = new();
+        MemoryStream ms = new();
 
         var bitmapData = bitmap.LockBits(new Rectangle(0, 0, pixelData.Width, pixelData.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
 
@@ -284,13 +284,15 @@ public class FiscalPos : ImpressaoBase
         {
             // we assume that the row stride of the bitmap is aligned to 4 byte multiplied by the width of the image   
             Marshal.Copy(pixelData.Pixels, 0, bitmapData.Scan0, pixelData.Pixels.Length);
-            bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
-            return Image.FromStream(ms);
         }
         finally
         {
             bitmap.UnlockBits(bitmapData);
         }
+
+        bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+        ms.Position = 0;
+        return Image.FromStream(ms);
     }
 }
 
