@@ -28,7 +28,7 @@ namespace Advanced.Repository.Vendas
 
             if (nomeTabela == NomeTabelaComandas)
             {
-                comando = $@"SELECT ComandasItens.*, Categorias.isBebida,
+                comando = $@"SELECT DISTINCT ComandasItens.*, Categorias.isBebida,
                 Mercadorias.NomeMercadoria, Mercadorias.isControlarEstoque,Mercadorias.ConsiderarComplementosMerc, Mercadorias.isBloquearEmissaoNFCe, Mercadorias.RegistroCategoria,
                 Usuarios.NomeUsuario,
                 UsuarioExclusao.NomeUsuario NomeUsuarioExclusao,
@@ -593,7 +593,7 @@ namespace Advanced.Repository.Vendas
                                 {  "RegistroMercadoria", merc.CodigoMercadoria }
                             };
 
-                            pkCritica.Add(nomeTabela, pedido.CodigoPedido);
+                            pkCritica.Add(param.TipoPedido == TipoPedido.DELIVERY ? "RegistroDelivery" : "RegistroComanda", pedido.CodigoPedido);
 
                             var registro = new Dictionary<string, object>()
                             {
@@ -630,7 +630,7 @@ namespace Advanced.Repository.Vendas
                             var pkCritica = new Dictionary<string, object>()
                             {
                                 { "RegistroMercadoria", itPai.Mercadoria.CodigoMercadoria },
-                                { nomeTabela, pedido.CodigoPedido },
+                                { param.TipoPedido == TipoPedido.DELIVERY ? "RegistroDelivery" : "RegistroComanda", pedido.CodigoPedido },
                             };
 
                             var registro = new Dictionary<string, object>()
@@ -660,7 +660,7 @@ namespace Advanced.Repository.Vendas
                             var pkCritica = new Dictionary<string, object>()
                             {
                                 { "RegistroMercadoria", item.Mercadoria.CodigoMercadoria },
-                                { "RegistroComanda", pedido.CodigoPedido },
+                                { param.TipoPedido == TipoPedido.DELIVERY ? "RegistroDelivery" : "RegistroComanda", pedido.CodigoPedido },
                                 { "RegistroPessoa", pedido.Entidade.CodigoEntidade },
                             };
 
@@ -859,6 +859,8 @@ namespace Advanced.Repository.Vendas
                     movimentacao.FormaPagamento = formaPagamentoMovimentacao;
 
                     CalcularTroco(movimentacao, param, fp);
+
+                    RegistroDAO.GravarMovimentacao(movimentacao);
 
                     #endregion
 
