@@ -121,8 +121,8 @@ namespace Advanced.Repository.Vendas
         {
             try
             {
-                Connection.ExecutarComando("UPDATE ComandasItens SET DataHoraImpressaoInsumos = now()");
-                Connection.ExecutarComando("UPDATE DeliverysItens SET DataHoraImpressaoInsumos = now()");
+                Connection.ExecutarComando("UPDATE ComandasItens SET DataHoraImpressaoInsumos = now() WHERE DataHoraImpressaoInsumos IS NULL");
+                Connection.ExecutarComando("UPDATE DeliverysItens SET DataHoraImpressaoInsumos = now() WHERE DataHoraImpressaoInsumos IS NULL");
             }
             catch (Exception ex)
             {
@@ -259,9 +259,12 @@ namespace Advanced.Repository.Vendas
 
             return itensEncontrados?.Any(itemEncontrado =>
             {
-                return itemEncontrado.Complementos.Any(c => it.Complementos.Any(x => (x.CodigoComplemento == c.CodigoComplemento) && x.Quantidade == c.Quantidade))
-                && itemEncontrado.Observacoes.Any(o => it.Observacoes.Any(x => x.CodigoObservacao == o.CodigoObservacao))
-                && itemEncontrado.Mercadorias.Any(m => it.Mercadorias.Any(x => x.CodigoMercadoria == m.CodigoMercadoria));
+                return itemEncontrado.Complementos.Count() == it.Complementos.Count()
+                && itemEncontrado.Complementos.All(c => it.Complementos.Any(x => (x.CodigoComplemento == c.CodigoComplemento) && x.Quantidade == c.Quantidade))
+                && itemEncontrado.Observacoes.Count() == it.Observacoes.Count()
+                && itemEncontrado.Observacoes.All(o => it.Observacoes.Any(x => x.CodigoObservacao == o.CodigoObservacao))
+                && itemEncontrado.Mercadorias.Count() == it.Mercadorias.Count()
+                && itemEncontrado.Mercadorias.All(m => it.Mercadorias.Any(x => x.CodigoMercadoria == m.CodigoMercadoria));
             }) ?? false;
         }
 
@@ -324,9 +327,12 @@ namespace Advanced.Repository.Vendas
 
             return itensEncontrados?.Any(itemEncontrado =>
             {
-                return itemEncontrado.Complementos.Any(c => it.Complementos.Any(x => (x.CodigoComplemento == c.CodigoComplemento) && x.Quantidade == c.Quantidade))
-                && itemEncontrado.Observacoes.Any(o => it.Observacoes.Any(x => x.CodigoObservacao == o.CodigoObservacao))
-                && itemEncontrado.Mercadorias.Any(m => it.Mercadorias.Any(x => x.CodigoMercadoria == m.CodigoMercadoria));
+                return itemEncontrado.Complementos.Count() == it.Complementos.Count()
+                && itemEncontrado.Complementos.All(c => it.Complementos.Any(x => (x.CodigoComplemento == c.CodigoComplemento) && x.Quantidade == c.Quantidade))
+                && itemEncontrado.Observacoes.Count() == it.Observacoes.Count()
+                && itemEncontrado.Observacoes.All(o => it.Observacoes.Any(x => x.CodigoObservacao == o.CodigoObservacao))
+                && itemEncontrado.Mercadorias.Count() == it.Mercadorias.Count()
+                && itemEncontrado.Mercadorias.All(m => it.Mercadorias.Any(x => x.CodigoMercadoria == m.CodigoMercadoria));
             }) ?? false;
         }
 
