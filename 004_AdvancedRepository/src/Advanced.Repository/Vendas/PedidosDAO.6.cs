@@ -297,7 +297,7 @@ namespace Advanced.Repository.Vendas
                     FormaPagamento formaPagamento = param.FormasPagamento[i];
                     NotaFiscal.Pagamento pagamento;
 
-                    if (Configuracao.isUtilizarAbatimentoDelivery && param.FormasPagamento.Count == 1 && param.Pedido.ValorPago < param.Pedido.ValorTotal && isEncomenda)
+                    if (Configuracao.isUtilizarAbatimentoDelivery && param.FormasPagamento.Count == 1 && isEncomenda && param.Pedido.ValorPago < param.Pedido.ValorTotal)
                     {
                         pagamento = new()
                         {
@@ -492,7 +492,7 @@ namespace Advanced.Repository.Vendas
 
             if (param.TipoPedido == TipoPedido.Deliverys)
             {
-                isItensGraveSaida = SaidasDAO.VerificarExistenciaSaidaItens(saida.CodigoSaida);
+                isItensGraveSaida = SaidasDAO.VerificarExistenciaSaidaItens(registroPedido);
                 isPedidoClienteMesaPay = AbatimentosDAO.ListaAbatimentos(param.Pedido.CodigoPedido, TipoFinalizacao.Delivery).Count > 1;
             }
 
@@ -522,7 +522,7 @@ namespace Advanced.Repository.Vendas
 
                     if (param.ValorDesconto > decimal.Zero)
                     {
-                        if (param.Itens.IndexOf(itemPedido) != (qtdeItensValidos - 1))
+                        if (param.Itens.Where(i => !i.IsExcluido).ToList().IndexOf(itemPedido) != (qtdeItensValidos - 1))
                             item.Desconto = Math.Round(param.ValorDesconto / valorTotalValidos * item.Subtotal, 2);
                         else
                             item.Desconto = Math.Round(param.ValorDesconto - valorDistribuido, 2);
