@@ -186,7 +186,7 @@ namespace Advanced.Repository.Vendas
 										{
 											fimInteracoes = true;
 										}
-										else if (result == (int)ModeloDocumentoFiscal.HandlingErrors.ErroDesconhecido)
+										else if (result == (int)ModeloDocumentoFiscal.HandlingErrors.ErroDesconhecido && interacao < interacoes)
 										{
 											if (intervalo <= 30)
 											{
@@ -214,6 +214,10 @@ namespace Advanced.Repository.Vendas
 								fimInteracoes = true;
 							}
 						}
+						else
+						{
+							fimInteracoes = true;
+						}
 					}
 
 				}
@@ -239,7 +243,7 @@ namespace Advanced.Repository.Vendas
 						if (retorno.retEnviNFe.protNFe != null && retorno.retEnviNFe.protNFe.infProt != null)
 						{
 							msgProtocolo = retorno.retEnviNFe.protNFe.infProt.xMotivo;
-							numeroProtocolo = int.Parse(retorno.retEnviNFe.protNFe.infProt.nProt);
+							int.TryParse(retorno.retEnviNFe.protNFe.infProt.nProt, out numeroProtocolo);
 							int status = Convert.ToInt32(retorno.retEnviNFe.cStat);
 							if (status == (int)ModeloDocumentoFiscal.HandlingErrors.ErroDesconhecido)
 							{
