@@ -20,7 +20,7 @@ public static class ServicoNFe
 
         int uf = Util.RecuperarCodigoIBGE_UF();
 
-        string[] chave = { $"{uf}", $"{EnvioFiscal.NotaFiscal.DataHoraEmissao:yyMM}", $"{Configuracao.CpfCnpjCliente}", $"{EnvioFiscal.NotaFiscal.Modelo}", $"{EnvioFiscal.NotaFiscal.Serie.ToString().PadLeft(3, '0')}", $"{EnvioFiscal.NotaFiscal.Numero.ToString().PadLeft(9, '0')}", $"{(int)EnvioFiscal.NotaFiscal.TipoEmissao}", codigo.ToString().PadLeft(8, '0') };
+        string[] chave = { $"{uf}", $"{EnvioFiscal.NotaFiscal.DataHoraEmissao:yyMM}", $"{Configuracao.CpfCnpjCliente.PadLeft(14, '0')}", $"{EnvioFiscal.NotaFiscal.Modelo}", $"{EnvioFiscal.NotaFiscal.Serie.ToString().PadLeft(3, '0')}", $"{EnvioFiscal.NotaFiscal.Numero.ToString().PadLeft(9, '0')}", $"{(int)EnvioFiscal.NotaFiscal.TipoEmissao}", codigo.ToString().PadLeft(8, '0') };
 
         string aux_chave = string.Concat(chave);
 
@@ -1317,11 +1317,14 @@ public static class ServicoNFe
             stb.Append($"<vPag>{Auxiliar.FormatarValorNF(pagamento.Valor, 2)}</vPag>");
             if (Configuracao.useNT2015_2)
             {
-                stb.Append("<card>");
-                stb.Append("<tpIntegra>2</tpIntegra>");
-                stb.Append($"<CNPJ>{pagamento.CnpjCredenciadora}</CNPJ>");
-                stb.Append($"<tBand>{pagamento.BandeiraNF}</tBand>");
-                stb.Append("</card>");
+                if (pagamento.FormaPagamento.TipoFormaPagamentoNF == "03" || pagamento.FormaPagamento.TipoFormaPagamentoNF == "04")
+                {
+                    stb.Append("<card>");
+                    stb.Append("<tpIntegra>2</tpIntegra>");
+                    stb.Append($"<CNPJ>{pagamento.CnpjCredenciadora}</CNPJ>");
+                    stb.Append($"<tBand>{pagamento.BandeiraNF}</tBand>");
+                    stb.Append("</card>");
+                }
             }
             stb.Append("</detPag>");
         }
