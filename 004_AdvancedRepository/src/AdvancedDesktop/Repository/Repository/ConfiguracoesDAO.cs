@@ -557,7 +557,7 @@ namespace Advanced.Repository
         {
             if (AlterarTabela())
             { 
-                var comando = $"UPDATE {NomeTabela} AS c SET c.Capa = LOAD_FILE('{texto?.Replace("'", "''")}') WHERE c.CodigoConfiguracao = 1";
+                var comando = $"UPDATE {NomeTabela} AS c SET c.Capa = LOAD_FILE('{texto?.Replace("\\", "\\\\").Replace("'", "''")}') WHERE c.CodigoConfiguracao = 1";
 
                 try
                 {
