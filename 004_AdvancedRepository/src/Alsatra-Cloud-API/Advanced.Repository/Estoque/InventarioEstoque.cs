@@ -96,7 +96,7 @@ namespace Advanced.Repository.Estoque
                 }
 
                 table = (DataTable)Connection.ExecutarComando($@"SELECT m.CodigoMercadoria, m.NomeMercadoria,  m.RegistroUnidade, e.estoque AS Quantidade,
-                                   p.PrecoCusto
+                                   MAX(p.PrecoCusto) AS PrecoCusto
                                 FROM Mercadorias m 
                                 INNER JOIN mercadoriasestoque AS e
                                     ON m.CodigoMercadoria = e.RegistroMercadoria
@@ -105,7 +105,7 @@ namespace Advanced.Repository.Estoque
                                 WHERE m.isControlarEstoque = 1 
                                     AND m.DataHoraExclusao is null 
                                     AND isBloquearEmissaoNFCe = 0
-                                GROUP BY m.CodigoMercadoria,  m.NomeMercadoria,  m.RegistroUnidade, e.estoque,  p.PrecoCusto", Connection.TipoComando.ExecuteDataTable, false);
+                                GROUP BY m.CodigoMercadoria,  m.NomeMercadoria,  m.RegistroUnidade, e.estoque", Connection.TipoComando.ExecuteDataTable, false);
 
                 foreach (DataRow item in table.Rows)
                 {
@@ -165,16 +165,24 @@ namespace Advanced.Repository.Estoque
         {
             var inventario = new List<InventarioNaoFiscal>();
 
+            var saldoSaidas = new Dictionary<string, decimal>();
+
             foreach (var entrada in entradasEstoque)
             {
                 var quantidade = entrada.Quantidade;
+                var chave = $"{entrada.Mercadoria.CodigoMercadoria}|{entrada.RegistroTamanho}";
 
-                var saida = saidasEstoque.FirstOrDefault(s => s.Mercadoria.CodigoMercadoria.Equals(entrada.Mercadoria.CodigoMercadoria) &&
-                                                              s.RegistroTamanho.Equals(entrada.RegistroTamanho));
+                if (!saldoSaidas.ContainsKey(chave))
+                    saldoSaidas[chave] = saidasEstoque.Where(s => s.Mercadoria.CodigoMercadoria.Equals(entrada.Mercadoria.CodigoMercadoria) &&
+                                                              s.RegistroTamanho.Equals(entrada.RegistroTamanho)).Sum(s => s.Quantidade);
 
-                if (saida != null && saida.Quantidade >= entrada.Quantidade)
+                var isUltimaEntrada = entradasEstoque.Last(e => $"{e.Mercadoria.CodigoMercadoria}|{e.RegistroTamanho}" == chave) == entrada;
+                var saida = isUltimaEntrada ? saldoSaidas[chave] : Math.Min(saldoSaidas[chave], entrada.Quantidade);
+                saldoSaidas[chave] -= saida;
+
+                if (saida > 0 && saida >= entrada.Quantidade)
                 {
-                    quantidade = entrada.Quantidade - saida.Quantidade;
+                    quantidade = entrada.Quantidade - saida;
 
                     if (quantidade > 0)
                         continue;
@@ -295,7 +303,7 @@ namespace Advanced.Repository.Estoque
                                   INNER JOIN Entradas AS e ON e.CodigoEntrada = ei.RegistroEntrada
                                   INNER JOIN Mercadorias as m on m.CodigoMercadoria = ei.RegistroMercadoria
                                   INNER JOIN Categorias as c on m.RegistroCategoria = c.CodigoCategoria
-                                  INNER JOIN tabelasprecomercadorias AS p on ei.RegistroMercadoria = p.RegistroMercadoria
+                                  INNER JOIN (SELECT RegistroMercadoria, MAX(Preco) AS Preco FROM tabelasprecomercadorias GROUP BY RegistroMercadoria) AS p on ei.RegistroMercadoria = p.RegistroMercadoria
                                   WHERE {Connection.DataHoraParaDataSQL("e.DataHoraEntrada")} <= {Connection.Adt(dataInventario)} 
 	                                  AND e.DataHoraExclusao IS NULL 
 	                                  AND ei.DataHoraExclusao IS NULL 
@@ -399,17 +407,23 @@ namespace Advanced.Repository.Estoque
         {
             List<InventarioNaoFiscal> inventario = new List<InventarioNaoFiscal>();
 
+            var saldoSaidas = new Dictionary<string, decimal>();
+
             foreach (var entrada in entradasEstoque)
             {
                 var quantidade = entrada.Quantidade;
+                var chave = $"{entrada.Mercadoria.CodigoMercadoria}|{entrada.RegistroTamanho}";
 
-                var saida = saidasEstoque.FirstOrDefault(s => s.Mercadoria.CodigoMercadoria.Equals(entrada.Mercadoria.CodigoMercadoria) &&
-                                                              s.RegistroTamanho.Equals(entrada.RegistroTamanho));
+                if (!saldoSaidas.ContainsKey(chave))
+                    saldoSaidas[chave] = saidasEstoque.Where(s => s.Mercadoria.CodigoMercadoria.Equals(entrada.Mercadoria.CodigoMercadoria) &&
+                                                              s.RegistroTamanho.Equals(entrada.RegistroTamanho)).Sum(s => s.Quantidade);
 
-                if (saida == null || saida.Quantidade < entrada.Quantidade)
+                var saida = Math.Min(saldoSaidas[chave], entrada.Quantidade);
+                saldoSaidas[chave] -= saida;
+
+                if (saida < entrada.Quantidade)
                 {
-                    if (saida != null)
-                        quantidade = entrada.Quantidade - saida.Quantidade;
+                    quantidade = entrada.Quantidade - saida;
 
                     inventario.Add(new InventarioNaoFiscal
                     {
