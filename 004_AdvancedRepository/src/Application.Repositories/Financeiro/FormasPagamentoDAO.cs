@@ -95,8 +95,8 @@ FROM {NomeTabela}
 
 			if (model.IsExcluido)
             {
-                parametroesUpdate.Add(FormaPagamentoC.DataHoraExclusao, DateTime.Now);
-                parametroesUpdate.Add($"Registro{Tabelas.UsuarioExclusao}", 1);
+                parametroesUpdate.Add(FormaPagamentoC.DataHoraExclusao, model.DataHoraExclusao != DateTime.MinValue ? model.DataHoraExclusao : DateTime.Now);
+                parametroesUpdate.Add($"Registro{Tabelas.UsuarioExclusao}", Domain.Entities.Parametros.Usuario.CodigoUsuario);
             }
 
             return Connection.GravarRegistro(NomeTabela, parametroesWhere, parametroesUpdate, hasGravarLog);
