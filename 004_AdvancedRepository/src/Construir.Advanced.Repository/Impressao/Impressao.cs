@@ -287,7 +287,7 @@ namespace Advanced.Functions.Impressao
 
                             FormatarTexto(impressoraObtida, ref stringBuilder, item.NomeMercadoriaAgrupamento, impressoraObtida.QuantidadeColunas, TipoFormatacao.Center, isNegrito: true, isExpandido: true);
 
-                            ImprimirItensPedido(impressoraObtida, stringBuilder, 3, itens, false);
+                            ImprimirItensPedido(impressoraObtida, stringBuilder, 3, new List<Item> { item }, false);
                         }
                     }
                 }
@@ -1536,12 +1536,15 @@ namespace Advanced.Functions.Impressao
                 {
                     // Adiciona essa impressão na fila de impressão
                     // Para não salvar na fila os valores iguais, realiza-se a comparação de cada
-                    while (FilaImpressao.Contains(randomImpressao))
+                    lock (FilaImpressao)
                     {
-                        randomImpressao = r.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
-                    }
+                        while (FilaImpressao.Contains(randomImpressao))
+                        {
+                            randomImpressao = r.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
+                        }
 
-                    FilaImpressao.Add(randomImpressao);
+                        FilaImpressao.Add(randomImpressao);
+                    }
 
                     // Fica num looping até que termine a impressão do anterior
                     int saidaLoop = 0;
@@ -1553,10 +1556,13 @@ namespace Advanced.Functions.Impressao
                         }
 
                         // Verifica se o código desta impressão é o menor valor da fila de impressão
-                        if (FilaImpressao.Min() == randomImpressao)
+                        lock (FilaImpressao)
                         {
-                            saidaLoop = 1;
-                            IsImprimindo = true;
+                            if (!IsImprimindo && FilaImpressao.Min() == randomImpressao)
+                            {
+                                saidaLoop = 1;
+                                IsImprimindo = true;
+                            }
                         }
                     }
                 }
@@ -1589,8 +1595,11 @@ namespace Advanced.Functions.Impressao
                 if (isVerificarImprimindo)
                 {
                     // Remove da fila de impressão
-                    FilaImpressao.Remove(randomImpressao);
-                    IsImprimindo = false;
+                    lock (FilaImpressao)
+                    {
+                        FilaImpressao.Remove(randomImpressao);
+                        IsImprimindo = false;
+                    }
                 }
             }
 
@@ -1704,7 +1713,7 @@ namespace Advanced.Functions.Impressao
             // Obtém a lista dos itens que foram agrupados pela descrição e preços iguais
             var itensAgrupados =
                 from row in listaItensFiltrados
-                group row by new { row.NomeMercadoriaAgrupamento, row.Preco, row.StrComplementos } into g
+                group row by new { row.NomeMercadoriaAgrupamento, row.Preco, row.StrComplementos, row.Observacao, row.Mercadoria.CodigoMercadoria, row.Mercadoria.TamanhoPadrao.CodigoTamanho, row.RegistroCategoria } into g
                 select new Item
                 {
                     NomeMercadoriaAgrupamento = g.Key.NomeMercadoriaAgrupamento,
@@ -1717,11 +1726,11 @@ namespace Advanced.Functions.Impressao
 
             var itensAgrupados2 =
                 from row in listaItensFiltrados
-                group row by new { row.NomeMercadoriaAgrupamento, row.Preco, row.StrComplementos, row.Observacao, row.Mercadoria, row.RegistroCategoria } into g
+                group row by new { row.NomeMercadoriaAgrupamento, row.Preco, row.StrComplementos, row.Observacao, row.Mercadoria.CodigoMercadoria, row.Mercadoria.TamanhoPadrao.CodigoTamanho, row.RegistroCategoria } into g
                 select new Item
                 {
                     NomeMercadoriaAgrupamento = g.Key.NomeMercadoriaAgrupamento,
-                    Mercadoria = g.Key.Mercadoria,
+                    Mercadoria = g.First().Mercadoria,
                     StrComplementos = g.Key.StrComplementos,
                     Preco = g.Key.Preco,
                     RegistroCategoria = g.Key.RegistroCategoria,
@@ -2091,13 +2100,18 @@ namespace Advanced.Functions.Impressao
                 {
                     // we assume that the row stride of the bitmap is aligned to 4 byte multiplied by the width of the image   
                     Marshal.Copy(pixelData.Pixels, 0, bitmapData.Scan0, pixelData.Pixels.Length);
-                    bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
-
-                    return Image.FromStream(ms);
                 }
                 finally
                 {
                     bitmap.UnlockBits(bitmapData);
+                }
+
+                bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                ms.Position = 0;
+
+                using (var imagem = Image.FromStream(ms))
+                {
+                    return new Bitmap(imagem);
                 }
             }
         }

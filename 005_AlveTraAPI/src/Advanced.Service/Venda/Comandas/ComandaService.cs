@@ -49,7 +49,7 @@ public class ComandaService : IComandaService
             Impressao.RealizarImpressoesPedidos(1, cmd.CodigoComanda, 0, false);
         }
         catch (Exception ex) { Auxiliar.RecuperarErroServidor(ex); retorno.erro = ex.Message; }
-        finally { Impressao.FilaImpressao.Remove(numeroFila); Impressao.IsImprimindo = false; }
+        finally { lock (Impressao.FilaImpressao) { Impressao.FilaImpressao.Remove(numeroFila); Impressao.IsImprimindo = false; } }
         return new { InserirItensComandaResult = retorno };
     }
 

@@ -57,7 +57,7 @@ public class DeliveryService : IDeliveryService
             Impressao.RealizarImpressoesPedidos(2, delivery.CodigoDelivery, 0, false);
         }
         catch (Exception ex) { Auxiliar.RecuperarErroServidor(ex); retorno.erro = ex.Message; }
-        finally { Impressao.FilaImpressao.Remove(numeroFila); Impressao.IsImprimindo = false; }
+        finally { lock (Impressao.FilaImpressao) { Impressao.FilaImpressao.Remove(numeroFila); Impressao.IsImprimindo = false; } }
         return new { InserirItensDeliveryResult = retorno };
     }
 
