@@ -319,7 +319,7 @@ namespace Advanced.Repository
         {
             try
             {
-                return ((DataTable)ExecutarComando("SELECT COUNT(*) AS contador, Numero FROM " + Conexao.GetInstance().BancoDados + ".notasfiscais GROUP BY Numero HAVING  COUNT(*) > 1 LIMIT 1;", TipoComando.ExecuteDataTable, false)).Rows.Count;
+                return ((DataTable)ExecutarComando("SELECT COUNT(*) AS contador, Numero FROM " + Conexao.GetInstance().BancoDados + ".notasfiscais GROUP BY Modelo, Serie, Numero HAVING  COUNT(*) > 1 LIMIT 1;", TipoComando.ExecuteDataTable, false)).Rows.Count;
             }
             catch (Exception ex)
             {
