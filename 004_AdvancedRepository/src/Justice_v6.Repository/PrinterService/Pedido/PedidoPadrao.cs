@@ -122,12 +122,12 @@ public class PedidoPadrao : ImpressaoBase
             }
             else
             {
-                var smallText = DefinirAlturaTexto(item.Descricao, bold);
+                var smallText = DefinirAlturaTexto(item.Descricao ?? string.Empty, bold);
 
-                graphics.DrawString(item.Descricao, bold, Brushes.Black,
+                graphics.DrawString(item.Descricao ?? string.Empty, bold, Brushes.Black,
                     new RectangleF(0, AddOffsetY(15), pageWidth * 1.05f, smallText));
 
-                DefinirGapYQuebra(item.Descricao, bold);
+                DefinirGapYQuebra(item.Descricao ?? string.Empty, bold);
             }
 
             if (!string.IsNullOrEmpty(item.TamanhoItem) && item.IsUsaLabelTamanho)
