@@ -2,6 +2,7 @@ using MySqlConnector;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -16,6 +17,11 @@ namespace Advanced.Repository
         public static object FormatarValor(object valor, string nomeObjeto, object valor2 = null)
         {
             string tipo = valor?.GetType().Name.ToLower();
+
+            if (valor == null && valor2 == null)
+            {
+                return "null";
+            }
             
             if (valor2 != null)
             {
@@ -28,12 +34,12 @@ namespace Advanced.Repository
                 {
                     if (nomeObjeto.ToLower().Contains("datahora")) // Caso o campo seja dataHora, deve enviar com horário ('yyyy-MM-dd HH:mm:ss.fff') //
                     {
-                        valor = Auxiliar.IsDate(valor.ToString()).ToString();
+                        valor = Auxiliar.IsDate(valor.ToString()).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
                         tipo = nameof(String).ToLower();
                     }
                     else if (nomeObjeto.ToLower().Contains("data")) // Caso o campo seja data, deve enviar sem horário ('yyyy-MM-dd') //
                     {
-                        valor = Auxiliar.IsDate(valor.ToString()).ToShortDateString();
+                        valor = Auxiliar.IsDate(valor.ToString()).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                         tipo = nameof(String).ToLower();
                     }
                 }
