@@ -498,7 +498,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 
 		private void ExibirTotal(Graphics graphics, decimal subTotalItens, decimal acrescimo)
 		{
-			this.total = subTotalItens;
+			this.total = subTotalItens + acrescimo + (this._param.Tipo.StartsWith("DELIVERY") ? (Pedido?.TaxaEntrega ?? 0) : (Pedido?.ValorTaxaGarcom ?? 0) + this.totalCouvertArtistico) - this._param.ValorDesconto;
 			if (this.totalAbatimentos > 0 && this.totalAbatimentos <= this.total)
 			{
 				if (this._param.Tipo.StartsWith("DELIVERY"))
@@ -729,6 +729,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 			var itens = this._itensMercadoria.Where(x => x.IsBebida).ToList();
 			AddOffsetY(15);
 			var lista = _itens.ToList();
+			itens = lista.Select(l => itens.First(m => m.NomeMercadoriaAgrupamento == l.NomeMercadoriaAgrupamento && m.Preco == l.Preco && m.StrComplementos == l.StrComplementos && m.IsBebida == l.IsBebida)).ToList();
 
 			for (int i = 0; i < lista.Count; i++)
 			{
@@ -843,6 +844,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 			var itens = this._itensMercadoria.Where(x => !x.IsBebida).ToList();
 			AddOffsetY(15);
 			var lista = _itens.ToList();
+			itens = lista.Select(l => itens.First(m => m.NomeMercadoriaAgrupamento == l.NomeMercadoriaAgrupamento && m.Preco == l.Preco && m.StrComplementos == l.StrComplementos && m.IsBebida == l.IsBebida)).ToList();
 
 			for (int i = 0; i < lista.Count; i++)
 			{
@@ -957,7 +959,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 
 									DefinirAlturaTexto(nf, bold);
 
-									graphics.DrawString($"{nf}", bold, Brushes.Black, 5, AddOffsetY(15));
+									graphics.DrawString($"{nf}", bold, Brushes.Black, 5, AddOffset(15));
 								}
 							}
 						}
@@ -993,8 +995,9 @@ namespace Advanced.Repository.PrinterService.Conferencia
 				return;
 			}
 
-			var itens = this._itensMercadoria.ToList();
+			var mercadorias = this._itensMercadoria.ToList();
 			var lista = _itens.ToList();
+			var itens = lista.Select(l => mercadorias.First(m => m.NomeMercadoriaAgrupamento == l.NomeMercadoriaAgrupamento && m.Preco == l.Preco && m.StrComplementos == l.StrComplementos && m.IsBebida == l.IsBebida)).ToList();
 
 			for (int i = 0; i < lista.Count; i++)
 			{
@@ -1060,6 +1063,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 				else
 				{
 					lista[i].Preco += lista[i].Acrescimo / lista[i].Quantidade;
+					lista[i].Acrescimo = 0;
 				}
 
 				graphics.DrawString(lista[i].Quantidade.ToString("N3"), regularSeven, Brushes.Black, 5, AddOffset(15));
@@ -1144,6 +1148,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 
 			var itens = this._itensMercadoria.ToList();
 			var lista = _itens.ToList();
+			itens = lista.Select(l => itens.First(m => m.NomeMercadoriaAgrupamento == l.NomeMercadoriaAgrupamento && m.Preco == l.Preco && m.StrComplementos == l.StrComplementos && m.IsBebida == l.IsBebida)).ToList();
 
 			for (int i = 0; i < lista.Count; i++)
 			{
@@ -1179,6 +1184,7 @@ namespace Advanced.Repository.PrinterService.Conferencia
 				else
 				{
 					lista[i].Preco += lista[i].Acrescimo / lista[i].Quantidade;
+					lista[i].Acrescimo = 0;
 				}
 
 				graphics.DrawString($"{lista[i].Preco:C2}", regularSeven, Brushes.Black, pageWidth * 0.3f, AddOffset(15));
