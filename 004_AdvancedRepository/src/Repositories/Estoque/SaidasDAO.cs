@@ -123,7 +123,7 @@ namespace Advanced.Repository.Estoque
                 }
             }
 
-            return true;
+            return resultadoGravacao;
         }
 
         public static bool Liberar(Saida model)
@@ -151,7 +151,7 @@ namespace Advanced.Repository.Estoque
                 }
             }
 
-            return true;
+            return resultadoGravacao;
         }
 
         public static Saida Recuperar(int codigoSaida)
@@ -459,11 +459,11 @@ namespace Advanced.Repository.Estoque
 , fp.NomeFormaPagamento
 , cm.CodigoCaixaMovimentacao
 , cm.DataHoraMovimentacao
-, CASE s.TipoSaida
-		WHEN 1 THEN 'Comanda'
-        WHEN 2 THEN 'Delivery'
-        WHEN 3 THEN 'Ticket'
-        WHEN 2 AND s.isAlimentare = 1 then 'VellaVik'
+, CASE
+		WHEN s.TipoSaida = 1 THEN 'Comanda'
+        WHEN s.TipoSaida = 2 AND s.isAlimentare = 1 then 'VellaVik'
+        WHEN s.TipoSaida = 2 THEN 'Delivery'
+        WHEN s.TipoSaida = 3 THEN 'Ticket'
         ELSE 'PDV'
 	end TipoSaida
                     from saidas as s
