@@ -17,6 +17,7 @@ namespace Advanced.Repository
     {
         private static bool IsOcupada { get; set; } = false;
         private static List<int> FilaBalanca { get; set; } = new List<int>();
+        private static readonly object TravaBalanca = new object();
 
         /// <summary>
         ///     INSERE O PESO DA BALANÇA EM UMA MERCADORIA SELF-SERVICE
@@ -43,10 +44,13 @@ namespace Advanced.Repository
 
             try
             {
-                while (FilaBalanca.Contains(numero))
-                    numero = generator.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
+                lock (TravaBalanca)
+                {
+                    while (FilaBalanca.Contains(numero))
+                        numero = generator.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
 
-                FilaBalanca.Add(numero);
+                    FilaBalanca.Add(numero);
+                }
 
                 int sair = 0;
                 while (sair != 1)
@@ -56,10 +60,13 @@ namespace Advanced.Repository
 
                     }
 
-                    if (FilaBalanca.Min() == numero)
+                    lock (TravaBalanca)
                     {
-                        sair = 1;
-                        IsOcupada = true;
+                        if (!IsOcupada && FilaBalanca.Min() == numero)
+                        {
+                            sair = 1;
+                            IsOcupada = true;
+                        }
                     }
                 }
 
@@ -148,9 +155,12 @@ namespace Advanced.Repository
                 if (isPortaAberta)
                     BalancaToledo.FechaPorta();
 
-                FilaBalanca.Remove(numero);
+                lock (TravaBalanca)
+                {
+                    FilaBalanca.Remove(numero);
 
-                IsOcupada = false;
+                    IsOcupada = false;
+                }
             }
 
             return retorno;
@@ -177,10 +187,13 @@ namespace Advanced.Repository
 
             try
             {
-                while (FilaBalanca.Contains(numero))
-                    numero = generator.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
+                lock (TravaBalanca)
+                {
+                    while (FilaBalanca.Contains(numero))
+                        numero = generator.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
 
-                FilaBalanca.Add(numero);
+                    FilaBalanca.Add(numero);
+                }
 
                 int sair = 0;
                 while (sair != 1)
@@ -190,10 +203,13 @@ namespace Advanced.Repository
 
                     }
 
-                    if (FilaBalanca.Min() == numero)
+                    lock (TravaBalanca)
                     {
-                        sair = 1;
-                        IsOcupada = true;
+                        if (!IsOcupada && FilaBalanca.Min() == numero)
+                        {
+                            sair = 1;
+                            IsOcupada = true;
+                        }
                     }
                 }
 
@@ -220,9 +236,12 @@ namespace Advanced.Repository
                 if (isPortaAberta)
                     BalancaToledo.FechaPorta();
 
-                FilaBalanca.Remove(numero);
+                lock (TravaBalanca)
+                {
+                    FilaBalanca.Remove(numero);
 
-                IsOcupada = false;
+                    IsOcupada = false;
+                }
             }
 
             return retorno;
