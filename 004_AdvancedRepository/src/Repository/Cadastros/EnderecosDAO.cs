@@ -41,7 +41,7 @@ namespace Advanced.Repository.Cadastros
                 CobrarTaxaEntrega = Functions.Auxiliar.IsBool(dr["CobrarTaxaEntrega"].ToString()),
                 Entidade = new Advanced.Domain.Entities.Cadastros.EntidadeMin()
                 {
-                    CodigoEntidade = Domain.Entities.Utils.Extensions.DataExtension.GetDataRowProperty<int>(dr, "CodigoEntidade")
+                    CodigoEntidade = Domain.Entities.Utils.Extensions.DataExtension.GetDataRowProperty<int>(dr, $"Registro{"Entidade"}")
                 }
             };
 
@@ -90,7 +90,7 @@ namespace Advanced.Repository.Cadastros
                 foreach (DataRow dr in dt.Rows)
                 {
                     Advanced.Domain.Entities.Cadastros.Endereco endereco = Definir(dr);
-                    endereco.isPrincipal = entidade.CodigoEntidade == endereco.Entidade.CodigoEntidade;
+                    endereco.isPrincipal = entidade.CodigoEntidade == Domain.Entities.Utils.Extensions.DataExtension.GetDataRowProperty<int>(dr, "CodigoEntidade");
                                         
                     lstEnderecos.Add(endereco);
                 }
@@ -159,7 +159,7 @@ namespace Advanced.Repository.Cadastros
                 foreach (DataRow dr in dt.Rows)
                 {
                     endereco = Definir(dr);
-                    endereco.isPrincipal = endereco.Entidade.CodigoEntidade == codigoEntidade;
+                    endereco.isPrincipal = Domain.Entities.Utils.Extensions.DataExtension.GetDataRowProperty<int>(dr, "CodigoEntidade") == codigoEntidade;
                 }
 
             }
