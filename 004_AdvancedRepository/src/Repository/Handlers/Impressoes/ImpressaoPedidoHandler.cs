@@ -115,6 +115,8 @@ namespace Advanced.Repository.Handlers.Impressoes
 
                 if (idImpressao == 0)
                     throw new InvalidOperationException("A impressora de deliverys VellaVik não foi configurada.");
+
+                return ImpressorasDAO.Recuperar(idImpressao);
             }
 
             if (Parametros.Configuracao.ImpressoraConferencia.CodigoImpressora == 0)
