@@ -42,6 +42,8 @@ namespace Advanced.Repository
         {
             Parametros.IsSincronizandoDadosVellaVik = true;
 
+            try
+            {
             var categorias = CategoriasDAO.ListarAlimentare();
 
             var empresa = new EmpresaVellaVik()
@@ -317,9 +319,12 @@ namespace Advanced.Repository
 
             Auxiliar.ExibirMensagem("Sincronização dos registros efetuada com sucesso.", "Sincronização VellaVik", MessageBoxTipo.OK, MessageBoxImagem.Sucesso);
 
-            Parametros.IsSincronizandoDadosVellaVik = false;
-
             Auxiliar.FinalizarLoading();
+            }
+            finally
+            {
+                Parametros.IsSincronizandoDadosVellaVik = false;
+            }
         }
     }
 }
