@@ -189,7 +189,12 @@ namespace Advanced.Repository.PrinterService.Conferencia
                                     formartRight);
 
                 graphics.DrawString(line, regular, Brushes.Black, 0, AddOffsetY(10));
-                ListarItens(graphics);
+                foreach (var itemCliente in _conferencia.Itens.Where(i => i.NomeCliente == item))
+                {
+                    EqualizeOffsetToOffsetY();
+                    CriarLinhaItem(graphics, itemCliente);
+                    EqualizeOffsetYToOffset();
+                }
 
                 AddOffset(5);
             }
