@@ -150,6 +150,7 @@ namespace Advanced.Repository
                 $"END TipoConta, {Connection.DataHoraParaDiaSQL("DataHoraMovimentacao")}, sum(cm.Valor) Valor" +
                     $" FROM CaixasMovimentacoes cm " +
                 $"WHERE cm.DataHoraExclusao is null" +
+                $"  AND cm.Observacao NOT LIKE 'pagamento do convênio%'" +
                 $" AND {Connection.DataHoraParaMesSQL("cm.DataHoraMovimentacao")} = {mes} AND {Connection.DataHoraParaAnoSQL("cm.DataHoraMovimentacao")} = {Connection.At(ano)}" +
                 $" GROUP BY TipoConta, {Connection.DataHoraParaDiaSQL("cm.DataHoraMovimentacao")}";
             }
@@ -595,7 +596,7 @@ namespace Advanced.Repository
                 "CodigoSaida,\r\n" +
                 "sum(SaidasItens.Quantidade * SaidasItens.Preco + SaidasItens.Acrescimo - SaidasItens.Desconto) + Saidas.ValorTaxaGarcom + Saidas.TaxaEntrega Valor\r\n" +
                 "\tFROM Saidas" +
-                "\nINNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null";
+                "\nINNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null AND SaidasItens.DataHoraExclusao is null";
             if (!ano.Equals("Todos"))
             {
                 sql += " AND " + Connection.DataHoraParaAnoSQL("DataHoraSaida") + " = " + Connection.At(ano);
@@ -632,7 +633,7 @@ namespace Advanced.Repository
                 "CodigoSaida,\r\n" +
                 "sum(SaidasItens.Quantidade * SaidasItens.Preco + SaidasItens.Acrescimo - SaidasItens.Desconto) + Saidas.ValorTaxaGarcom + Saidas.TaxaEntrega Valor\r\n" +
                 "\tFROM Saidas" +
-                "\nINNER JOIN SaidasItens ON RegistroSaida = CodigoSaida" +
+                "\nINNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND SaidasItens.DataHoraExclusao is null" +
                 $"\nWHERE Saidas.DataHoraExclusao is null AND {Connection.DataHoraParaAnoSQL("DataHoraSaida")} = {Connection.At(ano)} " +
                 $"AND {Connection.DataHoraParaMesSQL("DataHoraSaida")} = {mes}" +
                 "\nGROUP BY CodigoSaida, Saidas.ValorTaxaGarcom, Saidas.TaxaEntrega) Vendas GROUP BY Tipo, Dia";
@@ -662,7 +663,7 @@ namespace Advanced.Repository
             string sql = $"SELECT Usuarios.CodigoUsuario, Usuarios.NomeUsuario, count(CodigoItem) Qtd, " +
                     $"sum(Preco * Quantidade + Acrescimo - Desconto) Valor " +
                 "\tFROM Saidas\r\n" +
-                "INNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null " +
+                "INNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null AND SaidasItens.DataHoraExclusao is null " +
                     $"AND SaidasItens.RegistroUsuario <> 0";
             if (!ano.Equals("Todos"))
             {
@@ -696,7 +697,7 @@ namespace Advanced.Repository
             string sql = $"SELECT {Connection.DataHoraParaMesSQL("DataHoraSaida")} Mes, count(CodigoItem) Qtd, " +
                     $"sum(Preco * Quantidade + Acrescimo - Desconto) Valor " +
                 "\tFROM Saidas\r\n" +
-                "INNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null " +
+                "INNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null AND SaidasItens.DataHoraExclusao is null " +
                     $"AND SaidasItens.RegistroUsuario = {codigoUsuario}\r\n" +
                 $"INNER JOIN Usuarios as u ON u.CodigoUsuario = SaidasItens.RegistroUsuario " +
                     $"AND SaidasItens.RegistroUsuario = {codigoUsuario}";
@@ -722,7 +723,7 @@ namespace Advanced.Repository
             string sql = $"SELECT {Connection.DataHoraParaDiaSQL("DataHoraSaida")} Dia, count(CodigoItem) Qtd, " +
                     $"sum(Preco * Quantidade + Acrescimo - Desconto) Valor " +
                 "\tFROM Saidas\r\n" +
-                "INNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null " +
+                "INNER JOIN SaidasItens ON RegistroSaida = CodigoSaida AND Saidas.DataHoraExclusao is null AND SaidasItens.DataHoraExclusao is null " +
                     $"AND {Connection.DataHoraParaAnoSQL("DataHoraSaida")} = {Connection.At(ano)} AND {Connection.DataHoraParaMesSQL("DataHoraSaida")} = {mes}\r\n" +
                     $"AND SaidasItens.RegistroUsuario = {codigoUsuario}\r\n" +
                 $"GROUP BY {Connection.DataHoraParaDiaSQL("DataHoraSaida")}";
@@ -830,7 +831,7 @@ namespace Advanced.Repository
             string sql = "SELECT RegistroFormaPagamento, NomeFormaPagamento, sum(Valor) Valor \r\n" +
             "\tFROM CaixasMovimentacoes\r\n" +
             "INNER JOIN FormasPagamento ON CodigoFormaPagamento = RegistroFormaPagamento\r\n" +
-            "WHERE TipoMovimentacao = 1";
+            "WHERE TipoMovimentacao = 1 AND CaixasMovimentacoes.DataHoraExclusao is null";
             if (!ano.Equals("Todos"))
             {
                 sql += " AND " + Connection.DataHoraParaAnoSQL("DataHoraMovimentacao") + " = " + Connection.At(ano);
@@ -860,7 +861,7 @@ namespace Advanced.Repository
             "" + Connection.DataHoraParaMesSQL("DataHoraMovimentacao") + " Mes, sum(Valor) Valor \r\n" +
             "\tFROM CaixasMovimentacoes\r\n" +
             "INNER JOIN FormasPagamento ON CodigoFormaPagamento = RegistroFormaPagamento\r\n" +
-            $"WHERE TipoMovimentacao = 1 AND RegistroFormaPagamento = {codigo}";
+            $"WHERE TipoMovimentacao = 1 AND CaixasMovimentacoes.DataHoraExclusao is null AND RegistroFormaPagamento = {codigo}";
             if (!ano.Equals("Todos"))
             {
                 sql += " AND " + Connection.DataHoraParaAnoSQL("DataHoraMovimentacao") + " = " + Connection.At(ano);
@@ -885,7 +886,7 @@ namespace Advanced.Repository
             "" + Connection.DataHoraParaDiaSQL("DataHoraMovimentacao") + " Dia, sum(Valor) Valor \r\n" +
             "\tFROM CaixasMovimentacoes\r\n" +
             "INNER JOIN FormasPagamento ON CodigoFormaPagamento = RegistroFormaPagamento\r\n" +
-            $"WHERE TipoMovimentacao = 1 AND {Connection.DataHoraParaMesSQL("DataHoraMovimentacao")} = {mes} " +
+            $"WHERE TipoMovimentacao = 1 AND CaixasMovimentacoes.DataHoraExclusao is null AND {Connection.DataHoraParaMesSQL("DataHoraMovimentacao")} = {mes} " +
             $"AND {Connection.DataHoraParaAnoSQL("DataHoraMovimentacao")} = {Connection.At(ano)} AND RegistroFormaPagamento = {codigo}";
             sql += " GROUP BY RegistroFormaPagamento, NomeFormaPagamento, " +
             "" + Connection.DataHoraParaDiaSQL("DataHoraMovimentacao") + " HAVING Valor > 0";
