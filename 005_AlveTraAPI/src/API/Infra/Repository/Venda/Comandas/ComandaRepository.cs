@@ -215,6 +215,8 @@ namespace AlveTra.API.Infra.Repository.Venda.Comandas
 
                 await _session.Connection
                     .ExecuteAsync(@"DELETE FROM ComandasItens WHERE RegistroComanda = @registroComanda", new { registroComanda });
+                } else {
+                    return "A comanda possui itens que não foram excluídos.";
                 }
             }
 
