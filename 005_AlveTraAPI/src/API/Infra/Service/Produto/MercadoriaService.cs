@@ -79,6 +79,8 @@ namespace AlveTra.API.Infra.Service.Produto.Mercadorias
                         RegistroComplemento = c.Split('|')[1].Trim().ToInteger(),
                         RegistroMercadoriaTamanho = c.Split('|')[2].Trim()
                     }));
+
+                    return retorno;
                 }
 
                 retorno.lista.AddRange(complementos);
