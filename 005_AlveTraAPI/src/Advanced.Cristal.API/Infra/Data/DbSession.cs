@@ -23,7 +23,7 @@ namespace AlveTra.API.Infra.Data
             Connection.Open();
         }
 
-        public async Task ExecuteQueryAsync(string sql, params object[] parameters) => await Connection.ExecuteAsync(sql, parameters);
+        public async Task ExecuteQueryAsync(string sql, params object[] parameters) => await Connection.ExecuteAsync(sql, parameters == null || parameters.Length == 0 ? null : parameters.Length == 1 ? parameters[0] : parameters);
 
         public void Dispose()
         {
