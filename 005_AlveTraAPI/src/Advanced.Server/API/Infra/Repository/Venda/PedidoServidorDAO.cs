@@ -36,7 +36,7 @@ namespace AlveTra.API.Infra.Repository.Venda
             decimal taxaGarcom = Math.Round(itensValoresPromocao.Item3 * (Configuracao.TaxaGarcom / 100),
                 2, MidpointRounding.AwayFromZero);
             
-            decimal valorPromocional = itensValoresPromocao.Item3 + taxaGarcom;
+            decimal valorPromocional = itensValoresPromocao.Item3 + (isDelivery ? pedidoInfo.TaxaEntrega : taxaGarcom);
 
             if (!isDelivery)
             {
