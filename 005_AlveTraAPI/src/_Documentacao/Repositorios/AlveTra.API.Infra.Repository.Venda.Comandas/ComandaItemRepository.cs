@@ -252,7 +252,7 @@ FROM ComandasItens as i
                 if (result != null)
                 {
                     result.ListaComplementos = await _session.Connection.QueryAsync<ComandaItemComplemento>(
-                        @"SELECT RegistroComplemento, Quantidade, ValorComplemento 
+                        @"SELECT RegistroComplemento AS CodigoComplemento, Quantidade, ValorComplemento 
                                         FROM comandasitenscomplementos 
                                         WHERE RegistroComanda = @RegistroComanda 
                                         AND RegistroItem = @RegistroItem;", new { result.RegistroComanda, RegistroItem = result.CodigoItem });
@@ -262,7 +262,7 @@ FROM ComandasItens as i
                                         AND RegistroItem = @RegistroItem;", new { result.RegistroComanda, RegistroItem = result.CodigoItem });
 
                     result.ListaObservacoes = await _session.Connection.QueryAsync<ComandaItemObservacao>(
-                        @"SELECT RegistroObservacao FROM comandasitensobservacoes
+                        @"SELECT RegistroObservacao AS CodigoObservacao FROM comandasitensobservacoes
                                         WHERE RegistroComanda = @RegistroComanda 
                                         AND RegistroItem = @RegistroItem;", new { result.RegistroComanda, RegistroItem = result.CodigoItem });
                 }

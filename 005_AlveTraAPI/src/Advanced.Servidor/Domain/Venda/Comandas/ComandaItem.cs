@@ -148,20 +148,20 @@ namespace AlveTra.API.Domain.Venda.Comandas
             /* Tratamento se algum item não tiver complementos, adicionais ou observações */
             if (ListaComplementos.Any() && other.ListaComplementos.Any())
             {
-                complementosEqual = ListaComplementos.SequenceEqual(other.ListaComplementos, new Advanced.Servidor.Domain.Comparers.Venda.Comandas.ComandaItemComplementoComparer());
+                complementosEqual = ListaComplementos.OrderBy(x => x.CodigoComplemento).SequenceEqual(other.ListaComplementos.OrderBy(x => x.CodigoComplemento), new Advanced.Servidor.Domain.Comparers.Venda.Comandas.ComandaItemComplementoComparer());
             }
 
             if (ListaMercadoriasAdicionais.Any() && other.ListaMercadoriasAdicionais.Any())
             {
-                adicionaisEqual = ListaMercadoriasAdicionais.SequenceEqual(other.ListaMercadoriasAdicionais, new Advanced.Servidor.Domain.Comparers.Venda.Comandas.ComandaItemAdicionalComparer());
+                adicionaisEqual = ListaMercadoriasAdicionais.OrderBy(x => x.RegistroMercadoria).SequenceEqual(other.ListaMercadoriasAdicionais.OrderBy(x => x.RegistroMercadoria), new Advanced.Servidor.Domain.Comparers.Venda.Comandas.ComandaItemAdicionalComparer());
             }
 
             if (ListaObservacoes.Any() && other.ListaObservacoes.Any())
             {
-                observacoesEqual = ListaObservacoes.SequenceEqual(other.ListaObservacoes, new Advanced.Servidor.Domain.Comparers.Venda.Comandas.ComandaItemObservacaoComparer());
+                observacoesEqual = ListaObservacoes.OrderBy(x => x.CodigoObservacao).SequenceEqual(other.ListaObservacoes.OrderBy(x => x.CodigoObservacao), new Advanced.Servidor.Domain.Comparers.Venda.Comandas.ComandaItemObservacaoComparer());
             }
 
-            return basicEquals || (basicEquals && complementosEqual && adicionaisEqual && observacoesEqual);
+            return basicEquals && (complementosEqual || !ListaComplementos.Any()) && (adicionaisEqual || !ListaMercadoriasAdicionais.Any()) && (observacoesEqual || !ListaObservacoes.Any());
         }
     }
 }
