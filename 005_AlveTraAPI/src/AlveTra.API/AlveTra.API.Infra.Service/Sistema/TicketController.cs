@@ -39,21 +39,27 @@ namespace AlveTra.API.Controllers.Sistema
             var numeroFila = rnd.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
             try
             {
-                while (Impressao.FilaImpressao.Contains(numeroFila))
-                    numeroFila = rnd.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
-            
-                Impressao.FilaImpressao.Add(numeroFila);
+                lock (Impressao.FilaImpressao)
+                {
+                    while (Impressao.FilaImpressao.Contains(numeroFila))
+                        numeroFila = rnd.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
+
+                    Impressao.FilaImpressao.Add(numeroFila);
+                }
 
                 var isVez = false;
                 while (!isVez)
                 {
-                    if (Impressao.IsImprimindo)
-                        continue;
-
-                    if (Impressao.FilaImpressao.Min() == numeroFila)
+                    lock (Impressao.FilaImpressao)
                     {
-                        isVez = true;
-                        Impressao.IsImprimindo = true;
+                        if (Impressao.IsImprimindo)
+                            continue;
+
+                        if (Impressao.FilaImpressao.Min() == numeroFila)
+                        {
+                            isVez = true;
+                            Impressao.IsImprimindo = true;
+                        }
                     }
                 }
 
@@ -79,8 +85,11 @@ namespace AlveTra.API.Controllers.Sistema
             }
             finally
             {
-                Impressao.FilaImpressao.Remove(numeroFila);
-                Impressao.IsImprimindo = false;
+                lock (Impressao.FilaImpressao)
+                {
+                    Impressao.FilaImpressao.Remove(numeroFila);
+                    Impressao.IsImprimindo = false;
+                }
             }
 
             return new OkObjectResult(retorno);
@@ -101,21 +110,27 @@ namespace AlveTra.API.Controllers.Sistema
             var numeroFila = rnd.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
             try
             {
-                while (Impressao.FilaImpressao.Contains(numeroFila))
-                    numeroFila = rnd.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
+                lock (Impressao.FilaImpressao)
+                {
+                    while (Impressao.FilaImpressao.Contains(numeroFila))
+                        numeroFila = rnd.Next(Parametros.MIN_RANDOM_IMPRESSAO, Parametros.MAX_RANDOM_IMPRESSAO);
 
-                Impressao.FilaImpressao.Add(numeroFila);
+                    Impressao.FilaImpressao.Add(numeroFila);
+                }
 
                 var isVez = false;
                 while (!isVez)
                 {
-                    if (Impressao.IsImprimindo)
-                        continue;
-
-                    if (Impressao.FilaImpressao.Min() == numeroFila)
+                    lock (Impressao.FilaImpressao)
                     {
-                        isVez = true;
-                        Impressao.IsImprimindo = true;
+                        if (Impressao.IsImprimindo)
+                            continue;
+
+                        if (Impressao.FilaImpressao.Min() == numeroFila)
+                        {
+                            isVez = true;
+                            Impressao.IsImprimindo = true;
+                        }
                     }
                 }
 
@@ -158,8 +173,11 @@ namespace AlveTra.API.Controllers.Sistema
             }
             finally
             {
-                Impressao.FilaImpressao.Remove(numeroFila);
-                Impressao.IsImprimindo = false;
+                lock (Impressao.FilaImpressao)
+                {
+                    Impressao.FilaImpressao.Remove(numeroFila);
+                    Impressao.IsImprimindo = false;
+                }
             }
 
             return new OkObjectResult(retorno);
