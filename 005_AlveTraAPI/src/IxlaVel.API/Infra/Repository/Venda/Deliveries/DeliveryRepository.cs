@@ -360,7 +360,7 @@ namespace AlveTra.API.Infra.Repository.Venda.Deliveries
                                                                 , ic.RegistroComplemento AS CodigoComplemento
                                                                 , ic.isCobrado
                                                                 , c.NomeComplemento
-                                                                , c.ValorComplemento
+                                                                , ic.ValorComplemento
                                                                 , ic.Quantidade
                                                         FROM DeliverysItensComplementos AS ic
                                                         LEFT JOIN Complementos AS c ON ic.RegistroComplemento = c.CodigoComplemento
@@ -424,7 +424,7 @@ namespace AlveTra.API.Infra.Repository.Venda.Deliveries
                                                                 , ic.RegistroComplemento AS CodigoComplemento
                                                                 , ic.isCobrado
                                                                 , c.NomeComplemento
-                                                                , c.ValorComplemento
+                                                                , ic.ValorComplemento
                                                                 , ic.Quantidade
                                                         FROM DeliverysItensComplementos AS ic
                                                         LEFT JOIN Complementos AS c ON ic.RegistroComplemento = c.CodigoComplemento

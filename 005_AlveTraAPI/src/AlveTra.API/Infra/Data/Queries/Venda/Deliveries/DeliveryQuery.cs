@@ -52,7 +52,7 @@ namespace AlveTra.API.Infra.Data.Queries.Venda.Deliveries
                                                                 , ic.RegistroComplemento AS CodigoComplemento
                                                                 , ic.isCobrado
                                                                 , c.NomeComplemento
-                                                                , c.ValorComplemento
+                                                                , ic.ValorComplemento
                                                                 , ic.Quantidade
                                                         FROM DeliverysItensComplementos AS ic
                                                         LEFT JOIN Complementos AS c ON ic.RegistroComplemento = c.CodigoComplemento
