@@ -40,7 +40,7 @@ namespace AlveTra.API.Infra.Data.Queries.Produto
         public const string LISTAR_TAMANHOS = @"SELECT t.*, e.Estoque, m.isControlarEstoque
                                                 FROM MercadoriasTamanhos as t
                                                 INNER JOIN mercadorias m on m.CodigoMercadoria = t.RegistroMercadoria
-                                                INNER JOIN MercadoriasEstoque AS e ON t.RegistroMercadoria = e.RegistroMercadoria Where t.DataHoraExclusao is null";
+                                                INNER JOIN MercadoriasEstoque AS e ON t.RegistroMercadoria = e.RegistroMercadoria AND e.RegistroTamanho = t.CodigoTamanho Where t.DataHoraExclusao is null";
 
         public const string LISTAR_COMPLEMENTOS = @"SELECT mt.*, c.CodigoComplemento as RegistroComplemento
                                                     FROM MercadoriasTiposComplementos AS mt 
