@@ -2,7 +2,7 @@ namespace AlveTra.API.Infra.Data.Queries.Produto
 {
     public class ObservacaoQuery
     {
-        public const string LISTAR = "SELECT CodigoObservacao, NomeObservacao FROM Observacoes";
+        public const string LISTAR = "SELECT CodigoObservacao, NomeObservacao FROM Observacoes WHERE DataHoraExclusao IS NULL";
 
         public const string LISTAR_POR_MERCADORIA = @"SELECT o.CodigoObservacao
                                                             , o.NomeObservacao
