@@ -243,7 +243,7 @@ FROM ComandasItens as i
                                                     AND i.RegistroUsuario = @RegistroUsuario 
                                                     AND i.Quantidade = @Quantidade 
                                                     AND i.DataHoraItem = @DataHoraItem 
-                                                    AND i.Observacao = @Observacao
+                                                    AND i.Observacao <=> @Observacao
                                                     AND (i.IsMaisUm IS NULL OR i.IsMaisUm = 0) 
                                                     AND i.Acrescimo = @Acrescimo
                                                     AND i.DataHoraExclusao IS NULL", item);
