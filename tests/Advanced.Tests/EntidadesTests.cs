@@ -14,6 +14,7 @@ public class ConversoresTests
     [InlineData(null, 0)]
     [InlineData("", 0)]
     [InlineData("1.234", 1)]
+    [InlineData("-5", -5)]
     public void ToInteger_mantem_somente_digitos(string entrada, int esperado) => Assert.Equal(esperado, entrada.ToInteger());
 
     [Theory]
