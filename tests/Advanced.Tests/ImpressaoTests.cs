@@ -150,13 +150,16 @@ public class ImpressaoTests : IDisposable
 
         string retorno = null;
         string pagina = ImpressoraStandIn.Pagina("Conferencia", () => Impressao.GerarImpressaoConferencia(
-            new ParametrosImpressaoConferencia { Tipo = "COMANDA", CodigoPedido = comanda.CodigoPedido, NomeUsuario = "GARCOM" }, out retorno));
+            new ParametrosImpressaoConferencia { Tipo = "COMANDA", CodigoPedido = comanda.CodigoPedido, NomeUsuario = "GARCOM", TaxaGarcom = 5 }, out retorno));
 
         Assert.Equal(string.Empty, retorno);
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
         Assert.Contains("Atendente: GARCOM", pagina);
         Assert.Contains("1,000 X R$ 8,00", pagina);  // quantity x unit price of each line (ConferenciaComandaPadrao)
         Assert.Contains("2,000 X R$ 25,50", pagina);
+        // a taxa de serviço de 5% é 5% do valor dos itens
+        decimal itens = decimal.Parse(Regex.Match(pagina, @"Valor dos Itens\s+R\$ ([\d.,]+)").Groups[1].Value);
+        Assert.Matches($@"Taxa de Serviços\s+\+ R\$ {itens * 5 / 100:N2}", pagina);
         Assert.Contains("TOTAL A PAGAR", pagina);
     }
 
