@@ -188,6 +188,9 @@ public class DesktopGestaoTests
         // EntradaWindow.ExibirRegistro e EntradaItemWindow (excluir e liberar o item)
         Entrada valores = EntradasDAO.RecuperarValoresEntrada(EntradasDAO.Recuperar(entrada.CodigoEntrada));
         Assert.Equal(150m, valores.NF.ValorMercadorias);
+        Parametros.Configuracao.CRT = 3; // regime normal: o ICMS já está no valor dos produtos, o total é o vNF da nota
+        try { Assert.Equal(150m, EntradasDAO.RecuperarValoresEntrada(EntradasDAO.Recuperar(entrada.CodigoEntrada)).NF.ValorTotal); }
+        finally { Parametros.Configuracao.CRT = 1; }
         var item = Assert.Single(EntradasDAO.ListarItens(entrada.CodigoEntrada));
         item.Entrada = entrada;
         Assert.True(EntradasDAO.ExcluirItem(item));
