@@ -197,6 +197,7 @@ public class ImpressaoTests : IDisposable
             { Tipo = "PDV", NomeUsuario = "CAIXA", ListaItens = [new Pedido.Item { Mercadoria = suco, Quantidade = 3, Preco = 8m }] }, out retorno));
         Assert.Equal(string.Empty, retorno);
         Assert.Contains("Atendente: CAIXA", pagina);
+        Assert.Contains("VENDA PDV", pagina); // not the delivery just printed
         Assert.Contains("R$ 24,00", pagina); // 3 x 8,00 (the item's lines are laid on PrintableArea.Width, 0 in System.Drawing on Linux)
         Assert.Contains("TOTAL A PAGAR", pagina);
     }
