@@ -107,6 +107,20 @@ public class VendasTests
         Assert.False(itens.Single(i => i.CodigoItem == pizza.CodigoItem).IsExcluido);
     }
 
+    [Fact]
+    public void Itens_enviados_de_novo_sem_complementos_nao_sao_gravados_outra_vez()
+    {
+        var comanda = new Pedido { CodigoPedido = PedidosDAO.RecuperarCodigoComandaLivre(), Usuario = new UsuarioMin { CodigoUsuario = 1 } };
+        var refri = Item(Cadastro.Refri, 2, 6m);
+        refri.DataHoraItem = DateTime.Today.AddHours(12);
+
+        PedidosDAO.GravarItensComanda(comanda, [refri], true, 1);
+        PedidosDAO.GravarItensComanda(comanda, [refri], false, 1);
+
+        Assert.Single(Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
+        Assert.True(DescartarComanda(comanda.CodigoPedido));
+    }
+
     /// <summary>Itens não excluídos (o número de uma comanda fechada volta a ser usado e os itens excluídos dela continuam na tabela).</summary>
     internal static List<Pedido.Item> Abertos(string tabela, int codigo) => PedidosDAO.ListarItensPorPedido(tabela, codigo).Where(i => !i.IsExcluido).ToList();
 
@@ -260,6 +274,27 @@ public class VendasTests
         Assert.Equal(5.6m, Soma(itens + $" AND RegistroMercadoria = {Cadastro.Pizza}")); // 7 * 48/60
         Assert.Equal(1.4m, Soma(itens + $" AND RegistroMercadoria = {Cadastro.Refri}")); // o resto
         Assert.Empty(Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido));
+    }
+
+    [Fact]
+    public void Desconto_com_item_excluido_na_lista_vai_todo_para_os_itens_validos()
+    {
+        Pedido comanda = AbrirComanda("RATEIO EXCLUIDO");
+        Assert.True(PedidosDAO.ExcluirItem(PedidosDAO.NomeTabelaComandas, Abertos(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).Single(i => i.Mercadoria.CodigoMercadoria == Cadastro.Pizza)));
+        PedidosDAO.FinalizarPedidoAsync(new FinalizacaoPedido
+        {
+            NomeTabela = PedidosDAO.NomeTabelaComandas,
+            Texto = $"Comanda {comanda.CodigoPedido}",
+            Pedido = PedidosDAO.Recuperar(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido),
+            Itens = PedidosDAO.ListarItensPorPedido(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido).OrderBy(i => i.CodigoItem).ToList(), // a tela passa os excluídos também
+            FormasPagamento = [Pagamento(Cadastro.Dinheiro, "Dinheiro", 5m)],
+            ValorDesconto = 7m,
+            TipoPedido = TipoPedido.Comandas
+        }, false, false).GetAwaiter().GetResult();
+        PedidosDAO.Excluir(PedidosDAO.NomeTabelaComandas, comanda.CodigoPedido, 1);
+
+        int saida = UltimaSaida(comanda.CodigoPedido, Advanced.Domain.Entities.Enums.Financeiro.TipoSaida.Comanda);
+        Assert.Equal(7m, Soma($"SELECT SUM(Desconto) FROM SaidasItens WHERE RegistroSaida = {saida} AND RegistroMercadoria = {Cadastro.Refri}"));
     }
 
     [Fact]
