@@ -263,6 +263,7 @@ public class DesktopCadastrosTests
         // EnderecoWindow: construtor e acbLogradouro
         var lido = EnderecosDAO.Recuperar(endereco.CodigoEndereco);
         Assert.Equal((endereco.NomeEndereco, "Laranjeiras", "Serra"), (lido.NomeEndereco, lido.Bairro, lido.Cidade.NomeCidade));
+        Assert.Equal(entidade.CodigoEntidade, lido.Entidade.CodigoEntidade); // not the principal address: EnderecoWindow saves it back under its owner
         Assert.Contains(EnderecosDAO.ListarLogradouros(), e => e.NomeEndereco == endereco.NomeEndereco && e.Bairro == "Laranjeiras");
     }
 
