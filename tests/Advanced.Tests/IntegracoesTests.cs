@@ -117,6 +117,12 @@ public class IntegracoesTests : IDisposable
         (c.NomeCliente, c.NomeLicenciado, c.RazaoSocial, c.CpfCnpjCliente) = ("RESTAURANTE TESTE", "RESTAURANTE TESTE", "RESTAURANTE TESTE LTDA", "22222222000191");
         if (c.CidadePadrao.CodigoCidade == 0) c.CidadePadrao.CodigoCidade = 1;
 
+        // a platform that does not answer stops the sync there; the next sync still runs
+        Parametros.URL_API_VELLAVIK = UrlLivre().TrimEnd('/');
+        await new SincronizacaoVellaVik(Cliente()).SincronizarRegistrosVellaVik(false);
+        Assert.False(Parametros.IsSincronizandoDadosVellaVik);
+        Parametros.URL_API_VELLAVIK = url.TrimEnd('/');
+
         await new SincronizacaoVellaVik(Cliente()).SincronizarRegistrosVellaVik(false);
 
         Assert.False(Parametros.IsSincronizandoDadosVellaVik, "stopped after: " + string.Join(", ", vellaVik.Recebidos.Keys));
