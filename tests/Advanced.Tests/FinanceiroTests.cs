@@ -187,10 +187,16 @@ public class FinanceiroTests
         decimal Conferencia() => CaixasDAO.ListarValoresPorCaixaHistorico(Cadastro.Historico).Item1;
         var antes = (Dash(), Comandas(), Relatorio(), Conferencia());
 
-        FinalizarComanda(AbrirComanda("DASH"), 0m, Pagamento(Cadastro.Dinheiro, "Dinheiro", 60m));
+        Pedido comanda = AbrirComanda("DASH");
+        FinalizarComanda(comanda, 0m, Pagamento(Cadastro.Dinheiro, "Dinheiro", 60m));
 
         Assert.Equal((antes.Item1 + 60m, antes.Item2 + 60m, antes.Item3 + 60m, antes.Item4 + 60m), (Dash(), Comandas(), Relatorio(), Conferencia()));
         Assert.Contains(ano, DashboardDAO.ListarAnosFormasPagamento());
+
+        // SaidaItemWindow: the 2 sodas (12,00) taken out of the sale leave the dashboard's sales
+        var refri = Repository.Estoque.SaidasDAO.ListarItens(UltimaSaida(comanda.CodigoPedido, Domain.Entities.Enums.Financeiro.TipoSaida.Comanda)).Single(i => i.Mercadoria.CodigoMercadoria == Cadastro.Refri);
+        Assert.True(Repository.Estoque.SaidasDAO.ExcluirItem(refri, false));
+        Assert.Equal(antes.Item2 + 48m, Comandas());
     }
 
     [Fact]
