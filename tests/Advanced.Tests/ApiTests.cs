@@ -250,6 +250,24 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Equal(excluido, (string)DatabaseFixture.Scalar(exclusao));
     }
 
+    // Comanda: itens iguais salvo nos complementos são gravados; o reenvio do mesmo pedido não grava de novo
+    [Fact]
+    public async Task Itens_com_complementos_diferentes_gravados_e_reenvio_nao_duplica()
+    {
+        DatabaseFixture.Scalar("INSERT INTO Complementos (NomeComplemento, ValorComplemento) VALUES ('API BORDA CHEDDAR', 9)");
+        int cheddar = Int("SELECT MAX(CodigoComplemento) FROM Complementos");
+        int comanda = (int)Lista(await Api.Post("InserirNovaComanda", new { serial = Serial, registroUsuario = 1 }), "InserirNovaComandaResult")[0];
+        string cabecalho = JsonSerializer.Serialize(new { CodigoComanda = comanda, RegistroUsuario = 1, NomeCliente = "MESA 9" });
+        object Pizza(params int[] complementos) => new { RegistroComanda = comanda, RegistroMercadoria = VendasTests.Cadastro.Pizza, RegistroTamanho = "", Quantidade = 1m, Preco = 40m, RegistroUsuario = 1, NomeCliente = "MESA 9", Observacao = "", DataHoraItem = "2026-03-01 20:00:00",
+            ListaComplementos = complementos.Select(c => new { CodigoComplemento = c, Quantidade = 1, ValorComplemento = 8m }) };
+        string itens = JsonSerializer.Serialize(new[] { Pizza(VendasTests.Cadastro.Borda), Pizza(cheddar), Pizza(cheddar, VendasTests.Cadastro.Borda) });
+
+        Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult");
+        Assert.Equal(3, Int($"SELECT COUNT(*) FROM ComandasItens WHERE RegistroComanda = {comanda} AND DataHoraItem = '2026-03-01 20:00:00'"));
+        Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult");
+        Assert.Equal(3, Int($"SELECT COUNT(*) FROM ComandasItens WHERE RegistroComanda = {comanda} AND DataHoraItem = '2026-03-01 20:00:00'"));
+    }
+
     // Delivery
     [Fact]
     public async Task Delivery_gravado_aparece_com_os_itens()
