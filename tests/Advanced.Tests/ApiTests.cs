@@ -268,6 +268,25 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Equal(3, Int($"SELECT COUNT(*) FROM ComandasItens WHERE RegistroComanda = {comanda} AND DataHoraItem = '2026-03-01 20:00:00'"));
     }
 
+    // Delivery: o complemento é listado pelo valor gravado com o item, não pelo preço atual do cadastro
+    [Fact]
+    public async Task Complemento_do_delivery_com_o_valor_gravado()
+    {
+        string delivery = JsonSerializer.Serialize(new { RegistroUsuario = 1, RegistroEntidade = 0, NomeEndereco = "RUA C", Bairro = "CENTRO", Numero = "7", Complemento = "", HoraEntrega = "", TaxaEntregaDelivery = 0m });
+        string itens = JsonSerializer.Serialize(new[] { new { RegistroMercadoria = VendasTests.Cadastro.Pizza, RegistroTamanho = "", Quantidade = 1m, Preco = 40m, RegistroUsuario = 1, Observacao = "",
+            ListaComplementos = new[] { new { CodigoComplemento = VendasTests.Cadastro.Borda, Quantidade = 1, isCobrado = 1, ValorComplemento = 8m } } } });
+        Lista(await Api.Post("InserirItensDelivery", new { serial = Serial, delivery, itens }), "InserirItensDeliveryResult");
+        int codigo = Int("SELECT MAX(CodigoDelivery) FROM Deliverys");
+        DatabaseFixture.Scalar($"UPDATE Complementos SET ValorComplemento = 10 WHERE CodigoComplemento = {VendasTests.Cadastro.Borda}");
+        try
+        {
+            Assert.Equal(8m, (decimal)Assert.Single(Lista(await Api.Post("ListarDeliverysItensComplementos", new { serial = Serial, registroDelivery = codigo }), "ListarDeliverysItensComplementosResult"))["ValorComplemento"]);
+            var item = Assert.Single(Lista(await Api.Post("ListarDeliverysItens", new { serial = Serial, registroDelivery = codigo }), "ListarDeliverysItensResult"));
+            Assert.Equal(8m, (decimal)Assert.Single(item["ListaComplementos"]!.AsArray())["ValorComplemento"]);
+        }
+        finally { DatabaseFixture.Scalar($"UPDATE Complementos SET ValorComplemento = 8 WHERE CodigoComplemento = {VendasTests.Cadastro.Borda}"); }
+    }
+
     // Delivery
     [Fact]
     public async Task Delivery_gravado_aparece_com_os_itens()
