@@ -250,6 +250,43 @@ public class ApiTests : IClassFixture<ApiServidor>
         Assert.Equal(excluido, (string)DatabaseFixture.Scalar(exclusao));
     }
 
+    // Comanda: itens iguais salvo nos complementos são gravados; o reenvio do mesmo pedido não grava de novo
+    [Fact]
+    public async Task Itens_com_complementos_diferentes_gravados_e_reenvio_nao_duplica()
+    {
+        DatabaseFixture.Scalar("INSERT INTO Complementos (NomeComplemento, ValorComplemento) VALUES ('API BORDA CHEDDAR', 9)");
+        int cheddar = Int("SELECT MAX(CodigoComplemento) FROM Complementos");
+        int comanda = (int)Lista(await Api.Post("InserirNovaComanda", new { serial = Serial, registroUsuario = 1 }), "InserirNovaComandaResult")[0];
+        string cabecalho = JsonSerializer.Serialize(new { CodigoComanda = comanda, RegistroUsuario = 1, NomeCliente = "MESA 9" });
+        object Pizza(params int[] complementos) => new { RegistroComanda = comanda, RegistroMercadoria = VendasTests.Cadastro.Pizza, RegistroTamanho = "", Quantidade = 1m, Preco = 40m, RegistroUsuario = 1, NomeCliente = "MESA 9", Observacao = "", DataHoraItem = "2026-03-01 20:00:00",
+            ListaComplementos = complementos.Select(c => new { CodigoComplemento = c, Quantidade = 1, ValorComplemento = 8m }) };
+        string itens = JsonSerializer.Serialize(new[] { Pizza(VendasTests.Cadastro.Borda), Pizza(cheddar), Pizza(cheddar, VendasTests.Cadastro.Borda) });
+
+        Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult");
+        Assert.Equal(3, Int($"SELECT COUNT(*) FROM ComandasItens WHERE RegistroComanda = {comanda} AND DataHoraItem = '2026-03-01 20:00:00'"));
+        Lista(await Api.Post("InserirItensComanda", new { serial = Serial, comanda = cabecalho, itens }), "InserirItensComandaResult");
+        Assert.Equal(3, Int($"SELECT COUNT(*) FROM ComandasItens WHERE RegistroComanda = {comanda} AND DataHoraItem = '2026-03-01 20:00:00'"));
+    }
+
+    // Delivery: o complemento é listado pelo valor gravado com o item, não pelo preço atual do cadastro
+    [Fact]
+    public async Task Complemento_do_delivery_com_o_valor_gravado()
+    {
+        string delivery = JsonSerializer.Serialize(new { RegistroUsuario = 1, RegistroEntidade = 0, NomeEndereco = "RUA C", Bairro = "CENTRO", Numero = "7", Complemento = "", HoraEntrega = "", TaxaEntregaDelivery = 0m });
+        string itens = JsonSerializer.Serialize(new[] { new { RegistroMercadoria = VendasTests.Cadastro.Pizza, RegistroTamanho = "", Quantidade = 1m, Preco = 40m, RegistroUsuario = 1, Observacao = "",
+            ListaComplementos = new[] { new { CodigoComplemento = VendasTests.Cadastro.Borda, Quantidade = 1, isCobrado = 1, ValorComplemento = 8m } } } });
+        Lista(await Api.Post("InserirItensDelivery", new { serial = Serial, delivery, itens }), "InserirItensDeliveryResult");
+        int codigo = Int("SELECT MAX(CodigoDelivery) FROM Deliverys");
+        DatabaseFixture.Scalar($"UPDATE Complementos SET ValorComplemento = 10 WHERE CodigoComplemento = {VendasTests.Cadastro.Borda}");
+        try
+        {
+            Assert.Equal(8m, (decimal)Assert.Single(Lista(await Api.Post("ListarDeliverysItensComplementos", new { serial = Serial, registroDelivery = codigo }), "ListarDeliverysItensComplementosResult"))["ValorComplemento"]);
+            var item = Assert.Single(Lista(await Api.Post("ListarDeliverysItens", new { serial = Serial, registroDelivery = codigo }), "ListarDeliverysItensResult"));
+            Assert.Equal(8m, (decimal)Assert.Single(item["ListaComplementos"]!.AsArray())["ValorComplemento"]);
+        }
+        finally { DatabaseFixture.Scalar($"UPDATE Complementos SET ValorComplemento = 8 WHERE CodigoComplemento = {VendasTests.Cadastro.Borda}"); }
+    }
+
     // Delivery
     [Fact]
     public async Task Delivery_gravado_aparece_com_os_itens()

@@ -150,13 +150,16 @@ public class ImpressaoTests : IDisposable
 
         string retorno = null;
         string pagina = ImpressoraStandIn.Pagina("Conferencia", () => Impressao.GerarImpressaoConferencia(
-            new ParametrosImpressaoConferencia { Tipo = "COMANDA", CodigoPedido = comanda.CodigoPedido, NomeUsuario = "GARCOM" }, out retorno));
+            new ParametrosImpressaoConferencia { Tipo = "COMANDA", CodigoPedido = comanda.CodigoPedido, NomeUsuario = "GARCOM", TaxaGarcom = 5 }, out retorno));
 
         Assert.Equal(string.Empty, retorno);
         Assert.Contains($"COMANDA {comanda.CodigoPedido}", pagina);
         Assert.Contains("Atendente: GARCOM", pagina);
         Assert.Contains("1,000 X R$ 8,00", pagina);  // quantity x unit price of each line (ConferenciaComandaPadrao)
         Assert.Contains("2,000 X R$ 25,50", pagina);
+        // a taxa de serviço de 5% é 5% do valor dos itens
+        decimal itens = decimal.Parse(Regex.Match(pagina, @"Valor dos Itens\s+R\$ ([\d.,]+)").Groups[1].Value);
+        Assert.Matches($@"Taxa de Serviços\s+\+ R\$ {itens * 5 / 100:N2}", pagina);
         Assert.Contains("TOTAL A PAGAR", pagina);
     }
 
@@ -194,6 +197,7 @@ public class ImpressaoTests : IDisposable
             { Tipo = "PDV", NomeUsuario = "CAIXA", ListaItens = [new Pedido.Item { Mercadoria = suco, Quantidade = 3, Preco = 8m }] }, out retorno));
         Assert.Equal(string.Empty, retorno);
         Assert.Contains("Atendente: CAIXA", pagina);
+        Assert.Contains("VENDA PDV", pagina); // not the delivery just printed
         Assert.Contains("R$ 24,00", pagina); // 3 x 8,00 (the item's lines are laid on PrintableArea.Width, 0 in System.Drawing on Linux)
         Assert.Contains("TOTAL A PAGAR", pagina);
     }
