@@ -289,7 +289,7 @@ public class DesktopCadastrosTests
         string raiz = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(raiz, "001_Advanced")))
             raiz = Path.GetDirectoryName(raiz)!;
-        var xaml = System.Xml.Linq.XDocument.Load(Path.Combine(raiz, "001_Advanced/src/_Windows/View/BalancaWindow.xaml"));
+        var xaml = System.Xml.Linq.XDocument.Load(Path.Combine(raiz, "001_Advanced/src/View/BalancaWindow.xaml"));
         List<string> Itens(string combo) => xaml.Descendants().Single(e => (string)e.Attribute(System.Xml.Linq.XName.Get("Name", "http://schemas.microsoft.com/winfx/2006/xaml")) == combo)
             .Elements().Select(e => (string)e.Attribute("Content")).ToList();
         var (modelo, paridade, bits, baud) = (Itens("cboModelo"), Itens("cboParidade"), Itens("cboBits"), Itens("cboBaudRate"));
@@ -384,7 +384,7 @@ public class DesktopCadastrosTests
     public void Cada_tipo_do_combo_da_EntidadeWindow_grava_e_volta_como_ele_mesmo_e_o_entregador_e_oferecido()
     {
         // cboTipoEntidade (EntidadeWindow.xaml): GravarRegistro grava o Tag do item; ExibirRegistro seleciona o item do tipo lido
-        string xaml = Path.Combine(Raiz(), "001_Advanced/src/Projeto/Advanced/View/Cadastros/EntidadeWindow.xaml");
+        string xaml = Path.Combine(Raiz(), "001_Advanced/src/View/Cadastros/EntidadeWindow.xaml");
         var itens = System.Xml.Linq.XDocument.Load(xaml).Descendants().Single(e => (string)e.Attribute("{http://schemas.microsoft.com/winfx/2006/xaml}Name") == "cboTipoEntidade")
             .Elements().Select(i => ((string)i.Attribute("Content"), Auxiliar.IsInt((string)i.Attribute("Tag")))).ToList();
         Assert.Equal(Enum.GetNames<Entidade.Tipo>(), itens.Select(i => i.Item1));

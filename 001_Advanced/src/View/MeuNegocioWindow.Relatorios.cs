@@ -26,7 +26,7 @@ namespace Advanced.View;
 public partial class MeuNegocioWindow : MetroWindow
 {
     #region Classes
-#if false // PeriodoInicial e PeriodoFinal repetem os de Advanced.View/MeuNegocioWindow.xaml.cs (a cópia construída)
+#if false // PeriodoInicial e PeriodoFinal repetem os de View/MeuNegocioWindow.xaml.cs (a cópia construída)
 
     private DateTime PeriodoInicial { get; set; }
 

@@ -642,7 +642,7 @@ public partial class ConfiguracoesWindow : MetroWindow
     #endregion Layout
 
     #region Events
-#if false // MetroWindow_KeyDown e MetroWindow_Loaded repetem os de 2212MainWindow/View/ConfiguracoesWindow.xaml.cs (a cópia construída)
+#if false // MetroWindow_KeyDown e MetroWindow_Loaded repetem os de View/ConfiguracoesWindow.xaml.cs (a cópia construída)
     private void MetroWindow_KeyDown(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape)
