@@ -12,7 +12,7 @@ if ! command -v mariadbd >/dev/null 2>&1; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server >/dev/null
 fi
 
-# Server settings the code expects (PLAN.md): table names as on Windows, a lenient sql_mode, triggers allowed.
+# Server settings the code expects: table names as on Windows, a lenient sql_mode, triggers allowed.
 cat > /etc/mysql/mariadb.conf.d/99-advanced.cnf <<'CNF'
 [mysqld]
 bind-address = 127.0.0.1
