@@ -76,7 +76,7 @@ public class SchemaTests
         // a instalação nova: os arquivos junto do programa (uma importação anterior desta execução apaga os fiscais) e sem CSTs, CFOPs e NCMs
         string pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Downloads");
         Assert.True(File.Exists(Path.Combine(pasta, "cidades.json")));
-        foreach (string arquivo in Directory.GetFiles(Path.Combine(DesktopCadastrosTests.Raiz(), "004_AdvancedRepository/src/Repository/Downloads")))
+        foreach (string arquivo in Directory.GetFiles(Path.Combine(DesktopCadastrosTests.Raiz(), "004_AdvancedRepository/src/Downloads")))
             File.Copy(arquivo, Path.Combine(pasta, Path.GetFileName(arquivo)), true);
         foreach (string tabela in new[] { "CSTs", "CFOPs", "NCMsCESTsUnidades" })
             DatabaseFixture.Scalar($"DELETE FROM {tabela}");
