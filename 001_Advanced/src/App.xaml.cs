@@ -1,4 +1,4 @@
-using Advanced.DepencyInjection;
+using Advanced.DependencyInjection;
 using Advanced.Domain.Entities;
 using Advanced.Functions;
 using Advanced.Helpers.Logging;

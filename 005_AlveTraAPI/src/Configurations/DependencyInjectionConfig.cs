@@ -28,7 +28,7 @@ using AlveTra.API.Infra.Service.Venda;
 using AlveTra.API.Infra.Service.Venda.Comandas;
 using AlveTra.API.Infra.Service.Venda.Deliveries;
 using AlveTra.API.Infra.Service.Venda.Promocoes;
-using AlveTra.API.InfraInfra.Service.Produto.Complementos;
+using AlveTra.API.Infra.Service.Produto.Complementos;
 
 namespace AlveTra.API.Configurations
 {

@@ -1,5 +1,5 @@
 using AlveTra.API.Core.Controllers;
-using AlveTra.API.InfraInfra.Service.Produto.Complementos;
+using AlveTra.API.Infra.Service.Produto.Complementos;
 using AlveTra.API.RequestModel;
 using Microsoft.AspNetCore.Mvc;
 

@@ -6,7 +6,7 @@ using AlveTra.API.Infra.Repository;
 using AlveTra.API.Infra.Repository.Produto.Complementos;
 using AlveTra.API.RequestModel;
 
-namespace AlveTra.API.InfraInfra.Service.Produto.Complementos;
+namespace AlveTra.API.Infra.Service.Produto.Complementos;
 
 public class ComplementoService(IComplementorRepository repo, ITipoComplementoRepository tipoRepo, IRepository registroRepo) : IComplementoService
 {

@@ -1,6 +1,6 @@
 using AlveTra.API.RequestModel;
 
-namespace AlveTra.API.InfraInfra.Service.Produto.Complementos;
+namespace AlveTra.API.Infra.Service.Produto.Complementos;
 
 public interface IComplementoService
 {

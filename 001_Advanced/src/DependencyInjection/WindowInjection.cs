@@ -5,7 +5,7 @@ using Advanced.View.VellaVikOnline;
 using Advanced.View.Vendas;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace Advanced.DepencyInjection
+namespace Advanced.DependencyInjection
 {
     public static class WindowInjection
     {
