@@ -303,6 +303,7 @@ namespace Advanced.Repository
                 request.Method = WebRequestMethods.Ftp.UploadFile;
                 request.Proxy = null;
                 request.UseBinary = true;
+                request.EnableSsl = true;
                 request.Credentials = new NetworkCredential(usuario, senha);
                 request.KeepAlive = false;
                 request.UsePassive = true;

@@ -89,6 +89,16 @@ namespace Advanced.Repository
                         Fiscal.OperacoesDAO.Gravar(operDevolCompra, true);
                         operDevolCompra.CodigoOperacao = RecuperarAutoIncrement();
                     }
+                    else
+                    {
+                        // Operações já cadastradas: usa as de mesmo nome e grava as que faltam
+                        foreach (Operacao operacao in new[] { operVenda, operCompra, operUsoConsumo, operDevolCompra })
+                        {
+                            operacao.CodigoOperacao = Fiscal.OperacoesDAO.Recuperar(operacao.NomeOperacao).CodigoOperacao;
+                            if (operacao.CodigoOperacao == 0 && Fiscal.OperacoesDAO.Gravar(operacao, true))
+                                operacao.CodigoOperacao = RecuperarAutoIncrement();
+                        }
+                    }
                     #endregion
 
                     #region Definindo geral

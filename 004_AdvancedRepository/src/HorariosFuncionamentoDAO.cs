@@ -96,7 +96,7 @@ public class HorariosFuncionamentoDAO
                     else
                     {
                         var dataBase = DateTime.Now.AddDays(-1);
-                        horaInicioHoje = new DateTime(dataBase.Year, dataBase.Month, dataBase.Day, Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[0]), Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[1]), 0);
+                        _ = new DateTime(dataBase.Year, dataBase.Month, dataBase.Day, Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[0]), Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[1]), 0);
                         _ = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[0]), Auxiliar.IsInt(horarioHojeFuncionamento.HoraTermino.Split(':')[1]), 0);
                     }
                 }
@@ -104,7 +104,8 @@ public class HorariosFuncionamentoDAO
 
             if (!string.IsNullOrWhiteSpace(horarioOntemFuncionamento?.HoraTermino))
             {
-                var dataBase = DateTime.Now.AddDays(-1);
+                // o horário de ontem que passa da meia-noite termina hoje
+                var dataBase = Auxiliar.IsInt(horarioOntemFuncionamento.HoraTermino.Replace(":", "")) < Auxiliar.IsInt(horarioOntemFuncionamento.HoraInicio.Replace(":", "")) ? DateTime.Now : DateTime.Now.AddDays(-1);
                 horaTerminoOntem = new DateTime(dataBase.Year, dataBase.Month, dataBase.Day, Auxiliar.IsInt(horarioOntemFuncionamento.HoraTermino.Split(':')[0]), Auxiliar.IsInt(horarioOntemFuncionamento.HoraTermino.Split(':')[1]), 0);
             }
 

@@ -209,6 +209,13 @@ public class CadastrosTests
         Assert.Equal(promocao.CodigoPromocao, lida.CodigoPromocao);
         Assert.Equal(mercadoria.CodigoMercadoria, Assert.Single(lida.Mercadorias).Mercadoria.CodigoMercadoria);
 
+        // um horário que passa da meia-noite e ainda não terminou segue no dia de ontem (falha só entre 23:58 e 00:00)
+        var horarios = Parametros.Configuracao.HorariosFuncionamento;
+        Parametros.Configuracao.HorariosFuncionamento = Enumerable.Range(0, 7)
+            .Select(d => new HorarioFuncionamento { DiaSemana = new DiaSemana { CodigoDiaSemana = d }, HoraInicio = "23:59", HoraTermino = "23:58" }).ToList();
+        try { Assert.Equal(((int)DateTime.Today.DayOfWeek + 6) % 7, HorariosFuncionamentoDAO.RecuperarDiaAtual()); }
+        finally { Parametros.Configuracao.HorariosFuncionamento = horarios; }
+
         Assert.True(PromocoesDAO.Excluir(lida));
         Assert.Equal(0, PromocoesDAO.Recuperar(mercadoria.CodigoMercadoria, "").CodigoPromocao);
     }

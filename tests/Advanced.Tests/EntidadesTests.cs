@@ -34,6 +34,7 @@ public class ConversoresTests
         Assert.True("True".ToBool());
         Assert.False("sim".ToBool());
         Assert.Equal(new DateTime(2025, 12, 31), "31/12/2025".ToDate());
+        Assert.Equal(new DateTime(2025, 12, 31, 18, 30, 0), ((object)new DateTime(2025, 12, 31, 18, 30, 0)).ToDate()); // a data lida do banco
         Assert.Null("data".ToDate());
     }
 }

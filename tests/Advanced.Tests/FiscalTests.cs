@@ -276,6 +276,11 @@ public class FiscalTests
         Assert.Equal(100, gravada.Status);
         Assert.Contains("<vFrete>30.00</vFrete>", gravada.XML);
         Assert.Contains("<vNF>480.50</vNF>", gravada.XML);
+
+        // em produção o XML também leva o indicador de intermediador (obrigatório com indPres 1)
+        gravada.Ambiente = Configuracao.Ambiente.Producao;
+        ServicoNFe.ReconstruirXml(gravada);
+        Assert.Contains("<indPres>1</indPres><indIntermed>0</indIntermed>", gravada.XML);
     }
 
     [Fact]
@@ -346,6 +351,20 @@ public class FiscalTests
         Imposto fisica = ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "ES", venda.CodigoOperacao);
         Assert.Equal(("ES", Imposto.Pessoa.Fisica, 5101), (fisica.Estado, fisica.PessoaFisicaJuridica, fisica.CFOP.CodigoCFOP));
         Assert.Equal(0, ImpostosDAO.RecuperarPorParametros(grupo, (int)Imposto.Pessoa.Fisica, "SP", venda.CodigoOperacao).CodigoImposto);
+
+        // sem grupos fiscais e com as operações já cadastradas, as regras novas usam as operações gravadas
+        string ativos = string.Join(",", GruposFiscaisDAO.ListarMin().Select(g => g.CodigoGrupoFiscal));
+        DatabaseFixture.Scalar($"UPDATE GruposFiscais SET DataHoraExclusao = NOW() WHERE CodigoGrupoFiscal IN ({ativos})");
+        try
+        {
+            Connection.InserirGruposFiscais();
+            int novo = GruposFiscaisDAO.ListarMin().First().CodigoGrupoFiscal;
+            Assert.Equal(5101, ImpostosDAO.RecuperarPorParametros(novo, (int)Imposto.Pessoa.Fisica, "ES", venda.CodigoOperacao).CFOP.CodigoCFOP);
+        }
+        finally
+        {
+            DatabaseFixture.Scalar($"UPDATE GruposFiscais SET DataHoraExclusao = IF(CodigoGrupoFiscal IN ({ativos}), NULL, NOW())");
+        }
     }
 
     [Fact]

@@ -92,6 +92,13 @@ namespace Advanced.View
 
 			"Pesquisando CNPJ...".IniciarLoading();
 			EmpresaInfo = await PesquisaCNPJReceita.ConsultarCnpj(txtCNPJ.Text);
+			Auxiliar.FinalizarLoading();
+
+			if (EmpresaInfo != null && !string.IsNullOrWhiteSpace(EmpresaInfo.CNPJ))
+			{
+				DialogResult = true;
+				Close();
+			}
 		}
 
 		private void CarregarInformacoes()

@@ -28,7 +28,7 @@ namespace Advanced.Domain.Entities.Utils
 
         public static DateTime? ToDate(this object? txt)
         {
-            if (DateTime.TryParse(txt?.ToString(), new CultureInfo("pt-BR"), DateTimeStyles.None, out var r) && r > DateTime.MinValue)
+            if (DateTime.TryParse(Convert.ToString(txt, new CultureInfo("pt-BR")), new CultureInfo("pt-BR"), DateTimeStyles.None, out var r) && r > DateTime.MinValue)
                 return r;
 
             else

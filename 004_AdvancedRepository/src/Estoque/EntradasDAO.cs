@@ -645,6 +645,7 @@ namespace Advanced.Repository.Estoque
             catch (Exception ex)
             {
                 Auxiliar.RecuperarErro(ex, true);
+                entrada.CodigoEntrada = 0;
             }
 
             return entrada.CodigoEntrada;

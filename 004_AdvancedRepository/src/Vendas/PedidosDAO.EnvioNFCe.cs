@@ -263,7 +263,7 @@ namespace Advanced.Repository.Vendas
 				else
 				{
 					/* Tratativa para exportar na pasta local, mesmo com falha no envio para sefaz */
-					if (retorno.retConsReciNFe != null && string.IsNullOrWhiteSpace(((Configuracao)Parametros.Configuracao).PastaLocalDownload))
+					if (retorno.retConsReciNFe != null && !string.IsNullOrWhiteSpace(((Configuracao)Parametros.Configuracao).PastaLocalDownload))
 					{
 						if (result == 999 || result == 77 || result == 78 || result == 135 || result == 256 || result == 275 || result == 301)
 						{

@@ -69,7 +69,7 @@ namespace Advanced.View.Fiscal
                 {
                     Functions.Functions.ObterWindow<MercadoriaWindow>().Close();
                 }
-                var formMercadorias = new MercadoriaWindow(Parametros.PermissoesMenu.FirstOrDefault(w => w.NomeMenu.Equals(this.Title)),
+                var formMercadorias = new MercadoriaWindow(Parametros.PermissoesMenu.FirstOrDefault(w => w.NomeModulo.Equals(enumModulo.Cadastros) && w.NomeMenu.Equals("Mercadorias")),
                     MercadoriasDAO.Recuperar(registroSelecionado.Registro.ToString()));
                 formMercadorias.Show();
             }

@@ -76,10 +76,7 @@ public static class ServicoNFe
 
         stb.Append($"<indFinal>{finalConsumidor}</indFinal>");
         stb.Append($"<indPres>1</indPres>");
-        if (EnvioFiscal.NotaFiscal.Ambiente == Ambiente.Homologacao)
-        {
-            stb.Append($"<indIntermed>0</indIntermed>");
-        }
+        stb.Append($"<indIntermed>0</indIntermed>");
         stb.Append($"<procEmi>0</procEmi>");
         stb.Append($"<verProc>1.0</verProc>");
 
@@ -740,10 +737,7 @@ public static class ServicoNFe
 
         stb.Append($"<indFinal>{finalConsumidor}</indFinal>");
         stb.Append($"<indPres>1</indPres>");
-        if (nf.Ambiente == Ambiente.Homologacao)
-        {
-            stb.Append($"<indIntermed>0</indIntermed>");
-        }
+        stb.Append($"<indIntermed>0</indIntermed>");
         stb.Append($"<procEmi>0</procEmi>");
         stb.Append($"<verProc>1.0</verProc>");
 
